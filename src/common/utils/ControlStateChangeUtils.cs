@@ -1,0 +1,9 @@
+namespace RenlaDex.common.utils
+{
+  /// <summary>
+  /// Declares no members.
+  /// </summary>
+  public class ControlStateChangeUtils
+  {
+  }
+}
