@@ -503,7 +503,7 @@ namespace RenlaDex.common {
         /// Fire-and-forget. The tasks are never awaited, so any failure is silently lost. Methods
         /// other than the four listed, including PUT, send nothing.
         /// </summary>
-        public static void SendWithoutResponse(string url, object obj, string method) {
+        public static void SendWithoutResponse(string url, object obj = null, string method = "POST") {
 
             url = MakeUrl(url);
 

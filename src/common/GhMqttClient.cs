@@ -340,7 +340,7 @@ namespace RenlaDex.common
                                             SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Gh, product);
                                             break;
                                         case 3:
-                                            SqliteHelper.Instance.Delete<Product>((int)EmployeeManagerTerminalType.Gh, product);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, product);
                                             break;
                                     }
 
@@ -371,7 +371,7 @@ namespace RenlaDex.common
                                             SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Gh, vip);
                                             break;
                                         case 3:
-                                            SqliteHelper.Instance.Delete<Vip>((int)EmployeeManagerTerminalType.Gh, vip);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, vip);
                                             break;
                                     }
                                 }
@@ -399,7 +399,7 @@ namespace RenlaDex.common
                                             SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Gh, product);
                                             break;
                                         case 3:
-                                            SqliteHelper.Instance.Delete<SzType>((int)EmployeeManagerTerminalType.Gh, product);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, product);
                                             break;
                                     }
                                 }
@@ -429,8 +429,8 @@ namespace RenlaDex.common
                                             SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Sh, employee);
                                             break;
                                         case 3:
-                                            SqliteHelper.Instance.Delete<Employee>((int)EmployeeManagerTerminalType.Gh, employee);
-                                            SqliteHelper.Instance.Delete<Employee>((int)EmployeeManagerTerminalType.Sh, employee);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, employee);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Sh, employee);
                                             break;
                                     }
                                 }

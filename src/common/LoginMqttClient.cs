@@ -257,7 +257,7 @@ namespace RenlaDex.common
                                                 SqliteHelper.Instance.Update(empintType, emp);
                                                 break;
                                             case 3:
-                                                SqliteHelper.Instance.Delete<Employee>(empintType, emp);
+                                                SqliteHelper.Instance.Delete(empintType, emp);
                                                 break;
                                         }
                                     }

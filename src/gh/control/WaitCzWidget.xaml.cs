@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using RenlaDex.eh.control;
 using RenlaDex.gh.hs;
 using RenlaDex.gh.model;
-using RenlaDex.util;
-using RenlaDex.zkProtocol.model;
 
 namespace RenlaDex.gh.control {
     public partial class WaitCzWidget : UserControl {

@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using RenlaDex.eh.control;
 using RenlaDex.gh.hs;
 using RenlaDex.gh.model;
-using RenlaDex.util;
-using RenlaDex.zkProtocol.model;
 
 namespace RenlaDex.gh.control {
     public partial class WaitHsWidget : UserControl {

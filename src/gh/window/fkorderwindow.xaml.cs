@@ -234,7 +234,7 @@ namespace RenlaDex.gh.window
             this._fk.PrintState = 6;
             //付款描述
             this._fk.FkDesc = this._fk.Description;
-            print.utils.GhPrintUtils.PrintGh(this._fk);
+            print.utils.GhPrintUtils.PrintGh(this._fk, false);
         }
 
 

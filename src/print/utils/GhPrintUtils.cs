@@ -17,7 +17,6 @@ using System.IO;
 using System.Windows.Documents;
 using RenlaDex.print.model;
 using System.Management;
-using RenlaDex.sz.service;
 using RenlaDex.vip.service;
 using RenlaDex.tenant.model;
 using System.Printing;
@@ -892,7 +891,7 @@ namespace RenlaDex.print.utils
                 {
                     bz = "(结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd") + ")" + EscapeXml(vipPay.Description);
                 }
-                template = PrintTemplate.MakeBzWide(template, bz, isHasZf ? MakeZfBz(vipPay.RejectedTime.GetValueOrDefault(), vipPay.RejectedDesc) : "");
+                template = PrintTemplate.MakeBzWide(template, bz, isHasZf ? MakeZfBz(vipPay.RejectedTime.GetValueOrDefault(), vipPay.RejectedDesc) : "", 3);
                 template = PrintTemplate.MakeTenantInfo(template);
 
                 DoPrintWide(printDialog, template, -1, 50);

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using RenlaDex.common.utils;
 using RenlaDex.Properties;
-using RenlaDex.sh.logic;
 using RenlaDex.sh.model;
 
 namespace RenlaDex.sh.control

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RenlaDex.app;
-using RenlaDex.db;
 using RenlaDex.sh.model;
 
 namespace RenlaDex.sh.control

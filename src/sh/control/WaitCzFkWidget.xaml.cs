@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using RenlaDex.sh.logic;
 using RenlaDex.sh.model;
 
 namespace RenlaDex.sh.control

@@ -159,7 +159,7 @@ namespace RenlaDex.sh.window
             // printing.
             _cz.PrintState = 4;
             _cz.CzDesc = _cz.Description;
-            PrintUtils.PrintSh(_cz);
+            PrintUtils.PrintSh(_cz, false);
         }
 
         private void CancelButton_OnClick(object sender, RoutedEventArgs e)

@@ -1,7 +1,6 @@
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
-using RenlaDex.ewm.model;
 using RenlaDex.login.window;
 using RenlaDex.result;
 using RenlaDex.shift.model;

@@ -10,7 +10,6 @@ using RenlaDex.common.cache;
 using RenlaDex.confirm.window;
 using RenlaDex.customize;
 using RenlaDex.main.window;
-using RenlaDex.main.window.mouseEnterTipWindow;
 using RenlaDex.result;
 using RenlaDex.print.utils;
 using RenlaDex.sz.model;

@@ -6,7 +6,6 @@ using System.Data.SQLite;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
 using RenlaDex.common;
-using RenlaDex.common.db;
 using RenlaDex.common.utils;
 using RenlaDex.Properties;
 using RenlaDex.system.model;

@@ -1,8 +1,6 @@
 using System.Data.SQLite;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
-using RenlaDex.common.db;
-using RenlaDex.common.dbpage;
 
 namespace RenlaDex.sh.hs.model
 {

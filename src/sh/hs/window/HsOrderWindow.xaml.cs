@@ -348,7 +348,7 @@ namespace RenlaDex.sh.hs.window
             if (!PrintUtils.CanPrint(this)) return;
             // This is set only after CanPrint passes, on the order object this window holds.
             _hsModel.HsOrder.PrintState = 8;
-            PrintUtils.PrintShHs(_hsModel.HsOrder);
+            PrintUtils.PrintShHs(_hsModel.HsOrder, false);
         }
 
         /// <summary>

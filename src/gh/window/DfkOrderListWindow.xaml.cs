@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using RenlaDex.app;
+using RenlaDex.common;
+using RenlaDex.common.byenum;
+using RenlaDex.confirm.window;
+using RenlaDex.gh.model;
+
+namespace RenlaDex.gh.window
+{
+    /// <summary>
+    /// 待付款列表
+    /// </summary>
+    public partial class DfkOrderListWindow : Window
+    {
+        /// <summary>
+        /// 每页条数
+        /// </summary>
+        private const int PageSize = 50;
+
+        private readonly ObservableCollection<Gh> _observedDfks = new ObservableCollection<Gh>();
+
+        private volatile bool _loading;
+
+        public DfkOrderListWindow(Window owner)
+        {
+            InitializeComponent();
+            Owner = owner;
+            DfkListView.ItemsSource = _observedDfks;
+        }
+
+        private void DfkOrderListWindow_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Reload();
+        }
+
+        /// <summary>
+        /// 移除待付款单并重新加载
+        /// </summary>
+        public void RemoveAndReload(Gh dfk)
+        {
+            if (dfk != null)
+            {
+                foreach (var observed in _observedDfks)
+                {
+                    if (observed.Uid == dfk.Uid)
+                    {
+                        _observedDfks.Remove(observed);
+                        break;
+                    }
+                }
+            }
+
+            Reload();
+        }
+
+        /// <summary>
+        /// 加载第一页待付款
+        /// </summary>
+        private async void Reload()
+        {
+            if (_loading) return;
+            _loading = true;
+            try
+            {
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Get<List<Gh>>("/tenant/gh/cz?state=3&pageNum=1&pageSize=" + PageSize));
+                LoadingWindow.Current.Hide();
+
+                if (result.Code == "1")
+                {
+                    _observedDfks.Clear();
+                    if (result.Data != null)
+                    {
+                        foreach (var dfk in result.Data)
+                        {
+                            _observedDfks.Add(dfk);
+                        }
+                    }
+                }
+                else
+                {
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
+                _loading = false;
+            }
+        }
+
+        private void Reload_Click(object sender, RoutedEventArgs e)
+        {
+            Reload();
+        }
+
+        private void DfkListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var dfk = DfkListView.SelectedItem as Gh;
+            if (dfk == null) return;
+            if (!PermissionEnum.Check(PermissionEnum.Fk, this)) return;
+            new DfkOrderWindow(dfk, this).ShowDialog();
+        }
+    }
+}
