@@ -246,13 +246,14 @@ namespace RenlaDex
         }
 
         /// <summary>
-        /// 停止代收的同步和推送
+        /// 停止代收的同步、推送和时钟；登录窗口加载时重新启动时钟
         /// </summary>
         private void StopServices()
         {
             SyncService.CloseInterval();
             // 在后台断开，MQTT消息线程可能正等着界面线程
             Task.Run(() => ShMqttClient.Disconnect());
+            TimeInterval.GetInstance().Close();
         }
 
         private void DoClose()
@@ -268,7 +269,6 @@ namespace RenlaDex
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 StopServices();
-                TimeInterval.GetInstance().Close();
                 DoClose();
                 Application.Current.Shutdown();
             }));
