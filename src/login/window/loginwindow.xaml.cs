@@ -622,7 +622,7 @@ namespace RenlaDex.login.window
                         }
                     }
 
-                    Process.Start(appPath);
+                    Process.Start(new ProcessStartInfo(appPath) { UseShellExecute = true });
                     Closing -= LoginWindow_OnClosing;
                     DoClose();
                 }
@@ -1456,7 +1456,7 @@ namespace RenlaDex.login.window
                     var resetPasswordUrl = result.Data["reset_password_url"];
                     if (IsWebUrl(resetPasswordUrl))
                     {
-                        Process.Start(resetPasswordUrl);
+                        Process.Start(new ProcessStartInfo(resetPasswordUrl) { UseShellExecute = true });
                         return;
                     }
                 }
@@ -1467,7 +1467,7 @@ namespace RenlaDex.login.window
                 App.log.Error(ex.StackTrace);
             }
 
-            Process.Start("https://portal.vendor.example");
+            Process.Start(new ProcessStartInfo("https://portal.vendor.example") { UseShellExecute = true });
         }
 
         /// <summary>
@@ -1496,7 +1496,7 @@ namespace RenlaDex.login.window
 
         private void GoIndex(object sender, RoutedEventArgs e)
         {
-            Process.Start("www.vendor.example");
+            Process.Start(new ProcessStartInfo("www.vendor.example") { UseShellExecute = true });
         }
 
         private void PasswordLogin_Click(object sender, RoutedEventArgs e)
@@ -1685,11 +1685,11 @@ namespace RenlaDex.login.window
                         {
                             if (!IsWebUrl(upgradeInfo.AppPath))
                             {
-                                Process.Start("https://www.vendor.example");
+                                Process.Start(new ProcessStartInfo("https://www.vendor.example") { UseShellExecute = true });
                             }
                             else
                             {
-                                Process.Start(upgradeInfo.AppPath);
+                                Process.Start(new ProcessStartInfo(upgradeInfo.AppPath) { UseShellExecute = true });
                             }
 
                             Closing -= LoginWindow_OnClosing;
@@ -1713,11 +1713,11 @@ namespace RenlaDex.login.window
                             {
                                 if (!IsWebUrl(upgradeInfo.AppPath))
                                 {
-                                    Process.Start("https://www.vendor.example");
+                                    Process.Start(new ProcessStartInfo("https://www.vendor.example") { UseShellExecute = true });
                                 }
                                 else
                                 {
-                                    Process.Start(upgradeInfo.AppPath);
+                                    Process.Start(new ProcessStartInfo(upgradeInfo.AppPath) { UseShellExecute = true });
                                 }
 
                                 Closing -= LoginWindow_OnClosing;

@@ -77,7 +77,7 @@ namespace RenlaDex.gh.hs.model
         /// </summary>
         public double? TransportUnitFee { get; set; }
 
-        public List<string> AttachmentUrls { get; set; }
+        public List<Attachment> AttachmentUrls { get; set; }
         public List<Gh> GhList { get; set; }
         public List<GhHsProduct> ProductList { get; set; }
         public List<GhHsSz> SzList { get; set; }

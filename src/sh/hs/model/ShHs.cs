@@ -71,7 +71,7 @@ namespace RenlaDex.sh.hs.model
         /// </summary>
         public double? TransportUnitFee { get; set; }
 
-        public List<string> AttachmentUrls { get; set; }
+        public List<Attachment> AttachmentUrls { get; set; }
         public List<Sh> ShList { get; set; }
         public List<ShHsProduct> ProductList { get; set; }
         public List<ShHsSz> SzList { get; set; }
