@@ -12,7 +12,7 @@ using MQTTnet.Server;
 
 namespace RenlaDex.Server
 {
-    public sealed class Broker : IAsyncDisposable
+    internal sealed class Broker : IAsyncDisposable
     {
         private readonly MqttServer _server;
 

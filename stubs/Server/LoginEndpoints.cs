@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Builder;
 
 namespace RenlaDex.Server
 {
-    public static class LoginEndpoints
+    internal static class LoginEndpoints
     {
         public class AuthIn
         {

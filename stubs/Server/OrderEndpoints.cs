@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 
 namespace RenlaDex.Server
 {
-    public static class OrderEndpoints
+    internal static class OrderEndpoints
     {
         /// <summary>PostShCj / PostGhKd / PostShCz / PostGhCz / PostShFk / PostGhFk and the buyer-change body.</summary>
         public class OrderIn

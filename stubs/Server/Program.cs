@@ -21,6 +21,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace RenlaDex.Server
@@ -34,14 +35,7 @@ namespace RenlaDex.Server
             await using (var server = await StandInServer.StartAsync(httpPort, mqttPort, args.Length > 2 ? args[2] : null))
             {
                 Console.WriteLine("Stand-in server on " + server.BaseUrl + ", MQTT broker on " + server.MqttUrl + " (Ctrl+C stops)");
-                var stop = new TaskCompletionSource();
-                Console.CancelKeyPress += (sender, e) =>
-                {
-                    e.Cancel = true;
-                    stop.TrySetResult();
-                };
-                AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.TrySetResult();
-                await stop.Task;
+                await server.WaitForShutdownAsync();
             }
         }
     }
@@ -110,6 +104,12 @@ namespace RenlaDex.Server
         /// <summary>The mqtt_url the sync data carries.</summary>
         public string MqttUrl => "tcp://127.0.0.1:" + MqttPort;
 
+        /// <summary>Completes when the host is asked to stop (Ctrl+C or SIGTERM).</summary>
+        public Task WaitForShutdownAsync()
+        {
+            return _app.WaitForShutdownAsync();
+        }
+
         /// <summary>Every token issued so far becomes expired: the next request with one gets login.000000.</summary>
         public void ExpireTokens()
         {
@@ -141,7 +141,7 @@ namespace RenlaDex.Server
         }
     }
 
-    public static class Json
+    internal static class Json
     {
         public const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 
@@ -173,7 +173,7 @@ namespace RenlaDex.Server
     }
 
     /// <summary>The Result&lt;T&gt; envelope.</summary>
-    public class Env
+    internal class Env
     {
         public string Code { get; set; }
         public string Message { get; set; }
@@ -197,7 +197,7 @@ namespace RenlaDex.Server
     }
 
     /// <summary>One request as the handlers see it: the session of its token, its query, route values and body.</summary>
-    public sealed class Req
+    internal sealed class Req
     {
         public HttpContext Ctx;
         public Store Store;
@@ -233,9 +233,9 @@ namespace RenlaDex.Server
         }
     }
 
-    public delegate Env Handler(Req r);
+    internal delegate Env Handler(Req r);
 
-    public sealed class Api
+    internal sealed class Api
     {
         public readonly WebApplication App;
         public readonly Store Store;

@@ -13,7 +13,7 @@ using System.Text.Json.Nodes;
 
 namespace RenlaDex.Server
 {
-    public class Employee
+    internal class Employee
     {
         public DateTime Modified;
         public string Id { get; set; }
@@ -26,7 +26,7 @@ namespace RenlaDex.Server
         public int DelFlag { get; set; }
     }
 
-    public class Product
+    internal class Product
     {
         public DateTime Modified;
         public string Id { get; set; }
@@ -41,7 +41,7 @@ namespace RenlaDex.Server
         public int DelFlag { get; set; }
     }
 
-    public class Vip
+    internal class Vip
     {
         public DateTime Modified;
         public string Id { get; set; }
@@ -61,7 +61,7 @@ namespace RenlaDex.Server
         public int DelFlag { get; set; }
     }
 
-    public class SzType
+    internal class SzType
     {
         public DateTime Modified;
         public string Id { get; set; }
@@ -72,7 +72,7 @@ namespace RenlaDex.Server
     }
 
     /// <summary>One lot of a desk: sh 采集→称重→付款, gh 开单→称重→付款; then 核算.</summary>
-    public class Order
+    internal class Order
     {
         public string Desk, Key, OpenUid, OpenDesc, FkId;
         public int Px;
@@ -147,7 +147,7 @@ namespace RenlaDex.Server
         }
     }
 
-    public class HsProduct
+    internal class HsProduct
     {
         public string CzId { get; set; }
         public string ProductId { get; set; }
@@ -162,7 +162,7 @@ namespace RenlaDex.Server
         public double DsMoney { get; set; }
     }
 
-    public class HsSz
+    internal class HsSz
     {
         public string SzId { get; set; }
         public string SzTypeId { get; set; }
@@ -173,7 +173,7 @@ namespace RenlaDex.Server
     }
 
     /// <summary>A settlement (核算) of one member's orders of one desk, with expenses.</summary>
-    public class Hs
+    internal class Hs
     {
         public string Desk, VipKey;
         public List<Order> Orders = new List<Order>();
@@ -209,7 +209,7 @@ namespace RenlaDex.Server
         public string RejectedDesc { get; set; }
     }
 
-    public class VipPay
+    internal class VipPay
     {
         public List<Hs> Settled = new List<Hs>();
         public string Id { get; set; }
@@ -230,7 +230,7 @@ namespace RenlaDex.Server
         public string RejectedDesc { get; set; }
     }
 
-    public class SzOrder
+    internal class SzOrder
     {
         public string Id { get; set; }
         public string SzCode { get; set; }
@@ -250,7 +250,7 @@ namespace RenlaDex.Server
         public string RejectedDesc { get; set; }
     }
 
-    public class Shift
+    internal class Shift
     {
         public string Id { get; set; }
         public DateTime? OnDutyTime { get; set; }
@@ -258,7 +258,7 @@ namespace RenlaDex.Server
         public string CreatedUser { get; set; }
     }
 
-    public class Tenant
+    internal class Tenant
     {
         public DateTime InfoModified, ConfigModified;
         public int Seq;
@@ -306,13 +306,13 @@ namespace RenlaDex.Server
         }
     }
 
-    public class Referrer
+    internal class Referrer
     {
         public string UserCode { get; set; }
         public string UserName { get; set; }
     }
 
-    public class UpgradeInfo
+    internal class UpgradeInfo
     {
         public int VersionCode { get; set; }
         public string VersionName { get; set; }
@@ -321,7 +321,7 @@ namespace RenlaDex.Server
         public int Muv { get; set; }
     }
 
-    public class Notice
+    internal class Notice
     {
         public string Id { get; set; }
         public string Title { get; set; }
@@ -329,20 +329,20 @@ namespace RenlaDex.Server
         public DateTime CreatedTime { get; set; }
     }
 
-    public class Session
+    internal class Session
     {
         public string Token;
         public Tenant Tenant;
         public Employee Employee;
     }
 
-    public class Captcha
+    internal class Captcha
     {
         public string Id, Phone, Type, Code;
         public DateTime Expires;
     }
 
-    public class Ticket
+    internal class Ticket
     {
         public string Id;
         public Tenant Tenant;
@@ -352,7 +352,7 @@ namespace RenlaDex.Server
         public int TenantType;
     }
 
-    public class Store
+    internal class Store
     {
         public List<Tenant> Tenants { get; set; } = new List<Tenant>();
         public List<Referrer> Referrers { get; set; } = new List<Referrer>();

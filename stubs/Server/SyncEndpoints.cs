@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace RenlaDex.Server
 {
-    public static class SyncEndpoints
+    internal static class SyncEndpoints
     {
         public static void Map(Api api)
         {

@@ -9,7 +9,7 @@ using System.Text.Json;
 
 namespace RenlaDex.Server
 {
-    public static class VipSzEndpoints
+    internal static class VipSzEndpoints
     {
         public class VipIn
         {
