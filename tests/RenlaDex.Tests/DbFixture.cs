@@ -9,7 +9,8 @@ namespace RenlaDex.Tests
 {
     /// <summary>
     /// Starts the three SQLite databases afresh in the test output folder, where SqliteHelper keeps
-    /// them, and gives the catch blocks a logger without starting the WPF application.
+    /// them. The catch blocks log through App.log, which App's field initializer sets; App (the WPF
+    /// application) is never started, so no window opens.
     /// </summary>
     public class DbFixture
     {
