@@ -5,21 +5,29 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.common.interval;
+using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.employee.service;
 using RenlaDex.gh.cache;
+using RenlaDex.gh.control;
 using RenlaDex.gh.hs.window;
 using RenlaDex.gh.model;
 using RenlaDex.gh.window;
 using RenlaDex.login.window;
+using RenlaDex.main.service;
+using RenlaDex.product.model;
 using RenlaDex.sync.service;
+using RenlaDex.tenant.model;
 using RenlaDex.sz.window;
 using RenlaDex.upgrade;
+using RenlaDex.vip.service;
 using RenlaDex.vip.window;
 
 namespace RenlaDex
@@ -32,9 +40,20 @@ namespace RenlaDex
         public static GhMainWindow Current { get; private set; }
 
         /// <summary>
-        /// 待称重的单据
+        /// 待称重(1)、待付款(3)、待核算(4)的单据
         /// </summary>
-        private readonly ObservableCollection<Gh> _observedGhs = new ObservableCollection<Gh>();
+        private readonly ObservableCollection<Gh> _observedDczs = new ObservableCollection<Gh>();
+
+        private readonly ObservableCollection<Gh> _observedDfks = new ObservableCollection<Gh>();
+
+        private readonly ObservableCollection<Gh> _observedDhss = new ObservableCollection<Gh>();
+
+        /// <summary>
+        /// 开单面板
+        /// </summary>
+        private PageKdInfo _pageKdInfo;
+
+        private volatile bool _onKd;
 
         /// <summary>
         /// 退出登录、清空重启或确认关闭后为true，关闭时不再询问
@@ -46,15 +65,20 @@ namespace RenlaDex
             InitializeComponent();
             Current = this;
             ClearUtils.IsGhWindowOn = true;
-            GhListView.ItemsSource = _observedGhs;
+            DczItemsControl.ItemsSource = _observedDczs;
+            DfkItemsControl.ItemsSource = _observedDfks;
+            DhsItemsControl.ItemsSource = _observedDhss;
         }
 
         private void GhMainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            foreach (var gh in new List<Gh>(GhCache.GetCachedDczs()))
-            {
-                _observedGhs.Add(gh);
-            }
+            _pageKdInfo = new PageKdInfo();
+            KdPanel.DataContext = _pageKdInfo;
+            KdPriceLabel.Text = TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj ? "单价(元/斤)" : "单价(元/公斤)";
+            ProductComboBox.ItemsSource = SqliteHelper.Instance.Query<Product>(Constants.AutoMode, "select * from t_product order by px asc");
+            ReloadFromCache();
+            GhSyncService.SyncComplete += OnSyncComplete;
+            GhMqttClient.MessageDealer += DealMessage;
 
             ResetEmployeeInfo();
             SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
@@ -93,6 +117,21 @@ namespace RenlaDex
             {
                 NoticeTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             });
+        }
+
+        /// <summary>
+        /// 查看公告：取公告列表（记下最新公告的时间），隐藏提示后显示
+        /// </summary>
+        private async void Notice_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var announcements = await Task.Run(() => AnnouncementService.QueryAnnouncement());
+            if (announcements == null) return;
+
+            ShowOrHideNotice(false);
+            if (announcements.Count > 0)
+            {
+                new MessageWindow(string.Join("\r\n\r\n", announcements.ConvertAll(a => a.Title + "\r\n" + a.Content)), false, false, this).ShowDialog();
+            }
         }
 
         /// <summary>
@@ -179,14 +218,324 @@ namespace RenlaDex
         {
             if (gh == null || string.IsNullOrWhiteSpace(gh.KdUid)) return;
 
-            foreach (var observed in _observedGhs)
+            Dispatcher.Invoke(() =>
             {
-                if (observed.KdUid == gh.KdUid)
+                var observed = FindByKdUid(gh.KdUid);
+                if (observed == null) return;
+
+                var state = observed.State;
+                BeanUtils.CopyProperties(gh, observed);
+                // 状态变了或已核算时换到对应的列表
+                if (observed.State != state || observed.BatchCode != null)
                 {
-                    BeanUtils.CopyProperties(gh, observed);
-                    return;
+                    Place(observed);
+                }
+            });
+        }
+
+        private Gh FindByKdUid(string kdUid)
+        {
+            foreach (var list in new[] { _observedDczs, _observedDfks, _observedDhss })
+            {
+                foreach (var observed in list)
+                {
+                    if (observed.KdUid == kdUid) return observed;
                 }
             }
+            return null;
+        }
+
+        /// <summary>
+        /// 按状态放到待称重、待付款、待核算列表的最前面；其它状态或已核算的单据不显示
+        /// </summary>
+        private void Place(Gh gh, bool atTop = true)
+        {
+            _observedDczs.Remove(gh);
+            _observedDfks.Remove(gh);
+            _observedDhss.Remove(gh);
+            if (!string.IsNullOrWhiteSpace(gh.BatchCode)) return;
+
+            ObservableCollection<Gh> list = null;
+            switch (gh.State)
+            {
+                case GhStateEnum.WaitWeighState:
+                    list = _observedDczs;
+                    break;
+                case GhStateEnum.WeighedState:
+                    list = _observedDfks;
+                    break;
+                case GhStateEnum.PaidState:
+                    list = _observedDhss;
+                    break;
+            }
+            if (list == null) return;
+            if (atTop)
+            {
+                list.Insert(0, gh);
+            }
+            else
+            {
+                list.Add(gh);
+            }
+        }
+
+        /// <summary>
+        /// 按同步下来的单据重新显示
+        /// </summary>
+        private void ReloadFromCache()
+        {
+            _observedDczs.Clear();
+            _observedDfks.Clear();
+            _observedDhss.Clear();
+            foreach (var gh in new List<Gh>(GhCache.GetCachedDczs()))
+            {
+                Place(gh, false);
+            }
+        }
+
+        /// <summary>
+        /// 同步完成（可能在定时器线程）
+        /// </summary>
+        private void OnSyncComplete()
+        {
+            Dispatcher.BeginInvoke(new Action(ReloadFromCache));
+        }
+
+        /// <summary>
+        /// MQTT推送（在MQTT线程）：开单、称重、付款、核算后的单据
+        /// </summary>
+        private void DealMessage(string key, object o)
+        {
+            var kds = o as List<Gh>;
+            if (key != "Kd" || kds == null) return;
+
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                foreach (var kd in kds)
+                {
+                    var observed = FindByKdUid(kd.KdUid);
+                    if (observed != null)
+                    {
+                        _observedDczs.Remove(observed);
+                        _observedDfks.Remove(observed);
+                        _observedDhss.Remove(observed);
+                    }
+                    if (kd.MqttOpt != 3)
+                    {
+                        Place(kd);
+                    }
+                }
+            }));
+        }
+
+        private void KdVip_Click(object sender, RoutedEventArgs e)
+        {
+            new VipListPopupWindow(this) { DoSelectVip = vip => _pageKdInfo.Vip = vip }.ShowDialog();
+        }
+
+        private void Kd_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Kd, this)) return;
+            if (_pageKdInfo.Vip == null)
+            {
+                new MessageWindow("请选择买方！", false, false, this).ShowDialog();
+                return;
+            }
+            if (_pageKdInfo.Product == null)
+            {
+                new MessageWindow("请选择品名！", false, false, this).ShowDialog();
+                return;
+            }
+            var postKd = new PostGhKd
+            {
+                Uid = Guid.NewGuid().ToString("N"),
+                VipId = _pageKdInfo.Vip.Id,
+                ProductId = _pageKdInfo.Product.Id,
+                Seller = string.IsNullOrWhiteSpace(_pageKdInfo.Seller) ? null : _pageKdInfo.Seller.Trim(),
+                Price = string.IsNullOrWhiteSpace(_pageKdInfo.Price) ? (double?)null : Convert.ToDouble(_pageKdInfo.Price),
+                Description = string.IsNullOrWhiteSpace(_pageKdInfo.Description) ? null : _pageKdInfo.Description.Trim()
+            };
+            if (_pageKdInfo.ShowCarNo)
+            {
+                // 按车过磅：称重时再录毛重
+                postKd.CarNo = string.IsNullOrWhiteSpace(_pageKdInfo.CarNo) ? null : _pageKdInfo.CarNo.Trim();
+                postKd.TareWeight = string.IsNullOrWhiteSpace(_pageKdInfo.TareWeight) ? 0 : Convert.ToDouble(_pageKdInfo.TareWeight);
+            }
+            else
+            {
+                // 按数量：开单即称重
+                if (string.IsNullOrWhiteSpace(_pageKdInfo.Weight) || Convert.ToDouble(_pageKdInfo.Weight) <= 0)
+                {
+                    new MessageWindow("请填写重量！", false, false, this).ShowDialog();
+                    return;
+                }
+                postKd.Weight = Convert.ToDouble(_pageKdInfo.Weight);
+                postKd.Money = string.IsNullOrWhiteSpace(_pageKdInfo.Money) ? (double?)null : Convert.ToDouble(_pageKdInfo.Money);
+            }
+            DoKd(postKd);
+        }
+
+        private async void DoKd(PostGhKd postKd)
+        {
+            if (_onKd) return;
+            _onKd = true;
+            try
+            {
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Post<Gh>("/tenant/gh/kd", postKd));
+                LoadingWindow.Current.Hide();
+                if (result.Code == "1")
+                {
+                    if (result.Data != null && FindByKdUid(result.Data.KdUid) == null)
+                    {
+                        Place(result.Data);
+                    }
+                    _pageKdInfo.Reset();
+                }
+                else
+                {
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
+                _onKd = false;
+            }
+        }
+
+        /// <summary>
+        /// 待称重：称重（可改买方）
+        /// </summary>
+        private void DczWidget_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Cz, this)) return;
+            new CzWindow(((WaitCzWidget)sender).Gh, this).ShowDialog();
+        }
+
+        /// <summary>
+        /// 待称重：作废开单
+        /// </summary>
+        private void DczWidget_OnRemoveClick(object sender, RoutedEventArgs e)
+        {
+            var gh = ((WaitCzWidget)sender).Gh;
+            if (!PermissionEnum.Check(PermissionEnum.Kd, this)) return;
+            if (!PermissionEnum.Check(PermissionEnum.Zf, this)) return;
+            var confirmWindow = new ConfirmWithDescriptionWindow("确认作废该开单吗", this);
+            confirmWindow.SubmitButtonClick += desc => DoKdZf(gh, desc);
+            confirmWindow.ShowDialog();
+        }
+
+        private async void DoKdZf(Gh gh, string desc)
+        {
+            if (_onKd) return;
+            _onKd = true;
+            try
+            {
+                var postKd = new PostGhKd { Uid = gh.KdUid, Description = string.IsNullOrWhiteSpace(desc) ? null : desc };
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Delete<Gh>("/tenant/gh/kd", postKd));
+                LoadingWindow.Current.Hide();
+                if (result.Code == "1")
+                {
+                    UpdateByKdUid(new Gh { KdUid = gh.KdUid, State = GhStateEnum.RejectedState });
+                }
+                else
+                {
+                    if (ByHttpClient.IsSyncError(result) && result.Others != null && result.Others.ContainsKey("state"))
+                    {
+                        UpdateByKdUid(new Gh { KdUid = gh.KdUid, State = Convert.ToInt32(result.Others["state"]) });
+                    }
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
+                _onKd = false;
+            }
+        }
+
+        /// <summary>
+        /// 待付款：付款
+        /// </summary>
+        private void DfkWidget_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Fk, this)) return;
+            new DfkOrderWindow(((WaitFkWidget)sender).Gh, null).ShowDialog();
+        }
+
+        /// <summary>
+        /// 待付款：修改称重（按数量或按毛重皮重）
+        /// </summary>
+        private void DfkWidget_OnModifyClick(object sender, RoutedEventArgs e)
+        {
+            var gh = ((WaitFkWidget)sender).Gh;
+            if (!PermissionEnum.Check(PermissionEnum.Cz, this)) return;
+            if (!PermissionEnum.Check(PermissionEnum.OrderEdit, this)) return;
+            if (gh.IsGross)
+            {
+                new ModifyGhCzMode2Window(gh, this).ShowDialog();
+            }
+            else
+            {
+                new ModifyGhCzMode1Window(gh, this).ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// 待付款：打开称重单（作废、补打）
+        /// </summary>
+        private void DfkWidget_OnRemoveClick(object sender, RoutedEventArgs e)
+        {
+            var gh = ((WaitFkWidget)sender).Gh;
+            if (gh.IsGross)
+            {
+                new CzOrderWindow2(gh, this).ShowDialog();
+            }
+            else
+            {
+                new CzOrderWindow(gh, this).ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// 待核算：核算该买方的单据
+        /// </summary>
+        private void DhsWidget_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.GhHs, this)) return;
+            var hsWindow = new HsWindow(this);
+            hsWindow.Show();
+            hsWindow.SelectVip(VipService.SelectVipById(((WaitHsWidget)sender).Gh.VipId));
+        }
+
+        /// <summary>
+        /// 待核算：打开付款单（作废、补打）
+        /// </summary>
+        private void DhsWidget_OnModifyClick(object sender, RoutedEventArgs e)
+        {
+            new FkOrderWindow(((WaitHsWidget)sender).Gh, null).ShowDialog();
+        }
+
+        private void KdHelp_Click(object sender, RoutedEventArgs e)
+        {
+            new KdHelpWindow(this).Show();
+        }
+
+        private void FkHelp_Click(object sender, RoutedEventArgs e)
+        {
+            new FkHelpWindow(this).Show();
         }
 
         private void CzOrderList_Click(object sender, RoutedEventArgs e)
@@ -209,6 +558,11 @@ namespace RenlaDex
             new HsWindow(this).Show();
         }
 
+        private void Vip_Click(object sender, RoutedEventArgs e)
+        {
+            new VipWindow(this).Show();
+        }
+
         private void VipRechargeOrderList_Click(object sender, RoutedEventArgs e)
         {
             new VipRechargeOrderListWindow(this).Show();
@@ -217,6 +571,36 @@ namespace RenlaDex
         private void Sz_Click(object sender, RoutedEventArgs e)
         {
             new SzWindow(this).Show();
+        }
+
+        /// <summary>
+        /// 重打上一张小票
+        /// </summary>
+        private void RepeatPrint_Click(object sender, RoutedEventArgs e)
+        {
+            if (print.utils.GhPrintUtils.CanPrint(this))
+            {
+                print.utils.GhPrintUtils.RepeatPrint();
+            }
+        }
+
+        private void PrintSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new settings.window.GhSettingsWindow(this).ShowDialog();
+        }
+
+        private void Lock_Click(object sender, RoutedEventArgs e)
+        {
+            new LockWindow(this).ShowDialog();
+        }
+
+        /// <summary>
+        /// 交班：换成本模式库里启用的另一位职员
+        /// </summary>
+        private void EmployeeReset_Click(object sender, RoutedEventArgs e)
+        {
+            var employees = EmployeeService.SelectAllEmployeeForLogin(Constants.GhMode).FindAll(x => x.EnableFlag == 1);
+            new EmployeeResetWindow(this, TenantInfoCache.Employee?.EmployeeCode, employees).ShowDialog();
         }
 
         private void Logout_Click(object sender, RoutedEventArgs e)
@@ -240,6 +624,8 @@ namespace RenlaDex
         /// </summary>
         private void StopServices()
         {
+            GhSyncService.SyncComplete -= OnSyncComplete;
+            GhMqttClient.MessageDealer -= DealMessage;
             GhSyncService.CloseInterval();
             // 在后台断开，MQTT消息线程可能正等着界面线程
             Task.Run(() => GhMqttClient.Disconnect());

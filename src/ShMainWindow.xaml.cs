@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 using RenlaDex.app;
 using RenlaDex.common;
@@ -12,14 +13,19 @@ using RenlaDex.common.cache;
 using RenlaDex.common.interval;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.employee.service;
 using RenlaDex.login.window;
+using RenlaDex.main.service;
+using RenlaDex.product.model;
 using RenlaDex.sh.cache;
+using RenlaDex.sh.control;
 using RenlaDex.sh.hs.window;
 using RenlaDex.sh.model;
 using RenlaDex.sh.window;
 using RenlaDex.sync.service;
 using RenlaDex.sz.window;
 using RenlaDex.upgrade;
+using RenlaDex.vip.model;
 using RenlaDex.vip.window;
 
 namespace RenlaDex
@@ -32,9 +38,24 @@ namespace RenlaDex
         public static ShMainWindow Current { get; private set; }
 
         /// <summary>
-        /// 待称重、待付款的单据
+        /// 待称重的单据（状态1、2）
         /// </summary>
-        private readonly ObservableCollection<Sh> _observedShs = new ObservableCollection<Sh>();
+        private readonly ObservableCollection<Sh> _waitCzShs = new ObservableCollection<Sh>();
+
+        /// <summary>
+        /// 待付款的单据（状态3）
+        /// </summary>
+        private readonly ObservableCollection<Sh> _waitFkShs = new ObservableCollection<Sh>();
+
+        /// <summary>
+        /// 在桌面上移除的单据，同步后不再显示
+        /// </summary>
+        private readonly HashSet<string> _removedCjUids = new HashSet<string>();
+
+        /// <summary>
+        /// 开单选择的买方
+        /// </summary>
+        private Vip _cjVip;
 
         /// <summary>
         /// 退出登录、清空重启或确认关闭后为true，关闭时不再询问
@@ -46,15 +67,18 @@ namespace RenlaDex
             InitializeComponent();
             Current = this;
             ClearUtils.IsShWindowOn = true;
-            ShListView.ItemsSource = _observedShs;
+            WaitCzItemsControl.ItemsSource = _waitCzShs;
+            WaitFkItemsControl.ItemsSource = _waitFkShs;
+            SyncService.SyncComplete += OnSyncComplete;
+            ShMqttClient.MessageDealer += DealMqttMessage;
         }
 
         private void ShMainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            foreach (var sh in new List<Sh>(ShCache2.GetCachedShList()))
-            {
-                _observedShs.Add(sh);
-            }
+            LoadProducts();
+            LoadCachedShs();
+            // 定时同步五分钟后才第一次执行，这里先拉一次待称重、待付款的单据
+            Task.Run(() => SyncService.DoSync(true));
 
             ResetEmployeeInfo();
             SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
@@ -93,6 +117,21 @@ namespace RenlaDex
             {
                 NoticeTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             });
+        }
+
+        /// <summary>
+        /// 查看公告：取公告列表（记下最新公告的时间），隐藏提示后显示
+        /// </summary>
+        private async void Notice_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var announcements = await Task.Run(() => AnnouncementService.QueryAnnouncement());
+            if (announcements == null) return;
+
+            ShowOrHideNotice(false);
+            if (announcements.Count > 0)
+            {
+                new MessageWindow(string.Join("\r\n\r\n", announcements.ConvertAll(a => a.Title + "\r\n" + a.Content)), false, false, this).ShowDialog();
+            }
         }
 
         /// <summary>
@@ -179,14 +218,10 @@ namespace RenlaDex
         {
             if (sh == null || string.IsNullOrWhiteSpace(sh.CjUid)) return;
 
-            foreach (var observed in _observedShs)
-            {
-                if (observed.CjUid == sh.CjUid)
-                {
-                    BeanUtils.CopyProperties(sh, observed);
-                    return;
-                }
-            }
+            var observed = FindObserved(sh.CjUid);
+            if (observed == null) return;
+            BeanUtils.CopyProperties(sh, observed);
+            Arrange(observed, true);
         }
 
         /// <summary>
@@ -194,14 +229,231 @@ namespace RenlaDex
         /// </summary>
         public void TryAddShToObserved(Sh sh)
         {
-            if (sh == null || string.IsNullOrWhiteSpace(sh.CjUid)) return;
+            if (sh == null || string.IsNullOrWhiteSpace(sh.CjUid) || FindObserved(sh.CjUid) != null) return;
 
-            foreach (var observed in _observedShs)
+            _removedCjUids.Remove(sh.CjUid);
+            Arrange(sh, true);
+        }
+
+        private Sh FindObserved(string cjUid)
+        {
+            foreach (var observed in _waitCzShs)
             {
-                if (observed.CjUid == sh.CjUid) return;
+                if (observed.CjUid == cjUid) return observed;
             }
 
-            _observedShs.Insert(0, sh);
+            foreach (var observed in _waitFkShs)
+            {
+                if (observed.CjUid == cjUid) return observed;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// 按状态放进待称重（1、2）或待付款（3）列表，其他状态（已付款、已核算、作废）移出桌面
+        /// </summary>
+        private void Arrange(Sh sh, bool atFront)
+        {
+            var target = sh.State == 1 || sh.State == 2 ? _waitCzShs : sh.State == 3 ? _waitFkShs : null;
+            if (target != null && target.Contains(sh)) return;
+
+            _waitCzShs.Remove(sh);
+            _waitFkShs.Remove(sh);
+            if (target == null) return;
+            if (atFront)
+            {
+                target.Insert(0, sh);
+            }
+            else
+            {
+                target.Add(sh);
+            }
+        }
+
+        /// <summary>
+        /// 用同步缓存（GET /tenant/sh/d/1-2-3）重建待称重、待付款列表
+        /// </summary>
+        private void LoadCachedShs()
+        {
+            _waitCzShs.Clear();
+            _waitFkShs.Clear();
+            foreach (var sh in new List<Sh>(ShCache2.GetCachedShList()))
+            {
+                if (_removedCjUids.Contains(sh.CjUid)) continue;
+                Arrange(sh, false);
+            }
+        }
+
+        private void LoadProducts()
+        {
+            var products = new List<Product>();
+            foreach (var product in SqliteHelper.Instance.Query<Product>(Constants.ShMode, "select * from t_product order by px asc"))
+            {
+                if (product.EnableFlag != 0) products.Add(product);
+            }
+
+            ProductComboBox.ItemsSource = products;
+        }
+
+        private void OnSyncComplete()
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                LoadProducts();
+                LoadCachedShs();
+            }));
+        }
+
+        /// <summary>
+        /// MQTT推送：单据变化更新桌面（不在桌面上的新单据加入），品名变化重新加载
+        /// </summary>
+        private void DealMqttMessage(string key, object o)
+        {
+            if (key == "Cj")
+            {
+                var shs = (List<Sh>) o;
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    foreach (var sh in shs)
+                    {
+                        if (FindObserved(sh.CjUid) != null)
+                        {
+                            UpdateByCjUid(sh);
+                        }
+                        else if (!_removedCjUids.Contains(sh.CjUid))
+                        {
+                            TryAddShToObserved(sh);
+                        }
+                    }
+                }));
+            }
+            else if (key == "Product")
+            {
+                Dispatcher.BeginInvoke(new Action(LoadProducts));
+            }
+        }
+
+        private void CjVip_Click(object sender, RoutedEventArgs e)
+        {
+            new VipListPopupWindow(this)
+            {
+                DoSelectVip = vip =>
+                {
+                    _cjVip = vip;
+                    CjVipButton.Content = vip == null ? "选择买方" : vip.VipName;
+                }
+            }.ShowDialog();
+        }
+
+        /// <summary>
+        /// 开单：新单据交给服务器，成功后放进待称重列表
+        /// </summary>
+        private async void PostShCj_Click(object sender, RoutedEventArgs e)
+        {
+            var productId = ProductComboBox.SelectedValue as string;
+            if (string.IsNullOrWhiteSpace(productId))
+            {
+                new MessageWindow("请选择品名！", false, false, this).ShowDialog();
+                return;
+            }
+
+            double price;
+            if (!double.TryParse(PriceTextBox.Text.Trim(), out price) || price <= 0)
+            {
+                new MessageWindow("请填写单价！", false, false, this).ShowDialog();
+                PriceTextBox.Focus();
+                return;
+            }
+
+            double ratio;
+            var postShCj = new PostShCj
+            {
+                // 重发同一单时服务器按Uid认出，不会重复开单
+                Uid = Guid.NewGuid().ToString("N"),
+                VipId = _cjVip == null ? null : _cjVip.Id,
+                ProductId = productId,
+                CarNo = string.IsNullOrWhiteSpace(CarNoTextBox.Text) ? null : CarNoTextBox.Text.Trim(),
+                Seller = string.IsNullOrWhiteSpace(SellerTextBox.Text) ? null : SellerTextBox.Text.Trim(),
+                Price = price,
+                WeightMinusRatio = double.TryParse(WeightMinusRatioTextBox.Text.Trim(), out ratio) && ratio > 0 ? ratio : (double?) null,
+                Description = string.IsNullOrWhiteSpace(CjDescTextBox.Text) ? null : CjDescTextBox.Text.Trim()
+            };
+
+            try
+            {
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Post<Sh>("/tenant/sh/cj", postShCj));
+                LoadingWindow.Current.Hide();
+                if (result.Code == "1")
+                {
+                    TryAddShToObserved(result.Data);
+                    CarNoTextBox.Text = "";
+                    SellerTextBox.Text = "";
+                    CjDescTextBox.Text = "";
+                }
+                else
+                {
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
+            }
+        }
+
+        /// <summary>
+        /// 点待称重的单据称重，点待付款的单据付款
+        /// </summary>
+        private void WaitCzFkWidget_Click(object sender, RoutedEventArgs e)
+        {
+            var sh = ((WaitCzFkWidget) sender).Sh;
+            if (sh.State == 3)
+            {
+                new FkWindow(sh, this).ShowDialog();
+            }
+            else
+            {
+                new CzWindow(sh, this).ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// 修改：已称重的单据修改称重单，待称重的单据重新称重
+        /// </summary>
+        private void WaitCzFkWidget_ModifyClick(object sender, RoutedEventArgs e)
+        {
+            var sh = ((WaitCzFkWidget) sender).Sh;
+            if (sh.State == 3)
+            {
+                new ModifyCzOrderWindow2(sh, this).ShowDialog();
+            }
+            else
+            {
+                new CzWindow(sh, this).ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// 从桌面移除（只在本机，不改单据）
+        /// </summary>
+        private void WaitCzFkWidget_RemoveClick(object sender, RoutedEventArgs e)
+        {
+            var sh = ((WaitCzFkWidget) sender).Sh;
+            _removedCjUids.Add(sh.CjUid);
+            _waitCzShs.Remove(sh);
+            _waitFkShs.Remove(sh);
+        }
+
+        private void FkHelp_Click(object sender, RoutedEventArgs e)
+        {
+            new FkHelpWindow(this).ShowDialog();
         }
 
         private void CzOrderList_Click(object sender, RoutedEventArgs e)
@@ -219,6 +471,11 @@ namespace RenlaDex
             new HsWindow(this).Show();
         }
 
+        private void Vip_Click(object sender, RoutedEventArgs e)
+        {
+            new VipWindow(this).Show();
+        }
+
         private void VipRechargeOrderList_Click(object sender, RoutedEventArgs e)
         {
             new VipRechargeOrderListWindow(this).Show();
@@ -227,6 +484,36 @@ namespace RenlaDex
         private void Sz_Click(object sender, RoutedEventArgs e)
         {
             new SzWindow(this).Show();
+        }
+
+        /// <summary>
+        /// 重打上一张小票
+        /// </summary>
+        private void RepeatPrint_Click(object sender, RoutedEventArgs e)
+        {
+            if (print.utils.PrintUtils.CanPrint(this))
+            {
+                print.utils.PrintUtils.RepeatPrint();
+            }
+        }
+
+        private void PrintSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new settings.window.GhSettingsWindow(this).ShowDialog();
+        }
+
+        private void Lock_Click(object sender, RoutedEventArgs e)
+        {
+            new LockWindow(this).ShowDialog();
+        }
+
+        /// <summary>
+        /// 交班：换成本模式库里启用的另一位职员
+        /// </summary>
+        private void EmployeeReset_Click(object sender, RoutedEventArgs e)
+        {
+            var employees = EmployeeService.SelectAllEmployeeForLogin(Constants.ShMode).FindAll(x => x.EnableFlag == 1);
+            new EmployeeResetWindow(this, TenantInfoCache.Employee?.EmployeeCode, employees).ShowDialog();
         }
 
         private void Logout_Click(object sender, RoutedEventArgs e)
@@ -258,6 +545,8 @@ namespace RenlaDex
 
         private void DoClose()
         {
+            SyncService.SyncComplete -= OnSyncComplete;
+            ShMqttClient.MessageDealer -= DealMqttMessage;
             _isClosed = true;
             ClearUtils.IsShWindowOn = false;
             Current = null;

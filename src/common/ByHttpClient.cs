@@ -237,6 +237,7 @@ namespace RenlaDex.common {
             try {
                 obj = JsonConvert.DeserializeObject<Result<T>>(resultString);
                 TimeInterval.GetInstance().NetWorkStatus = true;
+                SystemParam.Set("last_request_time", TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
             }
             catch (Exception ex) {
                 App.log.Error(ex.Message);
@@ -253,7 +254,7 @@ namespace RenlaDex.common {
             // The isCheckToken flag bounds the retry. The replayed request passes false, so a
             // second login.000000 is returned to the caller instead of starting another login.
             if (obj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, null, null, "GET");
+                var val = DoLoginWhenSessionTimeout<T>(url, null, headers, "GET");
                 obj = val;
                 return val;
             }
@@ -321,6 +322,7 @@ namespace RenlaDex.common {
                 // when the JSON holds null for it.
                 httpObj = JsonConvert.DeserializeObject<Result<T>>(resultString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
                 TimeInterval.GetInstance().NetWorkStatus = true;
+                SystemParam.Set("last_request_time", TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
             }
             catch (Exception ex) {
                 App.log.Error(ex.Message);
@@ -373,6 +375,7 @@ namespace RenlaDex.common {
             try {
                 httpObj = JsonConvert.DeserializeObject<Result<T>>(resultString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
                 TimeInterval.GetInstance().NetWorkStatus = true;
+                SystemParam.Set("last_request_time", TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
             }
             catch (Exception ex) {
                 App.log.Error(ex.Message);
@@ -387,7 +390,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, null, "PUT");
+                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "PUT");
                 httpObj = val;
                 return val;
             }
@@ -426,6 +429,7 @@ namespace RenlaDex.common {
             try {
                 httpObj = JsonConvert.DeserializeObject<Result<T>>(resultString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
                 TimeInterval.GetInstance().NetWorkStatus = true;
+                SystemParam.Set("last_request_time", TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
             }
             catch (Exception ex) {
                 App.log.Error(ex.Message);
@@ -440,7 +444,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, null, "PATCH");
+                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "PATCH");
                 httpObj = val;
                 return val;
             }
@@ -477,6 +481,7 @@ namespace RenlaDex.common {
             try {
                 httpObj = JsonConvert.DeserializeObject<Result<T>>(resultString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
                 TimeInterval.GetInstance().NetWorkStatus = true;
+                SystemParam.Set("last_request_time", TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
             }
             catch (Exception ex) {
                 App.log.Error(ex.Message);
@@ -491,7 +496,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, null, "DELETE");
+                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "DELETE");
                 httpObj = val;
                 return val;
             }
@@ -629,7 +634,7 @@ namespace RenlaDex.common {
 
             // This login call goes through Post, so a new token in its response headers replaces
             // the default token before the original request is replayed.
-            Result<TenantLoginRes> matchLoginResult = ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
+            Result<TenantLoginRes> matchLoginResult = ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth, null, false);
             // Code "1" is the success code for this login.
             if (matchLoginResult.Code == "1") {
 

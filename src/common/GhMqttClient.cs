@@ -266,7 +266,7 @@ namespace RenlaDex.common
                                 Dictionary<string, Vip> vipMap = new Dictionary<string, Vip>();
                                 foreach (Gh kd in kdList)
                                 {
-                                    if (string.IsNullOrWhiteSpace(kd.KdUid) || !kd.State.HasValue) return;
+                                    if (string.IsNullOrWhiteSpace(kd.KdUid) || !kd.State.HasValue) continue;
                                     try
                                     {
                                         if (!string.IsNullOrWhiteSpace(kd.VipId))
@@ -329,7 +329,7 @@ namespace RenlaDex.common
                             {
                                 foreach (Product product in products)
                                 {
-                                    if (string.IsNullOrWhiteSpace(product.Id)) return;
+                                    if (string.IsNullOrWhiteSpace(product.Id)) continue;
                                     product.MqttOpt = opt;
                                     switch (opt)
                                     {
@@ -360,7 +360,7 @@ namespace RenlaDex.common
                             {
                                 foreach (Vip vip in vips)
                                 {
-                                    if (string.IsNullOrWhiteSpace(vip.Id)) return;
+                                    if (string.IsNullOrWhiteSpace(vip.Id)) continue;
                                     vip.MqttOpt = opt;
                                     switch (opt)
                                     {
@@ -388,7 +388,7 @@ namespace RenlaDex.common
                             {
                                 foreach (SzType product in szTypes)
                                 {
-                                    if (string.IsNullOrWhiteSpace(product.Id)) return;
+                                    if (string.IsNullOrWhiteSpace(product.Id)) continue;
                                     product.MqttOpt = opt;
                                     switch (opt)
                                     {
@@ -416,7 +416,7 @@ namespace RenlaDex.common
                             {
                                 foreach (Employee employee in employees)
                                 {
-                                    if (string.IsNullOrWhiteSpace(employee.Id)) return;
+                                    if (string.IsNullOrWhiteSpace(employee.Id)) continue;
                                     employee.MqttOpt = opt;
                                     switch (opt)
                                     {

@@ -245,7 +245,7 @@ namespace RenlaDex.common
                                 {
                                     foreach (Employee emp in emps)
                                     {
-                                        if (string.IsNullOrWhiteSpace(emp.Id)) return;
+                                        if (string.IsNullOrWhiteSpace(emp.Id)) continue;
                                         emp.MqttOpt = opt;
                                         emp.IsShMode = empintType == 1;
                                         switch (opt)

@@ -4,9 +4,12 @@ using RenlaDex.common.utils;
 using RenlaDex.login.window;
 using RenlaDex.employee.model;
 using RenlaDex.product.model;
+using RenlaDex.sh.hs.model;
+using RenlaDex.sh.model;
 using RenlaDex.sync.service;
 using RenlaDex.tenant.model;
 using RenlaDex.vip.model;
+using RenlaDex.vip.service;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -223,6 +226,35 @@ namespace RenlaDex.common
                                 {
                                     MessageDealer("TenantConfig", list);
                                 }
+                            }
+                            break;
+                        case "Cj":
+                            var cjList = JsonConvert.DeserializeObject<List<Sh>>(JsonConvert.SerializeObject(kv.Value));
+                            if (cjList != null && cjList.Count > 0)
+                            {
+                                foreach (Sh cj in cjList)
+                                {
+                                    // 推送没带买方名称时从本地会员表补上
+                                    if (!string.IsNullOrWhiteSpace(cj.VipId) && string.IsNullOrWhiteSpace(cj.VipName))
+                                    {
+                                        Vip vip = VipService.SelectVipById(cj.VipId);
+                                        if (vip != null) cj.VipName = vip.VipName;
+                                    }
+                                }
+                                //通知
+                                if (MessageDealer != null)
+                                {
+                                    MessageDealer("Cj", cjList);
+                                }
+                            }
+                            break;
+                        case "Hs":
+                            var hsList = JsonConvert.DeserializeObject<List<ShHs>>(JsonConvert.SerializeObject(kv.Value));
+                            if (hsList == null || hsList.Count <= 0) break;
+                            //通知
+                            if (MessageDealer != null)
+                            {
+                                MessageDealer("Hs", hsList);
                             }
                             break;
                         case "Product":

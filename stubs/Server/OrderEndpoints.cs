@@ -89,6 +89,7 @@ namespace RenlaDex.Server
             api.On("POST", "/api/tenant/sh/cz/gross", true, Gross);
             api.On("GET", "/api/tenant/sh/gw/{uid}/u/history", true, r => History(r, "sh", "gw"));
             api.On("DELETE", "/api/tenant/gh/cz", true, VoidWeigh);
+            api.On("DELETE", "/api/tenant/gh/kd", true, VoidOpen);
         }
 
         private static Order Find(Req r, string desk, string id)
@@ -130,7 +131,8 @@ namespace RenlaDex.Server
                 var ratio = o.WeightMinusRatio ?? 0;
                 o.MinusWeight = ratio > 0 ? Store.Round(weight * ratio * 0.01) : null;
                 o.NetWeight = Store.Round(weight - (o.MinusWeight ?? 0));
-                o.HandingCost = o.HandingCostUnitFee > 0 ? Store.Round(weight * o.HandingCostUnitFee.Value) : null;
+                // the unit fee is per tonne, as the desk shows it (PageCzInfo.CalculateHandingFee)
+                o.HandingCost = o.HandingCostUnitFee > 0 ? Store.Round(weight / 1000 * o.HandingCostUnitFee.Value) : null;
             }
             o.Money = money ?? Store.Round((o.Price ?? 0) * (o.NetWeight ?? weight));
             o.CzDesc = description;
@@ -175,7 +177,9 @@ namespace RenlaDex.Server
                 Price = i.Price,
                 WeightMinusRatio = desk == "sh" ? i.WeightMinusRatio : null,
                 TareWeight = desk == "gh" ? i.TareWeight : null,
-                IsGross = desk == "gh" && i.Weight == null,
+                IsGross = desk == "gh" ? i.Weight == null : !string.IsNullOrWhiteSpace(i.CarNo),
+                // sh: a lot that comes by car is weighed gross and tare, any other by quantity (CzWindow reads it before weighing)
+                CzMode = desk == "sh" ? (string.IsNullOrWhiteSpace(i.CarNo) ? 2 : 1) : null,
                 EmployeeCode = r.Who.EmployeeCode,
                 EmployeeName = r.Who.EmployeeName,
                 CreatedTime = now
@@ -407,6 +411,32 @@ namespace RenlaDex.Server
             o.State = 3;
             Push(r, o, 2);
             return Env.Ok(voided);
+        }
+
+        /// <summary>gh: voiding a ticket that waits to be weighed.</summary>
+        private static Env VoidOpen(Req r)
+        {
+            var deny = Api.Deny(r, "zf");
+            if (deny != null)
+            {
+                return deny;
+            }
+            var i = r.Body<OrderIn>();
+            var o = Find(r, "gh", i.Uid ?? i.KdUid);
+            if (o == null)
+            {
+                return Api.NotFound("单据");
+            }
+            if (o.State != 1)
+            {
+                return Stale(o);
+            }
+            o.State = 0;
+            o.RejectedTime = Store.Now();
+            o.RejectedDesc = i.Description;
+            o.Note("kd", r.Who);
+            Push(r, o, 2);
+            return Env.Ok(o);
         }
 
         /// <summary>gh: voiding the weighing voids the whole ticket.</summary>

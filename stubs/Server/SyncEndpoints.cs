@@ -75,7 +75,8 @@ namespace RenlaDex.Server
 
             api.On("GET", "/api/tenant/sh/d/1-2-3", true, r => Open(r, "sh", 1, 2, 3));
 
-            api.On("GET", "/api/tenant/gh/dcz", true, r => Open(r, "gh", 1));
+            // gh: the desk's open tickets, waiting to be weighed (1), paid (3) or settled (4)
+            api.On("GET", "/api/tenant/gh/dcz", true, r => Open(r, "gh", 1, 3, 4));
         }
 
         private static Env Open(Req r, string desk, params int[] states)

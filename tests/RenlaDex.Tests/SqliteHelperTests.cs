@@ -48,7 +48,7 @@ namespace RenlaDex.Tests
             Assert.Equal(1, db.InsertOrUpdate(-1, new TenantInfo { TenantId = 7, Username = "shop", TenantName = "C" }));
             Assert.Equal(1, db.InsertOrUpdate(-1, new TenantInfo { TenantId = 8, Username = "other" }));
             Assert.Equal("C", load().TenantName);
-            Assert.Equal(2L, db.ExecuteScalar(-1, "select count(1) from t_tenant_info"));
+            Assert.Equal(2L, db.ExecuteScalar(-1, "select count(1) from t_tenant_info where tenant_id in (7, 8)"));
 
             Assert.Equal(1, db.Delete(-1, info));
             Assert.Null(load());

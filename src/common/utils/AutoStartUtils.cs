@@ -97,7 +97,7 @@ namespace RenlaDex.common.utils
         RegistryKey rk = localMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
         if (rk == null)
         {
-          localMachine.CreateSubKey("SOFTWARE//Microsoft//Windows//CurrentVersion//Run");
+          rk = localMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
         }
         if (isStart)
         {

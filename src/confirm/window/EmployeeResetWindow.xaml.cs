@@ -163,6 +163,10 @@ namespace RenlaDex.confirm.window
                 else if (loginRes.Code == "RequestTimeout")
                 {
                     ByHttpClient.HandleErrorMessage(loginRes, this);
+                    if (employee.Password != tenantAuth.EmployeePassword)
+                    {
+                        return;
+                    }
                 }
                 else if (loginRes.Code == "login.000003")
                 {

@@ -22,7 +22,7 @@ namespace RenlaDex.gh.control {
         /// Registered under the name "Gh" so bindings target the Gh property. WPF bypasses the
         /// wrapper below, so it must only call SetValue and GetValue.
         /// </summary>
-        public static readonly DependencyProperty ShProperty =
+        public static readonly DependencyProperty GhProperty =
             DependencyProperty.Register("Gh", typeof(Gh), typeof(DhsWidget),
                 new PropertyMetadata(null, OnProductChanged));
 
@@ -51,8 +51,8 @@ namespace RenlaDex.gh.control {
         /// 订单数据
         /// </summary>
         public Gh Gh {
-            set { SetValue(ShProperty, value); }
-            get { return (Gh) GetValue(ShProperty); }
+            set { SetValue(GhProperty, value); }
+            get { return (Gh) GetValue(GhProperty); }
         }
 
         private static void OnProductChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) {}

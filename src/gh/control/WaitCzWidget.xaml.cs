@@ -28,7 +28,7 @@ namespace RenlaDex.gh.control {
         /// Registered as "Gh" to match the CLR property. Bindings call SetValue directly, so logic
         /// placed in the wrapper would be skipped.
         /// </summary>
-        public static readonly DependencyProperty ShProperty =
+        public static readonly DependencyProperty GhProperty =
             DependencyProperty.Register("Gh", typeof(Gh), typeof(WaitCzWidget),
                 new PropertyMetadata(null, OnProductChanged));
 
@@ -51,8 +51,8 @@ namespace RenlaDex.gh.control {
         /// 订单数据
         /// </summary>
         public Gh Gh {
-            set { SetValue(ShProperty, value); }
-            get { return (Gh)GetValue(ShProperty); }
+            set { SetValue(GhProperty, value); }
+            get { return (Gh)GetValue(GhProperty); }
         }
 
         private static void OnProductChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) { }

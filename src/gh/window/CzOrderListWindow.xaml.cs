@@ -26,10 +26,16 @@ namespace RenlaDex.gh.window
 
         private volatile bool _loading;
 
+        /// <summary>
+        /// 本次查询的合计
+        /// </summary>
+        private readonly GhPageInfo _pageInfo = new GhPageInfo();
+
         public CzOrderListWindow(Window owner)
         {
             InitializeComponent();
             Owner = owner;
+            PageInfoPanel.DataContext = _pageInfo;
             CzListView.ItemsSource = _observedCzs;
         }
 
@@ -91,6 +97,7 @@ namespace RenlaDex.gh.window
                 if (result.Code == "1")
                 {
                     _observedCzs.Clear();
+                    FillPageInfo(_pageInfo, result.Others);
                     if (result.Data != null)
                     {
                         foreach (var cz in result.Data)
@@ -114,6 +121,21 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 _loading = false;
             }
+        }
+
+        /// <summary>
+        /// 从分页结果的 others 取条数和合计
+        /// </summary>
+        internal static void FillPageInfo(GhPageInfo pageInfo, Dictionary<string, object> others)
+        {
+            pageInfo.Reset();
+            if (others == null) return;
+            object value;
+            if (others.TryGetValue("count", out value)) pageInfo.Count = Convert.ToInt32(value);
+            if (others.TryGetValue("totalWeight", out value)) pageInfo.TotalWeight = Convert.ToDouble(value);
+            if (others.TryGetValue("totalMoney", out value)) pageInfo.TotalMoney = Convert.ToDouble(value);
+            if (others.TryGetValue("totalPaidMoney", out value)) pageInfo.TotalPaidMoney = Convert.ToDouble(value);
+            if (others.TryGetValue("totalPayDiscountMoney", out value)) pageInfo.TotalPayDiscountMoney = Convert.ToDouble(value);
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

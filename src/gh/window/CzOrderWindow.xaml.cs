@@ -223,6 +223,7 @@ namespace RenlaDex.gh.window
         private async void DoZf(string desc)
         {
             bool isSuccess = false;
+            if (_onCz) return;
             try
             {
                 // Blocks re-entry while a void or an update request is running. Both DoZf and
@@ -252,8 +253,8 @@ namespace RenlaDex.gh.window
                     {
                         // The server says the slip has already changed. A reported state of 0
                         // means it is already void, so the local outcome counts as success. Any
-                        // other state is pushed into the list window: a batch code or state 5 is
-                        // stored as BatchCode, and anything else as the new State.
+                        // other state is pushed into the list window as the new State, together
+                        // with the batch code.
                         if (result.Others != null && result.Others.ContainsKey("state"))
                         {
                             object state = result.Others["state"];
@@ -278,11 +279,8 @@ namespace RenlaDex.gh.window
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;
                                         }
-                                        else
-                                        {
-                                            _cz.State = i;
-                                            gh.State = i;
-                                        }
+                                        _cz.State = i;
+                                        gh.State = i;
                                         _czOrderListWindow.UpdateCzOrder(gh);
                                     }
                                 }
@@ -320,6 +318,7 @@ namespace RenlaDex.gh.window
                 if (isSuccess)
                 {
                     if (_czOrderListWindow != null) _czOrderListWindow.RemoveAndReload(_cz);
+                    GhMainWindow.Current?.UpdateByKdUid(new Gh { KdUid = _cz.KdUid, State = GhStateEnum.RejectedState });
                     DoClose();
                 }
                 _onCz = false;
@@ -485,6 +484,7 @@ namespace RenlaDex.gh.window
         {
             bool isSuccess = false;
             bool refresh = false;
+            if (_onCz) return;
             try
             {
                 if (!_onCz)
@@ -584,11 +584,8 @@ namespace RenlaDex.gh.window
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;
                                         }
-                                        else
-                                        {
-                                            _cz.State = i;
-                                            gh.State = i;
-                                        }
+                                        _cz.State = i;
+                                        gh.State = i;
                                         _czOrderListWindow.UpdateCzOrder(gh);
                                     }
                                 }
@@ -672,6 +669,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         private async void LoadAndRenderHistory(string uid)
         {
+            if (_loading) return;
             try
             {
                 if (!_loading)
@@ -764,6 +762,7 @@ namespace RenlaDex.gh.window
         {
             if (this._cz != null && vip != null && !string.IsNullOrWhiteSpace(_cz.KdUid))
             {
+                if (_onChangeVip) return;
                 try
                 {
                     if (!_onChangeVip)
@@ -833,6 +832,7 @@ namespace RenlaDex.gh.window
         {
             if (_cz != null && !string.IsNullOrWhiteSpace(_cz.KdUid))
             {
+                if (_loading) return;
                 try
                 {
                     if (!_loading)

@@ -312,13 +312,12 @@ namespace RenlaDex.gh.window
             bool closeWin = false;
             bool is0State = false;
 
+            if (_onCz == true)
+                return;
+
+            _onCz = true;
             try
             {
-                if (_onCz == true)
-                    return;
-
-                _onCz = true;
-
                 LoadingWindow.Current.Show(this);
                 result = await Task.Run(() =>
                 {
@@ -417,7 +416,7 @@ namespace RenlaDex.gh.window
 
                     // The server's current state is applied locally. State 0 means the ticket was
                     // voided elsewhere, so it is removed from the list and the window closes. A
-                    // batch code or state 5 marks it settled; any other state is copied as is.
+                    // batch code or state 5 marks it settled; the state is copied as is.
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
                         var stateObj = result.Others["state"];
@@ -444,11 +443,8 @@ namespace RenlaDex.gh.window
                                         _cz.BatchCode = batchCode;
                                         currentUpdateCz.BatchCode = batchCode;
                                     }
-                                    else
-                                    {
-                                        _cz.State = state;
-                                        currentUpdateCz.State = state;
-                                    }
+                                    _cz.State = state;
+                                    currentUpdateCz.State = state;
 
                                     _czOrderListWindow.UpdateCzOrder(currentUpdateCz);
                                 }
@@ -544,13 +540,12 @@ namespace RenlaDex.gh.window
         /// </summary>
         private async void LoadAndRenderHistory(string uid, GhStateEnum stateEnum)
         {
+            if (_loading == true)
+                return;
+
+            _loading = true;
             try
             {
-                if (_loading == true)
-                    return;
-
-                _loading = true;
-
                 string url = "/tenant/gh/kd/" + uid + "/u/history";
 
                 int pageType = 5;
@@ -638,13 +633,12 @@ namespace RenlaDex.gh.window
                 return;
             }
 
+            if (_loading == true)
+                return;
+
+            _loading = true;
             try
             {
-                if (_loading == true)
-                    return;
-
-                _loading = true;
-
                 LoadingWindow.Current.Show(this);
 
                 var result = await Task.Run(() =>
@@ -698,15 +692,14 @@ namespace RenlaDex.gh.window
                 return;
             }
 
+            // The busy flag is set before the same-buyer check, so the finally block still
+            // clears it on that early return.
+            if (_onChangeVip == true)
+                return;
+
+            _onChangeVip = true;
             try
             {
-                // The busy flag is set before the same-buyer check, so the finally block still
-                // clears it on that early return.
-                if (_onChangeVip == true)
-                    return;
-
-                _onChangeVip = true;
-
                 if (vip.Id == _pageCzInfo.Gh.VipId)
                     return;
 
@@ -817,13 +810,12 @@ namespace RenlaDex.gh.window
         {
             bool zfKd = false;
 
+            if (_onCz == true)
+                return;
+
+            _onCz = true;
             try
             {
-                if (_onCz == true)
-                    return;
-
-                _onCz = true;
-
                 var postCz = new PostGhCz
                 {
                     Uid = _cz.Uid,
@@ -869,11 +861,8 @@ namespace RenlaDex.gh.window
                                         _cz.BatchCode = batchCode;
                                         currentUpdateCz.BatchCode = batchCode;
                                     }
-                                    else
-                                    {
-                                        _cz.State = state;
-                                        currentUpdateCz.State = state;
-                                    }
+                                    _cz.State = state;
+                                    currentUpdateCz.State = state;
 
                                     _czOrderListWindow.UpdateCzOrder(currentUpdateCz);
                                 }
@@ -907,6 +896,7 @@ namespace RenlaDex.gh.window
                 {
                     if (_czOrderListWindow != null)
                         _czOrderListWindow.RemoveAndReload(_cz);
+                    GhMainWindow.Current?.UpdateByKdUid(new Gh { KdUid = _cz.KdUid, State = GhStateEnum.RejectedState });
                     DoClose();
                 }
                 _onCz = false;

@@ -110,11 +110,11 @@ namespace RenlaDex.gh.window
 		private async void DoCz(PostGhCz postCz)
 		{
 			bool isCzSuccess = false;
+			if(_onCz)
+				return;
+			_onCz = true;
 			try
 			{
-				if(_onCz)
-					return;
-				_onCz = true;
 				LoadingWindow.Current.Show(GhMainWindow.Current);
 				Result<Gh> czResult = await Task.Run(() => ByHttpClient.Post<Gh>("/tenant/gh/cz", postCz , null, true));
 				LoadingWindow.Current.Hide();
@@ -238,11 +238,11 @@ namespace RenlaDex.gh.window
 		/// </summary>
 		private async void LoadAndRenderHistory(string uid)
 		{
+			if(_loadingHistory)
+				return;
+			_loadingHistory = true;
 			try
 			{
-				if(_loadingHistory)
-					return;
-				_loadingHistory = true;
 				LoadingWindow.Current.Show(GhMainWindow.Current);
 				Result<System.Collections.Generic.List<Gh>> historyResult = await Task.Run(() =>
 					ByHttpClient.Get<System.Collections.Generic.List<Gh>>("/tenant/gh/kd/" + uid + "/u/history" , null, true));
@@ -309,11 +309,11 @@ namespace RenlaDex.gh.window
 		{
 			if(_pageCzInfo.Gh == null || vip == null || string.IsNullOrWhiteSpace(_pageCzInfo.Gh.KdUid))
 				return;
+			if(_onChangeVip)
+				return;
+			_onChangeVip = true;
 			try
 			{
-				if(_onChangeVip)
-					return;
-				_onChangeVip = true;
 				// Picking the current buyer sends no request.
 				if(vip.Id == _pageCzInfo.Gh.VipId)
 					return;
@@ -366,11 +366,11 @@ namespace RenlaDex.gh.window
 		{
 			if(_pageCzInfo.Gh == null || string.IsNullOrWhiteSpace(_pageCzInfo.Gh.KdUid))
 				return;
+			if(_loadingHistory)
+				return;
+			_loadingHistory = true;
 			try
 			{
-				if(_loadingHistory)
-					return;
-				_loadingHistory = true;
 				LoadingWindow.Current.Show(GhMainWindow.Current);
 				Result<List<Gh>> historyResult = await Task.Run(() =>
 					ByHttpClient.Get<List<Gh>>("/tenant/gh/kd/vip/" + _pageCzInfo.Gh.KdUid + "/u/history" ,

@@ -26,10 +26,16 @@ namespace RenlaDex.gh.window
 
         private volatile bool _loading;
 
+        /// <summary>
+        /// 本次查询的合计
+        /// </summary>
+        private readonly GhPageInfo _pageInfo = new GhPageInfo();
+
         public DfkOrderListWindow(Window owner)
         {
             InitializeComponent();
             Owner = owner;
+            PageInfoPanel.DataContext = _pageInfo;
             DfkListView.ItemsSource = _observedDfks;
         }
 
@@ -74,6 +80,7 @@ namespace RenlaDex.gh.window
                 if (result.Code == "1")
                 {
                     _observedDfks.Clear();
+                    CzOrderListWindow.FillPageInfo(_pageInfo, result.Others);
                     if (result.Data != null)
                     {
                         foreach (var dfk in result.Data)

@@ -97,9 +97,10 @@ namespace RenlaDex.gh.window
         /// </summary>
         public void ShowDialog()
         {
-            // The shade is owned by the list window and this dialog by the shade, so the mask sits
-            // between them and DoClose can close it through Owner.
-            _shadeWindow = new ShadeWindow { Owner = _dfkOrderListWindow};
+            // The shade is owned by the list window (or the main window when opened from a row there)
+            // and this dialog by the shade, so the mask sits between them and DoClose can close it
+            // through Owner.
+            _shadeWindow = new ShadeWindow { Owner = (Window)_dfkOrderListWindow ?? GhMainWindow.Current };
             _shadeWindow.Show();
             Owner = _shadeWindow;
             base.ShowDialog();
@@ -109,10 +110,10 @@ namespace RenlaDex.gh.window
         /// </summary>
         private void DoClose()
         {
-            // The binding is cleared before closing, then the list is activated. Closing the shade
+            // The binding is cleared before closing, then the opener is activated. Closing the shade
             // owner last removes the mask this dialog was shown over.
             DataContext = null;
-            _dfkOrderListWindow.Activate();
+            Owner.Owner?.Activate();
             Close();
             Owner.Close();
         }
@@ -347,6 +348,7 @@ namespace RenlaDex.gh.window
                         App.log.Error(ex.StackTrace);
                     }
                     new MessageWindow("付款成功！", false, false, GhMainWindow.Current, MessageType.Success).ShowDialog(false, true, 0);
+                    if (result.Data != null) GhMainWindow.Current?.UpdateByKdUid(result.Data);
                     needClose = true;
                     needReload = true;
                 }

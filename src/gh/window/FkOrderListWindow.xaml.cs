@@ -25,10 +25,16 @@ namespace RenlaDex.gh.window
 
         private volatile bool _loading;
 
+        /// <summary>
+        /// 本次查询的合计
+        /// </summary>
+        private readonly GhPageInfo _pageInfo = new GhPageInfo();
+
         public FkOrderListWindow(Window owner)
         {
             InitializeComponent();
             Owner = owner;
+            PageInfoPanel.DataContext = _pageInfo;
             FkListView.ItemsSource = _observedFks;
         }
 
@@ -73,6 +79,7 @@ namespace RenlaDex.gh.window
                 if (result.Code == "1")
                 {
                     _observedFks.Clear();
+                    CzOrderListWindow.FillPageInfo(_pageInfo, result.Others);
                     if (result.Data != null)
                     {
                         foreach (var fk in result.Data)

@@ -233,16 +233,15 @@ namespace RenlaDex.gh.window
         {
             bool success = false;
 
+            // Skips the call while an update is already running; the flag is cleared in
+            // finally.
+            if (_onCz)
+            {
+                return;
+            }
+            _onCz = true;
             try
             {
-                // Skips the call while an update is already running; the flag is cleared in
-                // finally.
-                if (_onCz)
-                {
-                    return;
-                }
-                _onCz = true;
-
                 LoadingWindow.Current.Show(this);
 
                 var result = await Task.Run(() =>
@@ -423,15 +422,15 @@ namespace RenlaDex.gh.window
                 return;
             }
 
+            // _loading is shared with LoadAndRenderHistory, so only one of the two history
+            // requests runs at a time.
+            if (_loading)
+            {
+                return;
+            }
+            _loading = true;
             try
             {
-                // _loading is shared with LoadAndRenderHistory, so only one of the two history
-                // requests runs at a time.
-                if (_loading)
-                {
-                    return;
-                }
-                _loading = true;
                 LoadingWindow.Current.Show(this);
 
                 var result = await Task.Run(() =>
@@ -472,13 +471,13 @@ namespace RenlaDex.gh.window
 
         private async void LoadAndRenderHistory(string uid)
         {
+            if (_loading)
+            {
+                return;
+            }
+            _loading = true;
             try
             {
-                if (_loading)
-                {
-                    return;
-                }
-                _loading = true;
                 LoadingWindow.Current.Show(this);
 
                 var result = await Task.Run(() =>
@@ -523,14 +522,13 @@ namespace RenlaDex.gh.window
                 return;
             }
 
+            // The flag is set before the same-buyer check, and finally clears it on every
+            // exit.
+            if (_onChangeVip) return;
+
+            _onChangeVip = true;
             try
             {
-                // The flag is set before the same-buyer check, and finally clears it on every
-                // exit.
-                if (_onChangeVip) return;
-
-                _onChangeVip = true;
-
                 // Picking the current buyer again sends no request and does not mark the buyer as
                 // changed.
                 if (vip.Id == _pageCzInfo.Gh.VipId)

@@ -157,7 +157,7 @@ namespace RenlaDex.gh.window
                 return;
             }
             // Notes are compared after trimming, with blank text treated as null.
-            if (czTxt != _cz.Description || kdTxt != _cz.KdDesc || price != _cz.Price.GetValueOrDefault())
+            if (czTxt != _cz.CzDesc || kdTxt != _cz.KdDesc || price != _cz.Price.GetValueOrDefault())
             {
                 isOkTxtChange = true;
             }
@@ -240,12 +240,12 @@ namespace RenlaDex.gh.window
             {
                 return ByHttpClient.Put<Model.Gh>("/tenant/gh/cz", postCz, null, true);
             };
+            // Skips when a save is already running.
+            if (_onCz)
+                return;
+            _onCz = true;
             try
             {
-                // Skips when a save is already running.
-                if (_onCz)
-                    return;
-                _onCz = true;
                 LoadingWindow.Current.Show(this);
                 result = await Task.Run(doHttp);
                 // Hidden before print or message dialogs appear; finally hides it again when an
@@ -390,13 +390,13 @@ namespace RenlaDex.gh.window
             {
                 return ByHttpClient.Get<List<Model.Gh>>(url);
             };
+            // Shares _loading with the buyer history, so only one history request runs at a
+            // time.
+            if (_loading)
+                return;
+            _loading = true;
             try
             {
-                // Shares _loading with the buyer history, so only one history request runs at a
-                // time.
-                if (_loading)
-                    return;
-                _loading = true;
                 LoadingWindow.Current.Show(this);
                 result = await Task.Run(doHttp);
                 LoadingWindow.Current.Hide();
@@ -490,11 +490,11 @@ namespace RenlaDex.gh.window
             {
                 return ByHttpClient.Get<List<Model.Gh>>(url);
             };
+            if (_loading)
+                return;
+            _loading = true;
             try
             {
-                if (_loading)
-                    return;
-                _loading = true;
                 LoadingWindow.Current.Show(this);
                 result = await Task.Run(doHttp);
                 LoadingWindow.Current.Hide();
@@ -555,11 +555,11 @@ namespace RenlaDex.gh.window
             };
             Model.Gh czVipInfo = null;
             Result<Model.Gh> result = null;
+            if (_onChangeVip)
+                return;
+            _onChangeVip = true;
             try
             {
-                if (_onChangeVip)
-                    return;
-                _onChangeVip = true;
                 // 未修改买方，直接跳出
                 if (vip.Id == _pageCzInfo.Gh.VipId)
                     return;

@@ -127,14 +127,10 @@ namespace RenlaDex.gh.window
         private async void DoZf(string desc)
         {
             var success = false;
+            if (this._onFk) return;
+            this._onFk = true;
             try
             {
-                // This early return still runs the finally block, which clears _onFk while the
-                // first request may be running; the flag blocks only a repeat tap that arrives
-                // before that.
-                if (this._onFk) return;
-                this._onFk = true;
-
                 var postGhFk = new model.PostGhFk
                 {
                     Id = this._fk.Id,
@@ -211,6 +207,8 @@ namespace RenlaDex.gh.window
                     // The list removes and reloads this record only on success, and that happens
                     // before the window closes.
                     this._fkOrderListWindow?.RemoveAndReload(this._fk);
+                    // 付款作废后回到待付款
+                    GhMainWindow.Current?.UpdateByKdUid(new model.Gh { KdUid = this._fk.KdUid, State = model.GhStateEnum.WeighedState });
 
                     this.DoClose();
                 }
@@ -240,12 +238,12 @@ namespace RenlaDex.gh.window
 
         public new void ShowDialog()
         {
-            // A shade window owned by the list is put in between and becomes this window's owner,
-            // so DoClose must also close that owner.
+            // A shade window owned by the list (or the main window when opened from a row there) is
+            // put in between and becomes this window's owner, so DoClose must also close that owner.
             this._shadeWindow =
                 new main.window.ShadeWindow()
                 {
-                    Owner = _fkOrderListWindow
+                    Owner = (Window)_fkOrderListWindow ?? GhMainWindow.Current
                 };
             this._shadeWindow.Show();
 
@@ -258,20 +256,19 @@ namespace RenlaDex.gh.window
             // Clearing the DataContext detaches the bindings before the window closes.
             this.DataContext = null;
 
-            // The list is activated before the windows close, so focus returns to it and not to
+            // The opener is activated before the windows close, so focus returns to it and not to
             // another application.
-            this._fkOrderListWindow.Activate();
+            Owner.Owner?.Activate();
             Close();
             Owner.Close();
         }
 
         private async void LoadAndRenderHistory(string uid, gh.model.GhStateEnum stateEnum)
         {
+            if (this._loading) return;
+            this._loading = true;
             try
             {
-                if (this._loading) return;
-                this._loading = true;
-
                 var url = @"/tenant/gh/kd/" + uid + @"/u/history";
                 // History type 5 is for records not yet weighed; a weighing record uses 6 for
                 // gross or 7 for tare, and it also uses the weighing URL.
@@ -339,15 +336,12 @@ namespace RenlaDex.gh.window
 
             if (this._fk == null || string.IsNullOrWhiteSpace(this._fk.KdUid)) return;
 
+            if (this._loading) return;
+            this._loading = true;
             try
             {
                 postCall = () =>
                     ByHttpClient.Get<List<gh.model.Gh>>(@"/tenant/gh/kd/vip/" + this._fk.KdUid + @"/u/history");
-
-                // Unlike LoadAndRenderHistory, the lambda is built before the busy check; if the
-                // check returns early, finally still clears _loading.
-                if (this._loading) return;
-                this._loading = true;
 
                 confirm.window.LoadingWindow.Current.Show(this);
 

@@ -690,7 +690,7 @@ namespace RenlaDex.login.window
                 _currentMode = null;
                 _loginModel.LoginMode = SystemParam.GetLoginMode();
                 PasswordTextBox.Password = "";
-                EmployeeComboBox.SelectedValue = "0000";
+                ResetEmployeeSource(_loginModel.LoginMode, "0000");
                 PasswordTextBox.Focus();
                 _loginModel.IsEmployeeLogin = true;
                 if (string.Equals(TenantInfoCache.TenantInfo.Username, "shb123456"))
@@ -945,7 +945,7 @@ namespace RenlaDex.login.window
 
             Task.Run(() =>
             {
-                ExportUtils.RemoveExpired(DateTime.Parse(loginTime));
+                ExportUtils.RemoveExpired(string.IsNullOrWhiteSpace(loginTime) ? TimeInterval.GetInstance().CurrentTime() : DateTime.Parse(loginTime));
             });
         }
 
@@ -1063,7 +1063,7 @@ namespace RenlaDex.login.window
             {
                 if (key == "Employee" || key == "TenantConfig")
                 {
-                    var empCode = ((Employee)EmployeeComboBox.SelectedItem).EmployeeCode;
+                    var empCode = ((Employee)EmployeeComboBox.SelectedItem)?.EmployeeCode;
                     ResetEmployeeSource(_loginModel.LoginMode, empCode);
                 }
             });
@@ -1649,6 +1649,12 @@ namespace RenlaDex.login.window
         private void LicenseButton_OnClick(object sender, RoutedEventArgs e)
         {
             new LicenseWindow(this).ShowDialog();
+        }
+
+        private void Register_Click(object sender, RoutedEventArgs e)
+        {
+            new RegisterWindow(this).Show();
+            Hide();
         }
 
         private void MobilePhone_OnKeyDown(object sender, KeyEventArgs e)

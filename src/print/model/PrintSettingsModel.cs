@@ -6,13 +6,58 @@ using RenlaDex.Properties;
 namespace RenlaDex.print.model
 {
     /// <summary>
-    /// 打印设置页的状态；选择纸张宽度、字体模式时即保存到 t_print_config
+    /// 打印设置页的状态；选择打印机、份数、纸张宽度、宽票纸张、字体模式时即保存到 t_print_config
     /// </summary>
     public class PrintSettingsModel : INotifyPropertyChanged
     {
+        private string _printerName;
+        private string _printTimes;
+        private string _printWideSize;
         private string _printSize;
         private string _printFontMode;
         private string _printFontSize = "15";
+
+        /// <summary>
+        /// printer_name：打印机名称
+        /// </summary>
+        public string PrinterName
+        {
+            get { return _printerName; }
+            set
+            {
+                _printerName = value;
+                PrintConfig.Set("printer_name", value);
+                OnPropertyChanged("PrinterName");
+            }
+        }
+
+        /// <summary>
+        /// print_times：打印份数 1-3
+        /// </summary>
+        public string PrintTimes
+        {
+            get { return _printTimes; }
+            set
+            {
+                _printTimes = value;
+                PrintConfig.Set("print_times", value);
+                OnPropertyChanged("PrintTimes");
+            }
+        }
+
+        /// <summary>
+        /// print_wide_size：宽票纸张 11、13、14、15、16
+        /// </summary>
+        public string PrintWideSize
+        {
+            get { return _printWideSize; }
+            set
+            {
+                _printWideSize = value;
+                PrintConfig.Set("print_wide_size", value);
+                OnPropertyChanged("PrintWideSize");
+            }
+        }
 
         /// <summary>
         /// print_size：1 58mm、2 76mm、3 80mm
@@ -65,6 +110,18 @@ namespace RenlaDex.print.model
                 if (string.IsNullOrWhiteSpace(printConfig.Value)) continue;
                 switch (printConfig.Key)
                 {
+                    case "printer_name":
+                        _printerName = printConfig.Value;
+                        OnPropertyChanged("PrinterName");
+                        break;
+                    case "print_times":
+                        _printTimes = printConfig.Value;
+                        OnPropertyChanged("PrintTimes");
+                        break;
+                    case "print_wide_size":
+                        _printWideSize = printConfig.Value;
+                        OnPropertyChanged("PrintWideSize");
+                        break;
                     case "print_size":
                         _printSize = printConfig.Value;
                         OnPropertyChanged("PrintSize");

@@ -4,6 +4,7 @@ using RenlaDex.common.utils;
 using RenlaDex.print.model;
 using RenlaDex.sz.model;
 using System;
+using System.Security;
 using System.Text;
 
 namespace RenlaDex.print.utils {
@@ -698,8 +699,8 @@ namespace RenlaDex.print.utils {
             // Fills the address and phone placeholders of TenantInfoBottomWide, which is embedded
             // at the bottom of every wide template, using the cached tenant info. The width
             // argument does not affect the result.
-            return template.Replace("#{TenantAddress}", TenantInfoCache.TenantInfo.Address)
-                .Replace("#{TenantPhone}", TenantInfoCache.TenantInfo.TelPhone);
+            return template.Replace("#{TenantAddress}", SecurityElement.Escape(TenantInfoCache.TenantInfo.Address))
+                .Replace("#{TenantPhone}", SecurityElement.Escape(TenantInfoCache.TenantInfo.TelPhone));
         }
 
         /// <summary>
@@ -834,20 +835,20 @@ namespace RenlaDex.print.utils {
                 // only the address has no leading break.
                 if (string.IsNullOrWhiteSpace(mobilePhone) || mobilePhone == "1") {
                     hasMobilePhone = true;
-                    sb.Append("手机:").Append(tenantInfo.MobilePhone);
+                    sb.Append("手机:").Append(SecurityElement.Escape(tenantInfo.MobilePhone));
                 }
                 if (string.IsNullOrWhiteSpace(telephone) || telephone == "1") {
                     if (hasMobilePhone) {
                         sb.Append("<LineBreak/>");
                     }
                     hasTelephone = true;
-                    sb.Append("电话:").Append(tenantInfo.TelPhone);
+                    sb.Append("电话:").Append(SecurityElement.Escape(tenantInfo.TelPhone));
                 }
                 if (string.IsNullOrWhiteSpace(address) || address == "1") {
                     if (hasMobilePhone || hasTelephone) {
                         sb.Append("<LineBreak/>");
                     }
-                    sb.Append("地址:").Append(tenantInfo.Address);
+                    sb.Append("地址:").Append(SecurityElement.Escape(tenantInfo.Address));
                 }
                 sb.Append("</Paragraph>");
                 return template.Replace("#{TenantInfoRow}", sb.ToString());

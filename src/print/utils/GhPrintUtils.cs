@@ -166,7 +166,7 @@ namespace RenlaDex.print.utils
                                 hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                                 hsXq += "No." + gh.KdPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + gh.VipPxAsString +
                                         "</Run><LineBreak/>时间:" + gh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss");
-                                hsXq += "<LineBreak/>卖方:" + EscapeXml(gh.SellerName);
+                                hsXq += "<LineBreak/>卖方:" + EscapeXml(gh.Seller);
                                 hsXq += "<LineBreak/>商品:" + EscapeXml(gh.ProductName);
                                 if (gh.IsTareMode)
                                 {
@@ -569,7 +569,7 @@ namespace RenlaDex.print.utils
                 }
 
                 template = template.Replace("#{ProductListRow}", productListRow);
-                template = GhPrintTemplate.MakeTenantInfo(template);
+                template = GhPrintTemplate.MakeTenantInfo(template, 743);
 
                 DoPrintWide(printDialog, template, height + 148.1 + 2, 30);
             }
@@ -674,7 +674,7 @@ namespace RenlaDex.print.utils
                 template = template.Replace("#{TenantName}", MakeTenantName(szOrder.PrintState.GetValueOrDefault()));
                 template = PrintTemplate.MakeSzTitle(template, szOrder, isDirectly);
                 template = PrintTemplate.MakeSzOrderContentWide(template, szOrder);
-                template = PrintTemplate.MakeTenantInfo(template);
+                template = PrintTemplate.MakeTenantInfo(template, 743);
 
                 DoPrintWide(printDialog, template, -1, 50);
             }
@@ -892,7 +892,7 @@ namespace RenlaDex.print.utils
                     bz = "(结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd") + ")" + EscapeXml(vipPay.Description);
                 }
                 template = PrintTemplate.MakeBzWide(template, bz, isHasZf ? MakeZfBz(vipPay.RejectedTime.GetValueOrDefault(), vipPay.RejectedDesc) : "", 3);
-                template = PrintTemplate.MakeTenantInfo(template);
+                template = PrintTemplate.MakeTenantInfo(template, 743);
 
                 DoPrintWide(printDialog, template, -1, 50);
             }
@@ -1079,7 +1079,7 @@ namespace RenlaDex.print.utils
                         .Replace("#{CreatedTime}", gh.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                         .Replace("#{EmployeeInfo}", EscapeXml(gh.EmployeeCode))
                         .Replace("#{VipName}", EscapeXml(gh.VipName))
-                        .Replace("#{SellerName}", EscapeXml(gh.SellerName));
+                        .Replace("#{SellerName}", EscapeXml(gh.Seller));
 
 
                     string kdRow = "";
@@ -1212,7 +1212,7 @@ namespace RenlaDex.print.utils
 
                 bool isHasZf = gh.PrintState.GetValueOrDefault() == 7
                                || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 5;
-                template = template.Replace("#{VipName}", "买方:" + EscapeXml(gh.VipName)).Replace("#{Seller}", "卖方:" + EscapeXml(gh.SellerName))
+                template = template.Replace("#{VipName}", "买方:" + EscapeXml(gh.VipName)).Replace("#{Seller}", "卖方:" + EscapeXml(gh.Seller))
                     .Replace("#{CreatedTime}", "录入时间:" + gh.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                     .Replace("#{EmployeeInfo}", "职员:" + EscapeXml(gh.EmployeeCode))
                     .Replace("#{OrderTitle}", "序号:No.")
@@ -1395,7 +1395,7 @@ namespace RenlaDex.print.utils
 
                 template = template.Replace("#{DescriptionRow}", descriptionRow);
 
-                template = GhPrintTemplate.MakeTenantInfo(template);
+                template = GhPrintTemplate.MakeTenantInfo(template, 743);
 
                 DoPrintWide(printDialog, template, height);
             }

@@ -756,9 +756,8 @@ namespace RenlaDex.print.utils
             {
                 bz = bz + " 作废:" + zfbz;
             }
-            // Escaping happens after concatenation, so the user remark and the void note are both
-            // made XML-safe in one pass before being inserted into XAML.
-            bz = SecurityElement.Escape(bz);
+            // The remark and the void note arrive as XAML text (escaped by the callers, the void
+            // note with its &#xa0; entities), so they are inserted as they are.
             // xml:space='preserve' keeps repeated spaces in the remark, which XAML would otherwise
             // collapse.
             template = template.Replace("#{DescriptionRow}",
@@ -821,7 +820,7 @@ namespace RenlaDex.print.utils
             template = template.Replace("#{SzRow}", orderRow);
             // The remark row spans 3 columns to match the three-column SzTemplateWide body table.
             // The void note is passed only for orders in state 11.
-            return MakeBzWide(template, szOrder.Description,
+            return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
                 (szOrder.PrintState == 11 ? PrintUtils.MakeZfBz(szOrder.RejectedTime.GetValueOrDefault(), szOrder.RejectedDesc) : null), 3D);
         }
         

@@ -678,7 +678,7 @@ namespace RenlaDex.print.utils
 
                 templateAsString = templateAsString.Replace("#{DescriptionRow}", DescriptionRow);
 
-                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString);
+                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 DoPrintWide(printDialog, templateAsString, fixedDocHeight, 30);
             }
@@ -1173,7 +1173,7 @@ namespace RenlaDex.print.utils
 
                 templateAsString = templateAsString.Replace("#{ProductListRow}", ShInfoRow);
 
-                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString);
+                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 // The final height is the rows' total plus fixed header and padding amounts.
                 DoPrintWide(printDialog, templateAsString, fixedDocHeight + 148.1 + 2, 30);
@@ -1491,7 +1491,7 @@ namespace RenlaDex.print.utils
                 templateAsString = PrintTemplate.MakeBzWide(templateAsString, Description,
                     isZf ? MakeZfBz(vipPay.RejectedTime.GetValueOrDefault(), vipPay.RejectedDesc) : "", 3);
 
-                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString);
+                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 DoPrintWide(printDialog, templateAsString, -1, 50);
             }
@@ -1519,7 +1519,7 @@ namespace RenlaDex.print.utils
 
                 templateAsString = PrintTemplate.MakeSzOrderContentWide(templateAsString, szOrder);
 
-                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString);
+                templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 DoPrintWide(printDialog, templateAsString, -1, 50);
             }

@@ -8,9 +8,11 @@ using System.Windows.Controls;
 using RenlaDex.common;
 using RenlaDex.confirm.window;
 using RenlaDex.gh.model;
+using RenlaDex.login.window;
 using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.settings.window;
+using RenlaDex.sh.model;
 
 namespace RenlaDex.settings.page
 {
@@ -87,12 +89,30 @@ namespace RenlaDex.settings.page
 
         private void PrintButton_OnClick(object sender, RoutedEventArgs e)
         {
-            // The test print reads the saved printer setting rather than the current combo
-            // selection, so a printer chosen but not yet saved is not used.
+            // The test print reads the saved printer setting; choosing a printer in the combo
+            // saves it at once (PrintSettingsModel.PrinterName).
             var printerName = PrintConfig.Get("printer_name");
             if (string.IsNullOrWhiteSpace(printerName))
             {
                 new MessageWindow("请先选择打印机！", false, false, _settingsWindow, MessageType.Info).ShowDialog();
+                return;
+            }
+
+            // 代收端打印示例收货单
+            if (LoginWindow.CurrentMode == Constants.ShMode)
+            {
+                PrintUtils.PrintCjTest(new Sh
+                {
+                    CreatedTime = DateTime.Parse("2020-03-01 09:08:28"),
+                    CjPx = 1,
+                    VipPx = 1,
+                    EmployeeCode = "0000",
+                    VipName = "示例会员",
+                    Seller = "昌盛公司",
+                    ProductName = "优质老姜",
+                    Price = 1.5,
+                    CjDesc = "开单备注"
+                });
                 return;
             }
 

@@ -31,7 +31,7 @@ namespace RenlaDex.sh.control
                     e.Handled = true;
                     switch (textBox.Name)
                     {
-                        case "DescriptionTextBox":
+                        case "DescriptionText":
                             SzJe.Focus();
                             break;
                         // Enter in SzJe is only swallowed and triggers nothing else.

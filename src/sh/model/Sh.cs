@@ -26,6 +26,7 @@ namespace RenlaDex.sh.model
         private string _vipName;
         private int? _vipPx;
         private int? _cjPx;
+        private string _productId;
         private string _productName;
         private string _carNo;
         private string _seller;
@@ -209,6 +210,19 @@ namespace RenlaDex.sh.model
                 _cjPx = value;
                 OnPropertyChanged("CjPx");
                 OnPropertyChanged("CjPxAsString");
+            }
+        }
+
+        /// <summary>
+        /// 品名ID
+        /// </summary>
+        public string ProductId
+        {
+            get { return _productId; }
+            set
+            {
+                _productId = value;
+                OnPropertyChanged("ProductId");
             }
         }
 

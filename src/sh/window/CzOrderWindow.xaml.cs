@@ -72,7 +72,7 @@ namespace RenlaDex.sh.window
 
                 Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(cz.Money ?? 0),
                 MinusWeight = (cz.WeightMinusRatio ?? 0) <= 0 ? "" : Convert.ToString(cz.MinusWeight ?? 0),
-                Description = cz.Description,
+                Description = cz.CzDesc,
 
                 IsZf = cz.State == (int) ShStateEnum.Exception
             };
@@ -155,19 +155,29 @@ namespace RenlaDex.sh.window
                 return;
             }
 
-            // The print copy takes Description as its CzDesc, and PrintState 4 is set before
-            // printing.
+            // PrintState 4 is set before printing.
             _cz.PrintState = 4;
-            _cz.CzDesc = _cz.Description;
             PrintUtils.PrintSh(_cz, false);
         }
 
         private void CancelButton_OnClick(object sender, RoutedEventArgs e)
         {
+            DoClose();
         }
 
+        /// <summary>
+        /// 修改称重单：只有已称重待付款的单据可以修改，修改窗口关闭后本窗口也关闭
+        /// </summary>
         private void ConfirmButton_OnClick(object sender, RoutedEventArgs e)
         {
+            if (_cz.State != (int) ShStateEnum.WaitPay)
+            {
+                new MessageWindow("只有待付款的称重单可以修改！", false, false, this, MessageType.Info).ShowDialog();
+                return;
+            }
+
+            new ModifyCzOrderWindow2(_cz, this).ShowDialog();
+            DoClose();
         }
 
         private void CzOrderWindow_OnLoaded(object sender, RoutedEventArgs e)
@@ -248,9 +258,9 @@ namespace RenlaDex.sh.window
 
         private void CzHistoryButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_cz != null && !string.IsNullOrWhiteSpace(_cz.Uid))
+            if (_cz != null && !string.IsNullOrWhiteSpace(_cz.CzUid))
             {
-                LoadAndRenderHistory(_cz.Uid, ShStateEnum.WaitPay);
+                LoadAndRenderHistory(_cz.CzUid, ShStateEnum.WaitPay);
             }
         }
 

@@ -194,7 +194,7 @@ namespace RenlaDex.sh.window
                 postCz.GrossWeight = grossWeight;
                 postCz.TareWeight = tareWeight;
                 postCz.CjUid = _pageCzInfo.Sh.CjUid;
-                postCz.Money = Convert.ToDouble(_pageCzInfo.Money);
+                postCz.Money = string.IsNullOrWhiteSpace(_pageCzInfo.Money) ? (double?) null : Convert.ToDouble(_pageCzInfo.Money);
                 // A fee that does not parse is left unset and does not block the weighing.
                 if (!string.IsNullOrWhiteSpace(_pageCzInfo.HandingUnitFee))
                 {
@@ -229,7 +229,7 @@ namespace RenlaDex.sh.window
 
                 postCz.Weight = weight;
                 postCz.CjUid = _pageCzInfo.Sh.CjUid;
-                postCz.Money = Convert.ToDouble(_pageCzInfo.Money);
+                postCz.Money = string.IsNullOrWhiteSpace(_pageCzInfo.Money) ? (double?) null : Convert.ToDouble(_pageCzInfo.Money);
                 if (!string.IsNullOrWhiteSpace(_pageCzInfo.HandingUnitFee))
                 {
                     try
@@ -248,15 +248,15 @@ namespace RenlaDex.sh.window
 
         private async void DoCzGross(PostShCz postCz)
         {
+            if (_onCz)
+            {
+                return;
+            }
+
+            _onCz = true;
             var isClose = false;
             try
             {
-                if (_onCz)
-                {
-                    return;
-                }
-
-                _onCz = true;
                 LoadingWindow.Current.Show(this);
 
                 // The blocking Post runs on a worker thread, and the code after the await resumes
@@ -393,15 +393,15 @@ namespace RenlaDex.sh.window
 
         private async void DoCz(PostShCz postCz)
         {
+            if (_onCz)
+            {
+                return;
+            }
+
+            _onCz = true;
             var isClose = false;
             try
             {
-                if (_onCz)
-                {
-                    return;
-                }
-
-                _onCz = true;
                 LoadingWindow.Current.Show(this);
 
                 Func<Result<Sh>> function = () => ByHttpClient.Post<Sh>("/tenant/sh/cz",
@@ -541,14 +541,14 @@ namespace RenlaDex.sh.window
                 return;
             }
 
+            if (_onChangeVip)
+            {
+                return;
+            }
+
+            _onChangeVip = true;
             try
             {
-                if (_onChangeVip)
-                {
-                    return;
-                }
-
-                _onChangeVip = true;
 
                 //说明选择的是同一个，直接返回
                 if (vip.Id == _pageCzInfo.Sh.VipId)

@@ -113,13 +113,13 @@ namespace RenlaDex.sh.window
 
         private async void DoZf(string desc)
         {
+            // Guards against a second void request while one is still in flight. The finally
+            // block clears it.
+            if (_onFk) return;
+            _onFk = true;
             var success = false;
             try
             {
-                // Guards against a second void request while one is still in flight. The finally
-                // block always clears it.
-                if (_onFk) return;
-                _onFk = true;
 
                 var postShFk = new PostShFk
                 {

@@ -123,13 +123,13 @@ namespace RenlaDex.sh.window
         private async void DoFk(PostShFk postShFk)
         {
             var isClose = false;
+            // Blocks a second post while one is in flight. The flag is cleared only in
+            // finally, after the window may already be closed.
+            if (_onFk)
+                return;
+            _onFk = true;
             try
             {
-                // Blocks a second post while one is in flight. The flag is cleared only in
-                // finally, after the window may already be closed.
-                if (_onFk)
-                    return;
-                _onFk = true;
                 LoadingWindow.Current.Show(this);
                 Result<Sh> result = await Task.Run(() => ByHttpClient.Post<Sh>("/tenant/sh/fk", postShFk));
                 LoadingWindow.Current.Hide();

@@ -39,7 +39,7 @@ namespace RenlaDex.sh.window
         /// Hides Window.ShowDialog and does not block: the shade is shown first and becomes the
         /// owner so this dialog stays above it.
         /// </summary>
-        public void ShowDialog()
+        public new void ShowDialog()
         {
             _shadeWindow = new ShadeWindow
             {

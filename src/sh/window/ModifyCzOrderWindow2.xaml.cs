@@ -89,7 +89,7 @@ namespace RenlaDex.sh.window
             e.Handled = true;
         }
 
-        public void ShowDialog()
+        public new void ShowDialog()
         {
             _shadeWindow = new ShadeWindow { Owner = Owner };
             _shadeWindow.Show();
@@ -314,11 +314,11 @@ namespace RenlaDex.sh.window
         /// <param name="postCz"></param>
         private async void DoUpdateCz(PostShCz postCz)
         {
+            if(_onCz) return;
+            _onCz = true;
             var isClose = false;
             try
             {
-                if(_onCz) return;
-                _onCz = true;
                 LoadingWindow.Current.Show(this);
                 // The PUT runs on the thread pool so the UI stays responsive. The await resumes on
                 // the UI thread, so the record and windows below are changed there.

@@ -35,8 +35,8 @@ namespace RenlaDex.shift.service
             DateTime onDutyTime = Convert.ToDateTime(loginTimeStr);
             DateTime offDutyTime = TimeInterval.GetInstance().CurrentTime();
 
-            // DateTime.Parse throws if last_request_time is missing or empty, so MakeShift
-            // requires it to be set once login_time is set.
+            // last_request_time is written by ByHttpClient on every server reply, so the login
+            // that set login_time has set it too.
             string lastRequestTimeStr = ParamCacheUtils.Get("last_request_time","t_system_param");
             DateTime lastRequestTime = DateTime.Parse(lastRequestTimeStr);
             //比较下离线班次结束时间，lastRequestTime和offDutyTime选最近的

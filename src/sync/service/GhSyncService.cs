@@ -170,9 +170,9 @@ namespace RenlaDex.sync.service
                             // instead of triggering the window actions here.
                             if (raiseClear)
                             {
-                                if (ClearUtils.IsShWindowOn)
+                                if (ClearUtils.IsGhWindowOn)
                                 {
-                                    ShMainWindow.Current.ClearDataAndRestart();
+                                    GhMainWindow.Current.ClearDataAndRestart();
                                 }
                                 else if (ClearUtils.IsLoginWindowOn)
                                 {

@@ -144,8 +144,9 @@ namespace RenlaDex.sz.window
                             else
                             {
                                 //已核算
-                                if (5 == state || !string.IsNullOrWhiteSpace(newBatchCode))
+                                if (OrderStateEnum.Hs.Code == state || !string.IsNullOrWhiteSpace(newBatchCode))
                                 {
+                                    _szOrder.State = state;
                                     _szOrder.BatchCode = newBatchCode;
                                 }
                                 else

@@ -6,8 +6,11 @@ using System.Windows;
 using System.Windows.Input;
 using RenlaDex.app;
 using RenlaDex.common;
+using RenlaDex.common.byenum;
 using RenlaDex.confirm.window;
 using RenlaDex.sz.model;
+using RenlaDex.vip.model;
+using RenlaDex.vip.window;
 
 namespace RenlaDex.sz.window
 {
@@ -25,11 +28,22 @@ namespace RenlaDex.sz.window
 
         private volatile bool _loading;
 
+        private volatile bool _saving;
+
+        /// <summary>
+        /// 新支出单的客户，可不选
+        /// </summary>
+        private Vip _vip;
+
         public SzWindow(Window owner)
         {
             InitializeComponent();
             Owner = owner;
             SzListView.ItemsSource = _observedSzOrders;
+            SzWidget.SzTypeComboBox.DisplayMemberPath = "SzTypeName";
+            SzWidget.SzTypeComboBox.ItemsSource = SqliteHelper.Instance.Query<SzType>(Constants.AutoMode, "select * from t_sz_type");
+            PayModeComboBox.ItemsSource = new List<PayModeEnum> { PayModeEnum.XJ, PayModeEnum.WZF, PayModeEnum.ZFB, PayModeEnum.YLK, PayModeEnum.SZ };
+            PayModeComboBox.SelectedIndex = 0;
         }
 
         private void SzWindow_OnLoaded(object sender, RoutedEventArgs e)
@@ -101,6 +115,72 @@ namespace RenlaDex.sz.window
         private void Reload_Click(object sender, RoutedEventArgs e)
         {
             Reload();
+        }
+
+        /// <summary>
+        /// 选择支出的客户
+        /// </summary>
+        private void VipButton_Click(object sender, RoutedEventArgs e)
+        {
+            new VipListPopupWindow(this)
+            {
+                DoSelectVip = vip =>
+                {
+                    _vip = vip;
+                    VipButton.Content = vip.VipName;
+                }
+            }.ShowDialog();
+        }
+
+        /// <summary>
+        /// 保存新的支出单，成功后清空输入并重新加载
+        /// </summary>
+        private async void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Sz, this, true)) return;
+            var szType = SzWidget.SzTypeComboBox.SelectedItem as SzType;
+            double money;
+            if (szType == null || !double.TryParse(SzWidget.SzJe.Text.Trim(), out money))
+            {
+                new MessageWindow("请选择支出类型并输入金额！", false, false, this, MessageType.Info).ShowDialog(false, true);
+                return;
+            }
+            if (_saving) return;
+            _saving = true;
+            try
+            {
+                var postSz = new PostSz
+                {
+                    VipId = _vip == null ? null : _vip.Id,
+                    SzTypeId = szType.Id,
+                    PayModes = ((PayModeEnum)PayModeComboBox.SelectedItem).Code,
+                    PayMoney = money,
+                    Description = string.IsNullOrWhiteSpace(SzWidget.DescriptionText.Text) ? null : SzWidget.DescriptionText.Text.Trim()
+                };
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz));
+                LoadingWindow.Current.Hide();
+                if (result.Code == "1")
+                {
+                    SzWidget.SzJe.Text = string.Empty;
+                    SzWidget.DescriptionText.Text = string.Empty;
+                    Reload();
+                }
+                else
+                {
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
+                _saving = false;
+            }
         }
 
         private void SzListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)

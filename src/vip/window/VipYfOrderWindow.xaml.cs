@@ -101,14 +101,13 @@ namespace RenlaDex.vip.window
         /// </summary>
         private async void DoZf(string desc)
         {
+            // Ignores repeat clicks while a request is in flight. The flag is set on the UI
+            // thread before the await.
+            if (_isOnZf) return;
+            _isOnZf = true;
             var refresh = false;
             try
             {
-                // Ignores repeat clicks while a request is in flight. The flag is set on the UI
-                // thread before the await.
-                if (_isOnZf) return;
-                _isOnZf = true;
-
                 var postVipPay = new PostVipPay();
                 postVipPay.Id = _vipPay.Id;
                 // A blank reason is sent as null rather than as whitespace.
@@ -174,7 +173,6 @@ namespace RenlaDex.vip.window
                     if (_vipRechargeOrderListWindow != null) _vipRechargeOrderListWindow.RemoveAndReload(_vipPay);
                     DoClose();
                 }
-                _isOnZf = false;
             }
         }
 

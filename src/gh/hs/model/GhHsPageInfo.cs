@@ -3,7 +3,7 @@ using RenlaDex.common.annotation;
 
 namespace RenlaDex.gh.hs.model
 {
-    class GhHsPageInfo : ByPage
+    public class GhHsPageInfo : ByPage
     {
         /// <summary>
         /// Each total raises a change notification with its property name, so a renamed property

@@ -211,11 +211,10 @@ namespace RenlaDex.gh.hs.window
         {
             bool deleted = false;
 
+            if (_isOnHsOrder) return;
+            _isOnHsOrder = true;
             try
             {
-                if (_isOnHsOrder) return;
-                _isOnHsOrder = true;
-
                 // A blank reason is sent as null.
                 var postHs = new PostHs
                 {
@@ -312,7 +311,7 @@ namespace RenlaDex.gh.hs.window
             //权限验证
             if (!GhPrintUtils.CanPrint(this)) return;
 
-            _hsModel.HsOrder.PrintState = 8;
+            _hsModel.HsOrder.PrintState = gh.model.PrintStateConstants.PrintStateGhHs;
             GhPrintUtils.PrintGhHs(_hsModel.HsOrder, false);
         }
 

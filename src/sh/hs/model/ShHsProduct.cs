@@ -13,6 +13,11 @@ namespace RenlaDex.sh.hs.model
     {
         private string _dsFee;
 
+        /// <summary>
+        /// 品名ID，逐项代收时随代收单价提交
+        /// </summary>
+        public string ProductId { get; set; }
+
         public string ProductName { get; set; }
 
         /// <summary>

@@ -256,12 +256,12 @@ namespace RenlaDex.sh.hs.window
         /// <param name="desc">描述说明</param>
         private async void DoZf(string desc)
         {
+            if (_isOnHsOrder) return;
+
+            _isOnHsOrder = true;
             var result = false;
             try
             {
-                if (_isOnHsOrder) return;
-
-                _isOnHsOrder = true;
 
                 var postHs = new PostHs
                 {

@@ -1,23 +1,30 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
+using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.print.model;
+using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.hs.model;
 using RenlaDex.sh.model;
+using RenlaDex.sz.model;
+using RenlaDex.system.model;
+using RenlaDex.tenant.model;
 using RenlaDex.vip.model;
 using RenlaDex.vip.window;
 
 namespace RenlaDex.sh.hs.window
 {
     /// <summary>
-    /// 核算单列表
+    /// 代收核算：左边选客户、填代收和收支后结束核算，右边是核算单列表
     /// </summary>
     public partial class HsWindow : Window
     {
@@ -26,14 +33,26 @@ namespace RenlaDex.sh.hs.window
         /// </summary>
         private const int PageSize = 50;
 
+        /// <summary>
+        /// 客户的待核算单据、收支一次取的条数
+        /// </summary>
+        private const int DhsPageSize = 500;
+
         private readonly ObservableCollection<ShHs> _observedHss = new ObservableCollection<ShHs>();
+
+        /// <summary>
+        /// 正在核算的客户、品名、收支和合计
+        /// </summary>
+        private readonly HsSummaryModel _hsSummaryModel = new HsSummaryModel();
+
+        /// <summary>
+        /// 核算单列表的条数和合计
+        /// </summary>
+        private readonly ShHsPageInfo _shHsPageInfo = new ShHsPageInfo();
 
         private volatile bool _loading;
 
-        /// <summary>
-        /// 结束核算时选择的客户
-        /// </summary>
-        private Vip _vip;
+        private volatile bool _onHs;
 
         /// <summary>
         /// 交给核算选择窗口的单据，Selected为选中
@@ -45,10 +64,27 @@ namespace RenlaDex.sh.hs.window
             InitializeComponent();
             Owner = owner;
             HsListView.ItemsSource = _observedHss;
+            HsProductItemsControl.ItemsSource = _hsSummaryModel.ObservedHsProducts;
+            VipSzItemsControl.ItemsSource = _hsSummaryModel.ObservedVipSzs;
+
+            // 用上次选的核算方式
+            int hsMode;
+            int.TryParse(SystemParam.Get("sh_hs_mode"), out hsMode);
+            _hsSummaryModel.HsMode = hsMode;
+
+            SummaryPanel.DataContext = _hsSummaryModel;
+            PagePanel.DataContext = _shHsPageInfo;
         }
 
         private void HsWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
+            var szTypes = new List<SzType>();
+            foreach (var szType in SqliteHelper.Instance.Query<SzType>(Constants.ShMode, "select * from t_sz_type"))
+            {
+                if (szType.EnableFlag != 0) szTypes.Add(szType);
+            }
+
+            NewSzWidget.SzTypeComboBox.ItemsSource = szTypes;
             Reload();
         }
 
@@ -73,7 +109,7 @@ namespace RenlaDex.sh.hs.window
         }
 
         /// <summary>
-        /// 加载第一页核算单
+        /// 加载第一页核算单及合计
         /// </summary>
         private async void Reload()
         {
@@ -95,6 +131,13 @@ namespace RenlaDex.sh.hs.window
                             _observedHss.Add(hs);
                         }
                     }
+
+                    _shHsPageInfo.Reset();
+                    _shHsPageInfo.Count = (int) Other(result, "count");
+                    _shHsPageInfo.TotalShPayMoney = Other(result, "totalShPayMoney");
+                    _shHsPageInfo.TotalSzMoney = Other(result, "totalSzMoney");
+                    _shHsPageInfo.TotalDsMoney = Other(result, "totalDsMoney");
+                    _shHsPageInfo.TotalHsMoney = Other(result, "totalHsMoney");
                 }
                 else
                 {
@@ -113,6 +156,13 @@ namespace RenlaDex.sh.hs.window
             }
         }
 
+        private static double Other<T>(Result<T> result, string key)
+        {
+            return result.Others != null && result.Others.ContainsKey(key) && result.Others[key] != null
+                ? Convert.ToDouble(result.Others[key])
+                : 0;
+        }
+
         private void Reload_Click(object sender, RoutedEventArgs e)
         {
             Reload();
@@ -125,25 +175,25 @@ namespace RenlaDex.sh.hs.window
             new HsOrderWindow(hs, this).ShowDialog();
         }
 
-        /// <summary>
-        /// 结束核算：选择客户
-        /// </summary>
-        private void HsSelect_Click(object sender, RoutedEventArgs e)
+        private void SelectVip_Click(object sender, RoutedEventArgs e)
         {
-            if (!PermissionEnum.Check(PermissionEnum.ShHs, this)) return;
             new VipListPopupWindow(this) { DoSelectVip = SelectVip }.ShowDialog();
         }
 
         /// <summary>
-        /// 加载客户已付款未核算的单据，打开核算选择窗口
+        /// 加载客户已付款未核算的单据和未核算的收支
         /// </summary>
         private async void SelectVip(Vip vip)
         {
-            Result<List<Sh>> result = null;
+            if (vip == null) return;
+
+            Result<List<Sh>> shResult = null;
+            Result<List<SzOrder>> szResult = null;
             try
             {
                 LoadingWindow.Current.Show(this);
-                result = await Task.Run(() => ByHttpClient.Get<List<Sh>>("/tenant/sh/cz?state=4&vipId=" + vip.Id + "&pageNum=1&pageSize=" + PageSize));
+                shResult = await Task.Run(() => ByHttpClient.Get<List<Sh>>("/tenant/sh/dhs?state=4&vipId=" + vip.Id + "&pageNum=1&pageSize=" + DhsPageSize));
+                szResult = await Task.Run(() => ByHttpClient.Get<List<SzOrder>>("/tenant/sz?state=1&vipId=" + vip.Id + "&pageNum=1&pageSize=" + DhsPageSize));
             }
             catch (Exception ex)
             {
@@ -155,38 +205,238 @@ namespace RenlaDex.sh.hs.window
                 LoadingWindow.Current.Hide();
             }
 
-            if (result == null) return;
-            if (result.Code == "1")
+            if (shResult == null || szResult == null) return;
+            if (shResult.Code != "1")
             {
-                _vip = vip;
-                _dhsList = result.Data ?? new List<Sh>();
-                new HsSelectWindow(this, _dhsList).ShowDialog();
+                ByHttpClient.HandleErrorMessage(shResult, this);
+                return;
             }
-            else
+
+            if (szResult.Code != "1")
             {
-                ByHttpClient.HandleErrorMessage(result, this);
+                ByHttpClient.HandleErrorMessage(szResult, this);
+                return;
+            }
+
+            _hsSummaryModel.Reset();
+            _hsSummaryModel.Vip = vip;
+            _dhsList = shResult.Data ?? new List<Sh>();
+            SummarizeProducts();
+            foreach (var sz in szResult.Data ?? new List<SzOrder>())
+            {
+                AddVipSz(new ShHsSz { SzId = sz.Id, SzTypeName = sz.SzTypeName, Money = sz.PayMoney ?? 0, PayModes = sz.PayModes });
+            }
+
+            _hsSummaryModel.ShowSelectVip = false;
+            _hsSummaryModel.ShowHsInfo = true;
+            _hsSummaryModel.ShowNoData = _dhsList.Count == 0;
+        }
+
+        /// <summary>
+        /// 按品名汇总客户的待核算单据
+        /// </summary>
+        private void SummarizeProducts()
+        {
+            double weight = 0;
+            double payMoney = 0;
+            foreach (var sh in _dhsList)
+            {
+                ShHsProduct line = null;
+                foreach (var product in _hsSummaryModel.ObservedHsProducts)
+                {
+                    if (product.ProductId == sh.ProductId)
+                    {
+                        line = product;
+                        break;
+                    }
+                }
+
+                if (line == null)
+                {
+                    line = new ShHsProduct { ProductId = sh.ProductId, ProductName = sh.ProductName, DsFee = "" };
+                    line.PropertyChanged += HsProduct_PropertyChanged;
+                    _hsSummaryModel.ObservedHsProducts.Add(line);
+                }
+
+                line.Weight = MathCalculateUtil.Round(line.Weight + sh.NetWeight.GetValueOrDefault(), 2);
+                line.PayMoney = MathCalculateUtil.Round(line.PayMoney + sh.PayMoney.GetValueOrDefault(), 2);
+                weight = MathCalculateUtil.Round(weight + sh.NetWeight.GetValueOrDefault(), 2);
+                payMoney = MathCalculateUtil.Round(payMoney + sh.PayMoney.GetValueOrDefault(), 2);
+            }
+
+            _hsSummaryModel.TotalShWeight = weight;
+            _hsSummaryModel.TotalShPayMoney = payMoney;
+        }
+
+        /// <summary>
+        /// 逐项代收：合计代收 = 各品名代收单价 × 重量（按商户重量单位）
+        /// </summary>
+        private void HsProduct_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "DsFee" || _hsSummaryModel.HsMode != 2) return;
+
+            var isJin = TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj;
+            double total = 0;
+            foreach (var product in _hsSummaryModel.ObservedHsProducts)
+            {
+                double fee;
+                if (double.TryParse(product.DsFee, out fee))
+                {
+                    total += MathCalculateUtil.Round(fee * (isJin ? MathCalculateUtil.Round(product.Weight * 2, 2) : product.Weight), 2);
+                }
+            }
+
+            _hsSummaryModel.TotalDsMoney = MathCalculateUtil.Round(total, 2);
+        }
+
+        private void AddVipSz(ShHsSz sz)
+        {
+            sz.SzNameWithMoney = sz.SzTypeName + ": " + MathCalculateUtil.RoundAsStringWithDecimalExactly(sz.Money, 2);
+            _hsSummaryModel.ObservedVipSzs.Add(sz);
+            _hsSummaryModel.TotalSzMoney = MathCalculateUtil.Round(_hsSummaryModel.TotalSzMoney + sz.Money, 2);
+        }
+
+        /// <summary>
+        /// 添加收支：SzWidget录入的一条收支记到客户名下，随本次核算提交
+        /// </summary>
+        private async void AddSz_Click(object sender, RoutedEventArgs e)
+        {
+            var vip = _hsSummaryModel.Vip;
+            if (vip == null)
+            {
+                new MessageWindow("请选择客户！", false, false, this).ShowDialog();
+                return;
+            }
+
+            var szTypeId = NewSzWidget.SzTypeComboBox.SelectedValue as string;
+            if (string.IsNullOrWhiteSpace(szTypeId))
+            {
+                new MessageWindow("请选择收支类型！", false, false, this).ShowDialog();
+                return;
+            }
+
+            double money;
+            if (!double.TryParse(NewSzWidget.SzJe.Text.Trim(), out money) || money <= 0)
+            {
+                new MessageWindow("请填写金额！", false, false, this).ShowDialog();
+                NewSzWidget.SzJe.Focus();
+                return;
+            }
+
+            var postSz = new PostSz
+            {
+                VipId = vip.Id,
+                SzTypeId = szTypeId,
+                PayMoney = money,
+                PayModes = PayModeEnum.XJ.Code,
+                Description = string.IsNullOrWhiteSpace(NewSzWidget.DescriptionText.Text) ? null : NewSzWidget.DescriptionText.Text.Trim()
+            };
+            try
+            {
+                LoadingWindow.Current.Show(this);
+                var result = await Task.Run(() => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz));
+                LoadingWindow.Current.Hide();
+                if (result.Code == "1" && result.Data != null)
+                {
+                    AddVipSz(new ShHsSz
+                    {
+                        SzId = result.Data.Id,
+                        SzTypeId = szTypeId,
+                        SzTypeName = result.Data.SzTypeName,
+                        Money = result.Data.PayMoney ?? money,
+                        PayModes = result.Data.PayModes
+                    });
+                    NewSzWidget.SzJe.Text = "";
+                    NewSzWidget.DescriptionText.Text = "";
+                }
+                else
+                {
+                    ByHttpClient.HandleErrorMessage(result, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+            finally
+            {
+                LoadingWindow.Current.Hide();
             }
         }
 
         /// <summary>
-        /// 核算：提交核算选择窗口中选中的单据
+        /// 结束核算：在核算选择窗口中选择本次核算的单据
+        /// </summary>
+        private void HsSelect_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.ShHs, this)) return;
+            if (_hsSummaryModel.Vip == null)
+            {
+                new MessageWindow("请选择客户！", false, false, this).ShowDialog();
+                return;
+            }
+
+            if (_dhsList.Count == 0)
+            {
+                new MessageWindow("该客户没有待核算的单据！", false, false, this).ShowDialog();
+                return;
+            }
+
+            new HsSelectWindow(this, _dhsList).ShowDialog();
+        }
+
+        /// <summary>
+        /// 核算：提交核算选择窗口中选中的单据、代收和客户收支
         /// </summary>
         public async void CalculateHs()
         {
+            var vip = _hsSummaryModel.Vip;
+            if (_onHs || vip == null) return;
+
+            var hsMode = _hsSummaryModel.HsMode;
+            double transportUnitFee;
             var postHs = new PostHs
             {
-                VipId = _vip.Id,
-                HsMode = 1,
-                ShIds = new List<string>()
+                VipId = vip.Id,
+                HsMode = hsMode,
+                DsMoney = hsMode == 1 ? _hsSummaryModel.TotalDsMoney : (double?) null,
+                CarNo = Blank(_hsSummaryModel.CarNo),
+                CarPhone = Blank(_hsSummaryModel.CarPhone),
+                Receiver = Blank(_hsSummaryModel.Receiver),
+                ReceiverPhone = Blank(_hsSummaryModel.ReceiverPhone),
+                TransportUnitFee = double.TryParse(_hsSummaryModel.TransportUnitFee, out transportUnitFee) ? transportUnitFee : (double?) null,
+                Description = Blank(_hsSummaryModel.Description),
+                ShIds = new List<string>(),
+                ProductList = new List<PostHsProduct>(),
+                SzList = new List<PostHsSz>()
             };
             foreach (var sh in _dhsList)
             {
                 if (sh.Selected == true)
                 {
-                    postHs.ShIds.Add(sh.Uid);
+                    postHs.ShIds.Add(sh.CzUid);
                 }
             }
 
+            if (hsMode == 2)
+            {
+                foreach (var product in _hsSummaryModel.ObservedHsProducts)
+                {
+                    double fee;
+                    if (double.TryParse(product.DsFee, out fee))
+                    {
+                        postHs.ProductList.Add(new PostHsProduct { ProductId = product.ProductId, DsUnitMoney = fee });
+                    }
+                }
+            }
+
+            foreach (var sz in _hsSummaryModel.ObservedVipSzs)
+            {
+                postHs.SzList.Add(new PostHsSz { SzId = sz.SzId });
+            }
+
+            _onHs = true;
             try
             {
                 LoadingWindow.Current.Show(this);
@@ -195,6 +445,23 @@ namespace RenlaDex.sh.hs.window
 
                 if (result.Code == "1")
                 {
+                    // 打印销签（核算选择窗口中的开关）
+                    if (result.Data != null && PrintConfig.Get("print_sh_hs_xq") != "0")
+                    {
+                        try
+                        {
+                            result.Data.PrintState = 8;
+                            PrintUtils.PrintShHs(result.Data, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            App.log.Error(ex.Message);
+                            App.log.Error(ex.StackTrace);
+                        }
+                    }
+
+                    _hsSummaryModel.Reset();
+                    _dhsList = new List<Sh>();
                     new MessageWindow("核算成功！", false, false, this, MessageType.Success).ShowDialog();
                     Reload();
                 }
@@ -211,7 +478,13 @@ namespace RenlaDex.sh.hs.window
             finally
             {
                 LoadingWindow.Current.Hide();
+                _onHs = false;
             }
+        }
+
+        private static string Blank(string text)
+        {
+            return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
         }
     }
 }
