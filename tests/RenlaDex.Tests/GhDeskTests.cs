@@ -102,15 +102,16 @@ namespace RenlaDex.Tests
                 summary.TotalGhMoney = 100;
                 summary.TotalSzMoney = 20;
                 summary.TotalDsMoneyAsString = "120000";
-                Assert.Equal(("99999.99", 99999.99, 100120.0), (summary.TotalDsMoneyAsString, summary.TotalDsMoney, summary.HsMoney));
+                Assert.Equal(("99999.99", 99999.99, 100119.99), (summary.TotalDsMoneyAsString, summary.TotalDsMoney, summary.HsMoney));
 
                 summary.HsMode = 2;
                 Assert.True(summary.ShowProductForFillDs);
                 Assert.Equal(("", "", 0.0), (summary.ObservedHsProducts[0].DsFee, summary.TotalDsMoneyAsString, summary.TotalDsMoney));
                 Assert.Equal("2", system.model.SystemParam.Get("gh_hs_mode"));
-
+                // choosing the same mode again keeps the fees typed since
+                summary.ObservedHsProducts[0].DsFee = "0.3";
                 summary.HsMode = 2;
-                Assert.Equal("2", system.model.SystemParam.Get("gh_hs_mode"));
+                Assert.Equal("0.3", summary.ObservedHsProducts[0].DsFee);
                 summary.TotalGhWeight = 12.5;
                 Assert.Equal("25/0.0125", summary.TotalGhWeightWithT);
             });
