@@ -225,10 +225,33 @@ namespace RenlaDex
 
                 var state = observed.State;
                 BeanUtils.CopyProperties(gh, observed);
-                // 状态变了或已核算时换到对应的列表
+                // 状态变了或已核算时换到对应的列表，再从服务端补全称重、付款后的字段
                 if (observed.State != state || observed.BatchCode != null)
                 {
                     Place(observed);
+                    RefreshDczs();
+                }
+            });
+        }
+
+        /// <summary>
+        /// 重新取待处理的单据并显示
+        /// </summary>
+        private void RefreshDczs()
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    var result = ByHttpClient.Get<List<Gh>>("/tenant/gh/dcz?sortType=desc", null, true);
+                    if (result.Code != "1" || result.Data == null) return;
+                    GhCache.CacheDczs(result.Data);
+                    Dispatcher.BeginInvoke(new Action(ReloadFromCache));
+                }
+                catch (Exception e)
+                {
+                    App.log.Error(e.Message);
+                    App.log.Error(e.StackTrace);
                 }
             });
         }

@@ -120,7 +120,8 @@ namespace RenlaDex.Server
         public string PayModes { get; set; }
         public string CzDesc { get; set; }
         public string FkDesc { get; set; }
-        public string Description => FkDesc ?? CzDesc ?? OpenDesc;
+        // sh reads it only on payment rows, as the payment remark (FkOrderWindow); its weighing remark is CzDesc
+        public string Description => IsSh ? FkDesc : FkDesc ?? CzDesc ?? OpenDesc;
         public string EmployeeCode { get; set; }
         public string EmployeeName { get; set; }
         public string BatchCode { get; set; }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.cache;
@@ -163,6 +165,8 @@ namespace RenlaDex.Tests
             Assert.True(ByHttpClient.IsSyncError(again));
             Assert.Equal(0, Convert.ToInt32(again.Others["state"]));
             paid = Ok(ByHttpClient.Post<Gh>("/tenant/gh/fk", new PostGhFk { CzUid = weighed.Uid, Money = 2600, PayMoney = 2500, PayModes = "WZF" }));
+            Assert.Equal(1, GhSyncService.DoSync(false));
+            Assert.Contains(GhCache.GetCachedDczs(), g => g.KdUid == kd.KdUid && g.State == 4 && g.Id == paid.Id);
 
             // settle it as HsWindow does, with a delivery fee
             var hs = Ok(ByHttpClient.Post<GhHs>("/tenant/gh/hs", new PostHs
@@ -171,6 +175,9 @@ namespace RenlaDex.Tests
                 ProductList = new List<PostHsProduct> { new PostHsProduct { CzId = paid.CzUid } }, SzList = new List<PostHsSz>()
             }));
             Assert.Equal((2600.0, 10.0, 2610.0), (hs.GhMoney, hs.DsMoney, hs.HsMoney));
+            // the desk's open tickets no longer hold it
+            Assert.Equal(1, GhSyncService.DoSync(false));
+            Assert.DoesNotContain(GhCache.GetCachedDczs(), g => g.KdUid == kd.KdUid);
             Assert.Contains(Ok(ByHttpClient.Get<List<Gh>>("/tenant/gh/cz?state=5&vipId=3002&pageSize=100")), g => g.Uid == paid.CzUid && g.BatchCode == hs.BatchCode);
 
             // refusal: the payment of a settled ticket cannot be voided (FkOrderWindow blocks state 5 too)
@@ -187,6 +194,35 @@ namespace RenlaDex.Tests
             var voidedAgain = ByHttpClient.Delete<GhHs>("/tenant/gh/hs", new PostHs { Id = hs.Id });
             Assert.True(ByHttpClient.IsSyncError(voidedAgain));
             Assert.Equal(OrderStateEnum.Rejected.Code, Convert.ToInt32(voidedAgain.Others["state"]));
+        }
+
+        [Fact]
+        public void GhMqttClientHandsANewTicketToTheDesk()
+        {
+            Desk.EmployeeLogin(2);
+            var kds = new ConcurrentQueue<Gh>();
+            GhMqttClient.MessageDealerEvent dealer = (key, o) =>
+            {
+                if (key == "Kd") foreach (Gh gh in (List<Gh>)o) kds.Enqueue(gh);
+            };
+            GhMqttClient.MessageDealer += dealer;
+            try
+            {
+                GhMqttClient.Connect(null);
+                var kd = Ok(ByHttpClient.Post<Gh>("/tenant/gh/kd", new PostGhKd { Uid = Guid.NewGuid().ToString("N"), VipId = "3001", ProductId = "2003", TareWeight = 200 }));
+                var deadline = DateTime.Now.AddSeconds(5);
+                while (!kds.Any(g => g.KdUid == kd.KdUid) && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(50);
+                }
+                var pushed = kds.First(g => g.KdUid == kd.KdUid);
+                Assert.Equal((1, 1, "王五"), (pushed.MqttOpt, pushed.State.Value, pushed.VipName));
+            }
+            finally
+            {
+                GhMqttClient.MessageDealer -= dealer;
+                GhMqttClient.Disconnect();
+            }
         }
 
         [Fact]

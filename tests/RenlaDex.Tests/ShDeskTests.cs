@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using RenlaDex.common;
 using RenlaDex.common.cache;
@@ -12,6 +14,7 @@ using RenlaDex.sh.hs.model;
 using RenlaDex.sh.model;
 using RenlaDex.sync.service;
 using RenlaDex.sz.model;
+using RenlaDex.system.model;
 using RenlaDex.tenant.model;
 using Xunit;
 
@@ -76,6 +79,25 @@ namespace RenlaDex.Tests
             Assert.Equal("1230.00", page.PayMoney);
             page.PayDiscountMoney = "2000";
             Assert.Equal(("1234.56", "0.00"), (page.PayDiscountMoney, page.PayMoney));
+        }
+
+        [Fact]
+        public void SettlementSummaryAddsGoodsExpensesAndCollectionAndKeepsTheChosenMode()
+        {
+            // WPF brushes (the customer name colour) cannot be made here, so the model is made without
+            // its field initialisers and given its line list by hand.
+            var model = (HsSummaryModel) RuntimeHelpers.GetUninitializedObject(typeof(HsSummaryModel));
+            typeof(HsSummaryModel).GetField("ObservedHsProducts").SetValue(model, new ObservableCollection<ShHsProduct>());
+            model.ObservedHsProducts.Add(new ShHsProduct { ProductName = "土豆", DsFee = "0.1" });
+            model.TotalShPayMoney = 120.5;
+            model.TotalSzMoney = 30.25;
+            model.TotalDsMoneyAsString = "x12.3";
+            Assert.Equal(("12.3", 163.05), (model.TotalDsMoneyAsString, model.HsMoney));
+            model.TotalDsMoneyAsString = "123456";
+            Assert.Equal(("99999.99", 100150.74), (model.TotalDsMoneyAsString, model.HsMoney));
+
+            model.HsMode = 2;
+            Assert.Equal(("", 150.75, true, "2"), (model.ObservedHsProducts[0].DsFee, model.HsMoney, model.ShowProductForFillDs, SystemParam.Get("sh_hs_mode")));
         }
 
         [Fact]

@@ -272,7 +272,7 @@ namespace RenlaDex.gh.window
             if (_pageFkInfo.Gh == null) return;
             if (string.IsNullOrWhiteSpace(_pageFkInfo.PayMoney))
             {
-                new MessageWindow("请填写实付金额！", false, false, GhMainWindow.Current, MessageType.Info).ShowDialog(false, true, 0);
+                new MessageWindow("请填写实付金额！", false, false, this, MessageType.Info).ShowDialog(false, true, 0);
                 PayMoneyTextBox.Focus();
                 return;
             }
@@ -305,7 +305,7 @@ namespace RenlaDex.gh.window
             {
                 #region 付款
                 _onFk = true;
-                LoadingWindow.Current.Show(GhMainWindow.Current);//显示加载等待动画
+                LoadingWindow.Current.Show(this);//显示加载等待动画
                 var result = await Task.Run(
                     () => ByHttpClient.Post<Gh>("/tenant/gh/fk", postGhFk));
                 LoadingWindow.Current.Hide(); //关闭加载等待动画
@@ -347,7 +347,7 @@ namespace RenlaDex.gh.window
                         App.log.Error(ex.Message);
                         App.log.Error(ex.StackTrace);
                     }
-                    new MessageWindow("付款成功！", false, false, GhMainWindow.Current, MessageType.Success).ShowDialog(false, true, 0);
+                    new MessageWindow("付款成功！", false, false, this, MessageType.Success).ShowDialog(false, true, 0);
                     if (result.Data != null) GhMainWindow.Current?.UpdateByKdUid(result.Data);
                     needClose = true;
                     needReload = true;
@@ -392,11 +392,11 @@ namespace RenlaDex.gh.window
                             }
                         }
 
-                        ByHttpClient.HandleErrorMessage(result, GhMainWindow.Current);
+                        ByHttpClient.HandleErrorMessage(result, this);
                     }
                     else
                     {
-                        ByHttpClient.HandleErrorMessage(result, GhMainWindow.Current);
+                        ByHttpClient.HandleErrorMessage(result, this);
                     }
                 }
                 #endregion

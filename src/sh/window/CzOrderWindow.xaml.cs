@@ -201,16 +201,16 @@ namespace RenlaDex.sh.window
 
         private async void LoadAndRenderHistory(string uid, ShStateEnum stateEnum)
         {
+            // The flag is shared with CjVipHistoryButton_OnClick, so only one history request
+            // runs at a time.
+            if (_loading)
+            {
+                return;
+            }
+
+            _loading = true;
             try
             {
-                // The flag is shared with CjVipHistoryButton_OnClick, so only one history request
-                // runs at a time.
-                if (_loading)
-                {
-                    return;
-                }
-
-                _loading = true;
                 var url = "/tenant/sh/cj/" + uid + "/u/history";
                 // History window type: 1 is for the weighing (cj) history, 2 for gross-weight
                 // purchase history and 3 for net-weight purchase history.
@@ -349,14 +349,14 @@ namespace RenlaDex.sh.window
 
             if (_cz != null && !string.IsNullOrWhiteSpace(_cz.CjUid))
             {
+                if (_loading)
+                {
+                    return;
+                }
+
+                _loading = true;
                 try
                 {
-                    if (_loading)
-                    {
-                        return;
-                    }
-
-                    _loading = true;
                     LoadingWindow.Current.Show(this);
                     if (func == null)
                     {

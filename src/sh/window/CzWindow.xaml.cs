@@ -616,16 +616,16 @@ namespace RenlaDex.sh.window
                 return;
             }
 
+            // _loading is shared by all three history loaders, so it is set while any one of
+            // them is in flight.
+            if (_loading)
+            {
+                return;
+            }
+
+            _loading = true;
             try
             {
-                // _loading is shared by all three history loaders, so it is set while any one of
-                // them is in flight.
-                if (_loading)
-                {
-                    return;
-                }
-
-                _loading = true;
                 LoadingWindow.Current.Show(this);
 
 
@@ -682,14 +682,14 @@ namespace RenlaDex.sh.window
 
         private async void LoadAndRenderCjHistory(string cjUid)
         {
+            if (_loading)
+            {
+                return;
+            }
+
+            _loading = true;
             try
             {
-                if (_loading)
-                {
-                    return;
-                }
-
-                _loading = true;
                 LoadingWindow.Current.Show(this);
 
 
@@ -723,14 +723,14 @@ namespace RenlaDex.sh.window
 
         private async void LoadAndRenderGwHistory(string cjUid)
         {
+            if (_loading)
+            {
+                return;
+            }
+
+            _loading = true;
             try
             {
-                if (_loading)
-                {
-                    return;
-                }
-
-                _loading = true;
                 LoadingWindow.Current.Show(this);
 
                 Func<Result<List<Sh>>> function = () => ByHttpClient.Get<List<Sh>>("/tenant/sh/gw/" + cjUid + "/u/history",

@@ -267,12 +267,12 @@ namespace RenlaDex.sh.window
 
         private async void LoadAndRenderHistory(String uid, ShStateEnum stateEnum)
         {
+            // One flag is shared by all three history buttons, so only one history request
+            // runs at a time.
+            if (_loading) return;
+            _loading = true;
             try
             {
-                // One flag is shared by all three history buttons, so only one history request
-                // runs at a time.
-                if (_loading) return;
-                _loading = true;
                 // History window types used: 1 for collection, 2 or 3 for weighing depending on
                 // IsGross, and 8 for member purchases.
                 var type = 1;
@@ -320,10 +320,10 @@ namespace RenlaDex.sh.window
             {
                  return ByHttpClient.Get<List<Sh>>($"/tenant/sh/cj/vip/{_fk.CjUid}/u/history");
             }
+            if (this._loading) return;
+            _loading = true;
             try
             {
-                if (this._loading) return;
-                _loading = true;
                 LoadingWindow.Current.Show(this);
                 var result = await Task.Run(new Func<Result<List<Sh>>>(GetVipHistory));
                 LoadingWindow.Current.Hide();

@@ -299,13 +299,13 @@ namespace RenlaDex.sh.window
         {
             if (_pageFkInfo.Sh != null && _pageFkInfo.Sh.CjUid != null)
             {
+                // This flag is shared by all history buttons, so only one history request runs
+                // at a time and extra clicks are ignored.
+                if (_loading)
+                    return;
+                _loading = true;
                 try
                 {
-                    // This flag is shared by all history buttons, so only one history request runs
-                    // at a time and extra clicks are ignored.
-                    if (_loading)
-                        return;
-                    _loading = true;
                     LoadingWindow.Current.Show(this);
                     Result<List<Sh>> result = await Task.Run(() => ByHttpClient.Get<List<Sh>>("/tenant/sh/cj/vip/" + _pageFkInfo.Sh.CjUid + "/u/history", null, true));
                     LoadingWindow.Current.Hide();
@@ -360,11 +360,11 @@ namespace RenlaDex.sh.window
         /// <param name="stateEnum">状态枚举</param>
         private async void LoadAndRenderHistory(string uid, ShStateEnum stateEnum)
         {
+            if (_loading)
+                return;
+            _loading = true;
             try
             {
-                if (_loading)
-                    return;
-                _loading = true;
                 string url = "/tenant/sh/cj/" + uid + "/u/history";
                 int pageFrom = 1;
                 // Weighing history uses its own endpoint and a page mode that depends on IsGross.

@@ -485,10 +485,10 @@ namespace RenlaDex.sh.window
 
         private async void LoadAndRenderHistory(string uid, ShStateEnum stateEnum)
         {
+            if(_loading) return;
+            _loading = true;
             try
             {
-                if(_loading) return;
-                _loading = true;
                 var url = "/tenant/sh/cj/"+uid+"/u/history";
                 int page = 1;
                 // Cz history opens with page 2 for gross records and 3 otherwise. Cj history uses
@@ -595,10 +595,10 @@ namespace RenlaDex.sh.window
                 return;
             }
 
+            if(_loading) return;
+            _loading = true;
             try
             {
-                if(_loading) return;
-                _loading = true;
                 LoadingWindow.Current.Show(this);
                 var result = await System.Threading.Tasks.Task.Run(() => { return ByHttpClient.Get<List<Sh>>("/tenant/sh/cj/vip/" + _cz.CjUid + "/u/history"); });
                 LoadingWindow.Current.Hide();
