@@ -8,6 +8,7 @@ using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.confirm.window;
+using RenlaDex.login.window;
 using RenlaDex.vip.model;
 
 namespace RenlaDex.vip.window
@@ -96,6 +97,21 @@ namespace RenlaDex.vip.window
             {
                 LoadingWindow.Current.Hide();
                 _loading = false;
+            }
+        }
+
+        /// <summary>
+        /// 结算帮助：代收、代购各有一页
+        /// </summary>
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            if (LoginWindow.CurrentMode == Constants.ShMode)
+            {
+                new VipJsHelpWindow(this).Show();
+            }
+            else
+            {
+                new VipJsGhHelpWindow(this).Show();
             }
         }
 
