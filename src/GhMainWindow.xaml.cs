@@ -2,26 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
 using RenlaDex.app;
 using RenlaDex.common;
-using RenlaDex.common.cache;
 using RenlaDex.common.interval;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
-using RenlaDex.employee.service;
 using RenlaDex.gh.cache;
 using RenlaDex.gh.control;
 using RenlaDex.gh.hs.window;
 using RenlaDex.gh.model;
 using RenlaDex.gh.window;
 using RenlaDex.login.window;
-using RenlaDex.main.service;
 using RenlaDex.product.model;
 using RenlaDex.sync.service;
 using RenlaDex.tenant.model;
@@ -89,11 +84,7 @@ namespace RenlaDex
         /// </summary>
         public void UpdateTime(DateTime dateTime)
         {
-            var time = dateTime.ToString("yyyy-MM-dd HH:mm:ss");
-            Dispatcher.Invoke(() =>
-            {
-                TimeTextBlock.Text = "北京时间:" + time;
-            });
+            MainWindowChain.UpdateTime(TimeTextBlock, dateTime);
         }
 
         /// <summary>
@@ -101,11 +92,7 @@ namespace RenlaDex
         /// </summary>
         public void SetNetWorkStatus(bool isConnect)
         {
-            Dispatcher.Invoke(() =>
-            {
-                NetWorkTextBlock.Text = isConnect ? "网络正常" : "网络异常";
-                NetWorkTextBlock.Foreground = isConnect ? Brushes.Green : Brushes.Red;
-            });
+            MainWindowChain.SetNetWorkStatus(NetWorkTextBlock, isConnect);
         }
 
         /// <summary>
@@ -113,25 +100,12 @@ namespace RenlaDex
         /// </summary>
         public void ShowOrHideNotice(bool show)
         {
-            Dispatcher.Invoke(() =>
-            {
-                NoticeTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
-            });
+            MainWindowChain.ShowOrHideNotice(NoticeTextBlock, show);
         }
 
-        /// <summary>
-        /// 查看公告：取公告列表（记下最新公告的时间），隐藏提示后显示
-        /// </summary>
-        private async void Notice_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void Notice_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var announcements = await Task.Run(() => AnnouncementService.QueryAnnouncement());
-            if (announcements == null) return;
-
-            ShowOrHideNotice(false);
-            if (announcements.Count > 0)
-            {
-                new MessageWindow(string.Join("\r\n\r\n", announcements.ConvertAll(a => a.Title + "\r\n" + a.Content)), false, false, this).ShowDialog();
-            }
+            MainWindowChain.ShowNotice(this, NoticeTextBlock);
         }
 
         /// <summary>
@@ -139,37 +113,7 @@ namespace RenlaDex
         /// </summary>
         public void ShowUpgradeInfo(UpgradeInfo upgradeInfo)
         {
-            if (upgradeInfo == null) return;
-
-            Dispatcher.Invoke(() =>
-            {
-                if (upgradeInfo.Muv > Convert.ToInt32(ClientVersion.GetInstance().Version))
-                {
-                    new MessageWindow("发现新版本，请升级！", false, false, this).ShowDialog(false);
-                    OpenUpgradeAndExit(upgradeInfo.AppPath);
-                }
-                else
-                {
-                    var messageWindow = new MessageWindow("发现新版本，是否升级！", true, false, this);
-                    messageWindow.ConfirmButtonClick += () => { OpenUpgradeAndExit(upgradeInfo.AppPath); };
-                    messageWindow.ShowDialog(false);
-                }
-            });
-        }
-
-        private void OpenUpgradeAndExit(string appPath)
-        {
-            try
-            {
-                Process.Start(new ProcessStartInfo(appPath) { UseShellExecute = true });
-            }
-            catch (Exception e)
-            {
-                App.log.Error(e.Message);
-                App.log.Error(e.StackTrace);
-            }
-
-            DoExit();
+            MainWindowChain.ShowUpgradeInfo(this, upgradeInfo, DoExit);
         }
 
         /// <summary>
@@ -177,14 +121,7 @@ namespace RenlaDex
         /// </summary>
         public void ClearDataAndRestart()
         {
-            Dispatcher.Invoke(() =>
-            {
-                ClearUtils.StopAndClearAll();
-                var loginWindow = new LoginWindow();
-                loginWindow.Show();
-                DoClose();
-                new MessageWindow("账户已清空  请重新登录！", false, false, loginWindow).ShowDialog();
-            });
+            MainWindowChain.ClearDataAndRestart(this, DoClose);
         }
 
         /// <summary>
@@ -192,10 +129,7 @@ namespace RenlaDex
         /// </summary>
         public void ResetEmployeeInfo()
         {
-            Dispatcher.Invoke(() =>
-            {
-                EmployeeTextBlock.Text = "职员:" + TenantInfoCache.Employee?.EmployeeName;
-            });
+            MainWindowChain.ResetEmployeeInfo(EmployeeTextBlock);
         }
 
         /// <summary>
@@ -203,12 +137,7 @@ namespace RenlaDex
         /// </summary>
         public void DoLogoutAndClose()
         {
-            Dispatcher.Invoke(() =>
-            {
-                ByHttpClient.SendWithoutResponse("/tenant/logout");
-                StopServices();
-                DoClose();
-            });
+            MainWindowChain.DoLogoutAndClose(this, StopServices, DoClose);
         }
 
         /// <summary>
@@ -402,34 +331,15 @@ namespace RenlaDex
         {
             if (_onKd) return;
             _onKd = true;
-            try
+            await RequestUtils.Send(this, () => ByHttpClient.Post<Gh>("/tenant/gh/kd", postKd), result =>
             {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Post<Gh>("/tenant/gh/kd", postKd));
-                LoadingWindow.Current.Hide();
-                if (result.Code == "1")
+                if (result.Data != null && FindByKdUid(result.Data.KdUid) == null)
                 {
-                    if (result.Data != null && FindByKdUid(result.Data.KdUid) == null)
-                    {
-                        Place(result.Data);
-                    }
-                    _pageKdInfo.Reset();
+                    Place(result.Data);
                 }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _onKd = false;
-            }
+                _pageKdInfo.Reset();
+            });
+            _onKd = false;
         }
 
         /// <summary>
@@ -458,35 +368,16 @@ namespace RenlaDex
         {
             if (_onKd) return;
             _onKd = true;
-            try
-            {
-                var postKd = new PostGhKd { Uid = gh.KdUid, Description = string.IsNullOrWhiteSpace(desc) ? null : desc };
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Delete<Gh>("/tenant/gh/kd", postKd));
-                LoadingWindow.Current.Hide();
-                if (result.Code == "1")
-                {
-                    UpdateByKdUid(new Gh { KdUid = gh.KdUid, State = GhStateEnum.RejectedState });
-                }
-                else
+            await RequestUtils.Send(this, () => ByHttpClient.Delete<Gh>("/tenant/gh/kd", new PostGhKd { Uid = gh.KdUid, Description = string.IsNullOrWhiteSpace(desc) ? null : desc }),
+                result => UpdateByKdUid(new Gh { KdUid = gh.KdUid, State = GhStateEnum.RejectedState }),
+                result =>
                 {
                     if (ByHttpClient.IsSyncError(result) && result.Others != null && result.Others.ContainsKey("state"))
                     {
                         UpdateByKdUid(new Gh { KdUid = gh.KdUid, State = Convert.ToInt32(result.Others["state"]) });
                     }
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _onKd = false;
-            }
+                });
+            _onKd = false;
         }
 
         /// <summary>
@@ -622,8 +513,7 @@ namespace RenlaDex
         /// </summary>
         private void EmployeeReset_Click(object sender, RoutedEventArgs e)
         {
-            var employees = EmployeeService.SelectAllEmployeeForLogin(Constants.GhMode).FindAll(x => x.EnableFlag == 1);
-            new EmployeeResetWindow(this, TenantInfoCache.Employee?.EmployeeCode, employees).ShowDialog();
+            MainWindowChain.ResetEmployee(this, Constants.GhMode);
         }
 
         private void Logout_Click(object sender, RoutedEventArgs e)
@@ -634,12 +524,7 @@ namespace RenlaDex
 
         private void GhMainWindow_OnClosing(object sender, CancelEventArgs e)
         {
-            if (_isClosed) return;
-
-            e.Cancel = true;
-            var messageWindow = new MessageWindow("您确定要关闭应用吗？", true, true, this, MessageType.Choice);
-            messageWindow.ConfirmButtonClick += DoExit;
-            messageWindow.ShowDialog();
+            MainWindowChain.ConfirmClose(this, _isClosed, e, DoExit);
         }
 
         /// <summary>
@@ -665,12 +550,7 @@ namespace RenlaDex
 
         private void DoExit()
         {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                StopServices();
-                DoClose();
-                Application.Current.Shutdown();
-            }));
+            MainWindowChain.DoExit(this, StopServices, DoClose);
         }
     }
 }

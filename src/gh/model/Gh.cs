@@ -571,18 +571,7 @@ namespace RenlaDex.gh.model
         /// </summary>
         public string ZFFS
         {
-            get
-            {
-                // An unknown code gives null instead of an exception.
-                try
-                {
-                    if (PayModes != null) return PayModeEnum.FromCode(PayModes).Name;
-                }
-                catch (Exception)
-                {
-                }
-                return null;
-            }
+            get { return PayModeName.Of(PayModes); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

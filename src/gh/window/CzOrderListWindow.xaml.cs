@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
-using RenlaDex.common;
 using RenlaDex.common.utils;
-using RenlaDex.confirm.window;
 using RenlaDex.gh.model;
 
 namespace RenlaDex.gh.window
@@ -66,17 +62,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         public void RemoveAndReload(Gh cz)
         {
-            if (cz != null)
-            {
-                foreach (var observed in _observedCzs)
-                {
-                    if (observed.Uid == cz.Uid)
-                    {
-                        _observedCzs.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (cz != null) RequestUtils.Remove(_observedCzs, observed => observed.Uid == cz.Uid);
 
             Reload();
         }
@@ -88,39 +74,8 @@ namespace RenlaDex.gh.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<Gh>>("/tenant/gh/cz?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedCzs.Clear();
-                    FillPageInfo(_pageInfo, result.Others);
-                    if (result.Data != null)
-                    {
-                        foreach (var cz in result.Data)
-                        {
-                            _observedCzs.Add(cz);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/gh/cz?pageNum=1&pageSize=" + PageSize, _observedCzs, result => FillPageInfo(_pageInfo, result.Others));
+            _loading = false;
         }
 
         /// <summary>

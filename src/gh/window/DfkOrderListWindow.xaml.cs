@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
-using RenlaDex.common;
 using RenlaDex.common.byenum;
-using RenlaDex.confirm.window;
+using RenlaDex.common.utils;
 using RenlaDex.gh.model;
 
 namespace RenlaDex.gh.window
@@ -49,17 +45,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         public void RemoveAndReload(Gh dfk)
         {
-            if (dfk != null)
-            {
-                foreach (var observed in _observedDfks)
-                {
-                    if (observed.Uid == dfk.Uid)
-                    {
-                        _observedDfks.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (dfk != null) RequestUtils.Remove(_observedDfks, observed => observed.Uid == dfk.Uid);
 
             Reload();
         }
@@ -71,39 +57,8 @@ namespace RenlaDex.gh.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<Gh>>("/tenant/gh/cz?state=3&pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedDfks.Clear();
-                    CzOrderListWindow.FillPageInfo(_pageInfo, result.Others);
-                    if (result.Data != null)
-                    {
-                        foreach (var dfk in result.Data)
-                        {
-                            _observedDfks.Add(dfk);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/gh/cz?state=3&pageNum=1&pageSize=" + PageSize, _observedDfks, result => CzOrderListWindow.FillPageInfo(_pageInfo, result.Others));
+            _loading = false;
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

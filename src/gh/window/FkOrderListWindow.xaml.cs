@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
-using RenlaDex.common;
-using RenlaDex.confirm.window;
+using RenlaDex.common.utils;
 using RenlaDex.gh.model;
 
 namespace RenlaDex.gh.window
@@ -48,17 +44,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         public void RemoveAndReload(Gh fk)
         {
-            if (fk != null)
-            {
-                foreach (var observed in _observedFks)
-                {
-                    if (observed.Id == fk.Id)
-                    {
-                        _observedFks.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (fk != null) RequestUtils.Remove(_observedFks, observed => observed.Id == fk.Id);
 
             Reload();
         }
@@ -70,39 +56,8 @@ namespace RenlaDex.gh.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<Gh>>("/tenant/gh/fk?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedFks.Clear();
-                    CzOrderListWindow.FillPageInfo(_pageInfo, result.Others);
-                    if (result.Data != null)
-                    {
-                        foreach (var fk in result.Data)
-                        {
-                            _observedFks.Add(fk);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/gh/fk?pageNum=1&pageSize=" + PageSize, _observedFks, result => CzOrderListWindow.FillPageInfo(_pageInfo, result.Others));
+            _loading = false;
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

@@ -684,18 +684,7 @@ namespace RenlaDex.sh.model
         /// </summary>
         public string ZFFS
         {
-            get
-            {
-                // An unknown code gives null instead of an exception.
-                try
-                {
-                    if (PayModes != null) return PayModeEnum.FromCode(PayModes).Name;
-                }
-                catch (Exception)
-                {
-                }
-                return null;
-            }
+            get { return PayModeName.Of(PayModes); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

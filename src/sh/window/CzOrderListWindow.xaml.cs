@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
-using RenlaDex.common;
-using RenlaDex.confirm.window;
+using RenlaDex.common.utils;
 using RenlaDex.sh.model;
 
 namespace RenlaDex.sh.window
@@ -44,38 +40,8 @@ namespace RenlaDex.sh.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<Sh>>("/tenant/sh/cz?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedCzs.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var cz in result.Data)
-                        {
-                            _observedCzs.Add(cz);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/sh/cz?pageNum=1&pageSize=" + PageSize, _observedCzs);
+            _loading = false;
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

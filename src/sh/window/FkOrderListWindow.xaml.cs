@@ -1,13 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
-using RenlaDex.common;
 using RenlaDex.common.utils;
-using RenlaDex.confirm.window;
 using RenlaDex.sh.model;
 
 namespace RenlaDex.sh.window
@@ -60,17 +55,7 @@ namespace RenlaDex.sh.window
         /// </summary>
         public void RemoveAndReload(Sh fk)
         {
-            if (fk != null)
-            {
-                foreach (var observed in _observedFks)
-                {
-                    if (observed.Id == fk.Id)
-                    {
-                        _observedFks.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (fk != null) RequestUtils.Remove(_observedFks, observed => observed.Id == fk.Id);
 
             Reload();
         }
@@ -82,38 +67,8 @@ namespace RenlaDex.sh.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<Sh>>("/tenant/sh/fk?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedFks.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var fk in result.Data)
-                        {
-                            _observedFks.Add(fk);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/sh/fk?pageNum=1&pageSize=" + PageSize, _observedFks);
+            _loading = false;
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

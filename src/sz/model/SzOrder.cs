@@ -65,18 +65,7 @@ namespace RenlaDex.sz.model
         /// </summary>
         public string ZFFS
         {
-            get
-            {
-                // An unknown code gives null instead of an exception.
-                try
-                {
-                    if (PayModes != null) return PayModeEnum.FromCode(PayModes).Name;
-                }
-                catch (Exception)
-                {
-                }
-                return null;
-            }
+            get { return PayModeName.Of(PayModes); }
         }
     }
 }

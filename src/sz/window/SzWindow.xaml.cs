@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
+using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
 using RenlaDex.sz.model;
 using RenlaDex.vip.model;
@@ -56,17 +55,7 @@ namespace RenlaDex.sz.window
         /// </summary>
         public void RemoveAndReload(SzOrder szOrder)
         {
-            if (szOrder != null)
-            {
-                foreach (var observed in _observedSzOrders)
-                {
-                    if (observed.Id == szOrder.Id)
-                    {
-                        _observedSzOrders.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (szOrder != null) RequestUtils.Remove(_observedSzOrders, observed => observed.Id == szOrder.Id);
 
             Reload();
         }
@@ -78,38 +67,8 @@ namespace RenlaDex.sz.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<SzOrder>>("/tenant/sz?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedSzOrders.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var szOrder in result.Data)
-                        {
-                            _observedSzOrders.Add(szOrder);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/sz?pageNum=1&pageSize=" + PageSize, _observedSzOrders);
+            _loading = false;
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)
@@ -147,40 +106,21 @@ namespace RenlaDex.sz.window
             }
             if (_saving) return;
             _saving = true;
-            try
+            var postSz = new PostSz
             {
-                var postSz = new PostSz
-                {
-                    VipId = _vip == null ? null : _vip.Id,
-                    SzTypeId = szType.Id,
-                    PayModes = ((PayModeEnum)PayModeComboBox.SelectedItem).Code,
-                    PayMoney = money,
-                    Description = string.IsNullOrWhiteSpace(SzWidget.DescriptionText.Text) ? null : SzWidget.DescriptionText.Text.Trim()
-                };
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz));
-                LoadingWindow.Current.Hide();
-                if (result.Code == "1")
-                {
-                    SzWidget.SzJe.Text = string.Empty;
-                    SzWidget.DescriptionText.Text = string.Empty;
-                    Reload();
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
+                VipId = _vip == null ? null : _vip.Id,
+                SzTypeId = szType.Id,
+                PayModes = ((PayModeEnum)PayModeComboBox.SelectedItem).Code,
+                PayMoney = money,
+                Description = string.IsNullOrWhiteSpace(SzWidget.DescriptionText.Text) ? null : SzWidget.DescriptionText.Text.Trim()
+            };
+            await RequestUtils.Send(this, () => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz), result =>
             {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _saving = false;
-            }
+                SzWidget.SzJe.Text = string.Empty;
+                SzWidget.DescriptionText.Text = string.Empty;
+                Reload();
+            });
+            _saving = false;
         }
 
         private void SzListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)

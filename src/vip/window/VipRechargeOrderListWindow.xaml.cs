@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
-using RenlaDex.confirm.window;
+using RenlaDex.common.utils;
 using RenlaDex.login.window;
 using RenlaDex.vip.model;
 
@@ -44,17 +41,7 @@ namespace RenlaDex.vip.window
         /// </summary>
         public void RemoveAndReload(VipPay vipPay)
         {
-            if (vipPay != null)
-            {
-                foreach (var observed in _observedVipPays)
-                {
-                    if (observed.Id == vipPay.Id)
-                    {
-                        _observedVipPays.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (vipPay != null) RequestUtils.Remove(_observedVipPays, observed => observed.Id == vipPay.Id);
 
             Reload();
         }
@@ -66,38 +53,8 @@ namespace RenlaDex.vip.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<VipPay>>("/tenant/vips/pay?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
-                {
-                    _observedVipPays.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var vipPay in result.Data)
-                        {
-                            _observedVipPays.Add(vipPay);
-                        }
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+            await RequestUtils.LoadFirstPage(this, "/tenant/vips/pay?pageNum=1&pageSize=" + PageSize, _observedVipPays);
+            _loading = false;
         }
 
         /// <summary>

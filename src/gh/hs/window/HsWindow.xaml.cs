@@ -76,17 +76,7 @@ namespace RenlaDex.gh.hs.window
         /// </summary>
         public void RemoveAndReload(GhHs hs)
         {
-            if (hs != null)
-            {
-                foreach (var observed in _observedHss)
-                {
-                    if (observed.Id == hs.Id)
-                    {
-                        _observedHss.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (hs != null) RequestUtils.Remove(_observedHss, observed => observed.Id == hs.Id);
 
             Reload();
         }
@@ -98,48 +88,23 @@ namespace RenlaDex.gh.hs.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<GhHs>>("/tenant/gh/hs?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
+            await RequestUtils.LoadFirstPage(this, "/tenant/gh/hs?pageNum=1&pageSize=" + PageSize, _observedHss, FillPageInfo);
+            _loading = false;
+        }
 
-                if (result.Code == "1")
-                {
-                    _observedHss.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var hs in result.Data)
-                        {
-                            _observedHss.Add(hs);
-                        }
-                    }
-                    _pageInfo.Reset();
-                    if (result.Others != null)
-                    {
-                        object value;
-                        if (result.Others.TryGetValue("count", out value)) _pageInfo.Count = Convert.ToInt32(value);
-                        if (result.Others.TryGetValue("totalGhMoney", out value)) _pageInfo.TotalGhMoney = Convert.ToDouble(value);
-                        if (result.Others.TryGetValue("totalSzMoney", out value)) _pageInfo.TotalSzMoney = Convert.ToDouble(value);
-                        if (result.Others.TryGetValue("totalDsMoney", out value)) _pageInfo.TotalDsMoney = Convert.ToDouble(value);
-                        if (result.Others.TryGetValue("totalHsMoney", out value)) _pageInfo.TotalHsMoney = Convert.ToDouble(value);
-                    }
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+        /// <summary>
+        /// 从分页结果的 others 取条数和合计
+        /// </summary>
+        private void FillPageInfo(Result<List<GhHs>> result)
+        {
+            _pageInfo.Reset();
+            if (result.Others == null) return;
+            object value;
+            if (result.Others.TryGetValue("count", out value)) _pageInfo.Count = Convert.ToInt32(value);
+            if (result.Others.TryGetValue("totalGhMoney", out value)) _pageInfo.TotalGhMoney = Convert.ToDouble(value);
+            if (result.Others.TryGetValue("totalSzMoney", out value)) _pageInfo.TotalSzMoney = Convert.ToDouble(value);
+            if (result.Others.TryGetValue("totalDsMoney", out value)) _pageInfo.TotalDsMoney = Convert.ToDouble(value);
+            if (result.Others.TryGetValue("totalHsMoney", out value)) _pageInfo.TotalHsMoney = Convert.ToDouble(value);
         }
 
         private void Reload_Click(object sender, RoutedEventArgs e)

@@ -93,17 +93,7 @@ namespace RenlaDex.sh.hs.window
         /// </summary>
         public void RemoveAndReload(ShHs hs)
         {
-            if (hs != null)
-            {
-                foreach (var observed in _observedHss)
-                {
-                    if (observed.Id == hs.Id)
-                    {
-                        _observedHss.Remove(observed);
-                        break;
-                    }
-                }
-            }
+            if (hs != null) RequestUtils.Remove(_observedHss, observed => observed.Id == hs.Id);
 
             Reload();
         }
@@ -115,45 +105,21 @@ namespace RenlaDex.sh.hs.window
         {
             if (_loading) return;
             _loading = true;
-            try
-            {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Get<List<ShHs>>("/tenant/sh/hs?pageNum=1&pageSize=" + PageSize));
-                LoadingWindow.Current.Hide();
+            await RequestUtils.LoadFirstPage(this, "/tenant/sh/hs?pageNum=1&pageSize=" + PageSize, _observedHss, FillPageInfo);
+            _loading = false;
+        }
 
-                if (result.Code == "1")
-                {
-                    _observedHss.Clear();
-                    if (result.Data != null)
-                    {
-                        foreach (var hs in result.Data)
-                        {
-                            _observedHss.Add(hs);
-                        }
-                    }
-
-                    _shHsPageInfo.Reset();
-                    _shHsPageInfo.Count = (int) Other(result, "count");
-                    _shHsPageInfo.TotalShPayMoney = Other(result, "totalShPayMoney");
-                    _shHsPageInfo.TotalSzMoney = Other(result, "totalSzMoney");
-                    _shHsPageInfo.TotalDsMoney = Other(result, "totalDsMoney");
-                    _shHsPageInfo.TotalHsMoney = Other(result, "totalHsMoney");
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _loading = false;
-            }
+        /// <summary>
+        /// 从分页结果的 others 取条数和合计
+        /// </summary>
+        private void FillPageInfo(Result<List<ShHs>> result)
+        {
+            _shHsPageInfo.Reset();
+            _shHsPageInfo.Count = (int) Other(result, "count");
+            _shHsPageInfo.TotalShPayMoney = Other(result, "totalShPayMoney");
+            _shHsPageInfo.TotalSzMoney = Other(result, "totalSzMoney");
+            _shHsPageInfo.TotalDsMoney = Other(result, "totalDsMoney");
+            _shHsPageInfo.TotalHsMoney = Other(result, "totalHsMoney");
         }
 
         private static double Other<T>(Result<T> result, string key)
@@ -331,38 +297,24 @@ namespace RenlaDex.sh.hs.window
                 PayModes = PayModeEnum.XJ.Code,
                 Description = string.IsNullOrWhiteSpace(NewSzWidget.DescriptionText.Text) ? null : NewSzWidget.DescriptionText.Text.Trim()
             };
-            try
+            await RequestUtils.Send(this, () => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz), result =>
             {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Post<SzOrder>("/tenant/sz", postSz));
-                LoadingWindow.Current.Hide();
-                if (result.Code == "1" && result.Data != null)
-                {
-                    AddVipSz(new ShHsSz
-                    {
-                        SzId = result.Data.Id,
-                        SzTypeId = szTypeId,
-                        SzTypeName = result.Data.SzTypeName,
-                        Money = result.Data.PayMoney ?? money,
-                        PayModes = result.Data.PayModes
-                    });
-                    NewSzWidget.SzJe.Text = "";
-                    NewSzWidget.DescriptionText.Text = "";
-                }
-                else
+                if (result.Data == null)
                 {
                     ByHttpClient.HandleErrorMessage(result, this);
+                    return;
                 }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-            }
+                AddVipSz(new ShHsSz
+                {
+                    SzId = result.Data.Id,
+                    SzTypeId = szTypeId,
+                    SzTypeName = result.Data.SzTypeName,
+                    Money = result.Data.PayMoney ?? money,
+                    PayModes = result.Data.PayModes
+                });
+                NewSzWidget.SzJe.Text = "";
+                NewSzWidget.DescriptionText.Text = "";
+            });
         }
 
         /// <summary>
@@ -437,49 +389,29 @@ namespace RenlaDex.sh.hs.window
             }
 
             _onHs = true;
-            try
+            await RequestUtils.Send(this, () => ByHttpClient.Post<ShHs>("/tenant/sh/hs", postHs), result =>
             {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(() => ByHttpClient.Post<ShHs>("/tenant/sh/hs", postHs));
-                LoadingWindow.Current.Hide();
-
-                if (result.Code == "1")
+                // 打印销签（核算选择窗口中的开关）
+                if (result.Data != null && PrintConfig.Get("print_sh_hs_xq") != "0")
                 {
-                    // 打印销签（核算选择窗口中的开关）
-                    if (result.Data != null && PrintConfig.Get("print_sh_hs_xq") != "0")
+                    try
                     {
-                        try
-                        {
-                            result.Data.PrintState = 8;
-                            PrintUtils.PrintShHs(result.Data, true);
-                        }
-                        catch (Exception ex)
-                        {
-                            App.log.Error(ex.Message);
-                            App.log.Error(ex.StackTrace);
-                        }
+                        result.Data.PrintState = 8;
+                        PrintUtils.PrintShHs(result.Data, true);
                     }
+                    catch (Exception ex)
+                    {
+                        App.log.Error(ex.Message);
+                        App.log.Error(ex.StackTrace);
+                    }
+                }
 
-                    _hsSummaryModel.Reset();
-                    _dhsList = new List<Sh>();
-                    new MessageWindow("核算成功！", false, false, this, MessageType.Success).ShowDialog();
-                    Reload();
-                }
-                else
-                {
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _onHs = false;
-            }
+                _hsSummaryModel.Reset();
+                _dhsList = new List<Sh>();
+                new MessageWindow("核算成功！", false, false, this, MessageType.Success).ShowDialog();
+                Reload();
+            });
+            _onHs = false;
         }
 
         private static string Blank(string text)
