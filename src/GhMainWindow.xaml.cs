@@ -70,7 +70,7 @@ namespace RenlaDex
             _pageKdInfo = new PageKdInfo();
             KdPanel.DataContext = _pageKdInfo;
             KdPriceLabel.Text = TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj ? "单价(元/斤)" : "单价(元/公斤)";
-            ProductComboBox.ItemsSource = SqliteHelper.Instance.Query<Product>(Constants.AutoMode, "select * from t_product order by px asc");
+            ProductComboBox.ItemsSource = SqliteHelper.Instance.Query<Product>(Constants.AutoMode, "select * from t_product order by px asc").FindAll(p => p.EnableFlag != 0);
             ReloadFromCache();
             GhSyncService.SyncComplete += OnSyncComplete;
             GhMqttClient.MessageDealer += DealMessage;
@@ -154,19 +154,19 @@ namespace RenlaDex
 
                 var state = observed.State;
                 BeanUtils.CopyProperties(gh, observed);
-                // 状态变了或已核算时换到对应的列表，再从服务端补全称重、付款后的字段
+                // 状态变了或已核算时换到对应的列表；再从服务端补全金额等称重、付款后的字段
                 if (observed.State != state || observed.BatchCode != null)
                 {
                     Place(observed);
-                    RefreshDczs();
                 }
+                RefreshDczs();
             });
         }
 
         /// <summary>
         /// 重新取待处理的单据并显示
         /// </summary>
-        private void RefreshDczs()
+        internal void RefreshDczs()
         {
             Task.Run(() =>
             {
@@ -296,6 +296,11 @@ namespace RenlaDex
             if (_pageKdInfo.Product == null)
             {
                 new MessageWindow("请选择品名！", false, false, this).ShowDialog();
+                return;
+            }
+            if (string.IsNullOrWhiteSpace(_pageKdInfo.Price) || Convert.ToDouble(_pageKdInfo.Price) <= 0)
+            {
+                new MessageWindow("请填写单价！", false, false, this).ShowDialog();
                 return;
             }
             var postKd = new PostGhKd
@@ -532,8 +537,6 @@ namespace RenlaDex
         /// </summary>
         private void StopServices()
         {
-            GhSyncService.SyncComplete -= OnSyncComplete;
-            GhMqttClient.MessageDealer -= DealMessage;
             GhSyncService.CloseInterval();
             // 在后台断开，MQTT消息线程可能正等着界面线程
             Task.Run(() => GhMqttClient.Disconnect());
@@ -542,6 +545,8 @@ namespace RenlaDex
 
         private void DoClose()
         {
+            GhSyncService.SyncComplete -= OnSyncComplete;
+            GhMqttClient.MessageDealer -= DealMessage;
             _isClosed = true;
             ClearUtils.IsGhWindowOn = false;
             Current = null;

@@ -79,7 +79,7 @@ namespace RenlaDex
         {
             if (upgradeInfo == null) return;
 
-            owner.Dispatcher.Invoke(() =>
+            owner.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (upgradeInfo.Muv > Convert.ToInt32(ClientVersion.GetInstance().Version))
                 {
@@ -92,7 +92,7 @@ namespace RenlaDex
                     messageWindow.ConfirmButtonClick += () => { OpenUpgradeAndExit(upgradeInfo.AppPath, doExit); };
                     messageWindow.ShowDialog(false);
                 }
-            });
+            }));
         }
 
         private static void OpenUpgradeAndExit(string appPath, Action doExit)

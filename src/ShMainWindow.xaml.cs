@@ -221,7 +221,10 @@ namespace RenlaDex
                 if (product.EnableFlag != 0) products.Add(product);
             }
 
+            // 同步、推送后重新加载时保留已选的品名
+            var selectedId = ProductComboBox.SelectedValue;
             ProductComboBox.ItemsSource = products;
+            ProductComboBox.SelectedValue = selectedId;
         }
 
         private void OnSyncComplete()

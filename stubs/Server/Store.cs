@@ -204,7 +204,7 @@ namespace RenlaDex.Server
         public double? TransportUnitFee { get; set; }
         public string Description { get; set; }
         public string EmployeeName { get; set; }
-        public List<string> AttachmentUrls { get; set; } = new List<string>();
+        public List<Dictionary<string, object>> AttachmentUrls { get; set; } = new List<Dictionary<string, object>>(); // {index, url}
         public DateTime? CreatedTime { get; set; }
         public DateTime? RejectedTime { get; set; }
         public string RejectedDesc { get; set; }

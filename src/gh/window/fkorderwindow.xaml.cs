@@ -19,8 +19,7 @@ namespace RenlaDex.gh.window
     public partial class FkOrderWindow
     {
         /// <summary>
-        /// Receives the removed record and is activated on close, so every close path dereferences
-        /// it; DoClose has no null check for it.
+        /// Receives the removed record after a void; null when opened from a row of the main window.
         /// </summary>
         private readonly FkOrderListWindow _fkOrderListWindow;
         private readonly model.Gh _fk;

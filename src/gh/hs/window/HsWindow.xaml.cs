@@ -11,6 +11,7 @@ using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
 using RenlaDex.gh.hs.model;
 using RenlaDex.gh.model;
+using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.system.model;
 using RenlaDex.sz.model;
@@ -77,6 +78,8 @@ namespace RenlaDex.gh.hs.window
         public void RemoveAndReload(GhHs hs)
         {
             if (hs != null) RequestUtils.Remove(_observedHss, observed => observed.Id == hs.Id);
+            // 作废核算后单据回到待核算
+            GhMainWindow.Current?.RefreshDczs();
 
             Reload();
         }
@@ -248,6 +251,21 @@ namespace RenlaDex.gh.hs.window
 
                 if (result.Code == "1")
                 {
+                    try
+                    {
+                        // 打印核算单：选中的单据作详情（核算选择窗口中的"打印详情"）
+                        if (result.Data != null)
+                        {
+                            result.Data.GhList = _dhsList;
+                            result.Data.PrintState = PrintStateConstants.PrintStateGhHs;
+                            GhPrintUtils.PrintGhHs(result.Data, true);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        App.log.Error(ex.Message);
+                        App.log.Error(ex.StackTrace);
+                    }
                     new MessageWindow("核算成功！", false, false, this, MessageType.Success).ShowDialog();
                     foreach (var gh in _dhsList)
                     {

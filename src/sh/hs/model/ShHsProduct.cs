@@ -36,6 +36,11 @@ namespace RenlaDex.sh.hs.model
         public double DsMoney { get; set; }
 
         /// <summary>
+        /// 核算单上的代收单价（服务端）
+        /// </summary>
+        public double? DsUnitMoney { get; set; }
+
+        /// <summary>
         /// 代收单价（录入框文字）
         /// </summary>
         public string DsFee
