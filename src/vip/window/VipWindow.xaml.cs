@@ -86,6 +86,7 @@ namespace RenlaDex.vip.window
                 _detail.TkButtonVisibility = (vip.AccountBalance ?? 0) > 0 ? Visibility.Visible : Visibility.Collapsed;
             }
             DetailGrid.DataContext = _detail;
+            DetailGrid.Visibility = _detail == null ? Visibility.Hidden : Visibility.Visible;
             PayMoneyTextBox.Text = string.Empty;
             PayDescriptionTextBox.Text = string.Empty;
         }
