@@ -677,7 +677,7 @@ namespace RenlaDex.Server
         {
             string vipId = r.Q("vipId");
             int? state = r.QInt("state");
-            var items = r.Tenant.Hss.Where(h => h.Desk == desk && (vipId == null || h.VipKey == vipId) && (state == null || h.State == state));
+            var items = r.Tenant.Hss.Where(h => h.Desk == desk && (vipId == null || h.VipKey == vipId) && (state == null ? h.State != 0 : h.State == state));
             return Api.Page(r, items, h => h.CreatedTime, l => new Dictionary<string, object>
             {
                 [desk == "sh" ? "totalShPayMoney" : "totalGhMoney"] = Store.Round(l.Sum(h => h.ShPayMoney ?? h.GhMoney ?? 0)),

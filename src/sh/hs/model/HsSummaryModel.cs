@@ -420,6 +420,7 @@ namespace RenlaDex.sh.hs.model
             TotalDsMoney = 0;
             TotalShPayMoney = 0;
             TotalSzMoney = 0;
+            TotalShWeight = 0;
             HsMoney = 0;
 
             Description = "";
