@@ -1,7 +1,6 @@
 // Stand-in for MyLoadingLib's CirclePointRingLoading (the library is not served by any registry):
 // a plain ring of points that spins while the control is shown.
 using System;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;

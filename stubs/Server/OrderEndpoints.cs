@@ -88,13 +88,13 @@ namespace RenlaDex.Server
             }
             api.On("POST", "/api/tenant/sh/cz/gross", true, Gross);
             api.On("GET", "/api/tenant/sh/gw/{uid}/u/history", true, r => History(r, "sh", "gw"));
-            api.On("DELETE", "/api/tenant/gh/cz", true, VoidWeigh);
-            api.On("DELETE", "/api/tenant/gh/kd", true, VoidOpen);
+            api.On("DELETE", "/api/tenant/gh/cz", true, r => VoidGh(r, "cz", 3));
+            api.On("DELETE", "/api/tenant/gh/kd", true, r => VoidGh(r, "kd", 1));
         }
 
         private static Order Find(Req r, string desk, string id)
         {
-            return id == null ? null : r.Tenant.Orders.FirstOrDefault(o => o.Desk == desk && (o.OpenUid == id || o.CzUid == id || o.Key == id || o.FkId == id));
+            return r.Tenant.Orders.FirstOrDefault(o => o.Desk == desk && o.Has(id));
         }
 
         private static Env Stale(Order o)
@@ -413,8 +413,8 @@ namespace RenlaDex.Server
             return Env.Ok(voided);
         }
 
-        /// <summary>gh: voiding a ticket that waits to be weighed.</summary>
-        private static Env VoidOpen(Req r)
+        /// <summary>gh: voiding a ticket that waits to be weighed (kd, state 1), or its weighing (cz, state 3), which voids the whole ticket.</summary>
+        private static Env VoidGh(Req r, string kind, int state)
         {
             var deny = Api.Deny(r, "zf");
             if (deny != null)
@@ -422,45 +422,19 @@ namespace RenlaDex.Server
                 return deny;
             }
             var i = r.Body<OrderIn>();
-            var o = Find(r, "gh", i.Uid ?? i.KdUid);
+            var o = Find(r, "gh", kind == "kd" ? i.Uid ?? i.KdUid : i.Uid);
             if (o == null)
             {
                 return Api.NotFound("单据");
             }
-            if (o.State != 1)
+            if (o.State != state)
             {
                 return Stale(o);
             }
             o.State = 0;
             o.RejectedTime = Store.Now();
             o.RejectedDesc = i.Description;
-            o.Note("kd", r.Who);
-            Push(r, o, 2);
-            return Env.Ok(o);
-        }
-
-        /// <summary>gh: voiding the weighing voids the whole ticket.</summary>
-        private static Env VoidWeigh(Req r)
-        {
-            var deny = Api.Deny(r, "zf");
-            if (deny != null)
-            {
-                return deny;
-            }
-            var i = r.Body<OrderIn>();
-            var o = Find(r, "gh", i.Uid);
-            if (o == null)
-            {
-                return Api.NotFound("单据");
-            }
-            if (o.State != 3)
-            {
-                return Stale(o);
-            }
-            o.State = 0;
-            o.RejectedTime = Store.Now();
-            o.RejectedDesc = i.Description;
-            o.Note("cz", r.Who);
+            o.Note(kind, r.Who);
             Push(r, o, 2);
             return Env.Ok(o);
         }
@@ -525,7 +499,7 @@ namespace RenlaDex.Server
 
             bool jin = t.Config.TryGetValue("PRODUCT_WEIGHT_UNIT", out var unit) && unit == "1";
             double InUnit(double w) => jin ? Store.Round(w * 2) : w;
-            double? DsUnit(Order o) => lines.FirstOrDefault(x => x.CzId != null && (x.CzId == o.Key || x.CzId == o.CzUid || x.CzId == o.FkId || x.CzId == o.OpenUid))?.DsUnitMoney
+            double? DsUnit(Order o) => lines.FirstOrDefault(x => o.Has(x.CzId))?.DsUnitMoney
                 ?? lines.FirstOrDefault(x => x.ProductId != null && x.ProductId == o.ProductId)?.DsUnitMoney;
             var hs = new Hs
             {

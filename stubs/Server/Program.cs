@@ -4,7 +4,7 @@
 //         MQTT broker on 127.0.0.1:<mqttPort> (default httpPort + 1); seed defaults to seed.json beside the program.
 //         Point the program at it with config.xml <url>http://127.0.0.1:5080</url>.
 // Tests:  await using var server = await StandInServer.StartAsync(0, 0);   // 0 = any free loopback port
-//         server.BaseUrl, server.MqttPort, server.ExpireTokens(), server.LastSmsCode(phone).
+//         server.BaseUrl, server.MqttPort, server.ExpireTokens().
 // Every answer is the Result<T> envelope {code, message, data, sysTime, others}: code "1" = ok, camelCase,
 // nulls left out, times "yyyy-MM-dd HH:mm:ss". SMS codes and QR tickets are printed to the console.
 using System;
@@ -116,15 +116,6 @@ namespace RenlaDex.Server
             lock (_store)
             {
                 _store.Sessions.Clear();
-            }
-        }
-
-        /// <summary>The last SMS code sent to a phone (what the console prints), or null.</summary>
-        public string LastSmsCode(string mobilePhone)
-        {
-            lock (_store)
-            {
-                return _store.Captchas.Values.LastOrDefault(c => c.Phone == mobilePhone)?.Code;
             }
         }
 

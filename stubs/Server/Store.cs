@@ -133,6 +133,12 @@ namespace RenlaDex.Server
         public DateTime? RejectedTime { get; set; }
         public string RejectedDesc { get; set; }
 
+        /// <summary>Whether an id the program sends names this order: its lot/ticket, weighing or payment id.</summary>
+        public bool Has(string id)
+        {
+            return id != null && (id == OpenUid || id == CzUid || id == Key || id == FkId);
+        }
+
         /// <summary>Keeps the order as it now stands, stamped with who changed it and when, in one history list.</summary>
         public void Note(string kind, Employee by)
         {

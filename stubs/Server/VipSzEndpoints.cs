@@ -291,8 +291,9 @@ namespace RenlaDex.Server
                     t.Config[pair.Key] = pair.Value;
                 }
                 t.ConfigModified = now;
-                r.Store.Publish(t.OpenId + "-shb", JsonSerializer.Serialize(new Dictionary<string, object> { ["TenantConfig"] = new[] { config } }, Json.Options));
-                r.Store.Publish(t.OpenId + "-ghb", JsonSerializer.Serialize(new Dictionary<string, object> { ["TenantConfig"] = new[] { config } }, Json.Options));
+                var payload = JsonSerializer.Serialize(new Dictionary<string, object> { ["TenantConfig"] = new[] { config } }, Json.Options);
+                r.Store.Publish(t.OpenId + "-shb", payload);
+                r.Store.Publish(t.OpenId + "-ghb", payload);
                 return Env.Ok(t.Config);
             }
             switch (kind)

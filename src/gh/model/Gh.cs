@@ -558,11 +558,8 @@ namespace RenlaDex.gh.model
                 {
                     return "";
                 }
-                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
-                {
-                    return MathCalculateUtil.Round(Weight.Value * 2, 2) + "斤";
-                }
-                return Weight + "kg";
+                var sj = WeightAsSj;
+                return sj == "" ? Weight + "kg" : sj;
             }
         }
 

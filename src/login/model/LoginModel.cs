@@ -1,13 +1,11 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-using RenlaDex.Properties;
+using RenlaDex.common.model;
 
 namespace RenlaDex.login.model
 {
     /// <summary>
     /// 登录窗口的状态。四种登录方式互斥：把其中一个设为 true 会清掉其余三个。
     /// </summary>
-    public class LoginModel : INotifyPropertyChanged
+    public class LoginModel : NotifyPropertyChangedModel
     {
         private bool _isQrLogin;
         private bool _isCaptchaLogin;
@@ -100,14 +98,6 @@ namespace RenlaDex.login.model
             OnPropertyChanged("IsUsernameLogin");
             OnPropertyChanged("IsEmployeeLogin");
             OnPropertyChanged("IsTenantLogin");
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        [NotifyPropertyChangedInvocator]
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

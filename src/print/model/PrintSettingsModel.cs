@@ -23,12 +23,7 @@ namespace RenlaDex.print.model
         public string PrinterName
         {
             get { return _printerName; }
-            set
-            {
-                _printerName = value;
-                PrintConfig.Set("printer_name", value);
-                OnPropertyChanged("PrinterName");
-            }
+            set { SetValue(ref _printerName, value, "printer_name"); }
         }
 
         /// <summary>
@@ -37,12 +32,7 @@ namespace RenlaDex.print.model
         public string PrintTimes
         {
             get { return _printTimes; }
-            set
-            {
-                _printTimes = value;
-                PrintConfig.Set("print_times", value);
-                OnPropertyChanged("PrintTimes");
-            }
+            set { SetValue(ref _printTimes, value, "print_times"); }
         }
 
         /// <summary>
@@ -51,12 +41,7 @@ namespace RenlaDex.print.model
         public string PrintWideSize
         {
             get { return _printWideSize; }
-            set
-            {
-                _printWideSize = value;
-                PrintConfig.Set("print_wide_size", value);
-                OnPropertyChanged("PrintWideSize");
-            }
+            set { SetValue(ref _printWideSize, value, "print_wide_size"); }
         }
 
         /// <summary>
@@ -65,12 +50,7 @@ namespace RenlaDex.print.model
         public string PrintSize
         {
             get { return _printSize; }
-            set
-            {
-                _printSize = value;
-                PrintConfig.Set("print_size", value);
-                OnPropertyChanged("PrintSize");
-            }
+            set { SetValue(ref _printSize, value, "print_size"); }
         }
 
         /// <summary>
@@ -79,12 +59,7 @@ namespace RenlaDex.print.model
         public string PrintFontMode
         {
             get { return _printFontMode; }
-            set
-            {
-                _printFontMode = value;
-                PrintConfig.Set("print_font_mode", value);
-                OnPropertyChanged("PrintFontMode");
-            }
+            set { SetValue(ref _printFontMode, value, "print_font_mode"); }
         }
 
         /// <summary>
@@ -93,11 +68,7 @@ namespace RenlaDex.print.model
         public string PrintFontSize
         {
             get { return _printFontSize; }
-            set
-            {
-                _printFontSize = value;
-                OnPropertyChanged("PrintFontSize");
-            }
+            set { SetValue(ref _printFontSize, value, null); }
         }
 
         /// <summary>
@@ -111,30 +82,35 @@ namespace RenlaDex.print.model
                 switch (printConfig.Key)
                 {
                     case "printer_name":
-                        _printerName = printConfig.Value;
-                        OnPropertyChanged("PrinterName");
+                        SetValue(ref _printerName, printConfig.Value, null, "PrinterName");
                         break;
                     case "print_times":
-                        _printTimes = printConfig.Value;
-                        OnPropertyChanged("PrintTimes");
+                        SetValue(ref _printTimes, printConfig.Value, null, "PrintTimes");
                         break;
                     case "print_wide_size":
-                        _printWideSize = printConfig.Value;
-                        OnPropertyChanged("PrintWideSize");
+                        SetValue(ref _printWideSize, printConfig.Value, null, "PrintWideSize");
                         break;
                     case "print_size":
-                        _printSize = printConfig.Value;
-                        OnPropertyChanged("PrintSize");
+                        SetValue(ref _printSize, printConfig.Value, null, "PrintSize");
                         break;
                     case "print_font_mode":
-                        _printFontMode = printConfig.Value;
-                        OnPropertyChanged("PrintFontMode");
+                        SetValue(ref _printFontMode, printConfig.Value, null, "PrintFontMode");
                         break;
                     case "print_font_size":
                         PrintFontSize = printConfig.Value;
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// 改值并通知界面；key 不为空时同时保存到 t_print_config
+        /// </summary>
+        private void SetValue(ref string field, string value, string key, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            if (key != null) PrintConfig.Set(key, value);
+            OnPropertyChanged(propertyName);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -671,11 +671,8 @@ namespace RenlaDex.sh.model
                 {
                     return "";
                 }
-                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
-                {
-                    return MathCalculateUtil.Round(NetWeight.Value * 2, 2) + "斤";
-                }
-                return NetWeight + "kg";
+                var sj = NetWeightAsSj;
+                return sj == "" ? NetWeight + "kg" : sj;
             }
         }
 

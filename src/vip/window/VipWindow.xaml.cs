@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
@@ -182,32 +180,17 @@ namespace RenlaDex.vip.window
         {
             if (_onSubmit) return;
             _onSubmit = true;
-            try
+            await RequestUtils.Send(this, () =>
             {
-                LoadingWindow.Current.Show(this);
-                var result = await Task.Run(post);
+                var result = post();
                 if (result.Code == "1")
                 {
-                    await Task.Run(() => LoginWindow.CurrentMode == Constants.GhMode ? GhSyncService.DoSync(false) : SyncService.DoSync(false));
-                    LoadingWindow.Current.Hide();
-                    LoadVips(vipIdOf(result));
+                    if (LoginWindow.CurrentMode == Constants.GhMode) GhSyncService.DoSync(false);
+                    else SyncService.DoSync(false);
                 }
-                else
-                {
-                    LoadingWindow.Current.Hide();
-                    ByHttpClient.HandleErrorMessage(result, this);
-                }
-            }
-            catch (Exception ex)
-            {
-                App.log.Error(ex.Message);
-                App.log.Error(ex.StackTrace);
-            }
-            finally
-            {
-                LoadingWindow.Current.Hide();
-                _onSubmit = false;
-            }
+                return result;
+            }, result => LoadVips(vipIdOf(result)));
+            _onSubmit = false;
         }
     }
 }
