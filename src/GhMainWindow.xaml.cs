@@ -55,6 +55,13 @@ namespace RenlaDex
         /// </summary>
         private bool _isClosed;
 
+        /// <summary>
+        /// 待处理单据的重取：是否有人要求、是否正在取
+        /// </summary>
+        private readonly object _refreshLock = new object();
+        private bool _refreshRequested;
+        private bool _refreshing;
+
         public GhMainWindow()
         {
             InitializeComponent();
@@ -164,23 +171,43 @@ namespace RenlaDex
         }
 
         /// <summary>
-        /// 重新取待处理的单据并显示
+        /// 重新取待处理的单据并显示；取数期间再次要求时只在这次之后再取一次（核算多张单据时不逐张重取）
         /// </summary>
         internal void RefreshDczs()
         {
+            lock (_refreshLock)
+            {
+                _refreshRequested = true;
+                if (_refreshing) return;
+                _refreshing = true;
+            }
             Task.Run(() =>
             {
-                try
+                while (true)
                 {
-                    var result = ByHttpClient.Get<List<Gh>>("/tenant/gh/dcz?sortType=desc", null, true);
-                    if (result.Code != "1" || result.Data == null) return;
-                    GhCache.CacheDczs(result.Data);
-                    Dispatcher.BeginInvoke(new Action(ReloadFromCache));
-                }
-                catch (Exception e)
-                {
-                    App.log.Error(e.Message);
-                    App.log.Error(e.StackTrace);
+                    lock (_refreshLock)
+                    {
+                        if (!_refreshRequested)
+                        {
+                            _refreshing = false;
+                            return;
+                        }
+                        _refreshRequested = false;
+                    }
+                    try
+                    {
+                        var result = ByHttpClient.Get<List<Gh>>("/tenant/gh/dcz?sortType=desc", null, true);
+                        if (result.Code == "1" && result.Data != null)
+                        {
+                            GhCache.CacheDczs(result.Data);
+                            Dispatcher.BeginInvoke(new Action(ReloadFromCache));
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        App.log.Error(e.Message);
+                        App.log.Error(e.StackTrace);
+                    }
                 }
             });
         }
