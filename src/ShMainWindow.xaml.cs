@@ -314,6 +314,11 @@ namespace RenlaDex
             await RequestUtils.Send(this, () => ByHttpClient.Post<Sh>("/tenant/sh/cj", postShCj), result =>
             {
                 TryAddShToObserved(result.Data);
+                if (result.Data != null)
+                {
+                    result.Data.PrintState = (int) print.model.SHPrintState.EnumState.cj;
+                    print.utils.PrintUtils.PrintSh(result.Data, true);
+                }
                 CarNoTextBox.Text = "";
                 SellerTextBox.Text = "";
                 CjDescTextBox.Text = "";

@@ -2,12 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Newtonsoft.Json;
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.employee.model;
+using RenlaDex.gh.hs.model;
 using RenlaDex.login.window;
 using RenlaDex.print.model;
 using RenlaDex.print.utils;
+using RenlaDex.result;
+using RenlaDex.sh.hs.model;
 using RenlaDex.sz.model;
 using RenlaDex.tenant.model;
 using Xunit;
@@ -77,14 +81,40 @@ namespace RenlaDex.Tests
         [Fact]
         public void SettingsChosenOnThePageAreSavedShownAgainAndUsedByTheNextSlip()
         {
-            var page = new PrintSettingsModel { PrinterName = "POS-80", PrintTimes = "2", PrintWideSize = "14", PrintSize = "2", PrintFontMode = "1" };
+            var page = new PrintSettingsModel { PrinterName = "POS-80", PrintTimes = "2", PrintTicketMode = "w", PrintWideSize = "14", PrintSize = "2", PrintFontMode = "1" };
             Assert.Equal(("POS-80", "2", "14"), (PrintConfig.Get("printer_name"), PrintConfig.Get("print_times"), PrintConfig.Get("print_wide_size")));
+            // every print path takes its wide template on exactly this value
+            Assert.Equal("w", PrintConfig.Get("print_ticket_mode"));
             Assert.Contains("FontSize='15' ColumnWidth='240'", PrintTemplate.MakeFlowDocument(PrintTemplate.ShTemplate));
 
             var shown = new PrintSettingsModel();
             shown.SetDefaultFromPrintConfigList(SqliteHelper.Instance.Query<PrintConfig>(Constants.AutoMode, "select * from t_print_config"));
-            Assert.Equal((page.PrinterName, page.PrintTimes, page.PrintWideSize, page.PrintSize, page.PrintFontMode, "15"),
-                (shown.PrinterName, shown.PrintTimes, shown.PrintWideSize, shown.PrintSize, shown.PrintFontMode, shown.PrintFontSize));
+            Assert.Equal((page.PrinterName, page.PrintTimes, page.PrintTicketMode, page.PrintWideSize, page.PrintSize, page.PrintFontMode, "15"),
+                (shown.PrinterName, shown.PrintTimes, shown.PrintTicketMode, shown.PrintWideSize, shown.PrintSize, shown.PrintFontMode, shown.PrintFontSize));
+        }
+
+        [Fact]
+        public void SettlementSlipsListEveryOrderOfTheSettlementTheServerReturns()
+        {
+            const string orders = "[{'cjPx':1,'kdPx':1,'vipPx':1,'productName':'土豆','weight':100,'netWeight':100,'price':2,'money':200,'payMoney':200}," +
+                                  "{'cjPx':2,'kdPx':2,'vipPx':2,'productName':'白菜','weight':50,'netWeight':50,'price':3,'money':150,'payMoney':150}]";
+            ShHs shHs = JsonConvert.DeserializeObject<Result<ShHs>>("{'code':'1','data':{'batchCode':'B1','shList':" + orders + "}}").Data;
+            GhHs ghHs = JsonConvert.DeserializeObject<Result<GhHs>>("{'code':'1','data':{'batchCode':'B1','ghList':" + orders + "}}").Data;
+            string sh = PrintUtils.MakeShHsXq(shHs), gh = GhPrintUtils.MakeGhHsXq(ghHs);
+            foreach (string slip in new[] { sh, gh })
+            {
+                Assert.Contains("商品:土豆", slip);
+                Assert.Contains("商品:白菜", slip);
+                Assert.Contains("单数:2<LineBreak/>数量:150kg/", slip);
+                Assert.Contains("金额:350.00", slip);
+            }
+            Assert.Contains("实付:350.00<LineBreak/>均价:", sh);
+
+            // an order left unselected in the settlement's selection window is not part of it
+            shHs.ShList[1].Selected = false;
+            ghHs.GhList[1].Selected = false;
+            Assert.Contains("单数:1<LineBreak/>数量:100kg/", PrintUtils.MakeShHsXq(shHs));
+            Assert.Contains("单数:1<LineBreak/>数量:100kg/", GhPrintUtils.MakeGhHsXq(ghHs));
         }
 
         [Theory]

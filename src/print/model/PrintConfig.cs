@@ -35,6 +35,15 @@ namespace RenlaDex.print.model
         };
 
         /// <summary>
+        /// 小票模式：w 宽票，其余为窄票
+        /// </summary>
+        public static List<PrintConfigModel> PrintTicketModeSource { get; } = new List<PrintConfigModel>
+        {
+            new PrintConfigModel { Id = "n", Name = "窄票" },
+            new PrintConfigModel { Id = "w", Name = "宽票" }
+        };
+
+        /// <summary>
         /// 纸张宽度
         /// </summary>
         public static List<PrintConfigModel> PrintSizeSource { get; } = new List<PrintConfigModel>

@@ -6,12 +6,13 @@ using RenlaDex.Properties;
 namespace RenlaDex.print.model
 {
     /// <summary>
-    /// 打印设置页的状态；选择打印机、份数、纸张宽度、宽票纸张、字体模式时即保存到 t_print_config
+    /// 打印设置页的状态；选择打印机、份数、小票模式、纸张宽度、宽票纸张、字体模式时即保存到 t_print_config
     /// </summary>
     public class PrintSettingsModel : INotifyPropertyChanged
     {
         private string _printerName;
         private string _printTimes;
+        private string _printTicketMode;
         private string _printWideSize;
         private string _printSize;
         private string _printFontMode;
@@ -33,6 +34,15 @@ namespace RenlaDex.print.model
         {
             get { return _printTimes; }
             set { SetValue(ref _printTimes, value, "print_times"); }
+        }
+
+        /// <summary>
+        /// print_ticket_mode：w 宽票，其余为窄票
+        /// </summary>
+        public string PrintTicketMode
+        {
+            get { return _printTicketMode; }
+            set { SetValue(ref _printTicketMode, value, "print_ticket_mode"); }
         }
 
         /// <summary>
@@ -86,6 +96,9 @@ namespace RenlaDex.print.model
                         break;
                     case "print_times":
                         SetValue(ref _printTimes, printConfig.Value, null, "PrintTimes");
+                        break;
+                    case "print_ticket_mode":
+                        SetValue(ref _printTicketMode, printConfig.Value, null, "PrintTicketMode");
                         break;
                     case "print_wide_size":
                         SetValue(ref _printWideSize, printConfig.Value, null, "PrintWideSize");

@@ -110,6 +110,82 @@ namespace RenlaDex.print.utils
         }
 
         /// <summary>
+        /// 核对详情：逐条列出结算单的单据并合计；核算选择窗口中没选的单据不列，结算单自带的单据全列
+        /// </summary>
+        public static string MakeGhHsXq(GhHs ghHs)
+        {
+            string hsXq = "";
+
+            if (PrintConfig.Get("print_gh_hs_xq") != "0" && ghHs.GhList != null && ghHs.GhList.Count > 0)
+            {
+                hsXq += "<Paragraph TextAlignment='Center'><Run FontSize='#{FontSizeTitle}'>核对购货单据</Run></Paragraph>";
+                hsXq += "<Paragraph Margin='0 2 0 0'>时间:" + ghHs.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
+                        "<LineBreak/>客户:" + EscapeXml(ghHs.VipName) +
+                        "<LineBreak/>批次:" + EscapeXml(ghHs.BatchCode) + "</Paragraph>";
+
+                int ghCount = 0;
+                double totalWeight = 0;
+                double totalMoney = 0;
+                // The list is walked in reverse. Entries left unselected in the selection window
+                // are skipped; a settlement's own list carries no Selected, so all of it counts.
+                for (int i = ghHs.GhList.Count - 1; i >= 0; i--)
+                {
+                    Gh gh = ghHs.GhList[i];
+                    if (gh.Selected.GetValueOrDefault(true))
+                    {
+                        ghCount++;
+                        string weightAsQs = "";
+                        if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
+                        {
+                            weightAsQs = "/" + gh.WeightAsSj;
+                        }
+                        hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
+                        hsXq += "No." + gh.KdPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + gh.VipPxAsString +
+                                "</Run><LineBreak/>时间:" + gh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss");
+                        hsXq += "<LineBreak/>卖方:" + EscapeXml(gh.Seller);
+                        hsXq += "<LineBreak/>商品:" + EscapeXml(gh.ProductName);
+                        if (gh.IsTareMode)
+                        {
+                            hsXq += "<LineBreak/>车号:" + EscapeXml(gh.CarNo) +
+                                    "<LineBreak/>皮重:" + gh.TareWeight.GetValueOrDefault() +
+                                    "kg<LineBreak />毛重:" + gh.GrossWeight.GetValueOrDefault() + "kg";
+                            hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                        }
+                        else
+                        {
+                            hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                        }
+                        hsXq += "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault());
+                        hsXq += "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2);
+                        hsXq += "</Paragraph>";
+                        totalWeight += gh.Weight.GetValueOrDefault();
+                        totalMoney += gh.Money.GetValueOrDefault();
+                    }
+                }
+
+                string totalWeightText = "";
+                if (TenantConfig.GetProductWeightUnit() == "1")
+                {
+                    // Unit "1" also shows jin at 2 per kg. Example: 150 kg shows as
+                    // 150kg/300斤/0.15t.
+                    totalWeightText = totalWeight + "kg/" + (totalWeight * 2) + "斤/" + MathCalculateUtil.Round(totalWeight / 1000, 4) + "t";
+                }
+                else
+                {
+                    totalWeightText = totalWeight + "kg/" + MathCalculateUtil.Round(totalWeight / 1000, 4) + "t";
+                }
+
+                hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
+                hsXq += "单数:" + ghCount +
+                        "<LineBreak/>数量:" + totalWeightText +
+                        "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(totalMoney, 2) +
+                        "</Paragraph>";
+                hsXq += "#{TenantInfoRow}";
+            }
+            return hsXq;
+        }
+
+        /// <summary>
         /// Prints a batch settlement. An optional detailed list of the selected Gh entries comes
         /// first, followed by the settlement itself and, when CarNo is set, a transport handover
         /// section. Each section ends with a tenant info placeholder that MakeTenantInfo fills.
@@ -138,74 +214,7 @@ namespace RenlaDex.print.utils
                 {
                     SaveLastPrint(ghHs);
                     string template = GhPrintTemplate.GhHsTemplate;
-                    string hsXq = "";
-
-                    if (PrintConfig.Get("print_gh_hs_xq") != "0" && ghHs.GhList != null && ghHs.GhList.Count > 0)
-                    {
-                        hsXq += "<Paragraph TextAlignment='Center'><Run FontSize='#{FontSizeTitle}'>核对购货单据</Run></Paragraph>";
-                        hsXq += "<Paragraph Margin='0 2 0 0'>时间:" + ghHs.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
-                                "<LineBreak/>客户:" + EscapeXml(ghHs.VipName) +
-                                "<LineBreak/>批次:" + EscapeXml(ghHs.BatchCode) + "</Paragraph>";
-
-                        int ghCount = 0;
-                        double totalWeight = 0;
-                        double totalMoney = 0;
-                        // The list is walked in reverse, and only Selected entries are counted and
-                        // summed.
-                        for (int i = ghHs.GhList.Count - 1; i >= 0; i--)
-                        {
-                            Gh gh = ghHs.GhList[i];
-                            if (gh.Selected.GetValueOrDefault())
-                            {
-                                ghCount++;
-                                string weightAsQs = "";
-                                if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
-                                {
-                                    weightAsQs = "/" + gh.WeightAsSj;
-                                }
-                                hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                                hsXq += "No." + gh.KdPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + gh.VipPxAsString +
-                                        "</Run><LineBreak/>时间:" + gh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss");
-                                hsXq += "<LineBreak/>卖方:" + EscapeXml(gh.Seller);
-                                hsXq += "<LineBreak/>商品:" + EscapeXml(gh.ProductName);
-                                if (gh.IsTareMode)
-                                {
-                                    hsXq += "<LineBreak/>车号:" + EscapeXml(gh.CarNo) +
-                                            "<LineBreak/>皮重:" + gh.TareWeight.GetValueOrDefault() +
-                                            "kg<LineBreak />毛重:" + gh.GrossWeight.GetValueOrDefault() + "kg";
-                                    hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
-                                }
-                                else
-                                {
-                                    hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
-                                }
-                                hsXq += "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault());
-                                hsXq += "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2);
-                                hsXq += "</Paragraph>";
-                                totalWeight += gh.Weight.GetValueOrDefault();
-                                totalMoney += gh.Money.GetValueOrDefault();
-                            }
-                        }
-
-                        string totalWeightText = "";
-                        if (TenantConfig.GetProductWeightUnit() == "1")
-                        {
-                            // Unit "1" also shows jin at 2 per kg. Example: 150 kg shows as
-                            // 150kg/300斤/0.15t.
-                            totalWeightText = totalWeight + "kg/" + (totalWeight * 2) + "斤/" + MathCalculateUtil.Round(totalWeight / 1000, 4) + "t";
-                        }
-                        else
-                        {
-                            totalWeightText = totalWeight + "kg/" + MathCalculateUtil.Round(totalWeight / 1000, 4) + "t";
-                        }
-
-                        hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                        hsXq += "单数:" + ghCount +
-                                "<LineBreak/>数量:" + totalWeightText +
-                                "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(totalMoney, 2) +
-                                "</Paragraph>";
-                        hsXq += "#{TenantInfoRow}";
-                    }
+                    string hsXq = MakeGhHsXq(ghHs);
 
                     // When a detail list precedes it, the settlement starts 80 lower to leave a
                     // gap between the two slips.

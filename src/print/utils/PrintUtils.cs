@@ -688,6 +688,95 @@ namespace RenlaDex.print.utils
                 App.log.Error(e.StackTrace);
             }
         }
+
+        /// <summary>
+        /// 核对详情：逐条列出结算单的单据并合计；核算选择窗口中没选的单据不列，结算单自带的单据全列
+        /// </summary>
+        public static string MakeShHsXq(ShHs shHs)
+        {
+            string ShInfoList = "";
+            //核对详情
+            if (PrintConfig.Get("print_sh_hs_xq") != "0" && shHs.ShList != null && shHs.ShList.Count > 0)
+            {
+                ShInfoList += "<Paragraph TextAlignment='Center'><Run FontSize='#{FontSizeTitle}'>核对收货单据</Run></Paragraph>";
+                ShInfoList += "<Paragraph Margin='0 2 0 0'>时间:" + shHs.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
+                            "<LineBreak/>客户:" + XamlText(shHs.VipName) +
+                            "<LineBreak/>批次:" + XamlText(shHs.BatchCode) +
+                            "</Paragraph>";
+
+                int singleCount = 0;
+                double weightSum = 0, moneySum = 0, paySum = 0, discountSum = 0;
+                // The orders are walked from last to first, so they print in reverse
+                // list order. Orders left unselected in the selection window are skipped;
+                // a settlement's own list carries no Selected, so all of it counts.
+                for (int i = shHs.ShList.Count - 1; i >= 0; i--)
+                {
+                    Sh sh = shHs.ShList[i];
+                    if (sh.Selected.GetValueOrDefault(true))
+                    {
+                        singleCount += 1;
+                        string WightMinusMoneySum = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
+                        string WeightRow = sh.NetWeight + "kg";
+                        string NetWeightAsSj = "";
+                        if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
+                        {
+                            NetWeightAsSj = "/" + sh.NetWeightAsSj;
+                        }
+
+                        ShInfoList += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
+                            "No." + sh.CjPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + sh.VipPxAsString + "</Run>" +
+                            "<LineBreak/>时间:" + sh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss") +
+                            "<LineBreak/>卖方:" + XamlText(sh.CarNoOrSeller) +
+                            "<LineBreak/>商品:" + XamlText(sh.ProductName) +
+                            (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + WightMinusMoneySum :
+                            "<LineBreak/>数量:" + sh.Weight + "kg" + WightMinusMoneySum
+                            ) +
+                            "<LineBreak/>净重:" + WeightRow + NetWeightAsSj +
+                            "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(sh.Price.GetValueOrDefault()) +
+                            "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.Money.GetValueOrDefault(), 2) +
+                            "<LineBreak/>实付:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayMoney.GetValueOrDefault(), 2) +
+                            "<LineBreak/>抹零:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayDiscountMoney.GetValueOrDefault(), 2) +
+                            "</Paragraph>";
+
+                        weightSum += sh.NetWeight.GetValueOrDefault();
+                        moneySum += sh.Money.GetValueOrDefault();
+                        paySum += sh.PayMoney.GetValueOrDefault();
+                        discountSum += sh.PayDiscountMoney.GetValueOrDefault();
+                    }
+                }
+                string shNetWeightAverage = "";
+                // Totals are shown in kg, then in the second unit when it is enabled,
+                // then in tonnes. For example, 150 kg prints "150kg/300斤/0.15t".
+                string weightRow = MathCalculateUtil.Round(weightSum, 2) + "kg";
+                if (TenantConfig.GetProductWeightUnit() == "1")
+                {
+                    weightRow += "/" + MathCalculateUtil.Round(weightSum * 2, 2) + "斤";
+                    // With the second unit enabled, the average is the paid total
+                    // divided by the weight in that unit. For example, 600 paid over
+                    // 150 kg gives 600 / 300 = 2 per unit, instead of 4 per kg.
+                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / (weightSum * 2), 4));
+                }
+                else
+                {
+                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / weightSum, 4));
+                }
+                weightRow += "/" + MathCalculateUtil.Round(weightSum / 1000, 4) + "t";
+
+                ShInfoList += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
+                            "单数:" + singleCount +
+                            "<LineBreak/>数量:" + weightRow +
+                            "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(moneySum, 2) +
+                            "<LineBreak/>实付:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(paySum, 2) +
+                            "<LineBreak/>均价:" + shNetWeightAverage +
+                            "<LineBreak/>抹零:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(discountSum, 2) +
+                            "</Paragraph>";
+                // Each section ends with its own tenant-info marker. The markers are
+                // all filled in by MakeTenantInfo further down.
+                ShInfoList += "#{TenantInfoRow}";
+            }
+            return ShInfoList;
+        }
+
         public static void PrintShHs(ShHs shHs, bool isDirectly)
         {
             if (shHs == null || (IsZf(shHs.PrintState.GetValueOrDefault())))
@@ -713,86 +802,7 @@ namespace RenlaDex.print.utils
                         SaveLastPrint(shHs);
                         string templateAsString = PrintTemplate.ShHsTemplate;
 
-                        string ShInfoList = "";
-                        //核对详情
-                        if (PrintConfig.Get("print_sh_hs_xq") != "0" && shHs.ShList != null && shHs.ShList.Count > 0)
-                        {
-                            ShInfoList += "<Paragraph TextAlignment='Center'><Run FontSize='#{FontSizeTitle}'>核对收货单据</Run></Paragraph>";
-                            ShInfoList += "<Paragraph Margin='0 2 0 0'>时间:" + shHs.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
-                                        "<LineBreak/>客户:" + XamlText(shHs.VipName) +
-                                        "<LineBreak/>批次:" + XamlText(shHs.BatchCode) +
-                                        "</Paragraph>";
-
-                            int singleCount = 0;
-                            double weightSum = 0, moneySum = 0, paySum = 0, discountSum = 0;
-                            // The orders are walked from last to first, so they print in reverse
-                            // list order. Only selected orders are listed and counted in the
-                            // totals.
-                            for (int i = shHs.ShList.Count - 1; i >= 0; i--)
-                            {
-                                Sh sh = shHs.ShList[i];
-                                if (sh.Selected.GetValueOrDefault())
-                                {
-                                    singleCount += 1;
-                                    string WightMinusMoneySum = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
-                                    string WeightRow = sh.NetWeight + "kg";
-                                    string NetWeightAsSj = "";
-                                    if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
-                                    {
-                                        NetWeightAsSj = "/" + sh.NetWeightAsSj;
-                                    }
-
-                                    ShInfoList += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
-                                        "No." + sh.CjPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + sh.VipPxAsString + "</Run>" +
-                                        "<LineBreak/>时间:" + sh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss") +
-                                        "<LineBreak/>卖方:" + XamlText(sh.CarNoOrSeller) +
-                                        "<LineBreak/>商品:" + XamlText(sh.ProductName) +
-                                        (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + WightMinusMoneySum :
-                                        "<LineBreak/>数量:" + sh.Weight + "kg" + WightMinusMoneySum
-                                        ) +
-                                        "<LineBreak/>净重:" + WeightRow + NetWeightAsSj +
-                                        "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(sh.Price.GetValueOrDefault()) +
-                                        "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.Money.GetValueOrDefault(), 2) +
-                                        "<LineBreak/>实付:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayMoney.GetValueOrDefault(), 2) +
-                                        "<LineBreak/>抹零:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayDiscountMoney.GetValueOrDefault(), 2) +
-                                        "</Paragraph>";
-
-                                    weightSum += sh.NetWeight.GetValueOrDefault();
-                                    moneySum += sh.Money.GetValueOrDefault();
-                                    paySum += sh.PayMoney.GetValueOrDefault();
-                                    discountSum += sh.PayDiscountMoney.GetValueOrDefault();
-                                }
-                            }
-                            string shNetWeightAverage = "";
-                            // Totals are shown in kg, then in the second unit when it is enabled,
-                            // then in tonnes. For example, 150 kg prints "150kg/300斤/0.15t".
-                            string weightRow = MathCalculateUtil.Round(weightSum, 2) + "kg";
-                            if (TenantConfig.GetProductWeightUnit() == "1")
-                            {
-                                weightRow += "/" + MathCalculateUtil.Round(weightSum * 2, 2) + "斤";
-                                // With the second unit enabled, the average is the paid total
-                                // divided by the weight in that unit. For example, 600 paid over
-                                // 150 kg gives 600 / 300 = 2 per unit, instead of 4 per kg.
-                                shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / (weightSum * 2), 4));
-                            }
-                            else
-                            {
-                                shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / weightSum, 4));
-                            }
-                            weightRow += "/" + MathCalculateUtil.Round(weightSum / 1000, 4) + "t";
-
-                            ShInfoList += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
-                                        "单数:" + singleCount +
-                                        "<LineBreak/>数量:" + weightRow +
-                                        "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(moneySum, 2) +
-                                        "<LineBreak/>实付:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(paySum, 2) +
-                                        "<LineBreak/>均价:" + shNetWeightAverage +
-                                        "<LineBreak/>抹零:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(discountSum, 2) +
-                                        "</Paragraph>";
-                            // Each section ends with its own tenant-info marker. The markers are
-                            // all filled in by MakeTenantInfo further down.
-                            ShInfoList += "#{TenantInfoRow}";
-                        }
+                        string ShInfoList = MakeShHsXq(shHs);
                         if (ShInfoList.Length > 0)
                         {
                             // When the detail section comes first, the settlement slip starts 80

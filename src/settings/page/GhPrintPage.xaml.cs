@@ -163,6 +163,7 @@ namespace RenlaDex.settings.page
             {
                 PrinterComboBox.ItemsSource = _printConfigModels;
                 PrintTimesComboBox.ItemsSource = PrintConfig.PrintTimesSource;
+                PrintTicketModeComboBox.ItemsSource = PrintConfig.PrintTicketModeSource;
                 PrintSizeComboBox.ItemsSource = PrintConfig.PrintSizeSource;
                 PrintFontSizeModeComboBox.ItemsSource = PrintConfig.PrintFontSizeModeSource;
                 ProductListBox.ItemsSource = _gh;

@@ -284,6 +284,7 @@ namespace RenlaDex.sh.window
                             temp.Seller = _pageCzInfo.Sh.Seller;
                             temp.Price = _pageCzInfo.Sh.Price;
                             temp.WeightMinusRatio = _pageCzInfo.Sh.WeightMinusRatio;
+                            temp.CzMode = _pageCzInfo.Sh.CzMode;
                             temp.CjDesc = _pageCzInfo.Sh.CjDesc;
                             temp.CreatedTime = result.Data != null ? result.Data.CreatedTime : _pageCzInfo.Sh.CreatedTime;
                             temp.CjPx = _pageCzInfo.Sh.CjPx;

@@ -10,7 +10,6 @@ using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
-using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.hs.model;
@@ -391,11 +390,12 @@ namespace RenlaDex.sh.hs.window
             _onHs = true;
             await RequestUtils.Send(this, () => ByHttpClient.Post<ShHs>("/tenant/sh/hs", postHs), result =>
             {
-                // 打印销签（核算选择窗口中的开关）
-                if (result.Data != null && PrintConfig.Get("print_sh_hs_xq") != "0")
+                // 打印核算单：选中的单据作详情（核算选择窗口中的"打印详情"）
+                if (result.Data != null)
                 {
                     try
                     {
+                        result.Data.ShList = _dhsList;
                         result.Data.PrintState = 8;
                         PrintUtils.PrintShHs(result.Data, true);
                     }
