@@ -77,7 +77,7 @@ namespace RenlaDex
             _pageKdInfo = new PageKdInfo();
             KdPanel.DataContext = _pageKdInfo;
             KdPriceLabel.Text = TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj ? "单价(元/斤)" : "单价(元/公斤)";
-            ProductComboBox.ItemsSource = SqliteHelper.Instance.Query<Product>(Constants.AutoMode, "select * from t_product order by px asc").FindAll(p => p.EnableFlag != 0);
+            LoadProducts();
             ReloadFromCache();
             GhSyncService.SyncComplete += OnSyncComplete;
             GhMqttClient.MessageDealer += DealMessage;
@@ -275,16 +275,36 @@ namespace RenlaDex
         /// <summary>
         /// 同步完成（可能在定时器线程）
         /// </summary>
+        /// <summary>
+        /// 加载启用的品名；同步、推送后重新加载时保留已选的品名
+        /// </summary>
+        private void LoadProducts()
+        {
+            var selectedId = _pageKdInfo.Product?.Id;
+            var products = SqliteHelper.Instance.Query<Product>(Constants.AutoMode, "select * from t_product order by px asc").FindAll(p => p.EnableFlag != 0);
+            ProductComboBox.ItemsSource = products;
+            _pageKdInfo.Product = products.Find(p => p.Id == selectedId);
+        }
+
         private void OnSyncComplete()
         {
-            Dispatcher.BeginInvoke(new Action(ReloadFromCache));
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                LoadProducts();
+                ReloadFromCache();
+            }));
         }
 
         /// <summary>
-        /// MQTT推送（在MQTT线程）：开单、称重、付款、核算后的单据
+        /// MQTT推送（在MQTT线程）：开单、称重、付款、核算后的单据；品名变化时重新加载品名
         /// </summary>
         private void DealMessage(string key, object o)
         {
+            if (key == "Product")
+            {
+                Dispatcher.BeginInvoke(new Action(LoadProducts));
+                return;
+            }
             var kds = o as List<Gh>;
             if (key != "Kd" || kds == null) return;
 

@@ -145,6 +145,8 @@ namespace RenlaDex
             {
                 ByHttpClient.SendWithoutResponse("/tenant/logout");
                 stopServices();
+                // 登录窗口可能已先打开：时钟和网络检查要为它和下一次登录接着走
+                TimeInterval.GetInstance().Start();
                 doClose();
             });
         }

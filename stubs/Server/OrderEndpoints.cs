@@ -638,13 +638,18 @@ namespace RenlaDex.Server
                     : kind == "dfk" ? o.State == 3
                     : kind == "dhs" ? (o.State == 3 || o.State == 4) && o.BatchCode == null && o.VipId != null
                     : true));
-            return Api.Page(r, items, o => kind == "fk" ? o.FkTime : kind == "cz" ? o.CzTime : o.CreatedTime, l => new Dictionary<string, object>
+            var page = Api.Page(r, items, o => kind == "fk" ? o.FkTime : kind == "cz" ? o.CzTime : o.CreatedTime, l => new Dictionary<string, object>
             {
                 ["totalWeight"] = Store.Round(l.Sum(o => o.NetWeight ?? o.Weight ?? 0)),
                 ["totalMoney"] = Store.Round(l.Sum(o => o.Money ?? 0)),
                 ["totalPaidMoney"] = Store.Round(l.Sum(o => o.PayMoney ?? 0)),
                 ["totalPayDiscountMoney"] = Store.Round(l.Sum(o => o.PayDiscountMoney ?? 0))
             });
+            if (desk == "gh")
+            {
+                page.Data = ((List<Order>)page.Data).Select(o => o.Row(kind)).ToList();
+            }
+            return page;
         }
 
         private static Env SettleList(Req r, string desk)

@@ -120,8 +120,9 @@ namespace RenlaDex.Server
         public string PayModes { get; set; }
         public string CzDesc { get; set; }
         public string FkDesc { get; set; }
-        // sh reads it only on payment rows, as the payment remark (FkOrderWindow); its weighing remark is CzDesc
-        public string Description => IsSh ? FkDesc : FkDesc ?? CzDesc ?? OpenDesc;
+        // the remark of the document a row stands for: sh reads it only on payment rows (FkOrderWindow); a gh desk row
+        // waiting to be weighed gives its order-entry remark, a weighed one its weighing remark, a paid one its payment remark
+        public string Description => IsSh ? FkDesc : State == 3 ? CzDesc : State >= 4 ? FkDesc : OpenDesc;
         public string EmployeeCode { get; set; }
         public string EmployeeName { get; set; }
         public string BatchCode { get; set; }
@@ -132,6 +133,14 @@ namespace RenlaDex.Server
         public DateTime? VipModifiedTime { get; set; }
         public DateTime? RejectedTime { get; set; }
         public string RejectedDesc { get; set; }
+
+        /// <summary>The order as a row of a gh list of one stage's documents (kd, cz, dfk, fk, dhs), with that stage's remark.</summary>
+        public JsonNode Row(string kind)
+        {
+            var row = JsonSerializer.SerializeToNode(this, Json.Options);
+            row["description"] = kind == "kd" ? OpenDesc : kind == "cz" || kind == "dfk" ? CzDesc : FkDesc;
+            return row;
+        }
 
         /// <summary>Whether an id the program sends names this order: its lot/ticket, weighing or payment id.</summary>
         public bool Has(string id)

@@ -138,7 +138,7 @@ namespace RenlaDex.Tests
             var cz = new PageCzInfo { Gh = kd, IsOnCz = true, GrossWeight = "1500" };
             var weighed = Ok(ByHttpClient.Post<Gh>("/tenant/gh/cz", new PostGhCz
             {
-                KdUid = kd.KdUid, GrossWeight = 1500, Money = Convert.ToDouble(cz.Money), Description = "cz"
+                KdUid = kd.KdUid, GrossWeight = 1500, Money = Convert.ToDouble(cz.Money)
             }));
             Assert.Equal((3, 1200.0, 1800.0, true), (weighed.State, weighed.Weight, weighed.Money, weighed.IsGross));
 
@@ -152,7 +152,8 @@ namespace RenlaDex.Tests
                 Uid = weighed.CzUid, Price = 2, TareWeight = 300, GrossWeight = 1600, KdDesc = "kd2", Money = 2600, Description = "cz"
             }));
             Assert.Equal((1300.0, 2600.0, "kd2"), (edited.Weight, edited.Money, edited.KdDesc));
-            Assert.Equal(2, Ok(ByHttpClient.Get<List<Gh>>("/tenant/gh/cz/" + weighed.CzUid + "/u/history")).Count);
+            // each weighing row carries its own remark, never the order-entry one
+            Assert.Equal(new[] { null, "cz" }, Ok(ByHttpClient.Get<List<Gh>>("/tenant/gh/cz/" + weighed.CzUid + "/u/history")).Select(g => g.Description));
 
             // pay, void the payment (a second void finds it voided: state 0, which FkOrderWindow counts as done), pay again
             var paid = Ok(ByHttpClient.Post<Gh>("/tenant/gh/fk", new PostGhFk

@@ -69,11 +69,11 @@ namespace RenlaDex.common.utils
                         break;
                     case 2:
                         content = "毛重:" + sh.GrossWeight + "  皮重:" + sh.TareWeight + "  扣重:" + sh.MinusWeight + "  净重:" + sh.NetWeight +
-                                  "  单价:" + sh.Price + "  金额:" + sh.Money + "  备注:" + sh.Description;
+                                  "  单价:" + sh.Price + "  金额:" + sh.Money + "  备注:" + sh.CzDesc;
                         break;
                     case 3:
                         content = "数量:" + sh.Weight + "  扣重:" + sh.MinusWeight + "  净重:" + sh.NetWeight +
-                                  "  单价:" + sh.Price + "  金额:" + sh.Money + "  备注:" + sh.Description;
+                                  "  单价:" + sh.Price + "  金额:" + sh.Money + "  备注:" + sh.CzDesc;
                         break;
                     case 4:
                         content = "毛重:" + sh.GrossWeight;

@@ -51,6 +51,7 @@ namespace RenlaDex.sh.model
         private string _employeeCode;
         private DateTime? _createdTime;
         private DateTime? _czTime;
+        private DateTime? _fkTime;
         private DateTime? _modifiedTime;
         private DateTime? _cjModifiedTime;
         private DateTime? _vipModifiedTime;
@@ -525,6 +526,19 @@ namespace RenlaDex.sh.model
             {
                 _czTime = value;
                 OnPropertyChanged("CzTime");
+            }
+        }
+
+        /// <summary>
+        /// 付款时间
+        /// </summary>
+        public DateTime? FkTime
+        {
+            get { return _fkTime; }
+            set
+            {
+                _fkTime = value;
+                OnPropertyChanged("FkTime");
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -179,13 +180,15 @@ namespace RenlaDex.gh.hs.window
                 {
                     if (!string.IsNullOrWhiteSpace(gh.BatchCode)) continue;
                     _dhsList.Add(gh);
-                    _hsSummaryModel.ObservedHsProducts.Add(new GhHsProduct
+                    var product = new GhHsProduct
                     {
                         ProductName = gh.ProductName,
                         Price = gh.Price ?? 0,
                         Weight = gh.Weight ?? 0,
                         Money = gh.Money ?? 0
-                    });
+                    };
+                    product.PropertyChanged += HsProduct_OnPropertyChanged;
+                    _hsSummaryModel.ObservedHsProducts.Add(product);
                     weight = MathCalculateUtil.Round(weight + (gh.Weight ?? 0), 2);
                     money = MathCalculateUtil.Round(money + (gh.Money ?? 0), 2);
                 }
@@ -218,6 +221,24 @@ namespace RenlaDex.gh.hs.window
                 LoadingWindow.Current.Hide();
                 _onHs = false;
             }
+        }
+
+        /// <summary>
+        /// 按单价代收：改了一行的代收单价就重算代收和核算金额
+        /// </summary>
+        private void HsProduct_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "DsFee" || _hsSummaryModel.HsMode != 2) return;
+            var isJin = TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj;
+            double dsMoney = 0, dsUnitMoney;
+            foreach (var product in _hsSummaryModel.ObservedHsProducts)
+            {
+                if (double.TryParse(InputCheck.MakeDoubleValue(product.DsFee), out dsUnitMoney))
+                {
+                    dsMoney = MathCalculateUtil.Round(dsMoney + MathCalculateUtil.Round(dsUnitMoney * product.Weight * (isJin ? 2 : 1), 2), 2);
+                }
+            }
+            _hsSummaryModel.TotalDsMoney = dsMoney;
         }
 
         /// <summary>
