@@ -7,6 +7,12 @@
 //         server.BaseUrl, server.MqttPort, server.ExpireTokens().
 // Every answer is the Result<T> envelope {code, message, data, sysTime, others}: code "1" = ok, camelCase,
 // nulls left out, times "yyyy-MM-dd HH:mm:ss". SMS codes and QR tickets are printed to the console.
+// Stand-ins for the server's other users (not called by the program), besides the phone's QR confirm:
+//   the back office's wipe order    POST /api/admin/clear?username=  publishes {"Clear":1} on the tenant's topics;
+//                                   its tokens then answer account_clear.000001 until it logs in again
+//   the phone's settlement photo    POST /api/admin/attachments?username=&hs=<settlement id or batch code>, body =
+//                                   the image bytes; served at GET /api/admin/files/{name}, the URL it adds to attachmentUrls
+// seed.json's second tenant renla02 (phone 13800000002) has no password: its first SMS login asks for one (login.100001).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -194,6 +200,7 @@ namespace RenlaDex.Server
         public Store Store;
         public Session S;
         public string Raw;
+        public byte[] Bytes;
 
         public Tenant Tenant => S?.Tenant;
 
@@ -237,19 +244,24 @@ namespace RenlaDex.Server
             Store = store;
         }
 
-        /// <summary>Maps one endpoint. With auth, a request without a live token gets login.000000. Handlers run one at a time.</summary>
+        /// <summary>Maps one endpoint. With auth, a request without a live token gets login.000000, a wiped tenant's old one
+        /// account_clear.000001. Handlers run one at a time.</summary>
         public void On(string method, string pattern, bool auth, Handler handler)
         {
             App.MapMethods(pattern, new[] { method }, (RequestDelegate)(async ctx =>
             {
-                var r = new Req { Ctx = ctx, Store = Store, Raw = await new StreamReader(ctx.Request.Body).ReadToEndAsync() };
+                var body = new MemoryStream();
+                await ctx.Request.Body.CopyToAsync(body);
+                body.Position = 0;
+                var r = new Req { Ctx = ctx, Store = Store, Bytes = body.ToArray(), Raw = new StreamReader(body).ReadToEnd() };
                 Env env;
                 lock (Store)
                 {
                     r.S = Store.SessionOf(ctx.Request.Headers["token"].FirstOrDefault());
                     try
                     {
-                        env = auth && r.S == null ? Env.Fail("login.000000", "登录已过期  请重新登录！") : handler(r);
+                        env = auth && r.S == null ? Env.Fail("login.000000", "登录已过期  请重新登录！")
+                            : auth && r.S.Cleared ? Env.Fail("account_clear.000001", "账户已清空  请重新登录！") : handler(r);
                     }
                     catch (Exception e)
                     {

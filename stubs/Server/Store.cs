@@ -350,6 +350,8 @@ namespace RenlaDex.Server
         public string Token;
         public Tenant Tenant;
         public Employee Employee;
+        /// <summary>Its tenant was wiped (/api/admin/clear): it answers account_clear.000001.</summary>
+        public bool Cleared;
     }
 
     internal class Captcha
@@ -381,6 +383,8 @@ namespace RenlaDex.Server
         public Dictionary<string, Session> Sessions = new Dictionary<string, Session>();
         public Dictionary<string, Captcha> Captchas = new Dictionary<string, Captcha>();
         public Dictionary<string, Ticket> Tickets = new Dictionary<string, Ticket>();
+        /// <summary>Settlement photos by name: content type and bytes.</summary>
+        public Dictionary<string, (string Type, byte[] Data)> Files = new Dictionary<string, (string Type, byte[] Data)>();
 
         public static Store Load(string seedPath)
         {
@@ -429,8 +433,10 @@ namespace RenlaDex.Server
             return Math.Round(v, 2, MidpointRounding.AwayFromZero);
         }
 
+        /// <summary>A new token; the tenant's wiped tokens are dropped with it.</summary>
         public Session NewSession(Tenant t, Employee e)
         {
+            Sessions.Values.Where(x => x.Tenant == t && x.Cleared).ToList().ForEach(x => Sessions.Remove(x.Token));
             var s = new Session { Token = NewId(), Tenant = t, Employee = e };
             Sessions[s.Token] = s;
             return s;

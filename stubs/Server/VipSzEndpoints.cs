@@ -1,11 +1,14 @@
 // Stand-in for the shop server's member (vip) and expense (sz) side: members and their payments
 // (HYJS 结算 pays off settlements, HYYF 预付 adds to the balance, HYTK 退款 takes from it), expenses,
 // voiding them; plus the back-office stand-in (/api/admin/..., not called by the program) that changes
-// employees, products, expense types and tenant config so that sync and MQTT have changes to carry.
+// employees, products, expense types and tenant config so that sync and MQTT have changes to carry, orders
+// a tenant's wipe and (standing in for the phone) attaches a photo to a settlement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 
 namespace RenlaDex.Server
 {
@@ -247,9 +250,17 @@ namespace RenlaDex.Server
             });
 
             // Back-office stand-in: POST /api/admin/{employees|products|szTypes}?username=<tenant> with the entity
-            // (same id = update), DELETE /api/admin/{kind}/{id}, POST /api/admin/config with {key: value}.
+            // (same id = update), DELETE /api/admin/{kind}/{id}, POST /api/admin/config with {key: value},
+            // POST /api/admin/clear (wipe), POST /api/admin/attachments?hs=<id or batch code> with the image bytes.
             api.On("POST", "/api/admin/{kind}", false, r => Admin(r, r.R("kind"), null));
             api.On("DELETE", "/api/admin/{kind}/{id}", false, r => Admin(r, r.R("kind"), r.R("id")));
+            api.App.MapGet("/api/admin/files/{name}", (string name) =>
+            {
+                lock (api.Store)
+                {
+                    return api.Store.Files.TryGetValue(name, out var f) ? Results.Bytes(f.Data, f.Type) : Results.NotFound();
+                }
+            });
         }
 
         /// <summary>Books a payment (sign 1) or its void (sign -1) on the member; a settlement payment that clears the debt settles the open settlements.</summary>
@@ -295,6 +306,25 @@ namespace RenlaDex.Server
                 r.Store.Publish(t.OpenId + "-shb", payload);
                 r.Store.Publish(t.OpenId + "-ghb", payload);
                 return Env.Ok(t.Config);
+            }
+            if (kind == "clear" && deleteId == null)
+            {
+                r.Store.Sessions.Values.Where(s => s.Tenant == t).ToList().ForEach(s => s.Cleared = true);
+                r.Store.Publish(t.OpenId + "-shb", "{\"Clear\":1}");
+                r.Store.Publish(t.OpenId + "-ghb", "{\"Clear\":1}");
+                return Env.Ok();
+            }
+            if (kind == "attachments" && deleteId == null)
+            {
+                var hs = t.Hss.FirstOrDefault(h => h.Id == r.Q("hs") || h.BatchCode == r.Q("hs"));
+                if (hs == null)
+                {
+                    return Api.NotFound("核算单");
+                }
+                string name = Store.NewId();
+                r.Store.Files[name] = (r.Ctx.Request.ContentType, r.Bytes);
+                hs.AttachmentUrls.Add(new Dictionary<string, object> { ["index"] = hs.AttachmentUrls.Count + 1, ["url"] = r.Base + "/api/admin/files/" + name });
+                return Env.Ok(hs.AttachmentUrls);
             }
             switch (kind)
             {

@@ -2,14 +2,17 @@ using System;
 using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.Diagnostics;
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MQTTnet;
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
 using RenlaDex.employee.service;
+using RenlaDex.login.model;
 using RenlaDex.shift.model;
 using RenlaDex.shift.service;
 using RenlaDex.sync.service;
@@ -21,7 +24,7 @@ namespace RenlaDex.Tests
 {
     /// <summary>
     /// Issue 4: the full syncs of a tenant login, the incremental sync, the MQTT clients, shifts and
-    /// EmployeeService, through the program's own code against the stand-in.
+    /// EmployeeService, through the program's own code against the stand-in; issue 13: a first password.
     /// </summary>
     [Collection("db")]
     public class LoginSyncTests
@@ -88,6 +91,34 @@ namespace RenlaDex.Tests
             Assert.Equal("2", Scalar(-1, "select value from t_tenant_config where key = @id", "PRODUCT_WEIGHT_UNIT"));
             Assert.Equal(StandIn.Server.MqttUrl, Scalar(-1, "select value from t_system_param where key = @id", "mqtt_url"));
             Assert.Equal(Md5Utils.Md5Encrypt(Desk.Password), SystemParam.Get("password"));
+        }
+
+        [Fact]
+        public void SmsLoginOfATenantWithoutPasswordAsksForOneAndThenLogsInWithTheOneSet()
+        {
+            _ = StandIn.Server;
+            Desk.SetMode(-1);
+            // the stand-in prints the SMS code to its console
+            var console = Console.Out;
+            var sms = new StringWriter();
+            Console.SetOut(sms);
+            string captchaId;
+            try
+            {
+                captchaId = ByHttpClient.Get<string>("/captcha/phone?operateType=login&mobilePhone=13800000002").Data;
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            // as LoginWindow.DoCaptchaLogin posts it: first without a password, then with SetPasswordWindow's MD5
+            var auth = new TenantAuth { MobilePhone = "13800000002", CaptchaId = captchaId, Captcha = Regex.Match(sms.ToString(), "code (\\d+)").Groups[1].Value, Device = "P@00-11-22-33-44-55" };
+            Assert.Equal("login.100001", ByHttpClient.Post<TenantLoginRes>("/tenant/client/captcha/login", auth).Code);
+            auth.Password = Md5Utils.Md5Encrypt("654321");
+            Assert.Equal("1", ByHttpClient.Post<TenantLoginRes>("/tenant/client/captcha/login", auth).Code);
+
+            var login = new TenantAuth { Username = "renla02", Password = Md5Utils.Md5Encrypt("654321"), Device = auth.Device };
+            Assert.Equal("1", ByHttpClient.Post<TenantLoginRes>("/tenant/client/login", login).Code);
         }
 
         [Theory]
