@@ -273,9 +273,6 @@ namespace RenlaDex
         }
 
         /// <summary>
-        /// 同步完成（可能在定时器线程）
-        /// </summary>
-        /// <summary>
         /// 加载启用的品名；同步、推送后重新加载时保留已选的品名
         /// </summary>
         private void LoadProducts()
@@ -286,6 +283,9 @@ namespace RenlaDex
             _pageKdInfo.Product = products.Find(p => p.Id == selectedId);
         }
 
+        /// <summary>
+        /// 同步完成（可能在定时器线程）
+        /// </summary>
         private void OnSyncComplete()
         {
             Dispatcher.BeginInvoke(new Action(() =>

@@ -235,10 +235,18 @@ namespace RenlaDex.gh.hs.window
             {
                 if (double.TryParse(InputCheck.MakeDoubleValue(product.DsFee), out dsUnitMoney))
                 {
-                    dsMoney = MathCalculateUtil.Round(dsMoney + MathCalculateUtil.Round(dsUnitMoney * product.Weight * (isJin ? 2 : 1), 2), 2);
+                    dsMoney = MathCalculateUtil.Round(dsMoney + LineDsMoney(dsUnitMoney, product.Weight, isJin), 2);
                 }
             }
             _hsSummaryModel.TotalDsMoney = dsMoney;
+        }
+
+        /// <summary>
+        /// 一行的代收费：代收单价按商户重量单位（斤或公斤）
+        /// </summary>
+        private static double LineDsMoney(double dsUnitMoney, double weight, bool isJin)
+        {
+            return MathCalculateUtil.Round(dsUnitMoney * weight * (isJin ? 2 : 1), 2);
         }
 
         /// <summary>
@@ -343,9 +351,8 @@ namespace RenlaDex.gh.hs.window
                 var dsFee = summary.ObservedHsProducts[i].DsFee;
                 if (summary.HsMode == 2 && !string.IsNullOrWhiteSpace(dsFee))
                 {
-                    // 代收单价按商户重量单位（斤或公斤）
                     dsUnitMoney = Convert.ToDouble(InputCheck.MakeDoubleValue(dsFee));
-                    dsMoney = MathCalculateUtil.Round(dsMoney + MathCalculateUtil.Round(dsUnitMoney.Value * (gh.Weight ?? 0) * (isJin ? 2 : 1), 2), 2);
+                    dsMoney = MathCalculateUtil.Round(dsMoney + LineDsMoney(dsUnitMoney.Value, gh.Weight ?? 0, isJin), 2);
                 }
                 postHs.ProductList.Add(new PostHsProduct { CzId = gh.CzUid, DsUnitMoney = dsUnitMoney });
                 weight = MathCalculateUtil.Round(weight + (gh.Weight ?? 0), 2);
