@@ -77,9 +77,9 @@ namespace RenlaDex.common
                 _mqClient = new MqttClient(mqttItem[0], Convert.ToInt32(mqttItem[1]), false, null, null, 0);
                 _mqClient.Connect("SHB_P_T" + tenantId + "_D" + device_code + "_V132_" + mac, mqtt_username, mqtt_password);
 
+                _mqClient.MqttMsgPublishReceived += MessageReceive;
                 string[] topic = { tenant_open_id + "-shb", tenant_open_id + "-ghb" };
                 _mqClient.Subscribe(topic, new byte[] { 0, 0 });
-                _mqClient.MqttMsgPublishReceived += MessageReceive;
                 _mqClient.ConnectionClosed += (sender, args) =>
                 {
                 };

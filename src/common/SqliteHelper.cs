@@ -575,6 +575,14 @@ namespace RenlaDex.common
                                             case "System.Nullable`1[System.Double]":
                                                 value = Convert.ToDouble(columnValue);
                                                 break;
+                                            case "System.Decimal":
+                                            case "System.Nullable`1[System.Decimal]":
+                                                value = Convert.ToDecimal(columnValue);
+                                                break;
+                                            case "System.Single":
+                                            case "System.Nullable`1[System.Single]":
+                                                value = Convert.ToSingle(columnValue);
+                                                break;
                                             case "System.String":
                                                 value = Convert.ToString(columnValue);
                                                 break;
@@ -584,7 +592,8 @@ namespace RenlaDex.common
                                                 break;
                                             case "System.Boolean":
                                             case "System.Nullable`1[System.Boolean]":
-                                                value = Convert.ToBoolean(columnValue);
+                                                // Flag columns hold 1 or 0.
+                                                value = columnValue == "1" || (columnValue != "0" && Convert.ToBoolean(columnValue));
                                                 break;
                                             // Unmatched types leave value null. SetValue then sets
                                             // null on reference and nullable types, and it throws
@@ -703,13 +712,14 @@ namespace RenlaDex.common
                     connection.Open();
                     using (SQLiteCommand cmd = new SQLiteCommand(connection))
                     {
-                        // All statements share one command object, so its text is replaced on each
-                        // step.
+                        // All statements share one command object, so its text and parameters are
+                        // replaced on each step.
                         foreach (TransModel m in models)
                         {
                             try
                             {
                                 cmd.CommandText = m.Sql;
+                                cmd.Parameters.Clear();
                                 if (m.SqLiteParameters != null)
                                     cmd.Parameters.AddRange(m.SqLiteParameters);
                                 cmd.ExecuteNonQuery();

@@ -180,9 +180,9 @@ namespace RenlaDex.common
         {
           // Anything at or below 1001 ms is the startup interval, so after the first run the
           // regular 60 s polling takes over.
-          if (_networkTimer.Interval <= 1001)
+          if (((Timer)sender).Interval <= 1001)
           {
-            _networkTimer.Interval = 60000;
+            ((Timer)sender).Interval = 60000;
           }
 
           var timestamp = DateTimeUtils.ConvertDateTimeToInt(CurrentTime());

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using RenlaDex.common;
+using RenlaDex.common.annotation;
 using RenlaDex.tenant.model;
 using Xunit;
 
@@ -53,6 +54,30 @@ namespace RenlaDex.Tests
             Assert.Equal(1, db.Delete(-1, info));
             Assert.Null(load());
             Assert.Equal(1, db.Delete(-1, new TenantInfo { TenantId = 8 }));
+        }
+
+        public class FlagAndBalance
+        {
+            [ByTable(Column = "enable_flag")]
+            public bool EnableFlag { get; set; }
+
+            [ByTable(Column = "account_balance")]
+            public decimal AccountBalance { get; set; }
+
+            [ByTable(Column = "today_sh_weight")]
+            public float? TodayShWeight { get; set; }
+        }
+
+        [Fact]
+        public void QueryFillsBooleanFlagAndDecimalAndFloatColumns()
+        {
+            SqliteHelper db = SqliteHelper.Instance;
+            db.ExecuteNonQuery(1, "insert into t_vip(id, account_balance, today_sh_weight, enable_flag) values ('flag-1', 12.5, 3.25, 1), ('flag-0', 0, 0, 0)");
+            List<FlagAndBalance> rows = db.Query<FlagAndBalance>(1, "select enable_flag, account_balance, today_sh_weight from t_vip where id like 'flag-%' order by id desc");
+            db.ExecuteNonQuery(1, "delete from t_vip where id like 'flag-%'");
+
+            Assert.Equal((true, 12.5m, 3.25f), (rows[0].EnableFlag, rows[0].AccountBalance, rows[0].TodayShWeight));
+            Assert.False(rows[1].EnableFlag);
         }
     }
 }

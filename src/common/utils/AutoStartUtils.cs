@@ -54,7 +54,7 @@ namespace RenlaDex.common.utils
         Boolean isExist = false;
         // Uses the 32-bit registry view, so on 64-bit Windows the entry lives under the
         // WOW6432Node Run key.
-        RegistryKey localMachine =
+        using RegistryKey localMachine =
           RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
         RegistryKey rk = localMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
         if (rk == null)
@@ -69,6 +69,7 @@ namespace RenlaDex.common.utils
           rk = run;
         }
         String[] valueNames = rk.GetValueNames();
+        rk.Close();
         foreach (String valueName in valueNames)
         {
           if (valueName.ToUpper() == keyName.ToUpper())
@@ -92,13 +93,14 @@ namespace RenlaDex.common.utils
     {
       try
       {
-        RegistryKey localMachine =
+        using RegistryKey localMachine =
           RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
         RegistryKey rk = localMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
         if (rk == null)
         {
           rk = localMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
         }
+        using (rk)
         if (isStart)
         {
           rk.SetValue(exeName, path);

@@ -353,7 +353,7 @@ namespace RenlaDex.common.utils
           textBox.Focus();
           if (selectionStart != 0)
           {
-            textBox.SelectionStart = selectionStart - 1;
+            textBox.SelectionStart = selectionLength != 0 ? selectionStart : selectionStart - 1;
           }
 
           textBox.SelectionLength = 0;
@@ -430,7 +430,7 @@ namespace RenlaDex.common.utils
           textBox.Focus();
           if (selectionStart != 0)
           {
-            textBox.SelectionStart = selectionStart - 1;
+            textBox.SelectionStart = selectionLength != 0 ? selectionStart : selectionStart - 1;
           }
 
           textBox.SelectionLength = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -99,26 +100,25 @@ namespace RenlaDex.confirm.window
                     code = ParamCacheUtils.Get("gh_employee_code", "t_system_param");
                 }
                 string sql = "select * from t_employee where employee_code = @code";
-                var employee = RenlaDex.common.SqliteHelper.Instance.Query<Employee>(Constants.AutoMode, sql, new[] { new SQLiteParameter("@code", code) })[0];
-                if (employee.Password == passwordInput)
+                var employee = RenlaDex.common.SqliteHelper.Instance.Query<Employee>(Constants.AutoMode, sql, new[] { new SQLiteParameter("@code", code) }).FirstOrDefault();
+                if (employee != null && employee.Password == passwordInput)
                 {
                     DoClose();
                     if (ConfirmButtonClick != null) ConfirmButtonClick();
                 }
                 else
                 {
-                    ValTenantBePassword(employee.Id, passwordInput);
+                    ValTenantBePassword(employee?.Id, passwordInput);
                 }
             }
         }
 
         private async void ValTenantBePassword(string employeeId, string password)
         {
+            if (_requesting) return;
+            _requesting = true;
             try
             {
-                if (_requesting) return;
-                _requesting = true;
-
                 LoadingWindow.Current.Show(this);
 
                 var result = await Task.Run(() => ByHttpClient.Get<Employee>("/tenant/employees/current", null, true));

@@ -399,27 +399,27 @@ namespace RenlaDex.login.window
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void LoginButton_Click(object sender, RoutedEventArgs e)
+        private async void LoginButton_Click(object sender, RoutedEventArgs e)
         {
+            if (_login)
+            {
+                return;
+            }
+
+            _login = true;
             try
             {
-                if (_login)
-                {
-                    return;
-                }
-
-                _login = true;
                 if (_loginModel.IsCaptchaLogin)
                 {
-                    DoCaptchaLogin(null);
+                    await DoCaptchaLogin(null);
                 }
                 else if (_loginModel.IsUsernameLogin)
                 {
-                    DoUsernameLogin();
+                    await DoUsernameLogin();
                 }
                 else if (_loginModel.IsEmployeeLogin)
                 {
-                    DoEmployeeLogin();
+                    await DoEmployeeLogin();
                 }
             }
             finally
@@ -428,7 +428,7 @@ namespace RenlaDex.login.window
             }
         }
 
-        private async void DoCaptchaLogin(string password)
+        private async Task DoCaptchaLogin(string password)
         {
             var mobilePhone = MobilePhoneTextBox.Text;
             if (string.IsNullOrWhiteSpace(mobilePhone))
@@ -496,7 +496,7 @@ namespace RenlaDex.login.window
         /// <summary>
         /// 账户密码登录
         /// </summary>
-        private async void DoUsernameLogin()
+        private async Task DoUsernameLogin()
         {
             if (string.IsNullOrWhiteSpace(UsernameTextBox.Text))
             {
@@ -720,7 +720,7 @@ namespace RenlaDex.login.window
             LoadingWindow.Current.Show(this);
         }
 
-        private async void DoEmployeeLogin()
+        private async Task DoEmployeeLogin()
         {
             if (string.IsNullOrWhiteSpace(PasswordTextBox.Password))
             {
