@@ -184,7 +184,7 @@ namespace RenlaDex.Tests
         [Theory]
         [InlineData(11, "备注:a&amp;b&lt;c&gt; 作废:(Zhang&amp;San&#xa0;&#xa0;03-02 10:20)wrong &amp; late", "2024-03-02 10:20:00")]
         [InlineData(10, "备注:a&amp;b&lt;c&gt;</Paragraph>", "2024-03-01 09:08:07")]
-        public void WideExpenseSlipEscapesRemarkAndVoidNoteOnce(int printState, string remark, string printTime)
+        public void WideExpenseSlipsOfBothDesksEscapeRemarkAndVoidNoteOnce(int printState, string remark, string printTime)
         {
             var order = new SzOrder
             {
@@ -192,21 +192,26 @@ namespace RenlaDex.Tests
                 PayMoney = -1001.5, Description = "a&b<c>", CreatedTime = new DateTime(2024, 3, 1, 9, 8, 7),
                 RejectedTime = new DateTime(2024, 3, 2, 10, 20, 0), RejectedDesc = "wrong & late"
             };
-            string slip = PrintTemplate.MakeSzTitle(PrintTemplate.SzTemplateWide, order, true);
-            slip = PrintTemplate.MakeSzOrderContentWide(slip, order);
-
-            Assert.Contains(remark, slip);
-            Assert.Contains("打印时间:" + printTime, slip);
-            Assert.Contains("单据编号:SZ&lt;1&gt;", slip);
-            Assert.Contains("￥1001.50</Paragraph>", slip);
-            Assert.Contains(">壹仟零壹元伍角整</Paragraph>", slip);
-            Assert.Contains(">Fuel&amp;Oil</Paragraph>", slip);
-            Assert.DoesNotContain("&amp;amp;", slip);
-            Assert.DoesNotContain("&amp;#", slip);
-            Assert.DoesNotContain("批    次", slip);
-            string text = Parse(slip).DocumentElement.InnerText;
-            Assert.Contains("备注:a&b<c>", text);
-            Assert.Equal(printState == 11, text.Contains("(Zhang&San\u00a0\u00a003-02 10:20)wrong & late"));
+            var slips = new[]
+            {
+                PrintTemplate.MakeSzOrderContentWide(PrintTemplate.MakeSzTitle(PrintTemplate.SzTemplateWide, order, true), order),
+                GhPrintTemplate.MakeSzOrderContentWide(GhPrintTemplate.MakeSzTitle(GhPrintTemplate.SzTemplateWide, order, true), order)
+            };
+            foreach (string slip in slips)
+            {
+                Assert.Contains(remark, slip);
+                Assert.Contains("打印时间:" + printTime, slip);
+                Assert.Contains("单据编号:SZ&lt;1&gt;", slip);
+                Assert.Contains("￥1001.50</Paragraph>", slip);
+                Assert.Contains(">壹仟零壹元伍角整</Paragraph>", slip);
+                Assert.Contains(">Fuel&amp;Oil</Paragraph>", slip);
+                Assert.DoesNotContain("&amp;amp;", slip);
+                Assert.DoesNotContain("&amp;#", slip);
+                Assert.DoesNotContain("批    次", slip);
+                string text = Parse(slip).DocumentElement.InnerText;
+                Assert.Contains("备注:a&b<c>", text);
+                Assert.Equal(printState == 11, text.Contains("(Zhang&San\u00a0\u00a003-02 10:20)wrong & late"));
+            }
         }
 
         [Fact]

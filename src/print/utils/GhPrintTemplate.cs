@@ -724,7 +724,8 @@ namespace RenlaDex.print.utils {
             }
             // columnSize is turned into text for ColumnSpan, so 3 becomes "3". It must equal the
             // number of columns in the target table, or the remark cell will not span the full
-            // width. The remark text is inserted into the XAML as it is.
+            // width. The remark and the void note arrive as XAML text (escaped by the callers, the
+            // void note with its &#xa0; entities), so they are inserted as they are.
             template = template.Replace("#{DescriptionRow}", @"<TableRow >
                                 <TableCell Style='{StaticResource BorderedCell}' ColumnSpan='" + columnSize + @"'>
                                     <Paragraph xml:space='preserve'>备注:" + bz + @"</Paragraph>
@@ -749,11 +750,11 @@ namespace RenlaDex.print.utils {
             // Every value carries its label here, because the wide voucher templates contain only
             // bare placeholders. A blank batch code turns the batch placeholder into an empty
             // string, leaving that cell empty.
-            return template.Replace("#{EmployeeInfo}", "职员:" + szOrder.EmployeeName)
-                .Replace("#{BatchCode}", string.IsNullOrWhiteSpace(szOrder.BatchCode) ? "" : "批    次:" + szOrder.BatchCode)
+            return template.Replace("#{EmployeeInfo}", "职员:" + SecurityElement.Escape(szOrder.EmployeeName))
+                .Replace("#{BatchCode}", string.IsNullOrWhiteSpace(szOrder.BatchCode) ? "" : "批    次:" + SecurityElement.Escape(szOrder.BatchCode))
                 .Replace("#{CreatedTime}", "录入时间:" + (szOrder.CreatedTime ?? default(DateTime)).ToString("yyyy-MM-dd HH:mm:ss"))
-                .Replace("#{VipInfo}", "客户:" + szOrder.VipName)
-                .Replace("#{OrderCode}", "单据编号:" + szOrder.SzCode)
+                .Replace("#{VipInfo}", "客户:" + SecurityElement.Escape(szOrder.VipName))
+                .Replace("#{OrderCode}", "单据编号:" + SecurityElement.Escape(szOrder.SzCode))
                 .Replace("#{PrintTime}", "打印时间:" + PrintUtils.MakePrintTime(isDirectly, szOrder.CreatedTime ?? default(DateTime),
                 isRejected, szOrder.RejectedTime ?? default(DateTime)));
         }
@@ -776,7 +777,7 @@ namespace RenlaDex.print.utils {
                                     <Paragraph TextAlignment='Center'>支出名称</Paragraph>
                                 </TableCell>
                                 <TableCell Style='{StaticResource BorderedCell}' ColumnSpan='2'>
-                                    <Paragraph TextAlignment='Center'>" + szOrder.SzTypeName + @"</Paragraph>
+                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(szOrder.SzTypeName) + @"</Paragraph>
                                 </TableCell>
                             </TableRow>
 <TableRow>
@@ -795,7 +796,7 @@ namespace RenlaDex.print.utils {
                                     <Paragraph TextAlignment='Center'>支付方式</Paragraph>
                                 </TableCell>
                                 <TableCell Style='{StaticResource BorderedCell}' ColumnSpan='2'>
-                                    <Paragraph TextAlignment='Center'>" + szOrder.ZFFS + @"</Paragraph>
+                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(szOrder.ZFFS) + @"</Paragraph>
                                 </TableCell>
                             </TableRow>
 ";
@@ -805,7 +806,7 @@ namespace RenlaDex.print.utils {
             // A column span of 3 matches the three columns of the voucher table. A void note is
             // produced only for PrintState 11, and any other state passes null, so only the remark
             // prints.
-            return MakeBzWide(template, szOrder.Description,
+            return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
                 szOrder.PrintState == 11 && szOrder.PrintState.HasValue
                     ? PrintUtils.MakeZfBz(szOrder.RejectedTime ?? default(DateTime), szOrder.RejectedDesc) : null, 3);
         }

@@ -1471,7 +1471,7 @@ namespace RenlaDex.print.utils
                     if (p.Contains(printerName))
                     {
                         name = p;
-                        server = new PrintServer();
+                        server = server ?? new PrintServer();
                     }
                 }
                 if (server == null)
@@ -1479,12 +1479,18 @@ namespace RenlaDex.print.utils
                     return null;
                 }
 
-                // The queue is taken from the local print server by the full matched name.
-                PrintQueue queue = server.GetPrintQueue(name);
-                return queue;
+                // The queue is taken from the local print server by the full matched name. It opens
+                // its own printer handle, so the server is released once it has handed the queue over.
+                using (server)
+                {
+                    PrintQueue queue = server.GetPrintQueue(name);
+                    return queue;
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
                 return null;
             }
         }
@@ -1587,18 +1593,21 @@ namespace RenlaDex.print.utils
 
             ManagementScope scope = new ManagementScope(@"\root\cimv2");
             scope.Connect();
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-            string name = "";
-            foreach (ManagementObject printer in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            using (ManagementObjectCollection printers = searcher.Get())
             {
-                name = printer["Name"].ToString();
-                if (name.Contains(printerName))
+                string name = "";
+                foreach (ManagementObject printer in printers)
                 {
-                    if ("true".Equals(printer["WorkOffline"].ToString().ToLower()))
+                    name = printer["Name"].ToString();
+                    if (name.Contains(printerName))
                     {
-                        return false;
+                        if ("true".Equals(printer["WorkOffline"].ToString().ToLower()))
+                        {
+                            return false;
+                        }
+                        return true;
                     }
-                    return true;
                 }
             }
 

@@ -73,7 +73,7 @@ namespace RenlaDex.print.utils
                     if (str.Contains(printerName))
                     {
                         myDefaultPrinter = str;
-                        myPrintServer = new PrintServer();
+                        myPrintServer = myPrintServer ?? new PrintServer();
                     }
                 }
                 // No installed printer contains the configured name, so the caller gets null and
@@ -82,12 +82,19 @@ namespace RenlaDex.print.utils
                 {
                     return null;
                 }
-                PrintQueue myPrintQueue = myPrintServer.GetPrintQueue(myDefaultPrinter);
-                return myPrintQueue;
+                // The queue opens its own printer handle, so the server is released once it has
+                // handed the queue over.
+                using (myPrintServer)
+                {
+                    PrintQueue myPrintQueue = myPrintServer.GetPrintQueue(myDefaultPrinter);
+                    return myPrintQueue;
+                }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                App.log.Error(e.Message);
+                App.log.Error(e.StackTrace);
                 return null;
             }
         }
@@ -753,12 +760,13 @@ namespace RenlaDex.print.utils
                     weightRow += "/" + MathCalculateUtil.Round(weightSum * 2, 2) + "斤";
                     // With the second unit enabled, the average is the paid total
                     // divided by the weight in that unit. For example, 600 paid over
-                    // 150 kg gives 600 / 300 = 2 per unit, instead of 4 per kg.
-                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / (weightSum * 2), 4));
+                    // 150 kg gives 600 / 300 = 2 per unit, instead of 4 per kg. No weight gives
+                    // an average of 0, as on the selection window.
+                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(weightSum <= 0 ? 0 : MathCalculateUtil.Round(paySum / (weightSum * 2), 4));
                 }
                 else
                 {
-                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(MathCalculateUtil.Round(paySum / weightSum, 4));
+                    shNetWeightAverage = MathCalculateUtil.ConvertToPriceString(weightSum <= 0 ? 0 : MathCalculateUtil.Round(paySum / weightSum, 4));
                 }
                 weightRow += "/" + MathCalculateUtil.Round(weightSum / 1000, 4) + "t";
 
@@ -1707,24 +1715,27 @@ namespace RenlaDex.print.utils
             // first match decides. A printer missing from the list is treated as offline.
             ManagementScope theScope = new ManagementScope(@"\root\cimv2");
             theScope.Connect();
-            ManagementObjectSearcher searcher1 =
-              new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-            string myflag = "";
-            foreach (ManagementBaseObject printer in searcher1.Get())
+            using (ManagementObjectSearcher searcher1 =
+              new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            using (ManagementObjectCollection printers = searcher1.Get())
             {
-                ManagementObject printer1 = (ManagementObject)printer;
-                myflag = printer1["Name"].ToString();
-                if (myflag.Contains(printerName))
+                string myflag = "";
+                foreach (ManagementBaseObject printer in printers)
                 {
-                    // WorkOffline is compared as text, case-insensitively, so only a value reading
-                    // "true" marks the printer offline.
-                    if ("true".Equals(printer1["WorkOffline"].ToString().ToLower()))
+                    ManagementObject printer1 = (ManagementObject)printer;
+                    myflag = printer1["Name"].ToString();
+                    if (myflag.Contains(printerName))
                     {
-                        return false;
-                    }
-                    else
-                    {
-                        return true;
+                        // WorkOffline is compared as text, case-insensitively, so only a value reading
+                        // "true" marks the printer offline.
+                        if ("true".Equals(printer1["WorkOffline"].ToString().ToLower()))
+                        {
+                            return false;
+                        }
+                        else
+                        {
+                            return true;
+                        }
                     }
                 }
             }

@@ -136,23 +136,28 @@ namespace RenlaDex.settings.page
         void PageLoad()
         {
             //获取windows打印机列表  
-            var server = new LocalPrintServer();
-            var queues = server.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local });
-            foreach (var queue in queues)
+            using (var server = new LocalPrintServer())
+            using (var queues = server.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local }))
             {
-                // "XPS" and "Fax" are matched case-sensitively, while "onenote" and "pdf" are
-                // matched in any case. These queues are left out of the printer list.
-                if (queue.FullName.Contains("XPS") ||
-                    queue.FullName.Contains("Fax") ||
-                    queue.FullName.ToLower().Contains("onenote") || queue.FullName.ToLower().Contains("pdf")) continue;
-                // Id and Name are both the queue name, so the selected value stored for the
-                // printer is the queue name itself.
-                var printDesc = queue.Name;
-                _printConfigModels.Add(new PrintConfigModel
+                foreach (var queue in queues)
                 {
-                    Id = printDesc,
-                    Name = printDesc,
-                });
+                    using (queue)
+                    {
+                        // "XPS" and "Fax" are matched case-sensitively, while "onenote" and "pdf" are
+                        // matched in any case. These queues are left out of the printer list.
+                        if (queue.FullName.Contains("XPS") ||
+                            queue.FullName.Contains("Fax") ||
+                            queue.FullName.ToLower().Contains("onenote") || queue.FullName.ToLower().Contains("pdf")) continue;
+                        // Id and Name are both the queue name, so the selected value stored for the
+                        // printer is the queue name itself.
+                        var printDesc = queue.Name;
+                        _printConfigModels.Add(new PrintConfigModel
+                        {
+                            Id = printDesc,
+                            Name = printDesc,
+                        });
+                    }
+                }
             }
 
             var printConfigList = SqliteHelper.Instance.Query<PrintConfig>(Constants.AutoMode, "select * from t_print_config");
