@@ -625,6 +625,8 @@ namespace RenlaDex.gh.window
             {
                 App.log.Error(e.Source);
                 App.log.Error(e.Message);
+                LoadingWindow.Current.Hide();
+                new MessageWindow("修改异常  请核对称重单！", false, false, this, MessageType.Error).ShowDialog();
             }
             finally
             {

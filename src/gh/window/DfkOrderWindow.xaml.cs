@@ -405,6 +405,8 @@ namespace RenlaDex.gh.window
             {
                 App.log.Error(ex.Source);
                 App.log.Error(ex.Message);
+                LoadingWindow.Current.Hide();//关闭加载等待动画
+                new MessageWindow("付款异常  请核对付款记录！", false, false, this, MessageType.Error).ShowDialog(false, true, 0);
             }
             finally
             {

@@ -347,6 +347,8 @@ namespace RenlaDex.gh.window
             {
                 App.log.Error(ex.Source);
                 App.log.Error(ex.Message);
+                LoadingWindow.Current.Hide();
+                new MessageWindow("修改异常  请核对称重单！", false, false, this, MessageType.Error).ShowDialog();
             }
             finally
             {

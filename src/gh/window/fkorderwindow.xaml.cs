@@ -99,8 +99,8 @@ namespace RenlaDex.gh.window
             // window and true for each.
             if (!PermissionEnum.Check(PermissionEnum.Fk, this, true) || !PermissionEnum.Check(PermissionEnum.Zf, this, true)) return;
 
-            // When CanFkZf refuses, only state 5 gets a message and an early return; any other
-            // refused state falls through to the confirmation.
+            // When CanFkZf refuses, state 5 gets its own message and any other refused state a
+            // plain refusal; either way the confirmation is not opened.
             if (!gh.model.GhStateEnum.CanFkZf(this._fk.State.GetValueOrDefault()))
             {
                 if (this._fk.State == 5)
@@ -109,7 +109,9 @@ namespace RenlaDex.gh.window
                         .ShowDialog();
                     return;
                 }
-
+                new confirm.window.MessageWindow("该单据不能作废！", false, false, this, confirm.window.MessageType.Info)
+                    .ShowDialog();
+                return;
             }
 
             var checkWindow = new confirm.window.ConfirmWithDescriptionWindow("确定作废付款单吗？", this);
