@@ -157,7 +157,7 @@ namespace RenlaDex.Tests
         }
 
         [Fact]
-        public void SyncServiceCachesTheLotsWaitingToBeWeighedOrPaid()
+        public void SyncServiceCachesTheLotsWaitingToBeWeighedOrPaidAndReadersGetACopy()
         {
             Desk.EmployeeLogin(1);
             Units("2");
@@ -169,6 +169,8 @@ namespace RenlaDex.Tests
             Assert.Equal(1, cached.Single(sh => sh.CjUid == waiting.CjUid).State);
             Assert.DoesNotContain(cached, sh => sh.CjUid == paid.CjUid);
             Assert.All(cached, sh => Assert.InRange(sh.State.Value, 1, 3));
+            ShCache2.RemoveAll();
+            Assert.Contains(cached, sh => sh.CjUid == waiting.CjUid);
         }
 
         [Fact]

@@ -36,14 +36,14 @@ namespace RenlaDex.sh.cache
         }
 
         /// <summary>
-        /// Returns the shared list itself, not a copy, so callers reading it after the lock is
-        /// released can see concurrent Clear or Add.
+        /// Returns a copy taken under the lock, so a later refill or clear does not change
+        /// what a caller reads.
         /// </summary>
         public static List<Sh> GetCachedShList()
         {
             lock (oLock)
             {
-                return CachedShList;
+                return new List<Sh>(CachedShList);
             }                
         }
 

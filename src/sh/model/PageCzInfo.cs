@@ -738,7 +738,7 @@ namespace RenlaDex.sh.model
             }
 
             // For example, gross 1500 kg and tare 300 kg give 1200 kg, which Wt shows as 1.2 t.
-            double weight = Convert.ToDouble(gross - tare);
+            double weight = MathCalculateUtil.Round(gross - tare, 2);
 
             //重量
             _weight = Convert.ToString(weight);

@@ -136,10 +136,9 @@ namespace RenlaDex.sync.service
         {
             // Reentrancy guard: an overlapping call returns 1 (success) without syncing. Callers
             // cannot tell this apart from a real sync.
-            if (_onSync) return 1;
+            if (System.Threading.Interlocked.CompareExchange(ref _onSync, true, false)) return 1;
             try
             {
-                _onSync = true;
                 string sysParamLastSyncTime = SystemParam.Get("gh_last_sync_time");
                 // With no stored time, this falls back to a full pull from 1900.
                 if (string.IsNullOrWhiteSpace(sysParamLastSyncTime)) sysParamLastSyncTime = "1900-01-01 00:00:00";
@@ -398,7 +397,7 @@ namespace RenlaDex.sync.service
          */
         public static void DownloadOneFileByUrlWithWebClient(string fileName, string url, string localPath)
         {
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             // Example: base "C:\app\" gives "C:\app\/Resources/images/" plus the file name, which
             // Windows accepts.
             localPath = AppDomain.CurrentDomain.BaseDirectory + "/" + localPath;
