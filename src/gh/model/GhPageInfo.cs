@@ -62,7 +62,7 @@ namespace RenlaDex.gh.model
             {
                 // Unit "1" doubles the stored weight, e.g. 1500 becomes 3000.00; any other unit
                 // shows the stored value.
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     return MathCalculateUtil.Round(TotalWeight * 2, 2);
                 }
@@ -76,7 +76,7 @@ namespace RenlaDex.gh.model
             {
                 // Doubled weight over 2000 gives the tonnage, e.g. 1500 stored gives "3000/1.5";
                 // otherwise weight over 1000, e.g. "1500/1.5".
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     var t = MathCalculateUtil.Round(TotalWeight * 2, 2);
                     return t + "/" + MathCalculateUtil.Round(t / 2000, 4);

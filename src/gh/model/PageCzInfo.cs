@@ -205,7 +205,7 @@ namespace RenlaDex.gh.model {
             double weightDouble = Convert.ToDouble(_weight);
             // In unit "1", weight times 2 gives jin and weight divided by 1000 gives tonnes. A
             // weight of 1200 shows as "2400斤/1.2t", otherwise as "1.2t".
-            if (TenantConfig.GetProductWeightUnit() == "1") {
+            if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) {
                 var jin = MathCalculateUtil.Round(weightDouble * 2, 2);
                 Sj = jin + "斤/" + MathCalculateUtil.Round(weightDouble / 1000, 4) + "t";
             } else {
@@ -236,7 +236,7 @@ namespace RenlaDex.gh.model {
                 var money = MathCalculateUtil.Round(weightDouble * price.GetValueOrDefault(), 2);
                 // In unit "1", the price applies per jin, using the jin figure rounded to 2
                 // places. Weight 1200 at price 1.5 gives 3600.00 here, otherwise 1800.00.
-                if (TenantConfig.GetProductWeightUnit() == "1") {
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) {
                     var jin = MathCalculateUtil.Round(weightDouble * 2, 2);
                     money = MathCalculateUtil.Round(jin * price.GetValueOrDefault(), 2);
                 }

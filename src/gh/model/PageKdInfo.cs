@@ -254,7 +254,7 @@ namespace RenlaDex.gh.model
                 // With no weight, Money and Sj both stay blank.
                 if (string.IsNullOrWhiteSpace(Weight)) return;
                 double weight = Convert.ToDouble(_weight);
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     // Weight is in kg. With unit "1", 1250 gives "2500斤/1.25t". Otherwise it gives
                     // "1.25t".
@@ -281,7 +281,7 @@ namespace RenlaDex.gh.model
                 double price = Convert.ToDouble(_price);
                 // In kg mode the price is per kg: 1250 × 1.5 = 1875.00.
                 double moneyTemp = MathCalculateUtil.Round(weight * price, 2);
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     double jin = MathCalculateUtil.Round(weight * 2, 2);
                     // With unit "1" the price is per jin, replacing the kg result: 1250 kg is 2500

@@ -100,11 +100,11 @@ namespace RenlaDex.gh.window
             Task.Run(() =>
             {
                 string unit = TenantConfig.GetProductWeightUnit();
-                if (unit == "1")
+                if (unit == TenantConfig.WeightUnitSj)
                 {
                     unit = "市斤价";
                 }
-                else if (unit == "2")
+                else if (unit == TenantConfig.WeightUnitGj)
                 {
                     unit = "公斤价";
                 }

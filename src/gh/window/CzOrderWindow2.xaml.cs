@@ -136,11 +136,11 @@ namespace RenlaDex.gh.window
             Task.Run(() =>
             {
                 var weightType = TenantConfig.GetProductWeightUnit();
-                if (weightType == "1")
+                if (weightType == TenantConfig.WeightUnitSj)
                 {
                     weightType = "市斤价";
                 }
-                else if (weightType == "2")
+                else if (weightType == TenantConfig.WeightUnitGj)
                 {
                     weightType = "公斤价";
                 }

@@ -81,11 +81,11 @@ namespace RenlaDex.gh.window
             _ = Task.Run(() =>
             {
                 var v = TenantConfig.GetProductWeightUnit();
-                if (v == "1")
+                if (v == TenantConfig.WeightUnitSj)
                 {
                     v = "市斤价";
                 }
-                else if (v == "2")
+                else if (v == TenantConfig.WeightUnitGj)
                 {
                     v = "公斤价";
                 }

@@ -77,9 +77,9 @@ namespace RenlaDex.gh.window
                 // TextBlock belongs to the UI thread. Codes other than 1 and 2 are shown as
                 // returned.
                 string weightUnit = TenantConfig.GetProductWeightUnit();
-                if ("1".Equals(weightUnit))
+                if (TenantConfig.WeightUnitSj.Equals(weightUnit))
                     weightUnit = "市斤价";
-                else if ("2".Equals(weightUnit))
+                else if (TenantConfig.WeightUnitGj.Equals(weightUnit))
                     weightUnit = "公斤价";
                 Dispatcher.Invoke(() => WeightUnitTextBox.Text = weightUnit);
             });

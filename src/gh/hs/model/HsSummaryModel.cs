@@ -223,7 +223,7 @@ namespace RenlaDex.gh.hs.model {
                 // When the tenant's weight unit setting is "1", the first half is doubled and
                 // rounded to 2 places, e.g. 12.5 shows as 25. The second half always divides the
                 // raw weight by 1000 at 4 places, e.g. 12.5 gives 0.0125.
-                if (TenantConfig.GetProductWeightUnit() == "1") {
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) {
                     v = MathCalculateUtil.Round((TotalGhWeight * 2.0), 2);
                 }
 
