@@ -82,13 +82,13 @@ namespace RenlaDex.gh.window
                 InitPrice = MathCalculateUtil.ConvertToPriceString(cz.Price ?? 0),
                 Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(cz.Money ?? 0, 2),
                 Description = cz.Description,
-                IsZf = cz.State == 0
+                IsZf = cz.State == GhStateEnum.RejectedState
             };
 
             // State 5 or any batch code marks the slip as accounted. Once accounted, the buyer can
             // no longer be reassigned. This is fixed at construction together with _isRejected,
             // which is set for state 0.
-            if (cz.State == 5 || !string.IsNullOrWhiteSpace(_cz.BatchCode))
+            if (cz.State == GhStateEnum.HsState || !string.IsNullOrWhiteSpace(_cz.BatchCode))
             {
                 _isHs = true;
             }
@@ -172,7 +172,7 @@ namespace RenlaDex.gh.window
         private void ZFButton_OnClick(object sender, RoutedEventArgs e)
         {
             // A void slip cannot be voided again. Both the Cz and Zf permissions are required.
-            if (_cz.State == 0)
+            if (_cz.State == GhStateEnum.RejectedState)
             {
                 new MessageWindow("作废单不能再次作废！", false, false, this, MessageType.Info)
                     .ShowDialog();
@@ -185,11 +185,11 @@ namespace RenlaDex.gh.window
                 }
 
                 string msg = "";
-                if (4 == _cz.State)
+                if (GhStateEnum.PaidState == _cz.State)
                 {
                     msg = "已付款";
                 }
-                else if (_cz.State == 5)
+                else if (_cz.State == GhStateEnum.HsState)
                 {
                     msg = "已核算";
                 }
@@ -262,7 +262,7 @@ namespace RenlaDex.gh.window
                             try
                             {
                                 var i = Convert.ToInt32(Convert.ToString(state));
-                                if (i == 0)
+                                if (i == GhStateEnum.RejectedState)
                                 {
                                     isSuccess = true;
                                 }
@@ -274,7 +274,7 @@ namespace RenlaDex.gh.window
                                         {
                                             Uid = postCz.Uid
                                         };
-                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == 5)
+                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == GhStateEnum.HsState)
                                         {
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;
@@ -329,7 +329,7 @@ namespace RenlaDex.gh.window
         {
             // Void slips are never printed. PrintState and CzDesc are set on the shared slip
             // object before printing.
-            if (_cz == null || _cz.State == 0)
+            if (_cz == null || _cz.State == GhStateEnum.RejectedState)
             {
                 return;
             }
@@ -350,7 +350,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         private void XGButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_cz.State == 0)
+            if (_cz.State == GhStateEnum.RejectedState)
             {
                 new MessageWindow("该单据已作废！", false, false, this, MessageType.Info)
                     .ShowDialog();
@@ -362,12 +362,12 @@ namespace RenlaDex.gh.window
                     return;
                 }
 
-                if (_cz.State == 0)
+                if (_cz.State == GhStateEnum.RejectedState)
                 {
                     new MessageWindow("该单据已作废！", false, false, this, MessageType.Info)
                         .ShowDialog();
                 }
-                else if (5 == _cz.State || !string.IsNullOrWhiteSpace(_cz.BatchCode))
+                else if (GhStateEnum.HsState == _cz.State || !string.IsNullOrWhiteSpace(_cz.BatchCode))
                 {
                     new MessageWindow("该单据已核算  不能修改！", false, false, this, MessageType.Info)
                         .ShowDialog();
@@ -567,7 +567,7 @@ namespace RenlaDex.gh.window
                             try
                             {
                                 var i = Convert.ToInt32(Convert.ToString(state));
-                                if (i == 0)
+                                if (i == GhStateEnum.RejectedState)
                                 {
                                     isSuccess = true;
                                 }
@@ -579,7 +579,7 @@ namespace RenlaDex.gh.window
                                         {
                                             Uid = postCz.Uid
                                         };
-                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == 5)
+                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == GhStateEnum.HsState)
                                         {
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;

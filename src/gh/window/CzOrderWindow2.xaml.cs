@@ -116,7 +116,7 @@ namespace RenlaDex.gh.window
                 Money = MathCalculateUtil.ConvertToPriceString(cz.Money ?? 0),
                 KdDesc = cz.KdDesc,
                 Description = cz.Description,
-                IsZf = cz.State == 0
+                IsZf = cz.State == GhStateEnum.RejectedState
             };
 
             // Works out the derived values from the Init* inputs before the bindings first read
@@ -125,7 +125,7 @@ namespace RenlaDex.gh.window
 
             this.DataContext = _pageCzInfo;
 
-            if(_cz.State == 5 ||
+            if(_cz.State == GhStateEnum.HsState ||
                 !string.IsNullOrWhiteSpace(_cz.BatchCode))
             {
                 _isHs = true;
@@ -426,7 +426,7 @@ namespace RenlaDex.gh.window
                         {
                             var state = Convert.ToInt32(Convert.ToString(stateObj));
 
-                            if (state == 0)
+                            if (state == GhStateEnum.RejectedState)
                             {
                                 is0State = true;
                             }
@@ -438,7 +438,7 @@ namespace RenlaDex.gh.window
                                     {
                                         Uid = postCz.Uid
                                     };
-                                    if (!string.IsNullOrWhiteSpace(batchCode) || state == 5)
+                                    if (!string.IsNullOrWhiteSpace(batchCode) || state == GhStateEnum.HsState)
                                     {
                                         _cz.BatchCode = batchCode;
                                         currentUpdateCz.BatchCode = batchCode;
@@ -674,7 +674,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         private void VipNameTextBlock_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_isHs || _cz.State == 0 || !_pageCzInfo.IsOnModifying)
+            if (_isHs || _cz.State == GhStateEnum.RejectedState || !_pageCzInfo.IsOnModifying)
             {
                 return;
             }
@@ -768,7 +768,7 @@ namespace RenlaDex.gh.window
         /// </summary>
         private void ZFButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_cz.State == 0)
+            if (_cz.State == GhStateEnum.RejectedState)
             {
                 new MessageWindow("作废单不能再次作废！", false, false, this, MessageType.Info).ShowDialog(queue: true);
                 return;
@@ -777,11 +777,11 @@ namespace RenlaDex.gh.window
                 return;
 
             var haveUsedState = "";
-            if (4 == _cz.State)
+            if (GhStateEnum.PaidState == _cz.State)
             {
                 haveUsedState = "已付款";
             }
-            else if (_cz.State == 5)
+            else if (_cz.State == GhStateEnum.HsState)
             {
                 haveUsedState = "已核算";
             }
@@ -846,7 +846,7 @@ namespace RenlaDex.gh.window
                         {
                             var state = Convert.ToInt32(Convert.ToString(stateObj));
 
-                            if (state == 0)
+                            if (state == GhStateEnum.RejectedState)
                             {
                                 zfKd = true;
                             }
@@ -858,7 +858,7 @@ namespace RenlaDex.gh.window
                                     {
                                         Uid = postCz.Uid
                                     };
-                                    if (!string.IsNullOrWhiteSpace(batchCode) || state == 5)
+                                    if (!string.IsNullOrWhiteSpace(batchCode) || state == GhStateEnum.HsState)
                                     {
                                         _cz.BatchCode = batchCode;
                                         currentUpdateCz.BatchCode = batchCode;
@@ -909,7 +909,7 @@ namespace RenlaDex.gh.window
         {
             // Voided tickets are never reprinted. The ticket remarks are copied into CzDesc, the
             // field the print uses for them.
-            if (null == _cz || 0 == _cz.State)
+            if (null == _cz || GhStateEnum.RejectedState == _cz.State)
                 return;
             if (!GhPrintUtils.CanPrint(this))
                 return;
@@ -920,7 +920,7 @@ namespace RenlaDex.gh.window
 
         private void XGButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_cz.State == 0)
+            if (_cz.State == GhStateEnum.RejectedState)
             {
                 new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog(queue: true);
                 return;
@@ -928,13 +928,13 @@ namespace RenlaDex.gh.window
             if (!PermissionEnum.Check(PermissionEnum.Cz, this) || !PermissionEnum.Check(PermissionEnum.OrderEdit, this))
                 return;
 
-            if (_cz.State == 0)
+            if (_cz.State == GhStateEnum.RejectedState)
             {
                 new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog(queue: true);
                 return;
             }
             // Settled tickets cannot be edited. Settled means state 5 or a batch code is set.
-            if (5 == _cz.State || !string.IsNullOrWhiteSpace(_cz.BatchCode))
+            if (GhStateEnum.HsState == _cz.State || !string.IsNullOrWhiteSpace(_cz.BatchCode))
             {
                 new MessageWindow("该单据已核算  不能修改！", false, false, this, MessageType.Info).ShowDialog(queue: true);
                 return;

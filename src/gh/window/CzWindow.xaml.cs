@@ -153,7 +153,7 @@ namespace RenlaDex.gh.window
 					}
 					GhMainWindow.Current.UpdateByKdUid(new Gh {
 						KdUid = _pageCzInfo.Gh.KdUid,
-						State = 3,
+						State = GhStateEnum.WeighedState,
 						Weight = Convert.ToDouble(_pageCzInfo.Weight)
 					});
 					new MessageWindow("称重成功！", false, false, GhMainWindow.Current, MessageType.Success).ShowDialog();

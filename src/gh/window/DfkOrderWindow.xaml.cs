@@ -374,7 +374,7 @@ namespace RenlaDex.gh.window
                                 // A non-empty batchCode or any state other than 3 makes the dialog
                                 // reload the list and close. State 3 with no batch code leaves
                                 // both flags as they were set above.
-                                if (num != 3 || !string.IsNullOrWhiteSpace(batchCode))
+                                if (num != GhStateEnum.WeighedState || !string.IsNullOrWhiteSpace(batchCode))
                                 {
                                     needReload = true;
                                     needClose = true;

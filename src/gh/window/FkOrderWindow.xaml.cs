@@ -62,11 +62,11 @@ namespace RenlaDex.gh.window
                 PayMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(fk.PayMoney.GetValueOrDefault(), 2),
                 Description = fk.Description,
                 EmployeeCode = fk.EmployeeCode,
-                IsZf = fk.State == 0,
+                IsZf = fk.State == model.GhStateEnum.RejectedState,
             };
 
             // A batch code counts the same as state 5, even when the state itself differs.
-            if (this._fk.State == 5 || !String.IsNullOrWhiteSpace(this._fk.BatchCode))
+            if (this._fk.State == model.GhStateEnum.HsState || !String.IsNullOrWhiteSpace(this._fk.BatchCode))
             {
                 this._isHs = true;
             }
@@ -88,7 +88,7 @@ namespace RenlaDex.gh.window
         private void ZFButton_OnClick(object sender, RoutedEventArgs e)
         {
             // State 0 is the voided state; the IsZf flag on the page model uses the same test.
-            if (this._fk.State == 0)
+            if (this._fk.State == model.GhStateEnum.RejectedState)
             {
                 new confirm.window.MessageWindow("作废单不能再次作废！", false, false, this, confirm.window.MessageType.Info)
                     .ShowDialog();
@@ -103,7 +103,7 @@ namespace RenlaDex.gh.window
             // plain refusal; either way the confirmation is not opened.
             if (!gh.model.GhStateEnum.CanFkZf(this._fk.State.GetValueOrDefault()))
             {
-                if (this._fk.State == 5)
+                if (this._fk.State == model.GhStateEnum.HsState)
                 {
                     new confirm.window.MessageWindow("该单据已核算！", false, false, this, confirm.window.MessageType.Info)
                         .ShowDialog();
@@ -162,7 +162,7 @@ namespace RenlaDex.gh.window
                         try
                         {
                             var stateValue = Convert.ToInt32(Convert.ToString(state));
-                            if (stateValue == 0)
+                            if (stateValue == model.GhStateEnum.RejectedState)
                             {
                                 success = true;
                             }
@@ -222,7 +222,7 @@ namespace RenlaDex.gh.window
         private void PrintButton_OnClick(object sender, RoutedEventArgs e)
         {
             //已经作废的不能打印
-            if (this._fk == null || this._fk.State == 0) return;
+            if (this._fk == null || this._fk.State == model.GhStateEnum.RejectedState) return;
 
             if (!print.utils.GhPrintUtils.CanPrint(this))
             {

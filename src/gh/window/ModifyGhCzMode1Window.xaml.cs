@@ -72,7 +72,7 @@ namespace RenlaDex.gh.window
                 InitPrice = MathCalculateUtil.ConvertToPriceString(_cz.Price.GetValueOrDefault()),
                 Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(_cz.Money.GetValueOrDefault(), 2),
                 CzDesc = _cz.CzDesc,
-                IsZf = cz.State == 0
+                IsZf = cz.State == GhStateEnum.RejectedState
             };
             DataContext = _pageCzInfo;
 

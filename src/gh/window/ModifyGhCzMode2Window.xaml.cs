@@ -63,7 +63,7 @@ namespace RenlaDex.gh.window
                 KdDesc = cz.KdDesc,
                 CzDesc = cz.CzDesc,
                 Description = cz.Description,
-                IsZf = cz.State == 0 && cz.State != null
+                IsZf = cz.State == GhStateEnum.RejectedState && cz.State != null
             };
 
             // Runs before DataContext is set so the first binding pass reads the computed fields.
