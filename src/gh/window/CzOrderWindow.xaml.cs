@@ -339,7 +339,7 @@ namespace RenlaDex.gh.window
                 return;
             }
 
-            _cz.PrintState = 4;
+            _cz.PrintState = PrintStateConstants.PrintStateCz;
             _cz.CzDesc = _cz.Description;
             GhPrintUtils.PrintGh(_cz, false);
         }
@@ -522,7 +522,7 @@ namespace RenlaDex.gh.window
                                 gh.Money = postCz.Money;
                                 gh.CzDesc = postCz.Description;
                                 gh.CreatedTime = _cz.CreatedTime;
-                                gh.PrintState = 4;
+                                gh.PrintState = PrintStateConstants.PrintStateCz;
                                 GhPrintUtils.PrintGh(gh, true);
                             }
                         }

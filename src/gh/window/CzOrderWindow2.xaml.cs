@@ -372,7 +372,7 @@ namespace RenlaDex.gh.window
                             gh.Money = postCz.Money;
                             gh.CzDesc = postCz.Description;
                             gh.CreatedTime = _cz.CreatedTime;
-                            gh.PrintState = 4;
+                            gh.PrintState = PrintStateConstants.PrintStateCz;
 
                             GhPrintUtils.PrintGh(gh, true);
                         }
@@ -913,7 +913,7 @@ namespace RenlaDex.gh.window
                 return;
             if (!GhPrintUtils.CanPrint(this))
                 return;
-            _cz.PrintState = 4;
+            _cz.PrintState = PrintStateConstants.PrintStateCz;
             _cz.CzDesc = _cz.Description;
             GhPrintUtils.PrintGh(_cz, false);
         }

@@ -142,7 +142,7 @@ namespace RenlaDex.gh.window
 							data.Money = postCz.Money;
 							data.CzDesc = postCz.Description;
 							data.VipPx = _pageCzInfo.Gh.VipPx;
-							data.PrintState = 4;
+							data.PrintState = PrintStateConstants.PrintStateCz;
 							GhPrintUtils.PrintGh(data, true);
 						}
 					}

@@ -338,7 +338,7 @@ namespace RenlaDex.gh.window
                             dfk.PayModes = postGhFk.PayModes;
                             dfk.FkDesc = postGhFk.Description;
                             dfk.VipPx = _pageFkInfo.Gh.VipPx;
-                            dfk.PrintState = 6;
+                            dfk.PrintState = PrintStateConstants.PrintStateFk;
                             GhPrintUtils.PrintGh(dfk, true);
                         }
                     }

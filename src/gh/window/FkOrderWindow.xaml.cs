@@ -230,7 +230,7 @@ namespace RenlaDex.gh.window
             }
 
             //已付款
-            this._fk.PrintState = 6;
+            this._fk.PrintState = model.PrintStateConstants.PrintStateFk;
             //付款描述
             this._fk.FkDesc = this._fk.Description;
             print.utils.GhPrintUtils.PrintGh(this._fk, false);

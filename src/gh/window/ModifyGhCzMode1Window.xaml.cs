@@ -277,7 +277,7 @@ namespace RenlaDex.gh.window
                             gh.CreatedTime = _cz.CzTime;
 
                             //修改完成重新打印值=4
-                            gh.PrintState = 4;
+                            gh.PrintState = PrintStateConstants.PrintStateCz;
                             GhPrintUtils.PrintGh(gh, true);
                         }
                     }

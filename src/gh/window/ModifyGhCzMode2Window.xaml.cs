@@ -277,7 +277,7 @@ namespace RenlaDex.gh.window
                             czPrint.Money = postCz.Money;
                             czPrint.CzDesc = postCz.Description;
                             czPrint.CreatedTime = _cz.CzTime;//称重时间
-                            czPrint.PrintState = 4;
+                            czPrint.PrintState = PrintStateConstants.PrintStateCz;
                             GhPrintUtils.PrintGh(czPrint, true);
                         }
                     }
