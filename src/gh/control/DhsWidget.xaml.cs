@@ -24,7 +24,7 @@ namespace RenlaDex.gh.control {
         /// </summary>
         public static readonly DependencyProperty GhProperty =
             DependencyProperty.Register("Gh", typeof(Gh), typeof(DhsWidget),
-                new PropertyMetadata(null, OnProductChanged));
+                new PropertyMetadata(null, OnGhChanged));
 
         /// <summary>
         /// 选中颜色
@@ -55,7 +55,7 @@ namespace RenlaDex.gh.control {
             get { return (Gh) GetValue(GhProperty); }
         }
 
-        private static void OnProductChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) {}
+        private static void OnGhChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) {}
 
         public DhsWidget() {
             InitializeComponent();

@@ -30,7 +30,7 @@ namespace RenlaDex.gh.control {
         /// </summary>
         public static readonly DependencyProperty GhProperty =
             DependencyProperty.Register("Gh", typeof(Gh), typeof(WaitCzWidget),
-                new PropertyMetadata(null, OnProductChanged));
+                new PropertyMetadata(null, OnGhChanged));
 
         public event RoutedEventHandler Click {
             add { AddHandler(ClickEvent, value); }
@@ -55,7 +55,7 @@ namespace RenlaDex.gh.control {
             get { return (Gh)GetValue(GhProperty); }
         }
 
-        private static void OnProductChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) { }
+        private static void OnGhChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) { }
 
         public WaitCzWidget() {
             InitializeComponent();

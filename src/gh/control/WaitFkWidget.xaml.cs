@@ -29,7 +29,7 @@ namespace RenlaDex.gh.control {
         /// </summary>
         public static readonly DependencyProperty GhProperty =
             DependencyProperty.Register("Gh", typeof(Gh), typeof(WaitFkWidget),
-                new PropertyMetadata(null, OnProductChanged));
+                new PropertyMetadata(null, OnGhChanged));
 
         public event RoutedEventHandler Click {
             add { AddHandler(ClickEvent, value); }
@@ -54,7 +54,7 @@ namespace RenlaDex.gh.control {
             get { return (Gh)GetValue(GhProperty); }
         }
 
-        private static void OnProductChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) { }
+        private static void OnGhChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) { }
 
         public WaitFkWidget() {
             InitializeComponent();
