@@ -67,11 +67,11 @@ namespace RenlaDex.gh.control {
         /// </summary>
         private static void OnModeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) {
             var widget = (WaitHsWidget)sender;
-            var now=(int)args.NewValue;
-            if (now == 2) {
+            var mode=(int)args.NewValue;
+            if (mode == 2) {
                 widget.Px1.Visibility = Visibility.Collapsed;
                 widget.Px2.Visibility = Visibility.Visible;
-            } else if (now == 1) {
+            } else if (mode == 1) {
                 widget.Px1.Visibility = Visibility.Visible;
                 widget.Px2.Visibility = Visibility.Collapsed;
             }

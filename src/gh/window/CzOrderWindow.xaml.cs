@@ -261,8 +261,8 @@ namespace RenlaDex.gh.window
                             string batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
                             try
                             {
-                                var i = Convert.ToInt32(Convert.ToString(state));
-                                if (i == GhStateEnum.RejectedState)
+                                var stateValue = Convert.ToInt32(Convert.ToString(state));
+                                if (stateValue == GhStateEnum.RejectedState)
                                 {
                                     isSuccess = true;
                                 }
@@ -274,13 +274,13 @@ namespace RenlaDex.gh.window
                                         {
                                             Uid = postCz.Uid
                                         };
-                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == GhStateEnum.HsState)
+                                        if (!string.IsNullOrWhiteSpace(batchCode) || stateValue == GhStateEnum.HsState)
                                         {
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;
                                         }
-                                        _cz.State = i;
-                                        gh.State = i;
+                                        _cz.State = stateValue;
+                                        gh.State = stateValue;
                                         _czOrderListWindow.UpdateCzOrder(gh);
                                     }
                                 }
@@ -566,8 +566,8 @@ namespace RenlaDex.gh.window
                             string batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
                             try
                             {
-                                var i = Convert.ToInt32(Convert.ToString(state));
-                                if (i == GhStateEnum.RejectedState)
+                                var stateValue = Convert.ToInt32(Convert.ToString(state));
+                                if (stateValue == GhStateEnum.RejectedState)
                                 {
                                     isSuccess = true;
                                 }
@@ -579,13 +579,13 @@ namespace RenlaDex.gh.window
                                         {
                                             Uid = postCz.Uid
                                         };
-                                        if (!string.IsNullOrWhiteSpace(batchCode) || i == GhStateEnum.HsState)
+                                        if (!string.IsNullOrWhiteSpace(batchCode) || stateValue == GhStateEnum.HsState)
                                         {
                                             _cz.BatchCode = batchCode;
                                             gh.BatchCode = batchCode;
                                         }
-                                        _cz.State = i;
-                                        gh.State = i;
+                                        _cz.State = stateValue;
+                                        gh.State = stateValue;
                                         _czOrderListWindow.UpdateCzOrder(gh);
                                     }
                                 }
@@ -595,7 +595,7 @@ namespace RenlaDex.gh.window
                                 GhMainWindow.Current.UpdateByKdUid(new Gh
                                 {
                                     KdUid = _pageCzInfo.Gh.KdUid,
-                                    State = i,
+                                    State = stateValue,
                                     BatchCode = batchCode
                                 });
                                 result.Code = "sync.9999999";
@@ -681,8 +681,8 @@ namespace RenlaDex.gh.window
                     _loading = true;
 
                     string url = "/tenant/gh/cz/" + uid + "/u/history";
-                    // This flag value is passed to ShGhUtil. The buyer history passes 8 instead.
-                    int flag = 7;
+                    // This history type is passed to ShGhUtil. The buyer history passes 8 instead.
+                    int historyType = 7;
                     LoadingWindow.Current.Show(this);
                     func = () => ByHttpClient.Get<List<Gh>>(url);
                     result = await Task.Run(func);
@@ -694,7 +694,7 @@ namespace RenlaDex.gh.window
                         if (result.Data != null && result.Data.Count > 0)
                         {
                             //跳转到历史单据页面
-                            ShGhUtil.ShowGhHistoryWindow(this, flag, result.Data);
+                            ShGhUtil.ShowGhHistoryWindow(this, historyType, result.Data);
                         }
                     }
                     else ByHttpClient.HandleErrorMessage(result, this, false);

@@ -209,7 +209,7 @@ namespace RenlaDex.gh.window
         {
             var description = !string.IsNullOrWhiteSpace(_pageCzInfo.Description) ? _pageCzInfo.Description.Trim() : null;
             var kdDesc = !string.IsNullOrWhiteSpace(_pageCzInfo.KdDesc) ? _pageCzInfo.KdDesc.Trim() : null;
-            bool isPriceChanged = false;
+            bool isPriceOrDescChanged = false;
             double price = 0;
 
             // Rules checked in order: price required and above 0, tare required, gross required
@@ -235,7 +235,7 @@ namespace RenlaDex.gh.window
                 kdDesc != _cz.KdDesc ||
                 price != _cz.Price)
             {
-                isPriceChanged = true;
+                isPriceOrDescChanged = true;
             }
 
             if (string.IsNullOrWhiteSpace(_pageCzInfo.TareWeight))
@@ -270,7 +270,7 @@ namespace RenlaDex.gh.window
 
             // A null stored tare compares as 0. A null stored gross weight never matches, so it
             // always counts as changed.
-            if (isPriceChanged == false &&
+            if (isPriceOrDescChanged == false &&
                 grossWeight == _cz.GrossWeight &&
                 tareWeight == (_cz.TareWeight ?? 0D)
                 )
@@ -310,7 +310,7 @@ namespace RenlaDex.gh.window
         {
             Result<Gh> result = null;
             bool closeWin = false;
-            bool is0State = false;
+            bool isRejected = false;
 
             if (_onCz == true)
                 return;
@@ -428,7 +428,7 @@ namespace RenlaDex.gh.window
 
                             if (state == GhStateEnum.RejectedState)
                             {
-                                is0State = true;
+                                isRejected = true;
                             }
                             else
                             {
@@ -473,7 +473,7 @@ namespace RenlaDex.gh.window
 
                     // Leaves edit mode and reloads the fields from _cz, which may now carry the
                     // newly reported state.
-                    if (!is0State)
+                    if (!isRejected)
                         CancelButton_OnClick(null, null);
                 }
                 else
@@ -493,7 +493,7 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 // A ticket voided elsewhere takes priority over closeWin: it is removed from the
                 // list before the window closes.
-                if (is0State)
+                if (isRejected)
                 {
                     if (_czOrderListWindow != null)
                         _czOrderListWindow.RemoveAndReload(_cz);

@@ -174,9 +174,9 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
-                    var ds = result.Data;
-                    if (ds != null && ds.Count > 0)
-                        ShGhUtil.ShowGhHistoryWindow(this, historyType, ds);
+                    var ghList = result.Data;
+                    if (ghList != null && ghList.Count > 0)
+                        ShGhUtil.ShowGhHistoryWindow(this, historyType, ghList);
                 }
                 else
                 {
@@ -206,9 +206,9 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
-                    var ds = result.Data;
-                    if (ds != null && ds.Count > 0)
-                        ShGhUtil.ShowGhHistoryWindow(this, 8, ds);//会员历史记录
+                    var ghList = result.Data;
+                    if (ghList != null && ghList.Count > 0)
+                        ShGhUtil.ShowGhHistoryWindow(this, 8, ghList);//会员历史记录
                 }
                 else
                 {
@@ -277,12 +277,12 @@ namespace RenlaDex.gh.window
                 return;
             }
 
-            var d = string.IsNullOrWhiteSpace(_pageFkInfo.PayMoney) ? 0 : Convert.ToDouble(_pageFkInfo.PayMoney);
+            var payMoney = string.IsNullOrWhiteSpace(_pageFkInfo.PayMoney) ? 0 : Convert.ToDouble(_pageFkInfo.PayMoney);
             var postGhFk = new PostGhFk
             {
                 CzUid = _pageFkInfo.Gh.Uid,
                 Money = _pageFkInfo.Gh.Money,
-                PayMoney = d,
+                PayMoney = payMoney,
                 PayModes = (string)PayModeComboBox.SelectedValue,
                 Description = string.IsNullOrWhiteSpace(_pageFkInfo.Description) ? null : _pageFkInfo.Description.Trim()
             };
@@ -370,11 +370,11 @@ namespace RenlaDex.gh.window
                             var batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
                             try
                             {
-                                var num = Convert.ToInt32(Convert.ToString(state));
+                                var stateValue = Convert.ToInt32(Convert.ToString(state));
                                 // A non-empty batchCode or any state other than 3 makes the dialog
                                 // reload the list and close. State 3 with no batch code leaves
                                 // both flags as they were set above.
-                                if (num != GhStateEnum.WeighedState || !string.IsNullOrWhiteSpace(batchCode))
+                                if (stateValue != GhStateEnum.WeighedState || !string.IsNullOrWhiteSpace(batchCode))
                                 {
                                     needReload = true;
                                     needClose = true;

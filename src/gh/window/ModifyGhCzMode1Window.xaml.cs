@@ -48,8 +48,8 @@ namespace RenlaDex.gh.window
             _basicWidth = (double)Application.Current.Resources["BasicWidth"];
 
             // Holds the BasicWidth resource. Width is 28 of these, and height is 1.5 × width.
-            var screenHeight = (double)Application.Current.Resources["BasicWidth"];
-            Width = screenHeight * 28;
+            var basicWidth = (double)Application.Current.Resources["BasicWidth"];
+            Width = basicWidth * 28;
             Height = Width * 1.5;
 
             //窗体定位到屏幕二分之一处
@@ -57,7 +57,7 @@ namespace RenlaDex.gh.window
             var left = (mainWidth * 2 / 5) + ((mainWidth * 3 / 5) - Width) / 2;
             Left = left;
 
-            var titleHeight = ((double)Application.Current.Resources["ProductTypeButtonHeight"]) * 2 + screenHeight * 3;
+            var titleHeight = ((double)Application.Current.Resources["ProductTypeButtonHeight"]) * 2 + basicWidth * 3;
             Top = titleHeight;
 
             Owner = owner;
@@ -80,18 +80,18 @@ namespace RenlaDex.gh.window
             // dispatcher. Codes "1" and "2" get labels; any other value is shown as is.
             _ = Task.Run(() =>
             {
-                var v = TenantConfig.GetProductWeightUnit();
-                if (v == TenantConfig.WeightUnitSj)
+                var unit = TenantConfig.GetProductWeightUnit();
+                if (unit == TenantConfig.WeightUnitSj)
                 {
-                    v = "市斤价";
+                    unit = "市斤价";
                 }
-                else if (v == TenantConfig.WeightUnitGj)
+                else if (unit == TenantConfig.WeightUnitGj)
                 {
-                    v = "公斤价";
+                    unit = "公斤价";
                 }
                 Dispatcher.Invoke(() =>
                 {
-                    WeightUnitTextBox.Text = v;
+                    WeightUnitTextBox.Text = unit;
                 });
             });
         }

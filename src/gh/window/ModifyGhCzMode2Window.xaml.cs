@@ -138,9 +138,9 @@ namespace RenlaDex.gh.window
 
         private void ConfirmButton_OnClick(object sender, RoutedEventArgs e)
         {
-            string czTxt = !string.IsNullOrWhiteSpace(_pageCzInfo.CzDesc) ? _pageCzInfo.CzDesc.Trim() : null;
-            string kdTxt = !string.IsNullOrWhiteSpace(_pageCzInfo.KdDesc) ? _pageCzInfo.KdDesc.Trim() : null;
-            bool isOkTxtChange = false;
+            string czDesc = !string.IsNullOrWhiteSpace(_pageCzInfo.CzDesc) ? _pageCzInfo.CzDesc.Trim() : null;
+            string kdDesc = !string.IsNullOrWhiteSpace(_pageCzInfo.KdDesc) ? _pageCzInfo.KdDesc.Trim() : null;
+            bool isDescOrPriceChanged = false;
             double price = 0.0;
             if (string.IsNullOrWhiteSpace(_pageCzInfo.Price))
             {
@@ -157,9 +157,9 @@ namespace RenlaDex.gh.window
                 return;
             }
             // Notes are compared after trimming, with blank text treated as null.
-            if (czTxt != _cz.CzDesc || kdTxt != _cz.KdDesc || price != _cz.Price.GetValueOrDefault())
+            if (czDesc != _cz.CzDesc || kdDesc != _cz.KdDesc || price != _cz.Price.GetValueOrDefault())
             {
-                isOkTxtChange = true;
+                isDescOrPriceChanged = true;
             }
             if (string.IsNullOrWhiteSpace(_pageCzInfo.TareWeight))
             {
@@ -192,8 +192,8 @@ namespace RenlaDex.gh.window
             // True only when neither notes nor price changed and both weights equal the stored
             // ones; then there is nothing to save. A buyer switch is already saved by DoSelectVip,
             // so in that case the dialog just closes.
-            bool isWeightChange = (true != isOkTxtChange) && (grossWeight == _cz.GrossWeight.GetValueOrDefault()) && (tareWeight == _cz.TareWeight.GetValueOrDefault());
-            if (isWeightChange)
+            bool isUnchanged = (true != isDescOrPriceChanged) && (grossWeight == _cz.GrossWeight.GetValueOrDefault()) && (tareWeight == _cz.TareWeight.GetValueOrDefault());
+            if (isUnchanged)
             {
                 if (_isVipChanged)
                 {
@@ -216,11 +216,11 @@ namespace RenlaDex.gh.window
             {
                 Price = price,
                 TareWeight = tareWeight,
-                KdDesc = kdTxt,
+                KdDesc = kdDesc,
                 Uid = _pageCzInfo.Gh.CzUid,
                 GrossWeight = grossWeight,
                 Money = money,
-                Description = czTxt              
+                Description = czDesc              
             };
             // The PUT only runs when the user confirms; cancelling leaves the dialog open with its
             // edits.
@@ -312,16 +312,16 @@ namespace RenlaDex.gh.window
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
                         // 刷新
-                        var temp = result.Others["state"];
+                        var stateObj = result.Others["state"];
                         string batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
                         try
                         {
-                            if (temp != null)
+                            if (stateObj != null)
                             {
                                 // The state may arrive as any type, so it goes through a string
                                 // first; a conversion failure is logged and leaves the code
                                 // unchanged.
-                                int state = Convert.ToInt32(Convert.ToString(temp));
+                                int state = Convert.ToInt32(Convert.ToString(stateObj));
                                 GhMainWindow.Current.UpdateByKdUid(new Model.Gh()
                                 {
                                     KdUid = _pageCzInfo.Gh.KdUid,
@@ -404,11 +404,11 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
-                    var temp = result.Data;
+                    var ghList = result.Data;
                     // An empty or missing list opens nothing and shows no message.
-                    if (temp != null && temp.Count > 0)
+                    if (ghList != null && ghList.Count > 0)
                     {
-                        ShGhUtil.ShowGhHistoryWindow(this, type, temp);//称重单历史
+                        ShGhUtil.ShowGhHistoryWindow(this, type, ghList);//称重单历史
                     }
                 }
                 else
@@ -502,10 +502,10 @@ namespace RenlaDex.gh.window
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
-                    var temp = result.Data;
-                    if (temp != null && temp.Count > 0)
+                    var ghList = result.Data;
+                    if (ghList != null && ghList.Count > 0)
                     {
-                        ShGhUtil.ShowGhHistoryWindow(this, 8, temp); // 买方历史
+                        ShGhUtil.ShowGhHistoryWindow(this, 8, ghList); // 买方历史
                     }
                 }
                 else

@@ -277,20 +277,20 @@ namespace RenlaDex.gh.hs.model {
                 // The text is normalised before parsing, and the stored string is the normalised
                 // or capped text, not the raw input.
                 value = InputCheck.MakeDoubleValue(value);
-                double tmpVal = 0;
+                double dsMoney = 0;
                 if (!string.IsNullOrWhiteSpace(value)) {
-                    tmpVal = Convert.ToDouble(value);
+                    dsMoney = Convert.ToDouble(value);
 
                     // Typed fees are capped at 99999.99, and the text shown is replaced so the
                     // field matches the capped value.
-                    if (tmpVal > 99999.99) {
-                        tmpVal = 99999.99;
+                    if (dsMoney > 99999.99) {
+                        dsMoney = 99999.99;
                         value = "99999.99";
                     }
                 }
                 // Setting TotalDsMoney here recomputes HsMoney, so the settlement amount follows
                 // every edit of the fee text.
-                TotalDsMoney = tmpVal;
+                TotalDsMoney = dsMoney;
                 _totalDsMoneyAsString = value;
                 OnPropertyChanged("TotalDsMoneyAsString");
             }

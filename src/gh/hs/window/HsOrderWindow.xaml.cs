@@ -246,14 +246,14 @@ namespace RenlaDex.gh.hs.window
                     // only when a state key was present.
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        object obj = result.Others["state"];
-                        if (obj != null)
+                        object stateObj = result.Others["state"];
+                        if (stateObj != null)
                         {
                             try
                             {
                                 // Going through a string accepts both boxed numbers and numeric
                                 // text. Unparsable values are ignored.
-                                int state = Convert.ToInt32(Convert.ToString(obj));
+                                int state = Convert.ToInt32(Convert.ToString(stateObj));
 
                                 if (OrderStateEnum.Rejected.Code == state)
                                 {
