@@ -98,8 +98,7 @@ namespace RenlaDex.gh.window
                 Left = totalWidth * 2 / 5 + (totalWidth * 3 / 5 - Width);
 
                 double buttonHeight = (double)Application.Current.Resources["ProductTypeButtonHeight"];
-                double top = buttonHeight * 2 + _basicWidth * 4;
-                Top = top;
+                Top = buttonHeight * 2 + _basicWidth * 4;
             }
 
             _cz = cz;

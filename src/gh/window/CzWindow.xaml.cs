@@ -55,9 +55,8 @@ namespace RenlaDex.gh.window
 			// Centres the window in the right three fifths of a band 78% of the primary screen
 			// width. On a 1920-wide screen with Width 280: 599.04 + (898.56 − 280) / 2 = 908.32.
 			Left = width * 2 / 5 + (width * 3 / 5 - Width) / 2;
-			double top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2
-			             + _basicWidth * 3;
-			Top = top;
+			Top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2
+			      + _basicWidth * 3;
 		}
 
 		private void CzWindow_OnLoaded(object sender , RoutedEventArgs e)
@@ -92,7 +91,7 @@ namespace RenlaDex.gh.window
 				return;
 			}
 			// A missing tare counts as 0, so any positive gross passes this check.
-			double tareWeight = Convert.ToDouble(_pageCzInfo.Gh.TareWeight ?? 0);
+			double tareWeight = _pageCzInfo.Gh.TareWeight ?? 0;
 			// Tare must be strictly below gross. For example, tare 12.5 with gross 12.5 is
 			// rejected.
 			if(tareWeight >= grossWeight)

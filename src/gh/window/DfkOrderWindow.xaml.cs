@@ -299,8 +299,7 @@ namespace RenlaDex.gh.window
             // Guards against a second payment while one is in flight. The flag is set before the
             // first await, so a repeated click on the UI thread returns here and never posts
             // twice.
-            var f = _onFk;
-            if (f) return;
+            if (_onFk) return;
             try
             {
                 #region 付款

@@ -54,8 +54,7 @@ namespace RenlaDex.gh.window
 
             //窗体定位到屏幕二分之一处
             var mainWidth = SystemParameters.PrimaryScreenWidth * 0.78;
-            var left = (mainWidth * 2 / 5) + ((mainWidth * 3 / 5) - Width) / 2;
-            Left = left;
+            Left = (mainWidth * 2 / 5) + ((mainWidth * 3 / 5) - Width) / 2;
 
             var titleHeight = ((double)Application.Current.Resources["ProductTypeButtonHeight"]) * 2 + basicWidth * 3;
             Top = titleHeight;

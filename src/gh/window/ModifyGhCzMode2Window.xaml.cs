@@ -47,8 +47,7 @@ namespace RenlaDex.gh.window
             // windowWidth is 1497.6, x is 599.04, and Left = 599.04 + 898.56 - Width, so the right
             // edge sits at 1497.6 whatever Width is.
             Left = x + (windowWidth * 3 / 5 - Width);
-            double top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
-            Top = top;
+            Top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
             Owner = owner;
             _cz = cz;
             _pageCzInfo = new PageCzInfo()
