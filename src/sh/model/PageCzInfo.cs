@@ -498,7 +498,7 @@ namespace RenlaDex.sh.model
             // With the catty setting "1" the price is per catty, and the net kg are doubled and
             // rounded to 2 decimals first. For example, 10.4 kg at 2.5 gives 20.8 catties and
             // 52.00; the kg setting gives 26.00 for the same price.
-            if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+            if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
             {
                 double netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                 Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(netWeightUnitAsCatty * price, 2);
@@ -556,7 +556,7 @@ namespace RenlaDex.sh.model
 
             // Stays 0 under the kg setting, where only netWeight feeds the amount.
             double netWeightUnitAsCatty = 0.0;
-            if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+            if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
             {
                 netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                 // For example, 920 kg net shows "1840斤/0.92t"; the kg setting shows "0.92t".
@@ -572,7 +572,7 @@ namespace RenlaDex.sh.model
             if (price != null)
             {
                 double m = 0.0;
-                if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                 {
                     m = MathCalculateUtil.Round(netWeightUnitAsCatty * price.GetValueOrDefault(), 2);
                 }
@@ -636,7 +636,7 @@ namespace RenlaDex.sh.model
                 NetWeight = Convert.ToString(netWeight); //净重
 
                 double netWeightUnitAsCatty = 0.0;
-                if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                 {
                     netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                     Sj = Convert.ToString(netWeightUnitAsCatty) + "斤/" + MathCalculateUtil.Round(netWeight / 1000.0, 4) + "t";//实计
@@ -650,7 +650,7 @@ namespace RenlaDex.sh.model
                 if (price != null)
                 {
                     double m = 0.0;
-                    if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                    if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                     {
                         m = MathCalculateUtil.Round(netWeightUnitAsCatty * price.GetValueOrDefault(), 2);
                     }
@@ -683,7 +683,7 @@ namespace RenlaDex.sh.model
                 NetWeight = Convert.ToString(netWeight); //净重
 
                 double netWeightUnitAsCatty = 0.0;
-                if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                 {
                     netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                     Sj = Convert.ToString(netWeightUnitAsCatty) + "斤/" + MathCalculateUtil.Round(netWeight / 1000.0, 4) + "t";//实计
@@ -697,7 +697,7 @@ namespace RenlaDex.sh.model
                 if (price != null)
                 {
                     double m = 0.0;
-                    if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                    if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                     {
                         m = MathCalculateUtil.Round(netWeightUnitAsCatty * price.GetValueOrDefault(), 2);
                     }
@@ -764,7 +764,7 @@ namespace RenlaDex.sh.model
             NetWeight = Convert.ToString(netWeight); //净重
 
             double netWeightUnitAsCatty = 0.0;
-            if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+            if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
             {
                 netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                 Sj = Convert.ToString(netWeightUnitAsCatty) + "斤/" + MathCalculateUtil.Round(netWeight / 1000.0, 4) + "t";//实计
@@ -778,7 +778,7 @@ namespace RenlaDex.sh.model
             if (price != null)
             {
                 double m = 0.0;
-                if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                 {
                     m = MathCalculateUtil.Round(netWeightUnitAsCatty * price.GetValueOrDefault(), 2);
                 }
@@ -826,7 +826,7 @@ namespace RenlaDex.sh.model
                     {
                         double netWeight = Convert.ToDouble(value);
 
-                        if (TenantConfig.GetProductWeightUnit() == "1") //斤计价
+                        if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj) //斤计价
                         {
                             double netWeightUnitAsCatty = MathCalculateUtil.Round(netWeight * 2, 2);
                             Sj = netWeightUnitAsCatty + "斤/" + MathCalculateUtil.Round(netWeight / 1000.0, 4) + "t";//实计

@@ -45,7 +45,7 @@ namespace RenlaDex.sh.hs.model
 
                 // The unit setting is read on every get, so changing it raises no change
                 // notification here.
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     // 1 kg = 2 jin. For example, 12.5 kg gives "12.5kg/25斤/0.0125t".
                     var weightInJin = Weight * 2;
@@ -73,7 +73,7 @@ namespace RenlaDex.sh.hs.model
                 // Zero or negative weight gives an average price of 0 and avoids dividing by zero.
                 if (Weight <= 0)
                     return 0;
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     // With unit "1" the price is per jin: PayMoney 100 and Weight 20 kg give 100 /
                     // 40 = 2.5.
