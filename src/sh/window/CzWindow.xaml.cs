@@ -453,7 +453,7 @@ namespace RenlaDex.sh.window
                     ShMainWindow.Current.UpdateByCjUid(new Sh
                     {
                         CjUid = _pageCzInfo.Sh.CjUid,
-                        State = 3, //修改为销售状态
+                        State = ShStateEnum.WeighedState, //修改为销售状态
                         Money = postCz.Money
                     });
 

@@ -65,7 +65,7 @@ namespace RenlaDex.sh.window
                 PayDiscountMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(fk.PayDiscountMoney.GetValueOrDefault(), 2),
                 Description = fk.Description,
                 EmployeeCode = fk.EmployeeCode,
-                IsZf = fk.State == 0 && fk.State.HasValue
+                IsZf = fk.State == ShStateEnum.RejectedState && fk.State.HasValue
             };
 
             DataContext = _pageFkInfo;
@@ -85,7 +85,7 @@ namespace RenlaDex.sh.window
         {
             // Voided payments are rejected before any permission prompt, so staff without rights
             // still see this message.
-            if (_fk.State == 0 && _fk.State != null)
+            if (_fk.State == ShStateEnum.RejectedState && _fk.State != null)
             {
                 var win = new MessageWindow("作废单不能再次作废！", false, false, this);
                 win.ShowDialog();
@@ -146,7 +146,7 @@ namespace RenlaDex.sh.window
                         try
                         {
                             var state = Convert.ToInt32(Convert.ToString(obj));
-                            if (state == 0)
+                            if (state == ShStateEnum.RejectedState)
                             {
                                 success = true;
                             }
@@ -201,9 +201,9 @@ namespace RenlaDex.sh.window
                     ShMainWindow.Current.UpdateByCjUid(new Sh
                     {
                         CjUid = _fk.CjUid,
-                        State = 3
+                        State = ShStateEnum.WeighedState
                     });
-                    _fk.State = 3;
+                    _fk.State = ShStateEnum.WeighedState;
                     ShMainWindow.Current.TryAddShToObserved(_fk);
                     DoClose();
                 }
@@ -214,7 +214,7 @@ namespace RenlaDex.sh.window
 
         private void PrintButton_OnClick(Object sender, RoutedEventArgs e)
         {
-            if (_fk == null || (_fk.State == 0 && _fk.State != null)) return;
+            if (_fk == null || (_fk.State == ShStateEnum.RejectedState && _fk.State != null)) return;
             if (!PrintUtils.CanPrint(this)) return;
             // Print state 6 and the description copied into FkDesc are set on the shared Sh object
             // before printing.

@@ -179,7 +179,7 @@ namespace RenlaDex.sh.window
                     ShMainWindow.Current.UpdateByCjUid(new Sh
                     {
                         CjUid = _pageFkInfo.Sh.CjUid,
-                        State = 4,
+                        State = ShStateEnum.PaidState,
                         Money = _pageFkInfo.Sh.Money,
                         PayMoney = postShFk.PayMoney
                     });
