@@ -8,6 +8,7 @@ using RenlaDex.common;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
 using RenlaDex.main.window;
+using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.model;
@@ -156,7 +157,7 @@ namespace RenlaDex.sh.window
             }
 
             // PrintState 4 is set before printing.
-            _cz.PrintState = 4;
+            _cz.PrintState = (int) SHPrintState.EnumState.sz;
             PrintUtils.PrintSh(_cz, false);
         }
 

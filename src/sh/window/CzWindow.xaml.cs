@@ -294,7 +294,7 @@ namespace RenlaDex.sh.window
                             temp.CzDesc = postCz.Description;
                             // PrintState 3 marks a slip printed at gross weighing, and 4 marks a
                             // sale slip.
-                            temp.PrintState = 3; //称重打印 
+                            temp.PrintState = (int)SHPrintState.EnumState.cz; //称重打印 
 
 
                             //打印称重成功的采集单
@@ -438,7 +438,7 @@ namespace RenlaDex.sh.window
                             respSh.Money = postCz.Money;
                             respSh.CzDesc = postCz.Description;
                             respSh.VipPx = _pageCzInfo.Sh.VipPx; //买方
-                            respSh.PrintState = 4; //销售打印  
+                            respSh.PrintState = (int)SHPrintState.EnumState.sz; //销售打印  
 
                             //打印采集单对应的销售信息
                             PrintUtils.PrintSh(respSh, true);

@@ -11,6 +11,7 @@ using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
+using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.model;
@@ -218,7 +219,7 @@ namespace RenlaDex.sh.window
             if (!PrintUtils.CanPrint(this)) return;
             // Print state 6 and the description copied into FkDesc are set on the shared Sh object
             // before printing.
-            _fk.PrintState = 6;
+            _fk.PrintState = (int) SHPrintState.EnumState.fk;
             _fk.FkDesc = _fk.Description;
             PrintUtils.PrintSh(_fk, false);
         }

@@ -165,7 +165,7 @@ namespace RenlaDex.sh.window
                             printSh.FkDesc = postShFk.Description;
                             printSh.VipPx = _pageFkInfo.Sh.VipPx;
                             printSh.CjPx = _pageFkInfo.Sh.CjPx;
-                            printSh.PrintState = 6;
+                            printSh.PrintState = (int)SHPrintState.EnumState.fk;
                             PrintUtils.PrintSh(printSh, true);
                         }
                     }

@@ -373,7 +373,7 @@ namespace RenlaDex.sh.window
                             sh.CzDesc = _cz.CzDesc;
                             sh.CreatedTime = _cz.CzTime;
 
-                            sh.PrintState = 4;
+                            sh.PrintState = (int)SHPrintState.EnumState.sz;
                             PrintUtils.PrintSh(sh, true);
                         }
                     }

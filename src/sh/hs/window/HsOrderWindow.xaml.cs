@@ -347,7 +347,7 @@ namespace RenlaDex.sh.hs.window
         {
             if (!PrintUtils.CanPrint(this)) return;
             // This is set only after CanPrint passes, on the order object this window holds.
-            _hsModel.HsOrder.PrintState = 8;
+            _hsModel.HsOrder.PrintState = (int) SHPrintState.EnumState.hs;
             PrintUtils.PrintShHs(_hsModel.HsOrder, false);
         }
 

@@ -10,6 +10,7 @@ using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.hs.model;
@@ -396,7 +397,7 @@ namespace RenlaDex.sh.hs.window
                     try
                     {
                         result.Data.ShList = _dhsList;
-                        result.Data.PrintState = 8;
+                        result.Data.PrintState = (int) SHPrintState.EnumState.hs;
                         PrintUtils.PrintShHs(result.Data, true);
                     }
                     catch (Exception ex)
