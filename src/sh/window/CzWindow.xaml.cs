@@ -64,9 +64,8 @@ namespace RenlaDex.sh.window
             // so Left = 599.04 + (898.56 - 560) / 2 = 768.32.
             Left = (tempWidth * 2 / 5) + ((tempWidth * 3 / 5) - Width) / 2;
 
-            var length3 = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 3;
             // Places the top below two product-type button heights plus three BasicWidth units.
-            Top = length3;
+            Top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 3;
         }
 
         //加载时初始化数据和布局

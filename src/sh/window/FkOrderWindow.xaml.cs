@@ -52,9 +52,8 @@ namespace RenlaDex.sh.window
                 // 600-wide window gets Left 748.32.
                 var w = SystemParameters.PrimaryScreenWidth * 0.78;
                 Left = w * 2 / 5 + (w * 3 / 5 - Width) / 2;
-                var t = (Double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 +
-                        basicWidth * 3;
-                Top = t;
+                Top = (Double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 +
+                      basicWidth * 3;
             }
 
             _fk = fk;

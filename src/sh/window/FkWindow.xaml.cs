@@ -56,8 +56,7 @@ namespace RenlaDex.sh.window
             // primary screen width. Example: a 1920 px screen gives 1497.6; with Width 560 the
             // result is 599.04 + (898.56 - 560) / 2 = 768.32.
             Left = mainContentWidth * 2 / 5 + (mainContentWidth * 3 / 5 - Width) / 2;
-            var mainContentMarginTop = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + basicWidth * 3;
-            Top = mainContentMarginTop;
+            Top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + basicWidth * 3;
         }
 
 

@@ -48,8 +48,7 @@ namespace RenlaDex.sh.window
             // - 1100 = 397.6.
             Left = (designWidth * 2/5) + ((designWidth * 3) / 5 - Width);
             // Top clears two product-type button heights plus four layout units.
-            double top = (double) Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
-            Top = top;
+            Top = (double) Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
 
             Owner = owner;
             _cz = cz;
