@@ -599,8 +599,8 @@ namespace RenlaDex.sh.model
             Sj = "";
             Money = "";
 
-            double? w = GetWeightMinusRatio();
-            double r = (w == null) ? 0.0 : w.GetValueOrDefault();
+            double? weightMinusRatio = GetWeightMinusRatio();
+            double r = (weightMinusRatio == null) ? 0.0 : weightMinusRatio.GetValueOrDefault();
 
             // The weighing mode comes from the order, so without one the fields cleared above stay
             // empty.

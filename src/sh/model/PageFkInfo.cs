@@ -177,18 +177,18 @@ namespace RenlaDex.sh.model
                 // no order the cap is 0. PayMoney is recomputed before the notification.
                 value = InputCheck.MakeDoubleValue(value);
 
-                double money = 0.0;
-                double pdMoney = 0;
+                double discount = 0.0;
+                double orderMoney = 0;
                 if (_sh != null)
                 {
-                    pdMoney = _sh.Money ?? 0;
+                    orderMoney = _sh.Money ?? 0;
                 }
                 if (!string.IsNullOrWhiteSpace(value))
                 {
-                    money = Convert.ToDouble(value);
-                    if (money >= pdMoney)
+                    discount = Convert.ToDouble(value);
+                    if (discount >= orderMoney)
                     {
-                        value = pdMoney.ToString();
+                        value = orderMoney.ToString();
                     }
                 }
 

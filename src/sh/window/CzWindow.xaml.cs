@@ -58,11 +58,11 @@ namespace RenlaDex.sh.window
             this.Height = Width * 1.5;
             this.Owner = owner;
             //计算位置
-            var tempWidth = System.Windows.SystemParameters.PrimaryScreenWidth * 0.78;
+            var mainContentWidth = System.Windows.SystemParameters.PrimaryScreenWidth * 0.78;
             // Centres the window in the right three-fifths of a band 78% as wide as the screen.
             // Example: a 1920 screen with BasicWidth 20 gives a band of 1497.6 and a width of 560,
             // so Left = 599.04 + (898.56 - 560) / 2 = 768.32.
-            Left = (tempWidth * 2 / 5) + ((tempWidth * 3 / 5) - Width) / 2;
+            Left = (mainContentWidth * 2 / 5) + ((mainContentWidth * 3 / 5) - Width) / 2;
 
             // Places the top below two product-type button heights plus three BasicWidth units.
             Top = (double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 3;
@@ -270,34 +270,34 @@ namespace RenlaDex.sh.window
                     //打印，打印员买家为空的情况
                     try
                     {
-                        var temp = new Sh();
+                        var printSh = new Sh();
                         // The slip is built from the dialog's own data, not the response. Only
                         // CreatedTime comes from the response, and only when the response carries
                         // data.
                         if (PrintConfig.IsDoAutoPrint("print_mz"))
                         {
                             //使用现有的数据进行打印
-                            temp.ProductName = _pageCzInfo.Sh.ProductName;
-                            temp.VipName = _pageCzInfo.Sh.VipName;
-                            temp.CarNo = _pageCzInfo.Sh.CarNo;
-                            temp.Seller = _pageCzInfo.Sh.Seller;
-                            temp.Price = _pageCzInfo.Sh.Price;
-                            temp.WeightMinusRatio = _pageCzInfo.Sh.WeightMinusRatio;
-                            temp.CzMode = _pageCzInfo.Sh.CzMode;
-                            temp.CjDesc = _pageCzInfo.Sh.CjDesc;
-                            temp.CreatedTime = result.Data != null ? result.Data.CreatedTime : _pageCzInfo.Sh.CreatedTime;
-                            temp.CjPx = _pageCzInfo.Sh.CjPx;
-                            temp.VipPx = _pageCzInfo.Sh.VipPx;//买方
-                            temp.EmployeeCode = TenantInfoCache.Employee.EmployeeCode;
-                            temp.GrossWeight = postCz.GrossWeight;
-                            temp.CzDesc = postCz.Description;
+                            printSh.ProductName = _pageCzInfo.Sh.ProductName;
+                            printSh.VipName = _pageCzInfo.Sh.VipName;
+                            printSh.CarNo = _pageCzInfo.Sh.CarNo;
+                            printSh.Seller = _pageCzInfo.Sh.Seller;
+                            printSh.Price = _pageCzInfo.Sh.Price;
+                            printSh.WeightMinusRatio = _pageCzInfo.Sh.WeightMinusRatio;
+                            printSh.CzMode = _pageCzInfo.Sh.CzMode;
+                            printSh.CjDesc = _pageCzInfo.Sh.CjDesc;
+                            printSh.CreatedTime = result.Data != null ? result.Data.CreatedTime : _pageCzInfo.Sh.CreatedTime;
+                            printSh.CjPx = _pageCzInfo.Sh.CjPx;
+                            printSh.VipPx = _pageCzInfo.Sh.VipPx;//买方
+                            printSh.EmployeeCode = TenantInfoCache.Employee.EmployeeCode;
+                            printSh.GrossWeight = postCz.GrossWeight;
+                            printSh.CzDesc = postCz.Description;
                             // PrintState 3 marks a slip printed at gross weighing, and 4 marks a
                             // sale slip.
-                            temp.PrintState = (int)SHPrintState.EnumState.cz; //称重打印 
+                            printSh.PrintState = (int)SHPrintState.EnumState.cz; //称重打印 
 
 
                             //打印称重成功的采集单
-                            PrintUtils.PrintSh(temp, true);
+                            PrintUtils.PrintSh(printSh, true);
                         }
                     }
                     catch (Exception ex)

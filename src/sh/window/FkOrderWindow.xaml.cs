@@ -48,10 +48,10 @@ namespace RenlaDex.sh.window
             else
             {
                 // Otherwise it is centred in the right three fifths of the left 78% of the screen
-                // width. On a 1920 screen, w is 1497.6 and the region starts at 599.04, so a
+                // width. On a 1920 screen, mainContentWidth is 1497.6 and the region starts at 599.04, so a
                 // 600-wide window gets Left 748.32.
-                var w = SystemParameters.PrimaryScreenWidth * 0.78;
-                Left = w * 2 / 5 + (w * 3 / 5 - Width) / 2;
+                var mainContentWidth = SystemParameters.PrimaryScreenWidth * 0.78;
+                Left = mainContentWidth * 2 / 5 + (mainContentWidth * 3 / 5 - Width) / 2;
                 Top = (Double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 +
                       basicWidth * 3;
             }
@@ -106,9 +106,9 @@ namespace RenlaDex.sh.window
                 return;
             }
 
-            var win1 = new ConfirmWithDescriptionWindow("确定作废付款单吗？", this);
-            win1.SubmitButtonClick += desc => { DoZf(desc); };
-            win1.ShowDialog();
+            var confirmWindow = new ConfirmWithDescriptionWindow("确定作废付款单吗？", this);
+            confirmWindow.SubmitButtonClick += desc => { DoZf(desc); };
+            confirmWindow.ShowDialog();
         }
 
         private async void DoZf(string desc)
@@ -142,10 +142,10 @@ namespace RenlaDex.sh.window
                     // means the payment is already voided, which is handled as a success.
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        var obj = result.Others["state"];
+                        var stateObj = result.Others["state"];
                         try
                         {
-                            var state = Convert.ToInt32(Convert.ToString(obj));
+                            var state = Convert.ToInt32(Convert.ToString(stateObj));
                             if (state == ShStateEnum.RejectedState)
                             {
                                 success = true;
@@ -353,15 +353,15 @@ namespace RenlaDex.sh.window
             {
                 // PayMoney is the 2-decimal string built in the constructor, parsed back. A parse
                 // failure is logged and no window is shown.
-                double jy = System.Convert.ToDouble(_pageFkInfo.PayMoney) ;
+                double payMoney = System.Convert.ToDouble(_pageFkInfo.PayMoney) ;
                 //计算过磅数重量
                 var weight = MathCalculateUtil.Round(_pageFkInfo.Sh.Weight.GetValueOrDefault() / 1000, 4);
                 var cost = new HandingCost
                 {
                     Seller = _pageFkInfo.Sh.CarNoOrSeller,
-                    Hk = jy,
+                    Hk = payMoney,
                     Zxf = _pageFkInfo.Sh.HandingCost.GetValueOrDefault(),
-                    Jy = MathCalculateUtil.Round(jy - _pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
+                    Jy = MathCalculateUtil.Round(payMoney - _pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
                     ZxfAsString = weight.ToString()+"×"+MathCalculateUtil.RoundAsStringWithDecimalExactly(_pageFkInfo.Sh.HandingCostUnitFee.GetValueOrDefault(), 2) + " = " + MathCalculateUtil.RoundAsStringWithDecimalExactly(_pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
                 };
                 new HandingCostWindow(this, cost).ShowDialog();

@@ -26,9 +26,9 @@ namespace RenlaDex.sh.window
             InitializeComponent();
             // Size scales with the app-wide BasicWidth resource, e.g. 10 gives 280 by 180; the
             // cast throws if that resource is missing or not a double.
-            var broadWidth = (double) Application.Current.Resources["BasicWidth"];
-            Width = broadWidth*28;
-            Height = broadWidth*18;
+            var basicWidth = (double) Application.Current.Resources["BasicWidth"];
+            Width = basicWidth*28;
+            Height = basicWidth*18;
             Hk.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(handingCost.Hk, 2);
             Zxf.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(handingCost.Zxf, 2);
             Jy.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(handingCost.Jy, 2);

@@ -137,7 +137,7 @@ namespace RenlaDex.sh.window
                 ? null
                 : _pageCzInfo.CjDesc.Trim();
 
-            bool isSomethingChange = false;
+            bool isSomethingChanged = false;
 
             if (string.IsNullOrWhiteSpace(_pageCzInfo.Price))
             {
@@ -166,7 +166,7 @@ namespace RenlaDex.sh.window
                     if (newDesc != _cz.CzDesc || newCjDesc != _cz.CjDesc ||
                         newPrice != _cz.Price || newWeightMinusRatio != _cz.WeightMinusRatio)
                     {
-                        isSomethingChange = true;
+                        isSomethingChanged = true;
                     }
 
 
@@ -210,12 +210,12 @@ namespace RenlaDex.sh.window
                                 }
                                 else
                                 {
-                                    if (!isSomethingChange && (newGrossWeight != _cz.GrossWeight || newTareWeight != _cz.TareWeight))
+                                    if (!isSomethingChanged && (newGrossWeight != _cz.GrossWeight || newTareWeight != _cz.TareWeight))
                                     {
-                                        isSomethingChange = true;
+                                        isSomethingChanged = true;
                                     }
 
-                                    if (!isSomethingChange)
+                                    if (!isSomethingChanged)
                                     {
                                         new MessageWindow("没有修改单据内容！", false, false, this, MessageType.Info).ShowDialog();
                                     }
@@ -269,12 +269,12 @@ namespace RenlaDex.sh.window
                             }
                             else
                             {
-                                if (!isSomethingChange && newWeight != _cz.Weight)
+                                if (!isSomethingChanged && newWeight != _cz.Weight)
                                 {
-                                    isSomethingChange = true;
+                                    isSomethingChanged = true;
                                 }
 
-                                if (!isSomethingChange)
+                                if (!isSomethingChanged)
                                 {
                                     new MessageWindow("没有修改单据内容！", false, false, this, MessageType.Info).ShowDialog();
                                 }
@@ -403,17 +403,17 @@ namespace RenlaDex.sh.window
                     }
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        var state = result.Others["state"];
+                        var stateObj = result.Others["state"];
                         var batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
 
                         try
                         {
-                            if (state != null)
+                            if (stateObj != null)
                             {
                                 // State is converted through a string so that a number or a
                                 // numeric string both parse.
-                                var res = Convert.ToInt32(Convert.ToString(state));
-                                ShMainWindow.Current.UpdateByCjUid(new Sh { CjUid = _pageCzInfo.Sh.CjUid, State = res, BatchCode = batchCode });
+                                var state = Convert.ToInt32(Convert.ToString(stateObj));
+                                ShMainWindow.Current.UpdateByCjUid(new Sh { CjUid = _pageCzInfo.Sh.CjUid, State = state, BatchCode = batchCode });
                             }
                             // The code is rewritten only when the row update did not throw.
                             // HandleErrorMessage then sees the rewritten code.

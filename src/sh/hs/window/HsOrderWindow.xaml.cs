@@ -69,10 +69,10 @@ namespace RenlaDex.sh.hs.window
 
             MainPanel.DataContext = _hsModel;
 
-            var width = (double) Application.Current.Resources["BasicWidth"];
-            Width = width * 30;
-            Height = SystemParameters.PrimaryScreenHeight - width * 10;
-            Top = width * 5;
+            var basicWidth = (double) Application.Current.Resources["BasicWidth"];
+            Width = basicWidth * 30;
+            Height = SystemParameters.PrimaryScreenHeight - basicWidth * 10;
+            Top = basicWidth * 5;
             Left = (SystemParameters.PrimaryScreenWidth - Width) / 2;
         }
 
@@ -259,7 +259,7 @@ namespace RenlaDex.sh.hs.window
             if (_isOnHsOrder) return;
 
             _isOnHsOrder = true;
-            var result = false;
+            var success = false;
             try
             {
 
@@ -278,7 +278,7 @@ namespace RenlaDex.sh.hs.window
                 // general error handling.
                 if (hsResult.Code == "1")
                 {
-                    result = true;
+                    success = true;
                 }
                 else if (ByHttpClient.IsSyncError(hsResult))
                 {
@@ -296,7 +296,7 @@ namespace RenlaDex.sh.hs.window
                                 var state = Convert.ToInt32(Convert.ToString(orderState));
                                 if (OrderStateEnum.Rejected.Code == state)
                                 {
-                                    result = true;
+                                    success = true;
                                 }
                                 else
                                 {
@@ -331,7 +331,7 @@ namespace RenlaDex.sh.hs.window
                 LoadingWindow.Current.Hide();
                 // The list is refreshed and the window closed only after a success or a Rejected
                 // sync reply.
-                if (result)
+                if (success)
                 {
                     _hsWindow?.RemoveAndReload(_hsModel.HsOrder);
                     DoClose();
