@@ -10,7 +10,6 @@ using RenlaDex.common.utils;
 using RenlaDex.Properties;
 using RenlaDex.system.model;
 using RenlaDex.vip.model;
-using SystemParams = RenlaDex.system.model.SystemParam;
 
 namespace RenlaDex.sh.hs.model
 {
@@ -171,7 +170,7 @@ namespace RenlaDex.sh.hs.model
                     TotalDsMoneyAsString = "";
                 }
                 // Saved as a setting on every real change, so the chosen mode survives a restart.
-                SystemParams.Set("sh_hs_mode", Convert.ToString(_hsMode));
+                SystemParam.Set("sh_hs_mode", Convert.ToString(_hsMode));
                 OnPropertyChanged("HsMode");
             }
         }
