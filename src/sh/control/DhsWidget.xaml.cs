@@ -46,7 +46,7 @@ namespace RenlaDex.sh.control
         #endregion
 
         #region static Method
-        static void OnProductChanged(object sender, DependencyPropertyChangedEventArgs args)
+        static void OnShChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
 
         }
@@ -99,7 +99,7 @@ namespace RenlaDex.sh.control
         #region static properties
         public static readonly DependencyProperty ShProperty =
             DependencyProperty.Register("Sh", typeof(Sh), typeof(DhsWidget),
-                new PropertyMetadata(null, OnProductChanged));
+                new PropertyMetadata(null, OnShChanged));
         private static readonly SolidColorBrush SelectedColor = new SolidColorBrush(Color.FromRgb(204, 231, 245));
 
         #endregion
