@@ -11,6 +11,7 @@ using RenlaDex.app;
 using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.utils;
+using RenlaDex.print.model;
 using RenlaDex.print.utils;
 using RenlaDex.result;
 using RenlaDex.sh.model;
@@ -47,13 +48,12 @@ namespace RenlaDex.sh.window
             else
             {
                 // Otherwise it is centred in the right three fifths of the left 78% of the screen
-                // width. On a 1920 screen, w is 1497.6 and the region starts at 599.04, so a
+                // width. On a 1920 screen, mainContentWidth is 1497.6 and the region starts at 599.04, so a
                 // 600-wide window gets Left 748.32.
-                var w = SystemParameters.PrimaryScreenWidth * 0.78;
-                Left = w * 2 / 5 + (w * 3 / 5 - Width) / 2;
-                var t = (Double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 +
-                        basicWidth * 3;
-                Top = t;
+                var mainContentWidth = SystemParameters.PrimaryScreenWidth * 0.78;
+                Left = mainContentWidth * 2 / 5 + (mainContentWidth * 3 / 5 - Width) / 2;
+                Top = (Double)Application.Current.Resources["ProductTypeButtonHeight"] * 2 +
+                      basicWidth * 3;
             }
 
             _fk = fk;
@@ -65,7 +65,7 @@ namespace RenlaDex.sh.window
                 PayDiscountMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(fk.PayDiscountMoney.GetValueOrDefault(), 2),
                 Description = fk.Description,
                 EmployeeCode = fk.EmployeeCode,
-                IsZf = fk.State == 0 && fk.State.HasValue
+                IsZf = fk.State == ShStateEnum.RejectedState && fk.State.HasValue
             };
 
             DataContext = _pageFkInfo;
@@ -85,7 +85,7 @@ namespace RenlaDex.sh.window
         {
             // Voided payments are rejected before any permission prompt, so staff without rights
             // still see this message.
-            if (_fk.State == 0 && _fk.State != null)
+            if (_fk.State == ShStateEnum.RejectedState && _fk.State != null)
             {
                 var win = new MessageWindow("作废单不能再次作废！", false, false, this);
                 win.ShowDialog();
@@ -106,9 +106,9 @@ namespace RenlaDex.sh.window
                 return;
             }
 
-            var win1 = new ConfirmWithDescriptionWindow("确定作废付款单吗？", this);
-            win1.SubmitButtonClick += desc => { DoZf(desc); };
-            win1.ShowDialog();
+            var confirmWindow = new ConfirmWithDescriptionWindow("确定作废付款单吗？", this);
+            confirmWindow.SubmitButtonClick += desc => { DoZf(desc); };
+            confirmWindow.ShowDialog();
         }
 
         private async void DoZf(string desc)
@@ -142,11 +142,11 @@ namespace RenlaDex.sh.window
                     // means the payment is already voided, which is handled as a success.
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        var obj = result.Others["state"];
+                        var stateObj = result.Others["state"];
                         try
                         {
-                            var state = Convert.ToInt32(Convert.ToString(obj));
-                            if (state == 0)
+                            var state = Convert.ToInt32(Convert.ToString(stateObj));
+                            if (state == ShStateEnum.RejectedState)
                             {
                                 success = true;
                             }
@@ -201,9 +201,9 @@ namespace RenlaDex.sh.window
                     ShMainWindow.Current.UpdateByCjUid(new Sh
                     {
                         CjUid = _fk.CjUid,
-                        State = 3
+                        State = ShStateEnum.WeighedState
                     });
-                    _fk.State = 3;
+                    _fk.State = ShStateEnum.WeighedState;
                     ShMainWindow.Current.TryAddShToObserved(_fk);
                     DoClose();
                 }
@@ -214,11 +214,11 @@ namespace RenlaDex.sh.window
 
         private void PrintButton_OnClick(Object sender, RoutedEventArgs e)
         {
-            if (_fk == null || (_fk.State == 0 && _fk.State != null)) return;
+            if (_fk == null || (_fk.State == ShStateEnum.RejectedState && _fk.State != null)) return;
             if (!PrintUtils.CanPrint(this)) return;
             // Print state 6 and the description copied into FkDesc are set on the shared Sh object
             // before printing.
-            _fk.PrintState = 6;
+            _fk.PrintState = (int) SHPrintState.EnumState.fk;
             _fk.FkDesc = _fk.Description;
             PrintUtils.PrintSh(_fk, false);
         }
@@ -353,15 +353,15 @@ namespace RenlaDex.sh.window
             {
                 // PayMoney is the 2-decimal string built in the constructor, parsed back. A parse
                 // failure is logged and no window is shown.
-                double jy = System.Convert.ToDouble(_pageFkInfo.PayMoney) ;
+                double payMoney = System.Convert.ToDouble(_pageFkInfo.PayMoney) ;
                 //计算过磅数重量
                 var weight = MathCalculateUtil.Round(_pageFkInfo.Sh.Weight.GetValueOrDefault() / 1000, 4);
                 var cost = new HandingCost
                 {
                     Seller = _pageFkInfo.Sh.CarNoOrSeller,
-                    Hk = jy,
+                    Hk = payMoney,
                     Zxf = _pageFkInfo.Sh.HandingCost.GetValueOrDefault(),
-                    Jy = MathCalculateUtil.Round(jy - _pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
+                    Jy = MathCalculateUtil.Round(payMoney - _pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
                     ZxfAsString = weight.ToString()+"×"+MathCalculateUtil.RoundAsStringWithDecimalExactly(_pageFkInfo.Sh.HandingCostUnitFee.GetValueOrDefault(), 2) + " = " + MathCalculateUtil.RoundAsStringWithDecimalExactly(_pageFkInfo.Sh.HandingCost.GetValueOrDefault(), 2),
                 };
                 new HandingCostWindow(this, cost).ShowDialog();

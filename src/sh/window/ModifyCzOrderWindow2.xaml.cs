@@ -48,8 +48,7 @@ namespace RenlaDex.sh.window
             // - 1100 = 397.6.
             Left = (designWidth * 2/5) + ((designWidth * 3) / 5 - Width);
             // Top clears two product-type button heights plus four layout units.
-            double top = (double) Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
-            Top = top;
+            Top = (double) Application.Current.Resources["ProductTypeButtonHeight"] * 2 + _basicWidth * 4;
 
             Owner = owner;
             _cz = cz;
@@ -138,7 +137,7 @@ namespace RenlaDex.sh.window
                 ? null
                 : _pageCzInfo.CjDesc.Trim();
 
-            bool isSomethingChange = false;
+            bool isSomethingChanged = false;
 
             if (string.IsNullOrWhiteSpace(_pageCzInfo.Price))
             {
@@ -167,7 +166,7 @@ namespace RenlaDex.sh.window
                     if (newDesc != _cz.CzDesc || newCjDesc != _cz.CjDesc ||
                         newPrice != _cz.Price || newWeightMinusRatio != _cz.WeightMinusRatio)
                     {
-                        isSomethingChange = true;
+                        isSomethingChanged = true;
                     }
 
 
@@ -211,12 +210,12 @@ namespace RenlaDex.sh.window
                                 }
                                 else
                                 {
-                                    if (!isSomethingChange && (newGrossWeight != _cz.GrossWeight || newTareWeight != _cz.TareWeight))
+                                    if (!isSomethingChanged && (newGrossWeight != _cz.GrossWeight || newTareWeight != _cz.TareWeight))
                                     {
-                                        isSomethingChange = true;
+                                        isSomethingChanged = true;
                                     }
 
-                                    if (!isSomethingChange)
+                                    if (!isSomethingChanged)
                                     {
                                         new MessageWindow("没有修改单据内容！", false, false, this, MessageType.Info).ShowDialog();
                                     }
@@ -270,12 +269,12 @@ namespace RenlaDex.sh.window
                             }
                             else
                             {
-                                if (!isSomethingChange && newWeight != _cz.Weight)
+                                if (!isSomethingChanged && newWeight != _cz.Weight)
                                 {
-                                    isSomethingChange = true;
+                                    isSomethingChanged = true;
                                 }
 
-                                if (!isSomethingChange)
+                                if (!isSomethingChanged)
                                 {
                                     new MessageWindow("没有修改单据内容！", false, false, this, MessageType.Info).ShowDialog();
                                 }
@@ -373,7 +372,7 @@ namespace RenlaDex.sh.window
                             sh.CzDesc = _cz.CzDesc;
                             sh.CreatedTime = _cz.CzTime;
 
-                            sh.PrintState = 4;
+                            sh.PrintState = (int)SHPrintState.EnumState.sz;
                             PrintUtils.PrintSh(sh, true);
                         }
                     }
@@ -404,17 +403,17 @@ namespace RenlaDex.sh.window
                     }
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        var state = result.Others["state"];
+                        var stateObj = result.Others["state"];
                         var batchCode = result.Others.ContainsKey("batchCode") ? result.Others["batchCode"] as string : null;
 
                         try
                         {
-                            if (state != null)
+                            if (stateObj != null)
                             {
                                 // State is converted through a string so that a number or a
                                 // numeric string both parse.
-                                var res = Convert.ToInt32(Convert.ToString(state));
-                                ShMainWindow.Current.UpdateByCjUid(new Sh { CjUid = _pageCzInfo.Sh.CjUid, State = res, BatchCode = batchCode });
+                                var state = Convert.ToInt32(Convert.ToString(stateObj));
+                                ShMainWindow.Current.UpdateByCjUid(new Sh { CjUid = _pageCzInfo.Sh.CjUid, State = state, BatchCode = batchCode });
                             }
                             // The code is rewritten only when the row update did not throw.
                             // HandleErrorMessage then sees the rewritten code.
