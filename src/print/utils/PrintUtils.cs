@@ -278,11 +278,11 @@ namespace RenlaDex.print.utils
                 templateAsString = templateAsString.Replace("#{CjInfoRow}", CjInfoRow);
                 templateAsString = templateAsString.Replace("#{FkInfoRow}", FkInfoRow);
 
-                string sh_cj_cjdesc = XamlText(sh.CjDesc);
+                string Description = XamlText(sh.CjDesc);
 
                 string DescriptionRow = "<TableRow>" +
                                 "<TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>" +
-                                    "<Paragraph>" + "备注:" + sh_cj_cjdesc + "</Paragraph>" +
+                                    "<Paragraph>" + "备注:" + Description + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
                 templateAsString = templateAsString.Replace("#{DescriptionRow}", DescriptionRow);
@@ -414,12 +414,11 @@ namespace RenlaDex.print.utils
                         {
                             // On weighing and payment slips the impurity line shows the deducted
                             // weight in kg, not the ratio.
-                            string wmi = (sh.WeightMinusRatio.GetValueOrDefault() > 0 || sh.MinusWeight.GetValueOrDefault() > 0) ? 
+                            string MinusWeightInfo = (sh.WeightMinusRatio.GetValueOrDefault() > 0 || sh.MinusWeight.GetValueOrDefault() > 0) ? 
                                         "<LineBreak />去杂:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.MinusWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" : "";
 
-                            // Despite the variable name, this holds the net weight and is printed
-                            // on the net weight line.
-                            string MaoZhong = sh.NetWeight.ToString();
+                            // The net weight, printed on the net weight line.
+                            string NetWeight = sh.NetWeight.ToString();
                             string NetWeightAsSj = "";
                             if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
                             {
@@ -432,13 +431,13 @@ namespace RenlaDex.print.utils
                             if (sh.IsTareMode)
                             {
                                 CzInfo += "毛重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.GrossWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
-                                "<LineBreak />" + "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + wmi;
+                                "<LineBreak />" + "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + MinusWeightInfo;
                             }
                             else
                             {
-                                CzInfo += "数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + wmi;
+                                CzInfo += "数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + MinusWeightInfo;
                             }
-                            CzInfo += "<LineBreak />" + "净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MaoZhong + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + NetWeightAsSj +
+                            CzInfo += "<LineBreak />" + "净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + NetWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + NetWeightAsSj +
                                 "<LineBreak />" + "金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                 (string.IsNullOrWhiteSpace(sh.CzDesc) ? "" : "<LineBreak />备注:" + XamlText(sh.CzDesc));
                             if (sh.PrintState == (int)SHPrintState.EnumState.sz_zf)
@@ -519,7 +518,7 @@ namespace RenlaDex.print.utils
                 int columnNum = 6;
                 string TableHeadWithGrossRow = string.Empty;
                 string TableColumnWithGrossRow = string.Empty;
-                string CjInfoRow = "", FkInfoRow = "", sh_cj_cjdesc = "";
+                string CjInfoRow = "", FkInfoRow = "", Description = "";
                 // Order, pending-tare, weighing and order-void slips share the product table.
                 // Payment slips take only the payment rows below.
                 if (sh.PrintState == (int)SHPrintState.EnumState.cz
@@ -614,12 +613,12 @@ namespace RenlaDex.print.utils
                                     "<Paragraph TextAlignment='Center'>" + MoneyPx + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
-                    sh_cj_cjdesc = XamlText(sh.CjDesc);
+                    Description = XamlText(sh.CjDesc);
                     // On weighing slips the remark comes from the weighing remark, not the order
                     // remark.
                     if (sh.PrintState == (int)SHPrintState.EnumState.sz || sh.PrintState == (int)SHPrintState.EnumState.sz_zf)
                     {
-                        sh_cj_cjdesc = XamlText(sh.CzDesc);
+                        Description = XamlText(sh.CzDesc);
                     }
                     fixedDocHeight += 48.22;
                 }
@@ -661,7 +660,7 @@ namespace RenlaDex.print.utils
                             "</TableRow>\n";
                     // The payment remark replaces any earlier remark, so a payment slip shows only
                     // the payment remark.
-                    sh_cj_cjdesc = XamlText(sh.FkDesc);
+                    Description = XamlText(sh.FkDesc);
                     fixedDocHeight += 48.22;
                 }
 
@@ -670,16 +669,16 @@ namespace RenlaDex.print.utils
                 templateAsString = templateAsString.Replace("#{CjInfoRow}", CjInfoRow);
                 templateAsString = templateAsString.Replace("#{FkInfoRow}", FkInfoRow);
 
-                string sh_cj_zfbz = "";
+                string ZfBz = "";
                 if (isZf)
                 {
-                    sh_cj_zfbz += "&#xa0;&#xa0;作废:(" + XamlText(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + sh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + XamlText(sh.RejectedDesc);
+                    ZfBz += "&#xa0;&#xa0;作废:(" + XamlText(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + sh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + XamlText(sh.RejectedDesc);
                 }
                 // The remark row spans columnNum, which must equal the column count of the table
                 // head chosen above.
                 string DescriptionRow = "                            <TableRow>" +
                                 "<TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>" +
-                                    "<Paragraph TextAlignment='Left'>" + "备注:" + sh_cj_cjdesc + sh_cj_zfbz + "</Paragraph>" +
+                                    "<Paragraph TextAlignment='Left'>" + "备注:" + Description + ZfBz + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
 
@@ -722,7 +721,7 @@ namespace RenlaDex.print.utils
                     if (sh.Selected.GetValueOrDefault(true))
                     {
                         singleCount += 1;
-                        string WightMinusMoneySum = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
+                        string MinusWeightText = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
                         string WeightRow = sh.NetWeight + "kg";
                         string NetWeightAsSj = "";
                         if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
@@ -735,8 +734,8 @@ namespace RenlaDex.print.utils
                             "<LineBreak/>时间:" + sh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss") +
                             "<LineBreak/>卖方:" + XamlText(sh.CarNoOrSeller) +
                             "<LineBreak/>商品:" + XamlText(sh.ProductName) +
-                            (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + WightMinusMoneySum :
-                            "<LineBreak/>数量:" + sh.Weight + "kg" + WightMinusMoneySum
+                            (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + MinusWeightText :
+                            "<LineBreak/>数量:" + sh.Weight + "kg" + MinusWeightText
                             ) +
                             "<LineBreak/>净重:" + WeightRow + NetWeightAsSj +
                             "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(sh.Price.GetValueOrDefault()) +
@@ -992,10 +991,10 @@ namespace RenlaDex.print.utils
                 
                 // The flag records whether the transport block was inserted, because its
                 // placeholders are only filled further down.
-                bool MarginTop = false;
+                bool hasTransport = false;
                 if(!string.IsNullOrWhiteSpace(shHs.CarNo))
                 {
-                    MarginTop = true;
+                    hasTransport = true;
                     templateAsString = templateAsString.Replace("#{TransportInfo}", PrintTemplate.ShHsTransportTemplateWide);
                     templateAsString = templateAsString.Replace("#{MarginTop}", "0 70 0 0");
                 }
@@ -1162,7 +1161,7 @@ namespace RenlaDex.print.utils
 
                 // With transport, the remark and void mark go into the transport block's own
                 // fields. Without it, they become the last table row.
-                if (MarginTop)
+                if (hasTransport)
                 {
                     templateAsString = templateAsString.Replace("#{CarNo}", XamlText(shHs.CarNo))
                         .Replace("#{CarPhone}", XamlText(shHs.CarPhone))
@@ -1286,10 +1285,10 @@ namespace RenlaDex.print.utils
             });
         }
         /// <summary>
-        /// ab is the client's account balance. A positive value prints as a prepaid balance. Zero
+        /// accountBalance is the client's account balance. A positive value prints as a prepaid balance. Zero
         /// or negative prints as debt owed, shown as its absolute value.
         /// </summary>
-        public static void PrintVipJs(VipPay vipPay, double ab, bool isDirectly)
+        public static void PrintVipJs(VipPay vipPay, double accountBalance, bool isDirectly)
         {
             if (vipPay == null || (IsZf(vipPay.PrintState.GetValueOrDefault())))
             {
@@ -1349,7 +1348,7 @@ namespace RenlaDex.print.utils
                         // The variable is reused. The balance paragraph and the optional remark
                         // paragraph below go into the client placeholder.
                         JsInfo = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>" +
-                            "客户:" + XamlText(vipPay.VipName) + "&#xa0;&#xa0;" + (ab > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(ab), 2);
+                            "客户:" + XamlText(vipPay.VipName) + "&#xa0;&#xa0;" + (accountBalance > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(accountBalance), 2);
                         JsInfo += "</Paragraph>";
 
                         bool isZf = vipPay.PrintState == (int)SHPrintState.EnumState.js_zf
@@ -1358,18 +1357,18 @@ namespace RenlaDex.print.utils
                         // A recorded time that differs from the created time marks a settlement
                         // entered for another date. That date (month-day) is printed as the
                         // settlement date.
-                        bool isFhre = vipPay.RecordedTime != vipPay.CreatedTime;
+                        bool isBackdated = vipPay.RecordedTime != vipPay.CreatedTime;
 
-                        if (!string.IsNullOrWhiteSpace(vipPay.Description) || isZf || isFhre)
+                        if (!string.IsNullOrWhiteSpace(vipPay.Description) || isZf || isBackdated)
                         {
                             JsInfo += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                            if (isFhre)
+                            if (isBackdated)
                             {
                                 JsInfo += "结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd");
                             }
                             if (!string.IsNullOrWhiteSpace(vipPay.Description))
                             {
-                                if (isFhre)
+                                if (isBackdated)
                                 {
                                     JsInfo += "<LineBreak />";
                                 }
@@ -1379,7 +1378,7 @@ namespace RenlaDex.print.utils
                             {
                                 // A line break is added only when something was printed before the
                                 // void mark.
-                                if (!string.IsNullOrWhiteSpace(vipPay.Description) || isFhre)
+                                if (!string.IsNullOrWhiteSpace(vipPay.Description) || isBackdated)
                                 {
                                     JsInfo += "<LineBreak />";
                                 }
@@ -1498,8 +1497,8 @@ namespace RenlaDex.print.utils
 
                 string Description = XamlText(vipPay.Description);
                 //普通结算 或 预先预收核对 时需要增加结算时间
-                bool isFhre = vipPay.RecordedTime != vipPay.CreatedTime;
-                if (isFhre)
+                bool isBackdated = vipPay.RecordedTime != vipPay.CreatedTime;
+                if (isBackdated)
                 {
                     Description = "(结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd") + ")" + XamlText(vipPay.Description);
                 }
@@ -1679,10 +1678,10 @@ namespace RenlaDex.print.utils
             {
                 bizType = "(退款单)";
             }
-            string tn = TenantInfoCache.TenantInfo.TenantName;
+            string tenantName = TenantInfoCache.TenantInfo.TenantName;
             // A blank tenant name is replaced by fixed placeholder text. A real name is escaped
             // because it goes into XAML.
-            return (string.IsNullOrWhiteSpace(tn) ? "未设置店铺名称" : XamlText(tn)) + bizType;
+            return (string.IsNullOrWhiteSpace(tenantName) ? "未设置店铺名称" : XamlText(tenantName)) + bizType;
         }
         public static string MakePrintTime(bool isDirectly, DateTime recordedTime, bool isZf, DateTime rejectedTime)
         {
