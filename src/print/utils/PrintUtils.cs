@@ -1718,12 +1718,12 @@ namespace RenlaDex.print.utils
               new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
             using (ManagementObjectCollection printers = searcher1.Get())
             {
-                string myflag = "";
+                string name = "";
                 foreach (ManagementBaseObject printer in printers)
                 {
                     ManagementObject printer1 = (ManagementObject)printer;
-                    myflag = printer1["Name"].ToString();
-                    if (myflag.Contains(printerName))
+                    name = printer1["Name"].ToString();
+                    if (name.Contains(printerName))
                     {
                         // WorkOffline is compared as text, case-insensitively, so only a value reading
                         // "true" marks the printer offline.
