@@ -451,7 +451,7 @@ namespace RenlaDex.print.utils
                         if (sh.PrintState == (int)SHPrintState.EnumState.fk || sh.PrintState == (int)SHPrintState.EnumState.fk_zf)
                         {
                             string Discount = sh.PayDiscountMoney.GetValueOrDefault() > 0 ? "<LineBreak/>抹零:" +
-                                          (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly((double)sh.PayDiscountMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" : "";
+                                          (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayDiscountMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" : "";
                             FkInfo += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                             FkInfo += "付款:" +
                                     (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" +
