@@ -134,10 +134,10 @@ namespace RenlaDex.print.utils
                     if (gh.Selected.GetValueOrDefault(true))
                     {
                         ghCount++;
-                        string weightAsQs = "";
+                        string weightAsSj = "";
                         if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
                         {
-                            weightAsQs = "/" + gh.WeightAsSj;
+                            weightAsSj = "/" + gh.WeightAsSj;
                         }
                         hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         hsXq += "No." + gh.KdPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + gh.VipPxAsString +
@@ -149,11 +149,11 @@ namespace RenlaDex.print.utils
                             hsXq += "<LineBreak/>车号:" + EscapeXml(gh.CarNo) +
                                     "<LineBreak/>皮重:" + gh.TareWeight.GetValueOrDefault() +
                                     "kg<LineBreak />毛重:" + gh.GrossWeight.GetValueOrDefault() + "kg";
-                            hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                            hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsSj;
                         }
                         else
                         {
-                            hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                            hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsSj;
                         }
                         hsXq += "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault());
                         hsXq += "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2);
@@ -696,10 +696,10 @@ namespace RenlaDex.print.utils
 
         /// <summary>
         /// Prints a customer payment slip. States 12/13 are settlements showing any discount, 14/15
-        /// are prepayments, and 16 is a refund shown as an absolute amount. ab above zero is shown
+        /// are prepayments, and 16 is a refund shown as an absolute amount. accountBalance above zero is shown
         /// as prepaid balance; otherwise its absolute value is shown as amount owed.
         /// </summary>
-        public static void PrintVipJs(VipPay vipPay, double ab, bool isDirectly)
+        public static void PrintVipJs(VipPay vipPay, double accountBalance, bool isDirectly)
         {
             if (vipPay == null || IsZf(vipPay.PrintState.GetValueOrDefault()))
             {
@@ -754,7 +754,7 @@ namespace RenlaDex.print.utils
                        template = template.Replace("#{JsInfo}", orderInfoRow);
 
                        string vipInfoRow = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>";
-                       vipInfoRow += "客户:" + EscapeXml(vipPay.VipName) + "&#xa0;&#xa0;" + (ab > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(ab), 2);
+                       vipInfoRow += "客户:" + EscapeXml(vipPay.VipName) + "&#xa0;&#xa0;" + (accountBalance > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(accountBalance), 2);
                        vipInfoRow += "</Paragraph>";
                        bool isHasZf = vipPay.PrintState.GetValueOrDefault() == 13 || vipPay.PrintState.GetValueOrDefault() == 15;
                        // When the settled date differs from the recorded time, the settled date is
@@ -1109,10 +1109,10 @@ namespace RenlaDex.print.utils
                     }
 
                     string czRow = "";
-                    string weightAsQs = "";
+                    string weightAsSj = "";
                     if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
                     {
-                        weightAsQs = "/" + gh.WeightAsSj;
+                        weightAsSj = "/" + gh.WeightAsSj;
                     }
                     // For weighed states in gross mode, a compact order paragraph is added to
                     // kdRow before the weighing paragraph. For states 1/2 kdRow was already filled
@@ -1131,14 +1131,14 @@ namespace RenlaDex.print.utils
 
                             czRow += "皮重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
                                      "<LineBreak />毛重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.GrossWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
-                                     "<LineBreak />净重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsQs +
+                                     "<LineBreak />净重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsSj +
                                      "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
                         }
                         else
                         {
                             czRow += "商品:" + EscapeXml(gh.ProductName) +
-                                     "<LineBreak />数量:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsQs +
+                                     "<LineBreak />数量:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsSj +
                                      "<LineBreak />价格:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (printSize == 2 ? "</Run>" : "") +
                                      "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
@@ -1257,7 +1257,7 @@ namespace RenlaDex.print.utils
                     moneyAsText = Dx.MoneyToUpper(gh.Money.GetValueOrDefault().ToString());
                 }
 
-                string kdInfoRow = "";
+                string description = "";
                 string czInfoRow = "";
 
                 if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
@@ -1336,14 +1336,14 @@ namespace RenlaDex.print.utils
                                      "                            </TableRow>\n";
                     }
 
-                    kdInfoRow = EscapeXml(gh.KdDesc);
+                    description = EscapeXml(gh.KdDesc);
 
                     if (gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
                     {
-                        kdInfoRow = EscapeXml(gh.CzDesc);
+                        description = EscapeXml(gh.CzDesc);
                     }
 
-                    kdInfoRow += carNoRow;
+                    description += carNoRow;
                     height += 48.22;
                 }
 
@@ -1380,7 +1380,7 @@ namespace RenlaDex.print.utils
                                  "                            </TableRow>\n";
                     // For payment states the remark is replaced by the payment note, dropping the
                     // order or weighing note and the car number.
-                    kdInfoRow = EscapeXml(gh.FkDesc);
+                    description = EscapeXml(gh.FkDesc);
                     height += 48.22;
                 }
 
@@ -1398,7 +1398,7 @@ namespace RenlaDex.print.utils
                 }
                 string descriptionRow = "                            <TableRow>\n" +
                                         "                                <TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>\n" +
-                                        "                                    <Paragraph  TextAlignment='Left'>备注:" + kdInfoRow + zfbz + "</Paragraph>\n" +
+                                        "                                    <Paragraph  TextAlignment='Left'>备注:" + description + zfbz + "</Paragraph>\n" +
                                         "                                </TableCell>\n" +
                                         "                            </TableRow>\n";
 
@@ -1625,7 +1625,7 @@ namespace RenlaDex.print.utils
             XmlTextReader xmlTextReader = new XmlTextReader(new StringReader(template));
             var flowDoc = System.Windows.Markup.XamlReader.Load(xmlTextReader) as FlowDocument;
             var wideSize = PrintConfig.Get("print_wide_size");
-            double pdY = printDialog.PrintableAreaHeight;
+            double printableAreaHeight = printDialog.PrintableAreaHeight;
             var paginator = ((IDocumentPaginatorSource)flowDoc).DocumentPaginator;
             if (wideSize != "11")
             {
@@ -1642,32 +1642,32 @@ namespace RenlaDex.print.utils
                 // 351.999.
                 if (wideSize == "16")
                 {
-                    pdY = height += 10;
+                    printableAreaHeight = height += 10;
                     if (height < 351.999)
                     {
-                        pdY = height = 351.999;
+                        printableAreaHeight = height = 351.999;
                     }
                 }
                 else
                 {
                     if (wideSize == "15")
                     {
-                        pdY = 351.999;
+                        printableAreaHeight = 351.999;
                     }
                     else if (wideSize == "14")
                     {
-                        pdY = 529.066;
+                        printableAreaHeight = 529.066;
                     }
                     else if (wideSize == "13")
                     {
-                        pdY = 1058.132;
+                        printableAreaHeight = 1058.132;
                     }
 
                     // Rounds up to the next whole multiple of the sheet height. Example: height
-                    // 400 with pdY 351.999 gives (1+1)×351.999 = 703.998. A height that is already
+                    // 400 with printableAreaHeight 351.999 gives (1+1)×351.999 = 703.998. A height that is already
                     // an exact multiple still gains one extra sheet. For any size not listed here,
-                    // pdY stays at the printer's printable height.
-                    height = (Math.Floor(height / pdY) + 1) * pdY;
+                    // printableAreaHeight stays at the printer's printable height.
+                    height = (Math.Floor(height / printableAreaHeight) + 1) * printableAreaHeight;
                 }
                 printDialog.PrintTicket.PageMediaSize = new PageMediaSize(printDialog.PrintableAreaWidth, height);
             }
