@@ -914,36 +914,36 @@ namespace RenlaDex.print.utils {
             string fontMode = PrintConfig.Get("print_font_mode");
             //========设置字体显示外层表格值========
             string fontSize = "15";
-            string fontSizeTitle = "25";
-            string fontSizeLarge = "19";
+            string fontSizeLarge = "25";
+            string fontSizeTitle = "19";
             // Only "15", "14" and "12.5" are recognised. Any other value, including null, keeps
             // the initial 15/25/19 set, which is the same as "15". A new size needs its own case,
             // or it silently prints at 15.
             switch (fontSizePrint) {
                 case "15":
                     fontSize = "15";
-                    fontSizeTitle = "25";
-                    fontSizeLarge = "19";
+                    fontSizeLarge = "25";
+                    fontSizeTitle = "19";
                     break;
                 case "14":
                     fontSize = "14";
-                    fontSizeTitle = "24";
-                    fontSizeLarge = "18";
+                    fontSizeLarge = "24";
+                    fontSizeTitle = "18";
                     break;
                 case "12.5":
                     fontSize = "12.5";
-                    fontSizeTitle = "22";
-                    fontSizeLarge = "16.5";
+                    fontSizeLarge = "22";
+                    fontSizeTitle = "16.5";
                     break;
             }
-            // #{FontSizeTitle} receives the value held in fontSizeLarge. For example, setting "15"
+            // #{FontSizeTitle} receives the value held in fontSizeTitle. For example, setting "15"
             // puts 19 into #{FontSizeTitle}, while 25 is kept for the #{FontSizeLarge} step below.
-            template = template.Replace("#{FontSize}", fontSize).Replace("#{FontSizeTitle}", fontSizeLarge);
+            template = template.Replace("#{FontSize}", fontSize).Replace("#{FontSizeTitle}", fontSizeTitle);
             // In font mode "2", or when no mode is set, the large runs (order number, buyer and
-            // seller) get the title size, which is 25 at setting "15". In any other mode they get
+            // seller) get the large size, which is 25 at setting "15". In any other mode they get
             // the body size, so they print no larger than the surrounding text.
             if (fontMode == "2" || string.IsNullOrWhiteSpace(fontMode)) {
-                template = template.Replace("#{FontSizeLarge}", fontSizeTitle);
+                template = template.Replace("#{FontSizeLarge}", fontSizeLarge);
             } else {
                 template = template.Replace("#{FontSizeLarge}", fontSize);
             }

@@ -831,12 +831,12 @@ namespace RenlaDex.print.utils
         /// </summary>
         public static string MakeTenantInfo(string template)
         {
-            string printPrintTenantAddress = PrintConfig.Get("print_tenant_address");
+            string printTenantAddress = PrintConfig.Get("print_tenant_address");
             string printTenantMobilePhone = PrintConfig.Get("print_tenant_mobile_phone");
             string printTenantTelephone = PrintConfig.Get("print_tenant_telephone");
             // When all three settings hide their line, the placeholder is removed entirely rather
             // than leaving an empty bordered paragraph.
-            if (!string.IsNullOrWhiteSpace(printPrintTenantAddress) && printPrintTenantAddress != "1"
+            if (!string.IsNullOrWhiteSpace(printTenantAddress) && printTenantAddress != "1"
                 && !string.IsNullOrWhiteSpace(printTenantMobilePhone) && printTenantMobilePhone != "1"
                 && !string.IsNullOrWhiteSpace(printTenantTelephone) && printTenantTelephone != "1")
             {
@@ -864,7 +864,7 @@ namespace RenlaDex.print.utils
                 hadTelephone = true;
                 sb.Append("电话:").Append(SecurityElement.Escape(tenantInfo.TelPhone));
             }
-            if (string.IsNullOrWhiteSpace(printPrintTenantAddress) || printPrintTenantAddress == "1")
+            if (string.IsNullOrWhiteSpace(printTenantAddress) || printTenantAddress == "1")
             {
                 // The address follows a break only if at least one phone line was written before
                 // it.
@@ -885,10 +885,10 @@ namespace RenlaDex.print.utils
         /// </summary>
         public static string MakeTenantInfoForTest(string template)
         {
-            string printPrintTenantAddress = PrintConfig.Get("print_tenant_address");
+            string printTenantAddress = PrintConfig.Get("print_tenant_address");
             string printTenantMobilePhone = PrintConfig.Get("print_tenant_mobile_phone");
             string printTenantTelephone = PrintConfig.Get("print_tenant_telephone");
-            if (!string.IsNullOrWhiteSpace(printPrintTenantAddress) && printPrintTenantAddress != "1"
+            if (!string.IsNullOrWhiteSpace(printTenantAddress) && printTenantAddress != "1"
                 && !string.IsNullOrWhiteSpace(printTenantMobilePhone) && printTenantMobilePhone != "1"
                 && !string.IsNullOrWhiteSpace(printTenantTelephone) && printTenantTelephone != "1")
             {
@@ -911,7 +911,7 @@ namespace RenlaDex.print.utils
                 hadTelephone = true;
                 sb.Append("电话:").Append("010-*****999");
             }
-            if (string.IsNullOrWhiteSpace(printPrintTenantAddress) || printPrintTenantAddress == "1")
+            if (string.IsNullOrWhiteSpace(printTenantAddress) || printTenantAddress == "1")
             {
                 if (hadMobilePhone || hadTelephone)
                 {
