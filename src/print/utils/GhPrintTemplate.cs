@@ -36,7 +36,7 @@ namespace RenlaDex.print.utils {
         /// <summary>
         /// 空间变大的签字区域html
         /// </summary>
-        private static string SigninAreaWide = @"                    <Table Margin='0'>
+        private static string SignatureAreaWide = @"                    <Table Margin='0'>
                         <TableRowGroup>
                             <TableRow>
                                 <TableCell>
@@ -86,7 +86,7 @@ namespace RenlaDex.print.utils {
         /// <summary>
         /// 表格宽度设置，2021-09-02新版
         /// </summary>
-        public static string TableColumnWithGrossRow2 = @"                        <Table.Columns>
+        public static string TableColumnWithWeightRow = @"                        <Table.Columns>
                             <TableColumn Width='1*' />
                             <TableColumn Width='1.5*' />
                             <TableColumn Width='2*' />
@@ -240,7 +240,7 @@ namespace RenlaDex.print.utils {
                             #{tableColumnsWidthRow}                        <TableRowGroup>
                             #{TableHeadRow}                            #{KdInfoRow}                            #{FkInfoRow}                            #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -440,7 +440,7 @@ namespace RenlaDex.print.utils {
                             #{ProductListRow}
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -481,7 +481,7 @@ namespace RenlaDex.print.utils {
                             </TableRow>
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -600,7 +600,7 @@ namespace RenlaDex.print.utils {
                         <TableRowGroup>
                              #{SzRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -681,7 +681,7 @@ namespace RenlaDex.print.utils {
                         <TableRowGroup>
                              #{JsRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>

@@ -1307,7 +1307,7 @@ namespace RenlaDex.print.utils
                     else
                     {
                         columnNum = 3;
-                        tableColumnsWidthRow = GhPrintTemplate.TableColumnWithGrossRow2;
+                        tableColumnsWidthRow = GhPrintTemplate.TableColumnWithWeightRow;
                         tableHeadRow = GhPrintTemplate.TableHeadWithWeightRow;
 
                         czInfoRow += "<TableRow>\n" +

@@ -12,7 +12,7 @@ using RenlaDex.sz.model;
 namespace RenlaDex.print.utils
 {
 	/// <summary>
-	/// Static field initializers run in textual order, so SigninAreaWide and TenantInfoBottomWide
+	/// Static field initializers run in textual order, so SignatureAreaWide and TenantInfoBottomWide
 	/// must stay declared above the wide templates that concatenate them. If they are moved below,
 	/// those templates are built while the fields are still null, and the signature and address
 	/// blocks silently drop out.
@@ -26,7 +26,7 @@ namespace RenlaDex.print.utils
 
         #region 新版模板变量
         //签字区域宽版
-        private static string SigninAreaWide =
+        private static string SignatureAreaWide =
             @"                    <Table Margin='0'>
                         <TableRowGroup>
                             <TableRow>
@@ -284,7 +284,7 @@ namespace RenlaDex.print.utils
                             #{tableColumnsWidthRow}                        <TableRowGroup>
                             #{TableHeadRow}                            #{CjInfoRow}                            #{FkInfoRow}                            #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide +
+" + SignatureAreaWide +
         "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
         TenantInfoBottomWide + "</FlowDocument>\n";
         #endregion
@@ -482,7 +482,7 @@ namespace RenlaDex.print.utils
                             #{ProductListRow}
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide +
+" + SignatureAreaWide +
         "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
         TenantInfoBottomWide + "#{TransportInfo}</FlowDocument>";
         /// <summary>
@@ -524,7 +524,7 @@ namespace RenlaDex.print.utils
                             </TableRow>
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" + TenantInfoBottomWide;
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" + TenantInfoBottomWide;
         #endregion
 
         #region 结算单模板
@@ -642,7 +642,7 @@ namespace RenlaDex.print.utils
                         <TableRowGroup>
                              #{SzRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
                         TenantInfoBottomWide + "</FlowDocument>\n";
         /// <summary>
         /// This also uses a three-column body table, so the #{JsRow} content and the remark row
@@ -720,7 +720,7 @@ namespace RenlaDex.print.utils
                         <TableRowGroup>
                              #{JsRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
                         TenantInfoBottomWide + "</FlowDocument>\n";
 
         #endregion
