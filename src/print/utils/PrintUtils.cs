@@ -516,8 +516,8 @@ namespace RenlaDex.print.utils
                     ;
 
                 int columnNum = 6;
-                string TableHeadWithGrossRow = string.Empty;
-                string TableColumnWithGrossRow = string.Empty;
+                string TableHeadRow = string.Empty;
+                string TableColumnsWidthRow = string.Empty;
                 string CjInfoRow = "", FkInfoRow = "", Description = "";
                 // Order, pending-tare, weighing and order-void slips share the product table.
                 // Payment slips take only the payment rows below.
@@ -556,8 +556,8 @@ namespace RenlaDex.print.utils
                     // 5 columns with a single quantity column.
                     if (sh.IsGross)
                     {
-                        TableHeadWithGrossRow = PrintTemplate.TableHeadWithGrossRow;
-                        TableColumnWithGrossRow = PrintTemplate.TableColumnWithGrossRow;
+                        TableHeadRow = PrintTemplate.TableHeadWithGrossRow;
+                        TableColumnsWidthRow = PrintTemplate.TableColumnWithGrossRow;
                         CjInfoRow += "<TableRow>" +
                                 "<TableCell Style='{StaticResource BorderedCell}'>" +
                                     "<Paragraph TextAlignment='Center'>" + XamlText(sh.ProductName) + "</Paragraph>" +
@@ -582,8 +582,8 @@ namespace RenlaDex.print.utils
                     else
                     {
                         columnNum = 5;
-                        TableHeadWithGrossRow = PrintTemplate.TableHeadWithWeightRow;
-                        TableColumnWithGrossRow = PrintTemplate.TableColumnWithWeightRow;
+                        TableHeadRow = PrintTemplate.TableHeadWithWeightRow;
+                        TableColumnsWidthRow = PrintTemplate.TableColumnWithWeightRow;
                         CjInfoRow += "<TableRow>" +
                                 "<TableCell Style='{StaticResource BorderedCell}'>" +
                                     "<Paragraph TextAlignment='Center'>" + XamlText(sh.ProductName) + "</Paragraph>"+ 
@@ -664,8 +664,8 @@ namespace RenlaDex.print.utils
                     fixedDocHeight += 48.22;
                 }
 
-                templateAsString = templateAsString.Replace("#{TableHeadRow}", TableHeadWithGrossRow);
-                templateAsString = templateAsString.Replace("#{tableColumnsWidthRow}", TableColumnWithGrossRow);
+                templateAsString = templateAsString.Replace("#{TableHeadRow}", TableHeadRow);
+                templateAsString = templateAsString.Replace("#{tableColumnsWidthRow}", TableColumnsWidthRow);
                 templateAsString = templateAsString.Replace("#{CjInfoRow}", CjInfoRow);
                 templateAsString = templateAsString.Replace("#{FkInfoRow}", FkInfoRow);
 
