@@ -26,7 +26,7 @@ namespace RenlaDex.settings.page
 
         private readonly PrintSettingsModel _printSettingsModel = new PrintSettingsModel();
 
-        private readonly double _241Width = SystemParameters.PrimaryScreenWidth * 0.6;
+        private readonly double _wideTicketWidth = SystemParameters.PrimaryScreenWidth * 0.6;
 
         private readonly List<Gh> _gh = new List<Gh>
         {
@@ -45,8 +45,8 @@ namespace RenlaDex.settings.page
 
             // Caps the preview at 1152: a 1920-wide screen gives exactly 1152, while 2560 gives
             // 1536 and is clamped.
-            _241Width = _241Width > 1152 ? 1152 : _241Width;
-            Resources["WideTicketWidth"] = _241Width;
+            _wideTicketWidth = _wideTicketWidth > 1152 ? 1152 : _wideTicketWidth;
+            Resources["WideTicketWidth"] = _wideTicketWidth;
             // PageLoad is queued from a pool thread and marshalled back, so it runs on the UI
             // thread only after the constructor has returned.
             Task.Run(() =>
@@ -150,11 +150,11 @@ namespace RenlaDex.settings.page
                             queue.FullName.ToLower().Contains("onenote") || queue.FullName.ToLower().Contains("pdf")) continue;
                         // Id and Name are both the queue name, so the selected value stored for the
                         // printer is the queue name itself.
-                        var printDesc = queue.Name;
+                        var queueName = queue.Name;
                         _printConfigModels.Add(new PrintConfigModel
                         {
-                            Id = printDesc,
-                            Name = printDesc,
+                            Id = queueName,
+                            Name = queueName,
                         });
                     }
                 }
