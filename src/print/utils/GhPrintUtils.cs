@@ -319,7 +319,7 @@ namespace RenlaDex.print.utils
                         {
                             sb.Append("<Paragraph TextAlignment='Left' BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>备注:").Append(EscapeXml(ghHs.Description));
                         }
-                        if (ghHs.PrintState.GetValueOrDefault() == 9)
+                        if (ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf)
                         {
                             if (sb.Length == 0)
                             {
@@ -350,7 +350,7 @@ namespace RenlaDex.print.utils
                                 "</Paragraph><Paragraph TextAlignment='Left' BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>接货人:" + EscapeXml(ghHs.Receiver) +
                                 "<LineBreak/>手机:<Run FontSize='#{FontSizeLarge}'>" + EscapeXml(ghHs.ReceiverPhone) +
                                 "</Run><LineBreak/>备注:" + EscapeXml(ghHs.Description);
-                        if (ghHs.PrintState.GetValueOrDefault() == 9)
+                        if (ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf)
                         {
                             hsXq += "<LineBreak/>作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeName) + " " + ghHs.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(ghHs.RejectedDesc);
                         }
@@ -386,7 +386,7 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(ghHs);
-                bool isHasZf = ghHs.PrintState.GetValueOrDefault() == 9;
+                bool isHasZf = ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf;
                 string template = GhPrintTemplate.GhHsTemplateWide;
                 bool isHasTransport = false;
                 if (!string.IsNullOrWhiteSpace(ghHs.CarNo))
@@ -635,7 +635,7 @@ namespace RenlaDex.print.utils
 
                  template = template.Replace("#{JsInfo}", orderInfoRow);
 
-                 bool isHasZf = szOrder.PrintState.GetValueOrDefault() == 11;
+                 bool isHasZf = szOrder.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateSzZf;
 
                  StringBuilder sb = new StringBuilder("");
                  if (!string.IsNullOrWhiteSpace(szOrder.Description) || isHasZf)
@@ -730,7 +730,7 @@ namespace RenlaDex.print.utils
                        template = template.Replace("#{TenantName}", MakeTenantNameLarge()).Replace("#{TitleInfo}", titleInfo);
 
                        string orderInfoRow = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>";
-                       if (vipPay.PrintState.GetValueOrDefault() == 12 || vipPay.PrintState.GetValueOrDefault() == 13)
+                       if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJs || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2) + "</Run>";
                            if (vipPay.PayDiscountMoney.GetValueOrDefault() > 0)
@@ -739,12 +739,12 @@ namespace RenlaDex.print.utils
                            }
                            orderInfoRow += "<LineBreak/>支付方式:" + EscapeXml(vipPay.ZFFS);
                        }
-                       else if (vipPay.PrintState.GetValueOrDefault() == 14 || vipPay.PrintState.GetValueOrDefault() == 15)
+                       else if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2) + "</Run>";
                            orderInfoRow += "<LineBreak/>支付方式:" + EscapeXml(vipPay.ZFFS);
                        }
-                       else if (vipPay.PrintState.GetValueOrDefault() == 16)
+                       else if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateTk)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(vipPay.PayMoney.GetValueOrDefault()), 2) + "</Run>";
                            orderInfoRow += "<LineBreak/>退款方式:" + EscapeXml(vipPay.ZFFS);
@@ -756,7 +756,7 @@ namespace RenlaDex.print.utils
                        string vipInfoRow = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>";
                        vipInfoRow += "客户:" + EscapeXml(vipPay.VipName) + "&#xa0;&#xa0;" + (accountBalance > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(accountBalance), 2);
                        vipInfoRow += "</Paragraph>";
-                       bool isHasZf = vipPay.PrintState.GetValueOrDefault() == 13 || vipPay.PrintState.GetValueOrDefault() == 15;
+                       bool isHasZf = vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf;
                        // When the settled date differs from the recorded time, the settled date is
                        // printed as well.
                        bool isHasDate = vipPay.RecordedTime != vipPay.CreatedTime;
@@ -811,7 +811,7 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(vipPay);
-                bool isHasZf = vipPay.PrintState.GetValueOrDefault() == 13 || vipPay.PrintState.GetValueOrDefault() == 15;
+                bool isHasZf = vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf;
                 string template = PrintTemplate.JsTemplateWide;
 
 
@@ -824,7 +824,7 @@ namespace RenlaDex.print.utils
                     .Replace("#{PrintTime}", "打印时间:" + MakePrintTime(isDirectly, vipPay.CreatedTime.GetValueOrDefault(), isHasZf, vipPay.RejectedTime.GetValueOrDefault()));
 
 
-                if (vipPay.PrintState.GetValueOrDefault() == 12 || vipPay.PrintState.GetValueOrDefault() == 13)
+                if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJs || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf)
                 {
                     string jeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2);
                     string zkjeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayDiscountMoney.GetValueOrDefault(), 2);
@@ -864,7 +864,7 @@ namespace RenlaDex.print.utils
                 else
                 {
                     // For other states #{JsRow} is left unreplaced in the template.
-                    if (vipPay.PrintState.GetValueOrDefault() == 14 || vipPay.PrintState.GetValueOrDefault() == 15 || vipPay.PrintState.GetValueOrDefault() == 16)
+                    if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateTk)
                     {
                         string jeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(vipPay.PayMoney.GetValueOrDefault()), 2);
                         string jsRow = "<TableRow>\n" +
@@ -1065,17 +1065,17 @@ namespace RenlaDex.print.utils
                     SaveLastPrint(gh);
                     string ghPx = "";
                     int printSize = 1;
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         ghPx = gh.KdPxAsString;
                         printSize = 3;
                     }
-                    else if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2)
+                    else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                     {
                         ghPx = gh.KdPxAsString;
                         printSize = 1;
                     }
-                    else if (gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         ghPx = gh.KdPxAsString;
                         printSize = 2;
@@ -1092,7 +1092,7 @@ namespace RenlaDex.print.utils
 
 
                     string kdRow = "";
-                    if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                     {
                         kdRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
                                  "商品:" + EscapeXml(gh.ProductName) +
@@ -1101,7 +1101,7 @@ namespace RenlaDex.print.utils
                                  "<LineBreak />皮重:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 1 ? "</Run>" : "") + "kg" +
                                  (!string.IsNullOrWhiteSpace(gh.KdDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.KdDesc)) : "");
 
-                        if (gh.PrintState.GetValueOrDefault() == 2)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                         {
                             kdRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1117,8 +1117,8 @@ namespace RenlaDex.print.utils
                     // For weighed states in gross mode, a compact order paragraph is added to
                     // kdRow before the weighing paragraph. For states 1/2 kdRow was already filled
                     // earlier, so these two paths never overlap.
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7 ||
-                        gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf ||
+                        gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         czRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         if (gh.IsGross)
@@ -1147,7 +1147,7 @@ namespace RenlaDex.print.utils
                         // Void notes are attached to the section of the matching voided state: 2
                         // goes on order, 5 on weighing, 7 on payment. This branch is reached only
                         // through callers that bypass IsZf.
-                        if (gh.PrintState.GetValueOrDefault() == 5)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                         {
                             czRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1155,7 +1155,7 @@ namespace RenlaDex.print.utils
                     }
 
                     string fkRow = "";
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         fkRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         fkRow += "付款:" + (printSize == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.PayMoney.GetValueOrDefault(), 2) + (printSize == 3 ? "</Run>" : "") +
@@ -1163,7 +1163,7 @@ namespace RenlaDex.print.utils
 
                         fkRow += !string.IsNullOrWhiteSpace(gh.FkDesc) ? "<LineBreak />备注:" + EscapeXml(gh.FkDesc) : "";
 
-                        if (gh.PrintState.GetValueOrDefault() == 7)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                         {
                             fkRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1209,18 +1209,18 @@ namespace RenlaDex.print.utils
 
 
                 string ghPx = "";
-                if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                 {
                     ghPx = gh.KdPxAsString;
                 }
-                else if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2
-                                                                || gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf
+                                                                || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                 {
                     ghPx = gh.KdPxAsString;
                 }
 
-                bool isHasZf = gh.PrintState.GetValueOrDefault() == 7
-                               || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 5;
+                bool isHasZf = gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf
+                               || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf;
                 template = template.Replace("#{VipName}", "买方:" + EscapeXml(gh.VipName)).Replace("#{Seller}", "卖方:" + EscapeXml(gh.Seller))
                     .Replace("#{CreatedTime}", "录入时间:" + gh.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                     .Replace("#{EmployeeInfo}", "职员:" + EscapeXml(gh.EmployeeCode))
@@ -1260,7 +1260,7 @@ namespace RenlaDex.print.utils
                 string description = "";
                 string czInfoRow = "";
 
-                if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                 {
                     if (gh.IsGross)
                     {
@@ -1338,7 +1338,7 @@ namespace RenlaDex.print.utils
 
                     description = EscapeXml(gh.KdDesc);
 
-                    if (gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         description = EscapeXml(gh.CzDesc);
                     }
@@ -1349,7 +1349,7 @@ namespace RenlaDex.print.utils
 
 
                 string fkInfoRow = "";
-                if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                 {
                     columnNum = 4;
                     fkInfoRow += "<TableRow>\n" +
@@ -1501,7 +1501,7 @@ namespace RenlaDex.print.utils
         /// </summary>
         private static bool IsZf(int state)
         {
-            return (state == 2 || state == 5 || state == 7 || state == 9 || state == 11 || state == 13 || state == 15);
+            return (state == PrintStateConstants.PrintStateKdZf || state == PrintStateConstants.PrintStateCzZf || state == PrintStateConstants.PrintStateFkZf || state == PrintStateConstants.PrintStateGhHsZf || state == PrintStateConstants.PrintStateSzZf || state == PrintStateConstants.PrintStateJsZf || state == PrintStateConstants.PrintStateYfZf);
         }
 
         private static string MakeTenantNameLarge()
@@ -1516,35 +1516,35 @@ namespace RenlaDex.print.utils
         private static string MakeTenantName(int printState = 0)
         {
             string cgTitle = "";
-            if (printState == 1 || printState == 2)
+            if (printState == PrintStateConstants.PrintStateKd || printState == PrintStateConstants.PrintStateKdZf)
             {
                 cgTitle = "(开单)";
             }
-            else if (printState == 3 || printState == 4 || printState == 5)
+            else if (printState == PrintStateConstants.PrintStateQp || printState == PrintStateConstants.PrintStateCz || printState == PrintStateConstants.PrintStateCzZf)
             {
                 cgTitle = "(称重单)";
             }
-            else if (printState == 6 || printState == 7)
+            else if (printState == PrintStateConstants.PrintStateFk || printState == PrintStateConstants.PrintStateFkZf)
             {
                 cgTitle = "(付款单)";
             }
-            else if (printState == 8 || printState == 9)
+            else if (printState == PrintStateConstants.PrintStateGhHs || printState == PrintStateConstants.PrintStateGhHsZf)
             {
                 cgTitle = "(核算单)";
             }
-            else if (printState == 10 || printState == 11)
+            else if (printState == PrintStateConstants.PrintStateSz || printState == PrintStateConstants.PrintStateSzZf)
             {
                 cgTitle = "(支出单)";
             }
-            else if (printState == 12 || printState == 13)
+            else if (printState == PrintStateConstants.PrintStateJs || printState == PrintStateConstants.PrintStateJsZf)
             {
                 cgTitle = "(结算单)";
             }
-            else if (printState == 14 || printState == 15)
+            else if (printState == PrintStateConstants.PrintStateYf || printState == PrintStateConstants.PrintStateYfZf)
             {
                 cgTitle = "(预付单)";
             }
-            else if (printState == 16)
+            else if (printState == PrintStateConstants.PrintStateTk)
             {
                 cgTitle = "(退款单)";
             }
