@@ -164,7 +164,7 @@ namespace RenlaDex.print.utils
                 }
 
                 string totalWeightText = "";
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     // Unit "1" also shows jin at 2 per kg. Example: 150 kg shows as
                     // 150kg/300斤/0.15t.
@@ -1242,7 +1242,7 @@ namespace RenlaDex.print.utils
                 if (gh.Weight.GetValueOrDefault() > 0)
                 {
                     weight = gh.Weight.GetValueOrDefault() + "kg";
-                    if (TenantConfig.GetProductWeightUnit() == "1")
+                    if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                     {
                         weight += "/" + gh.WeightByWeightUnit;
                     }

@@ -540,7 +540,7 @@ namespace RenlaDex.print.utils
                     {
                         NetWeight = sh.NetWeight + "kg";
                         // Weight unit "1" adds a second net weight in that unit next to kg.
-                        if(TenantConfig.GetProductWeightUnit() == "1")
+                        if(TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                         {
                             NetWeight += "/" + sh.NetWeightByWeightUnit;
                         }
@@ -754,7 +754,7 @@ namespace RenlaDex.print.utils
                 // Totals are shown in kg, then in the second unit when it is enabled,
                 // then in tonnes. For example, 150 kg prints "150kg/300斤/0.15t".
                 string weightRow = MathCalculateUtil.Round(weightSum, 2) + "kg";
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     weightRow += "/" + MathCalculateUtil.Round(weightSum * 2, 2) + "斤";
                     // With the second unit enabled, the average is the paid total
