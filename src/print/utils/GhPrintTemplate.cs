@@ -1,6 +1,7 @@
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
+using RenlaDex.gh.model;
 using RenlaDex.print.model;
 using RenlaDex.sz.model;
 using System;
@@ -746,7 +747,7 @@ namespace RenlaDex.print.utils {
         public static string MakeSzTitle(string template, SzOrder szOrder, bool isDirectly) {
             // A PrintState of 11 is treated as voided. This decides both the print-time text and,
             // in MakeSzOrderContentWide, whether a void note is added.
-            bool isRejected = szOrder.PrintState == 11 && szOrder.PrintState.HasValue;
+            bool isRejected = szOrder.PrintState == PrintStateConstants.PrintStateSzZf && szOrder.PrintState.HasValue;
             // Every value carries its label here, because the wide voucher templates contain only
             // bare placeholders. A blank batch code turns the batch placeholder into an empty
             // string, leaving that cell empty.
@@ -807,7 +808,7 @@ namespace RenlaDex.print.utils {
             // produced only for PrintState 11, and any other state passes null, so only the remark
             // prints.
             return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
-                szOrder.PrintState == 11 && szOrder.PrintState.HasValue
+                szOrder.PrintState == PrintStateConstants.PrintStateSzZf && szOrder.PrintState.HasValue
                     ? PrintUtils.MakeZfBz(szOrder.RejectedTime ?? default(DateTime), szOrder.RejectedDesc) : null, 3);
         }
 

@@ -777,7 +777,7 @@ namespace RenlaDex.print.utils
         {
             // PrintState 11 is treated as a voided order. It switches the print-time text to use
             // RejectedTime and, in MakeSzOrderContentWide, adds the void note.
-            bool isRejected = szOrder.PrintState == 11;
+            bool isRejected = szOrder.PrintState == (int)SHPrintState.EnumState.zx_zf;
             // A null CreatedTime is formatted as DateTime's default, 0001-01-01 00:00:00, rather
             // than failing.
             return
@@ -821,7 +821,7 @@ namespace RenlaDex.print.utils
             // The remark row spans 3 columns to match the three-column SzTemplateWide body table.
             // The void note is passed only for orders in state 11.
             return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
-                (szOrder.PrintState == 11 ? PrintUtils.MakeZfBz(szOrder.RejectedTime.GetValueOrDefault(), szOrder.RejectedDesc) : null), 3D);
+                (szOrder.PrintState == (int)SHPrintState.EnumState.zx_zf ? PrintUtils.MakeZfBz(szOrder.RejectedTime.GetValueOrDefault(), szOrder.RejectedDesc) : null), 3D);
         }
         
         /// <summary>
