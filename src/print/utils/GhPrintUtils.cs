@@ -423,7 +423,7 @@ namespace RenlaDex.print.utils
                                     "                                    <Paragraph>手机:" + EscapeXml(ghHs.CarPhone) + "</Paragraph>\n" +
                                     "                                </TableCell>\n" +
                                     "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
                 template = template.Replace("#{CarNoInfoRow}", carNoInfoRow);
 
@@ -444,7 +444,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.Money, 2) + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 productListRow += "<TableRow>\n" +
@@ -456,7 +456,7 @@ namespace RenlaDex.print.utils
                                   "&#xa0;&#xa0;货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.GhMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 string dsMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.DsMoney.GetValueOrDefault(), 2);
                 if (ghHs.HsMode.GetValueOrDefault() == 1)
@@ -475,7 +475,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>" + dsMoney + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
                 else
                 {
@@ -495,7 +495,7 @@ namespace RenlaDex.print.utils
                                           "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.DsMoney, 2) + "</Paragraph>\n" +
                                           "                                </TableCell>\n" +
                                           "                            </TableRow>\n";
-                        height += 24.11;
+                        height += GhPrintTemplate.TableRowHeight;
                     }
                 }
 
@@ -507,7 +507,7 @@ namespace RenlaDex.print.utils
                                   "                                    <Paragraph TextAlignment='Right'>代办费:" + dsMoney + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 if (ghHs.SzList != null && ghHs.SzList.Count > 0)
                 {
@@ -527,7 +527,7 @@ namespace RenlaDex.print.utils
                                           "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sz.Money, 2) + "</Paragraph>\n" +
                                           "                                </TableCell>\n" +
                                           "                            </TableRow>\n";
-                        height += 24.11;
+                        height += GhPrintTemplate.TableRowHeight;
                     }
 
                     productListRow += "<TableRow>\n" +
@@ -538,7 +538,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>费用支出:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.SzMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 productListRow += "<TableRow>\n" +
@@ -549,7 +549,7 @@ namespace RenlaDex.print.utils
                                   "                                    <Paragraph TextAlignment='Right'>核算货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.HsMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 if (isHasTransport)
                 {
@@ -574,13 +574,13 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Left'>" + description + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 template = template.Replace("#{ProductListRow}", productListRow);
                 template = GhPrintTemplate.MakeTenantInfo(template, 743);
 
-                DoPrintWide(printDialog, template, height + 148.1 + 2, 30);
+                DoPrintWide(printDialog, template, height + GhPrintTemplate.HsBaseHeight + 2, 30);
             }
             catch (Exception ex)
             {
@@ -922,7 +922,7 @@ namespace RenlaDex.print.utils
 
             try
             {
-                double height = 172.21;
+                double height = GhPrintTemplate.GhBaseHeight;
 
                 string template = GhPrintTemplate.GhTemplateWide;
 
@@ -1202,7 +1202,7 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(gh);
-                double height = 172.21;
+                double height = GhPrintTemplate.GhBaseHeight;
                 string template = GhPrintTemplate.GhTemplateWide;
 
                 template = template.Replace("#{TenantName}", MakeTenantName(gh.PrintState.GetValueOrDefault()));

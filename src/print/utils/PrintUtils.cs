@@ -219,7 +219,7 @@ namespace RenlaDex.print.utils
                 // The starting height is a fixed base value. Each block of rows that is added
                 // raises it by its own fixed step, and the total goes to DoPrintWide as the
                 // content height.
-                double fixedDocHeight = 172.21;
+                double fixedDocHeight = PrintTemplate.ShBaseHeight;
                 string templateAsString = PrintTemplate.ShTemplateWide;
 
                 templateAsString = templateAsString.Replace("#{TenantName}", "示例代收商行(开单)");
@@ -495,7 +495,7 @@ namespace RenlaDex.print.utils
             {
                 SaveLastPrint(sh);
 
-                double fixedDocHeight = 172.21;
+                double fixedDocHeight = PrintTemplate.ShBaseHeight;
                 string templateAsString = PrintTemplate.ShTemplateWide;
 
                 templateAsString = templateAsString.Replace("#{TenantName}", MakeTenantName(sh.PrintState.GetValueOrDefault()));
@@ -1027,7 +1027,7 @@ namespace RenlaDex.print.utils
                                     "<Paragraph>" + "手机:" + XamlText(shHs.CarPhone) + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
                 templateAsString = templateAsString.Replace("#{CarNoInfoRow}", carNo);
 
@@ -1049,7 +1049,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + AveragePriceString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 ShInfoRow += "<TableRow>" +
@@ -1060,7 +1060,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.ShPayMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 string DsMoneyAsString = MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.DsMoney.GetValueOrDefault(), 2);
 
@@ -1082,7 +1082,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + DsMoneyAsString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
                 else
                 {
@@ -1102,7 +1102,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.DsMoney, 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                        fixedDocHeight += 24.11;
+                        fixedDocHeight += PrintTemplate.TableRowHeight;
                     }
                 }
 
@@ -1114,7 +1114,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "代收费:" + DsMoneyAsString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 // Without expense lines neither the rows nor their subtotal are added, and the
                 // height does not grow.
@@ -1136,7 +1136,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sz.Money, 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                        fixedDocHeight += 24.11;
+                        fixedDocHeight += PrintTemplate.TableRowHeight;
                     }
                     ShInfoRow += "<TableRow>" +
                             "<TableCell Style='{StaticResource BorderedCell}'>" +
@@ -1146,7 +1146,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "费用支出:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.SzMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 ShInfoRow += "<TableRow>" +
@@ -1157,7 +1157,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "核算货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.HsMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 // With transport, the remark and void mark go into the transport block's own
                 // fields. Without it, they become the last table row.
@@ -1185,7 +1185,7 @@ namespace RenlaDex.print.utils
                             "<Paragraph TextAlignment='Left'>" + DescText + "</Paragraph>" +
                         "</TableCell>" +
                     "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 templateAsString = templateAsString.Replace("#{ProductListRow}", ShInfoRow);
@@ -1193,7 +1193,7 @@ namespace RenlaDex.print.utils
                 templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 // The final height is the rows' total plus fixed header and padding amounts.
-                DoPrintWide(printDialog, templateAsString, fixedDocHeight + 148.1 + 2, 30);
+                DoPrintWide(printDialog, templateAsString, fixedDocHeight + PrintTemplate.HsBaseHeight + 2, 30);
             }
             catch (Exception e)
             {
