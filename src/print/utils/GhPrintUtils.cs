@@ -1037,8 +1037,8 @@ namespace RenlaDex.print.utils
 
         /// <summary>
         /// Prints an order, weighing or payment slip for a Gh depending on PrintState. 1/2 prints
-        /// the order section (printSize 1). 4/5 prints the weighing section (printSize 2). 6/7
-        /// prints weighing plus payment (printSize 3). The section that matches printSize gets the
+        /// the order section (fontSizeFactor 1). 4/5 prints the weighing section (fontSizeFactor 2). 6/7
+        /// prints weighing plus payment (fontSizeFactor 3). The section that matches fontSizeFactor gets the
         /// large font. Any other state prints only the header with an empty serial.
         /// </summary>
         public static void PrintGh(Gh gh, bool isDirectly)
@@ -1064,21 +1064,21 @@ namespace RenlaDex.print.utils
                 {
                     SaveLastPrint(gh);
                     string ghPx = "";
-                    int printSize = 1;
+                    int fontSizeFactor = 1;
                     if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 3;
+                        fontSizeFactor = 3;
                     }
                     else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 1;
+                        fontSizeFactor = 1;
                     }
                     else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 2;
+                        fontSizeFactor = 2;
                     }
 
                     string template = GhPrintTemplate.GhTemplate;
@@ -1096,9 +1096,9 @@ namespace RenlaDex.print.utils
                     {
                         kdRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
                                  "商品:" + EscapeXml(gh.ProductName) +
-                                 "<LineBreak />价格:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (printSize == 1 ? "</Run>" : "") +
-                                 "<LineBreak />车号:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.CarNo) + (printSize == 1 ? "</Run>" : "") +
-                                 "<LineBreak />皮重:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 1 ? "</Run>" : "") + "kg" +
+                                 "<LineBreak />价格:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (fontSizeFactor == 1 ? "</Run>" : "") +
+                                 "<LineBreak />车号:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.CarNo) + (fontSizeFactor == 1 ? "</Run>" : "") +
+                                 "<LineBreak />皮重:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (fontSizeFactor == 1 ? "</Run>" : "") + "kg" +
                                  (!string.IsNullOrWhiteSpace(gh.KdDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.KdDesc)) : "");
 
                         if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
@@ -1129,18 +1129,18 @@ namespace RenlaDex.print.utils
                                 "<LineBreak />车号:" + EscapeXml(gh.CarNo) +
                                 (!string.IsNullOrWhiteSpace(gh.KdDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.KdDesc)) : "") + "</Paragraph>";
 
-                            czRow += "皮重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
-                                     "<LineBreak />毛重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.GrossWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
-                                     "<LineBreak />净重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsSj +
-                                     "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
+                            czRow += "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
+                                     "<LineBreak />毛重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.GrossWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
+                                     "<LineBreak />净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + weightAsSj +
+                                     "<LineBreak />金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
                         }
                         else
                         {
                             czRow += "商品:" + EscapeXml(gh.ProductName) +
-                                     "<LineBreak />数量:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsSj +
-                                     "<LineBreak />价格:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (printSize == 2 ? "</Run>" : "") +
-                                     "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
+                                     "<LineBreak />数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + weightAsSj +
+                                     "<LineBreak />价格:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (fontSizeFactor == 2 ? "</Run>" : "") +
+                                     "<LineBreak />金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
                         }
 
@@ -1158,8 +1158,8 @@ namespace RenlaDex.print.utils
                     if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         fkRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                        fkRow += "付款:" + (printSize == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.PayMoney.GetValueOrDefault(), 2) + (printSize == 3 ? "</Run>" : "") +
-                                 "<LineBreak/>方式:" + (printSize == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.ZFFS) + (printSize == 3 ? "</Run>" : "");
+                        fkRow += "付款:" + (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.PayMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") +
+                                 "<LineBreak/>方式:" + (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.ZFFS) + (fontSizeFactor == 3 ? "</Run>" : "");
 
                         fkRow += !string.IsNullOrWhiteSpace(gh.FkDesc) ? "<LineBreak />备注:" + EscapeXml(gh.FkDesc) : "";
 
