@@ -1,6 +1,7 @@
 using RenlaDex.common;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
+using RenlaDex.gh.model;
 using RenlaDex.print.model;
 using RenlaDex.sz.model;
 using System;
@@ -36,7 +37,7 @@ namespace RenlaDex.print.utils {
         /// <summary>
         /// 空间变大的签字区域html
         /// </summary>
-        private static string SigninAreaWide = @"                    <Table Margin='0'>
+        private static string SignatureAreaWide = @"                    <Table Margin='0'>
                         <TableRowGroup>
                             <TableRow>
                                 <TableCell>
@@ -86,7 +87,7 @@ namespace RenlaDex.print.utils {
         /// <summary>
         /// 表格宽度设置，2021-09-02新版
         /// </summary>
-        public static string TableColumnWithGrossRow2 = @"                        <Table.Columns>
+        public static string TableColumnWithWeightRow = @"                        <Table.Columns>
                             <TableColumn Width='1*' />
                             <TableColumn Width='1.5*' />
                             <TableColumn Width='2*' />
@@ -240,7 +241,7 @@ namespace RenlaDex.print.utils {
                             #{tableColumnsWidthRow}                        <TableRowGroup>
                             #{TableHeadRow}                            #{KdInfoRow}                            #{FkInfoRow}                            #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -440,7 +441,7 @@ namespace RenlaDex.print.utils {
                             #{ProductListRow}
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -481,7 +482,7 @@ namespace RenlaDex.print.utils {
                             </TableRow>
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -600,7 +601,7 @@ namespace RenlaDex.print.utils {
                         <TableRowGroup>
                              #{SzRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -681,7 +682,7 @@ namespace RenlaDex.print.utils {
                         <TableRowGroup>
                              #{JsRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + @"                </TableCell>
+" + SignatureAreaWide + @"                </TableCell>
             </TableRow>
         </TableRowGroup>
     </Table>
@@ -746,7 +747,7 @@ namespace RenlaDex.print.utils {
         public static string MakeSzTitle(string template, SzOrder szOrder, bool isDirectly) {
             // A PrintState of 11 is treated as voided. This decides both the print-time text and,
             // in MakeSzOrderContentWide, whether a void note is added.
-            bool isRejected = szOrder.PrintState == 11 && szOrder.PrintState.HasValue;
+            bool isRejected = szOrder.PrintState == PrintStateConstants.PrintStateSzZf && szOrder.PrintState.HasValue;
             // Every value carries its label here, because the wide voucher templates contain only
             // bare placeholders. A blank batch code turns the batch placeholder into an empty
             // string, leaving that cell empty.
@@ -807,7 +808,7 @@ namespace RenlaDex.print.utils {
             // produced only for PrintState 11, and any other state passes null, so only the remark
             // prints.
             return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
-                szOrder.PrintState == 11 && szOrder.PrintState.HasValue
+                szOrder.PrintState == PrintStateConstants.PrintStateSzZf && szOrder.PrintState.HasValue
                     ? PrintUtils.MakeZfBz(szOrder.RejectedTime ?? default(DateTime), szOrder.RejectedDesc) : null, 3);
         }
 
@@ -914,36 +915,36 @@ namespace RenlaDex.print.utils {
             string fontMode = PrintConfig.Get("print_font_mode");
             //========设置字体显示外层表格值========
             string fontSize = "15";
-            string fontSizeTitle = "25";
-            string fontSizeLarge = "19";
+            string fontSizeLarge = "25";
+            string fontSizeTitle = "19";
             // Only "15", "14" and "12.5" are recognised. Any other value, including null, keeps
             // the initial 15/25/19 set, which is the same as "15". A new size needs its own case,
             // or it silently prints at 15.
             switch (fontSizePrint) {
                 case "15":
                     fontSize = "15";
-                    fontSizeTitle = "25";
-                    fontSizeLarge = "19";
+                    fontSizeLarge = "25";
+                    fontSizeTitle = "19";
                     break;
                 case "14":
                     fontSize = "14";
-                    fontSizeTitle = "24";
-                    fontSizeLarge = "18";
+                    fontSizeLarge = "24";
+                    fontSizeTitle = "18";
                     break;
                 case "12.5":
                     fontSize = "12.5";
-                    fontSizeTitle = "22";
-                    fontSizeLarge = "16.5";
+                    fontSizeLarge = "22";
+                    fontSizeTitle = "16.5";
                     break;
             }
-            // #{FontSizeTitle} receives the value held in fontSizeLarge. For example, setting "15"
+            // #{FontSizeTitle} receives the value held in fontSizeTitle. For example, setting "15"
             // puts 19 into #{FontSizeTitle}, while 25 is kept for the #{FontSizeLarge} step below.
-            template = template.Replace("#{FontSize}", fontSize).Replace("#{FontSizeTitle}", fontSizeLarge);
+            template = template.Replace("#{FontSize}", fontSize).Replace("#{FontSizeTitle}", fontSizeTitle);
             // In font mode "2", or when no mode is set, the large runs (order number, buyer and
-            // seller) get the title size, which is 25 at setting "15". In any other mode they get
+            // seller) get the large size, which is 25 at setting "15". In any other mode they get
             // the body size, so they print no larger than the surrounding text.
             if (fontMode == "2" || string.IsNullOrWhiteSpace(fontMode)) {
-                template = template.Replace("#{FontSizeLarge}", fontSizeTitle);
+                template = template.Replace("#{FontSizeLarge}", fontSizeLarge);
             } else {
                 template = template.Replace("#{FontSizeLarge}", fontSize);
             }

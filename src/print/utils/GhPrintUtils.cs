@@ -134,10 +134,10 @@ namespace RenlaDex.print.utils
                     if (gh.Selected.GetValueOrDefault(true))
                     {
                         ghCount++;
-                        string weightAsQs = "";
+                        string weightAsSj = "";
                         if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
                         {
-                            weightAsQs = "/" + gh.WeightAsSj;
+                            weightAsSj = "/" + gh.WeightAsSj;
                         }
                         hsXq += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         hsXq += "No." + gh.KdPxAsString + "-<Run FontSize='#{FontSizeLarge}'>" + gh.VipPxAsString +
@@ -149,11 +149,11 @@ namespace RenlaDex.print.utils
                             hsXq += "<LineBreak/>车号:" + EscapeXml(gh.CarNo) +
                                     "<LineBreak/>皮重:" + gh.TareWeight.GetValueOrDefault() +
                                     "kg<LineBreak />毛重:" + gh.GrossWeight.GetValueOrDefault() + "kg";
-                            hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                            hsXq += "<LineBreak/>净重:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsSj;
                         }
                         else
                         {
-                            hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsQs;
+                            hsXq += "<LineBreak/>数量:" + gh.Weight.GetValueOrDefault() + "kg" + weightAsSj;
                         }
                         hsXq += "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault());
                         hsXq += "<LineBreak/>金额:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2);
@@ -164,7 +164,7 @@ namespace RenlaDex.print.utils
                 }
 
                 string totalWeightText = "";
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     // Unit "1" also shows jin at 2 per kg. Example: 150 kg shows as
                     // 150kg/300斤/0.15t.
@@ -319,7 +319,7 @@ namespace RenlaDex.print.utils
                         {
                             sb.Append("<Paragraph TextAlignment='Left' BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>备注:").Append(EscapeXml(ghHs.Description));
                         }
-                        if (ghHs.PrintState.GetValueOrDefault() == 9)
+                        if (ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf)
                         {
                             if (sb.Length == 0)
                             {
@@ -350,7 +350,7 @@ namespace RenlaDex.print.utils
                                 "</Paragraph><Paragraph TextAlignment='Left' BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>接货人:" + EscapeXml(ghHs.Receiver) +
                                 "<LineBreak/>手机:<Run FontSize='#{FontSizeLarge}'>" + EscapeXml(ghHs.ReceiverPhone) +
                                 "</Run><LineBreak/>备注:" + EscapeXml(ghHs.Description);
-                        if (ghHs.PrintState.GetValueOrDefault() == 9)
+                        if (ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf)
                         {
                             hsXq += "<LineBreak/>作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeName) + " " + ghHs.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(ghHs.RejectedDesc);
                         }
@@ -386,7 +386,7 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(ghHs);
-                bool isHasZf = ghHs.PrintState.GetValueOrDefault() == 9;
+                bool isHasZf = ghHs.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateGhHsZf;
                 string template = GhPrintTemplate.GhHsTemplateWide;
                 bool isHasTransport = false;
                 if (!string.IsNullOrWhiteSpace(ghHs.CarNo))
@@ -423,7 +423,7 @@ namespace RenlaDex.print.utils
                                     "                                    <Paragraph>手机:" + EscapeXml(ghHs.CarPhone) + "</Paragraph>\n" +
                                     "                                </TableCell>\n" +
                                     "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
                 template = template.Replace("#{CarNoInfoRow}", carNoInfoRow);
 
@@ -444,7 +444,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.Money, 2) + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 productListRow += "<TableRow>\n" +
@@ -456,7 +456,7 @@ namespace RenlaDex.print.utils
                                   "&#xa0;&#xa0;货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.GhMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 string dsMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.DsMoney.GetValueOrDefault(), 2);
                 if (ghHs.HsMode.GetValueOrDefault() == 1)
@@ -475,7 +475,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>" + dsMoney + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
                 else
                 {
@@ -495,7 +495,7 @@ namespace RenlaDex.print.utils
                                           "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.DsMoney, 2) + "</Paragraph>\n" +
                                           "                                </TableCell>\n" +
                                           "                            </TableRow>\n";
-                        height += 24.11;
+                        height += GhPrintTemplate.TableRowHeight;
                     }
                 }
 
@@ -507,7 +507,7 @@ namespace RenlaDex.print.utils
                                   "                                    <Paragraph TextAlignment='Right'>代办费:" + dsMoney + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 if (ghHs.SzList != null && ghHs.SzList.Count > 0)
                 {
@@ -527,7 +527,7 @@ namespace RenlaDex.print.utils
                                           "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sz.Money, 2) + "</Paragraph>\n" +
                                           "                                </TableCell>\n" +
                                           "                            </TableRow>\n";
-                        height += 24.11;
+                        height += GhPrintTemplate.TableRowHeight;
                     }
 
                     productListRow += "<TableRow>\n" +
@@ -538,7 +538,7 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Right'>费用支出:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.SzMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 productListRow += "<TableRow>\n" +
@@ -549,7 +549,7 @@ namespace RenlaDex.print.utils
                                   "                                    <Paragraph TextAlignment='Right'>核算货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(ghHs.HsMoney.GetValueOrDefault(), 2) + "</Paragraph>\n" +
                                   "                                </TableCell>\n" +
                                   "                            </TableRow>\n";
-                height += 24.11;
+                height += GhPrintTemplate.TableRowHeight;
 
                 if (isHasTransport)
                 {
@@ -574,13 +574,13 @@ namespace RenlaDex.print.utils
                                       "                                    <Paragraph TextAlignment='Left'>" + description + "</Paragraph>\n" +
                                       "                                </TableCell>\n" +
                                       "                            </TableRow>\n";
-                    height += 24.11;
+                    height += GhPrintTemplate.TableRowHeight;
                 }
 
                 template = template.Replace("#{ProductListRow}", productListRow);
                 template = GhPrintTemplate.MakeTenantInfo(template, 743);
 
-                DoPrintWide(printDialog, template, height + 148.1 + 2, 30);
+                DoPrintWide(printDialog, template, height + GhPrintTemplate.HsBaseHeight + 2, 30);
             }
             catch (Exception ex)
             {
@@ -635,7 +635,7 @@ namespace RenlaDex.print.utils
 
                  template = template.Replace("#{JsInfo}", orderInfoRow);
 
-                 bool isHasZf = szOrder.PrintState.GetValueOrDefault() == 11;
+                 bool isHasZf = szOrder.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateSzZf;
 
                  StringBuilder sb = new StringBuilder("");
                  if (!string.IsNullOrWhiteSpace(szOrder.Description) || isHasZf)
@@ -696,10 +696,10 @@ namespace RenlaDex.print.utils
 
         /// <summary>
         /// Prints a customer payment slip. States 12/13 are settlements showing any discount, 14/15
-        /// are prepayments, and 16 is a refund shown as an absolute amount. ab above zero is shown
+        /// are prepayments, and 16 is a refund shown as an absolute amount. accountBalance above zero is shown
         /// as prepaid balance; otherwise its absolute value is shown as amount owed.
         /// </summary>
-        public static void PrintVipJs(VipPay vipPay, double ab, bool isDirectly)
+        public static void PrintVipJs(VipPay vipPay, double accountBalance, bool isDirectly)
         {
             if (vipPay == null || IsZf(vipPay.PrintState.GetValueOrDefault()))
             {
@@ -730,7 +730,7 @@ namespace RenlaDex.print.utils
                        template = template.Replace("#{TenantName}", MakeTenantNameLarge()).Replace("#{TitleInfo}", titleInfo);
 
                        string orderInfoRow = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>";
-                       if (vipPay.PrintState.GetValueOrDefault() == 12 || vipPay.PrintState.GetValueOrDefault() == 13)
+                       if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJs || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2) + "</Run>";
                            if (vipPay.PayDiscountMoney.GetValueOrDefault() > 0)
@@ -739,12 +739,12 @@ namespace RenlaDex.print.utils
                            }
                            orderInfoRow += "<LineBreak/>支付方式:" + EscapeXml(vipPay.ZFFS);
                        }
-                       else if (vipPay.PrintState.GetValueOrDefault() == 14 || vipPay.PrintState.GetValueOrDefault() == 15)
+                       else if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2) + "</Run>";
                            orderInfoRow += "<LineBreak/>支付方式:" + EscapeXml(vipPay.ZFFS);
                        }
-                       else if (vipPay.PrintState.GetValueOrDefault() == 16)
+                       else if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateTk)
                        {
                            orderInfoRow += "金额:<Run FontSize='#{FontSizeLarge}'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(vipPay.PayMoney.GetValueOrDefault()), 2) + "</Run>";
                            orderInfoRow += "<LineBreak/>退款方式:" + EscapeXml(vipPay.ZFFS);
@@ -754,9 +754,9 @@ namespace RenlaDex.print.utils
                        template = template.Replace("#{JsInfo}", orderInfoRow);
 
                        string vipInfoRow = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>";
-                       vipInfoRow += "客户:" + EscapeXml(vipPay.VipName) + "&#xa0;&#xa0;" + (ab > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(ab), 2);
+                       vipInfoRow += "客户:" + EscapeXml(vipPay.VipName) + "&#xa0;&#xa0;" + (accountBalance > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(accountBalance), 2);
                        vipInfoRow += "</Paragraph>";
-                       bool isHasZf = vipPay.PrintState.GetValueOrDefault() == 13 || vipPay.PrintState.GetValueOrDefault() == 15;
+                       bool isHasZf = vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf;
                        // When the settled date differs from the recorded time, the settled date is
                        // printed as well.
                        bool isHasDate = vipPay.RecordedTime != vipPay.CreatedTime;
@@ -811,7 +811,7 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(vipPay);
-                bool isHasZf = vipPay.PrintState.GetValueOrDefault() == 13 || vipPay.PrintState.GetValueOrDefault() == 15;
+                bool isHasZf = vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf;
                 string template = PrintTemplate.JsTemplateWide;
 
 
@@ -824,7 +824,7 @@ namespace RenlaDex.print.utils
                     .Replace("#{PrintTime}", "打印时间:" + MakePrintTime(isDirectly, vipPay.CreatedTime.GetValueOrDefault(), isHasZf, vipPay.RejectedTime.GetValueOrDefault()));
 
 
-                if (vipPay.PrintState.GetValueOrDefault() == 12 || vipPay.PrintState.GetValueOrDefault() == 13)
+                if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJs || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateJsZf)
                 {
                     string jeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayMoney.GetValueOrDefault(), 2);
                     string zkjeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(vipPay.PayDiscountMoney.GetValueOrDefault(), 2);
@@ -864,7 +864,7 @@ namespace RenlaDex.print.utils
                 else
                 {
                     // For other states #{JsRow} is left unreplaced in the template.
-                    if (vipPay.PrintState.GetValueOrDefault() == 14 || vipPay.PrintState.GetValueOrDefault() == 15 || vipPay.PrintState.GetValueOrDefault() == 16)
+                    if (vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateYfZf || vipPay.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateTk)
                     {
                         string jeStr = MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(vipPay.PayMoney.GetValueOrDefault()), 2);
                         string jsRow = "<TableRow>\n" +
@@ -922,7 +922,7 @@ namespace RenlaDex.print.utils
 
             try
             {
-                double height = 172.21;
+                double height = GhPrintTemplate.GhBaseHeight;
 
                 string template = GhPrintTemplate.GhTemplateWide;
 
@@ -1037,8 +1037,8 @@ namespace RenlaDex.print.utils
 
         /// <summary>
         /// Prints an order, weighing or payment slip for a Gh depending on PrintState. 1/2 prints
-        /// the order section (printSize 1). 4/5 prints the weighing section (printSize 2). 6/7
-        /// prints weighing plus payment (printSize 3). The section that matches printSize gets the
+        /// the order section (fontSizeFactor 1). 4/5 prints the weighing section (fontSizeFactor 2). 6/7
+        /// prints weighing plus payment (fontSizeFactor 3). The section that matches fontSizeFactor gets the
         /// large font. Any other state prints only the header with an empty serial.
         /// </summary>
         public static void PrintGh(Gh gh, bool isDirectly)
@@ -1064,21 +1064,21 @@ namespace RenlaDex.print.utils
                 {
                     SaveLastPrint(gh);
                     string ghPx = "";
-                    int printSize = 1;
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                    int fontSizeFactor = 1;
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 3;
+                        fontSizeFactor = 3;
                     }
-                    else if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2)
+                    else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 1;
+                        fontSizeFactor = 1;
                     }
-                    else if (gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         ghPx = gh.KdPxAsString;
-                        printSize = 2;
+                        fontSizeFactor = 2;
                     }
 
                     string template = GhPrintTemplate.GhTemplate;
@@ -1092,16 +1092,16 @@ namespace RenlaDex.print.utils
 
 
                     string kdRow = "";
-                    if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                     {
                         kdRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
                                  "商品:" + EscapeXml(gh.ProductName) +
-                                 "<LineBreak />价格:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (printSize == 1 ? "</Run>" : "") +
-                                 "<LineBreak />车号:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.CarNo) + (printSize == 1 ? "</Run>" : "") +
-                                 "<LineBreak />皮重:" + (printSize == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 1 ? "</Run>" : "") + "kg" +
+                                 "<LineBreak />价格:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (fontSizeFactor == 1 ? "</Run>" : "") +
+                                 "<LineBreak />车号:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.CarNo) + (fontSizeFactor == 1 ? "</Run>" : "") +
+                                 "<LineBreak />皮重:" + (fontSizeFactor == 1 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (fontSizeFactor == 1 ? "</Run>" : "") + "kg" +
                                  (!string.IsNullOrWhiteSpace(gh.KdDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.KdDesc)) : "");
 
-                        if (gh.PrintState.GetValueOrDefault() == 2)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf)
                         {
                             kdRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1109,16 +1109,16 @@ namespace RenlaDex.print.utils
                     }
 
                     string czRow = "";
-                    string weightAsQs = "";
+                    string weightAsSj = "";
                     if (!string.IsNullOrWhiteSpace(gh.WeightAsSj))
                     {
-                        weightAsQs = "/" + gh.WeightAsSj;
+                        weightAsSj = "/" + gh.WeightAsSj;
                     }
                     // For weighed states in gross mode, a compact order paragraph is added to
                     // kdRow before the weighing paragraph. For states 1/2 kdRow was already filled
                     // earlier, so these two paths never overlap.
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7 ||
-                        gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf ||
+                        gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
                         czRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         if (gh.IsGross)
@@ -1129,25 +1129,25 @@ namespace RenlaDex.print.utils
                                 "<LineBreak />车号:" + EscapeXml(gh.CarNo) +
                                 (!string.IsNullOrWhiteSpace(gh.KdDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.KdDesc)) : "") + "</Paragraph>";
 
-                            czRow += "皮重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
-                                     "<LineBreak />毛重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.GrossWeight + (printSize == 2 ? "</Run>" : "") + "kg" +
-                                     "<LineBreak />净重:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsQs +
-                                     "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
+                            czRow += "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
+                                     "<LineBreak />毛重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.GrossWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
+                                     "<LineBreak />净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + weightAsSj +
+                                     "<LineBreak />金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
                         }
                         else
                         {
                             czRow += "商品:" + EscapeXml(gh.ProductName) +
-                                     "<LineBreak />数量:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (printSize == 2 ? "</Run>" : "") + "kg" + weightAsQs +
-                                     "<LineBreak />价格:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (printSize == 2 ? "</Run>" : "") +
-                                     "<LineBreak />金额:" + (printSize == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (printSize == 2 ? "</Run>" : "") +
+                                     "<LineBreak />数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + gh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + weightAsSj +
+                                     "<LineBreak />价格:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.ConvertToPriceString(gh.Price.GetValueOrDefault()) + (fontSizeFactor == 2 ? "</Run>" : "") +
+                                     "<LineBreak />金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                      (!string.IsNullOrWhiteSpace(gh.CzDesc) ? ("<LineBreak />备注:" + EscapeXml(gh.CzDesc)) : "");
                         }
 
                         // Void notes are attached to the section of the matching voided state: 2
                         // goes on order, 5 on weighing, 7 on payment. This branch is reached only
                         // through callers that bypass IsZf.
-                        if (gh.PrintState.GetValueOrDefault() == 5)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                         {
                             czRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1155,15 +1155,15 @@ namespace RenlaDex.print.utils
                     }
 
                     string fkRow = "";
-                    if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                     {
                         fkRow += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                        fkRow += "付款:" + (printSize == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.PayMoney.GetValueOrDefault(), 2) + (printSize == 3 ? "</Run>" : "") +
-                                 "<LineBreak/>方式:" + (printSize == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.ZFFS) + (printSize == 3 ? "</Run>" : "");
+                        fkRow += "付款:" + (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(gh.PayMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") +
+                                 "<LineBreak/>方式:" + (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + EscapeXml(gh.ZFFS) + (fontSizeFactor == 3 ? "</Run>" : "");
 
                         fkRow += !string.IsNullOrWhiteSpace(gh.FkDesc) ? "<LineBreak />备注:" + EscapeXml(gh.FkDesc) : "";
 
-                        if (gh.PrintState.GetValueOrDefault() == 7)
+                        if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                         {
                             fkRow += "<LineBreak />作废:(" + EscapeXml(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + gh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeXml(gh.RejectedDesc);
                         }
@@ -1202,25 +1202,25 @@ namespace RenlaDex.print.utils
             try
             {
                 SaveLastPrint(gh);
-                double height = 172.21;
+                double height = GhPrintTemplate.GhBaseHeight;
                 string template = GhPrintTemplate.GhTemplateWide;
 
                 template = template.Replace("#{TenantName}", MakeTenantName(gh.PrintState.GetValueOrDefault()));
 
 
                 string ghPx = "";
-                if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                 {
                     ghPx = gh.KdPxAsString;
                 }
-                else if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2
-                                                                || gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                else if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf
+                                                                || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                 {
                     ghPx = gh.KdPxAsString;
                 }
 
-                bool isHasZf = gh.PrintState.GetValueOrDefault() == 7
-                               || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 5;
+                bool isHasZf = gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf
+                               || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf;
                 template = template.Replace("#{VipName}", "买方:" + EscapeXml(gh.VipName)).Replace("#{Seller}", "卖方:" + EscapeXml(gh.Seller))
                     .Replace("#{CreatedTime}", "录入时间:" + gh.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                     .Replace("#{EmployeeInfo}", "职员:" + EscapeXml(gh.EmployeeCode))
@@ -1242,7 +1242,7 @@ namespace RenlaDex.print.utils
                 if (gh.Weight.GetValueOrDefault() > 0)
                 {
                     weight = gh.Weight.GetValueOrDefault() + "kg";
-                    if (TenantConfig.GetProductWeightUnit() == "1")
+                    if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                     {
                         weight += "/" + gh.WeightByWeightUnit;
                     }
@@ -1257,10 +1257,10 @@ namespace RenlaDex.print.utils
                     moneyAsText = Dx.MoneyToUpper(gh.Money.GetValueOrDefault().ToString());
                 }
 
-                string kdInfoRow = "";
+                string description = "";
                 string czInfoRow = "";
 
-                if (gh.PrintState.GetValueOrDefault() == 1 || gh.PrintState.GetValueOrDefault() == 2 || gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKd || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateKdZf || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                 {
                     if (gh.IsGross)
                     {
@@ -1307,7 +1307,7 @@ namespace RenlaDex.print.utils
                     else
                     {
                         columnNum = 3;
-                        tableColumnsWidthRow = GhPrintTemplate.TableColumnWithGrossRow2;
+                        tableColumnsWidthRow = GhPrintTemplate.TableColumnWithWeightRow;
                         tableHeadRow = GhPrintTemplate.TableHeadWithWeightRow;
 
                         czInfoRow += "<TableRow>\n" +
@@ -1336,20 +1336,20 @@ namespace RenlaDex.print.utils
                                      "                            </TableRow>\n";
                     }
 
-                    kdInfoRow = EscapeXml(gh.KdDesc);
+                    description = EscapeXml(gh.KdDesc);
 
-                    if (gh.PrintState.GetValueOrDefault() == 4 || gh.PrintState.GetValueOrDefault() == 5)
+                    if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCz || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateCzZf)
                     {
-                        kdInfoRow = EscapeXml(gh.CzDesc);
+                        description = EscapeXml(gh.CzDesc);
                     }
 
-                    kdInfoRow += carNoRow;
+                    description += carNoRow;
                     height += 48.22;
                 }
 
 
                 string fkInfoRow = "";
-                if (gh.PrintState.GetValueOrDefault() == 6 || gh.PrintState.GetValueOrDefault() == 7)
+                if (gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFk || gh.PrintState.GetValueOrDefault() == PrintStateConstants.PrintStateFkZf)
                 {
                     columnNum = 4;
                     fkInfoRow += "<TableRow>\n" +
@@ -1380,7 +1380,7 @@ namespace RenlaDex.print.utils
                                  "                            </TableRow>\n";
                     // For payment states the remark is replaced by the payment note, dropping the
                     // order or weighing note and the car number.
-                    kdInfoRow = EscapeXml(gh.FkDesc);
+                    description = EscapeXml(gh.FkDesc);
                     height += 48.22;
                 }
 
@@ -1398,7 +1398,7 @@ namespace RenlaDex.print.utils
                 }
                 string descriptionRow = "                            <TableRow>\n" +
                                         "                                <TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>\n" +
-                                        "                                    <Paragraph  TextAlignment='Left'>备注:" + kdInfoRow + zfbz + "</Paragraph>\n" +
+                                        "                                    <Paragraph  TextAlignment='Left'>备注:" + description + zfbz + "</Paragraph>\n" +
                                         "                                </TableCell>\n" +
                                         "                            </TableRow>\n";
 
@@ -1501,7 +1501,7 @@ namespace RenlaDex.print.utils
         /// </summary>
         private static bool IsZf(int state)
         {
-            return (state == 2 || state == 5 || state == 7 || state == 9 || state == 11 || state == 13 || state == 15);
+            return (state == PrintStateConstants.PrintStateKdZf || state == PrintStateConstants.PrintStateCzZf || state == PrintStateConstants.PrintStateFkZf || state == PrintStateConstants.PrintStateGhHsZf || state == PrintStateConstants.PrintStateSzZf || state == PrintStateConstants.PrintStateJsZf || state == PrintStateConstants.PrintStateYfZf);
         }
 
         private static string MakeTenantNameLarge()
@@ -1516,35 +1516,35 @@ namespace RenlaDex.print.utils
         private static string MakeTenantName(int printState = 0)
         {
             string cgTitle = "";
-            if (printState == 1 || printState == 2)
+            if (printState == PrintStateConstants.PrintStateKd || printState == PrintStateConstants.PrintStateKdZf)
             {
                 cgTitle = "(开单)";
             }
-            else if (printState == 3 || printState == 4 || printState == 5)
+            else if (printState == PrintStateConstants.PrintStateQp || printState == PrintStateConstants.PrintStateCz || printState == PrintStateConstants.PrintStateCzZf)
             {
                 cgTitle = "(称重单)";
             }
-            else if (printState == 6 || printState == 7)
+            else if (printState == PrintStateConstants.PrintStateFk || printState == PrintStateConstants.PrintStateFkZf)
             {
                 cgTitle = "(付款单)";
             }
-            else if (printState == 8 || printState == 9)
+            else if (printState == PrintStateConstants.PrintStateGhHs || printState == PrintStateConstants.PrintStateGhHsZf)
             {
                 cgTitle = "(核算单)";
             }
-            else if (printState == 10 || printState == 11)
+            else if (printState == PrintStateConstants.PrintStateSz || printState == PrintStateConstants.PrintStateSzZf)
             {
                 cgTitle = "(支出单)";
             }
-            else if (printState == 12 || printState == 13)
+            else if (printState == PrintStateConstants.PrintStateJs || printState == PrintStateConstants.PrintStateJsZf)
             {
                 cgTitle = "(结算单)";
             }
-            else if (printState == 14 || printState == 15)
+            else if (printState == PrintStateConstants.PrintStateYf || printState == PrintStateConstants.PrintStateYfZf)
             {
                 cgTitle = "(预付单)";
             }
-            else if (printState == 16)
+            else if (printState == PrintStateConstants.PrintStateTk)
             {
                 cgTitle = "(退款单)";
             }
@@ -1625,7 +1625,7 @@ namespace RenlaDex.print.utils
             XmlTextReader xmlTextReader = new XmlTextReader(new StringReader(template));
             var flowDoc = System.Windows.Markup.XamlReader.Load(xmlTextReader) as FlowDocument;
             var wideSize = PrintConfig.Get("print_wide_size");
-            double pdY = printDialog.PrintableAreaHeight;
+            double printableAreaHeight = printDialog.PrintableAreaHeight;
             var paginator = ((IDocumentPaginatorSource)flowDoc).DocumentPaginator;
             if (wideSize != "11")
             {
@@ -1642,32 +1642,32 @@ namespace RenlaDex.print.utils
                 // 351.999.
                 if (wideSize == "16")
                 {
-                    pdY = height += 10;
+                    printableAreaHeight = height += 10;
                     if (height < 351.999)
                     {
-                        pdY = height = 351.999;
+                        printableAreaHeight = height = 351.999;
                     }
                 }
                 else
                 {
                     if (wideSize == "15")
                     {
-                        pdY = 351.999;
+                        printableAreaHeight = 351.999;
                     }
                     else if (wideSize == "14")
                     {
-                        pdY = 529.066;
+                        printableAreaHeight = 529.066;
                     }
                     else if (wideSize == "13")
                     {
-                        pdY = 1058.132;
+                        printableAreaHeight = 1058.132;
                     }
 
                     // Rounds up to the next whole multiple of the sheet height. Example: height
-                    // 400 with pdY 351.999 gives (1+1)×351.999 = 703.998. A height that is already
+                    // 400 with printableAreaHeight 351.999 gives (1+1)×351.999 = 703.998. A height that is already
                     // an exact multiple still gains one extra sheet. For any size not listed here,
-                    // pdY stays at the printer's printable height.
-                    height = (Math.Floor(height / pdY) + 1) * pdY;
+                    // printableAreaHeight stays at the printer's printable height.
+                    height = (Math.Floor(height / printableAreaHeight) + 1) * printableAreaHeight;
                 }
                 printDialog.PrintTicket.PageMediaSize = new PageMediaSize(printDialog.PrintableAreaWidth, height);
             }

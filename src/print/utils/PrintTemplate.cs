@@ -12,7 +12,7 @@ using RenlaDex.sz.model;
 namespace RenlaDex.print.utils
 {
 	/// <summary>
-	/// Static field initializers run in textual order, so SigninAreaWide and TenantInfoBottomWide
+	/// Static field initializers run in textual order, so SignatureAreaWide and TenantInfoBottomWide
 	/// must stay declared above the wide templates that concatenate them. If they are moved below,
 	/// those templates are built while the fields are still null, and the signature and address
 	/// blocks silently drop out.
@@ -26,7 +26,7 @@ namespace RenlaDex.print.utils
 
         #region 新版模板变量
         //签字区域宽版
-        private static string SigninAreaWide =
+        private static string SignatureAreaWide =
             @"                    <Table Margin='0'>
                         <TableRowGroup>
                             <TableRow>
@@ -284,7 +284,7 @@ namespace RenlaDex.print.utils
                             #{tableColumnsWidthRow}                        <TableRowGroup>
                             #{TableHeadRow}                            #{CjInfoRow}                            #{FkInfoRow}                            #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide +
+" + SignatureAreaWide +
         "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
         TenantInfoBottomWide + "</FlowDocument>\n";
         #endregion
@@ -482,7 +482,7 @@ namespace RenlaDex.print.utils
                             #{ProductListRow}
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide +
+" + SignatureAreaWide +
         "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
         TenantInfoBottomWide + "#{TransportInfo}</FlowDocument>";
         /// <summary>
@@ -524,7 +524,7 @@ namespace RenlaDex.print.utils
                             </TableRow>
                         </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" + TenantInfoBottomWide;
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" + TenantInfoBottomWide;
         #endregion
 
         #region 结算单模板
@@ -642,7 +642,7 @@ namespace RenlaDex.print.utils
                         <TableRowGroup>
                              #{SzRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
                         TenantInfoBottomWide + "</FlowDocument>\n";
         /// <summary>
         /// This also uses a three-column body table, so the #{JsRow} content and the remark row
@@ -720,7 +720,7 @@ namespace RenlaDex.print.utils
                         <TableRowGroup>
                              #{JsRow}                             #{DescriptionRow}                        </TableRowGroup>
                     </Table>
-" + SigninAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
+" + SignatureAreaWide + "                </TableCell>\n            </TableRow>\n        </TableRowGroup>\n    </Table>\n" +
                         TenantInfoBottomWide + "</FlowDocument>\n";
 
         #endregion
@@ -777,7 +777,7 @@ namespace RenlaDex.print.utils
         {
             // PrintState 11 is treated as a voided order. It switches the print-time text to use
             // RejectedTime and, in MakeSzOrderContentWide, adds the void note.
-            bool isRejected = szOrder.PrintState == 11;
+            bool isRejected = szOrder.PrintState == (int)SHPrintState.EnumState.zx_zf;
             // A null CreatedTime is formatted as DateTime's default, 0001-01-01 00:00:00, rather
             // than failing.
             return
@@ -821,7 +821,7 @@ namespace RenlaDex.print.utils
             // The remark row spans 3 columns to match the three-column SzTemplateWide body table.
             // The void note is passed only for orders in state 11.
             return MakeBzWide(template, SecurityElement.Escape(szOrder.Description),
-                (szOrder.PrintState == 11 ? PrintUtils.MakeZfBz(szOrder.RejectedTime.GetValueOrDefault(), szOrder.RejectedDesc) : null), 3D);
+                (szOrder.PrintState == (int)SHPrintState.EnumState.zx_zf ? PrintUtils.MakeZfBz(szOrder.RejectedTime.GetValueOrDefault(), szOrder.RejectedDesc) : null), 3D);
         }
         
         /// <summary>
@@ -831,12 +831,12 @@ namespace RenlaDex.print.utils
         /// </summary>
         public static string MakeTenantInfo(string template)
         {
-            string printPrintTenantAddress = PrintConfig.Get("print_tenant_address");
+            string printTenantAddress = PrintConfig.Get("print_tenant_address");
             string printTenantMobilePhone = PrintConfig.Get("print_tenant_mobile_phone");
             string printTenantTelephone = PrintConfig.Get("print_tenant_telephone");
             // When all three settings hide their line, the placeholder is removed entirely rather
             // than leaving an empty bordered paragraph.
-            if (!string.IsNullOrWhiteSpace(printPrintTenantAddress) && printPrintTenantAddress != "1"
+            if (!string.IsNullOrWhiteSpace(printTenantAddress) && printTenantAddress != "1"
                 && !string.IsNullOrWhiteSpace(printTenantMobilePhone) && printTenantMobilePhone != "1"
                 && !string.IsNullOrWhiteSpace(printTenantTelephone) && printTenantTelephone != "1")
             {
@@ -864,7 +864,7 @@ namespace RenlaDex.print.utils
                 hadTelephone = true;
                 sb.Append("电话:").Append(SecurityElement.Escape(tenantInfo.TelPhone));
             }
-            if (string.IsNullOrWhiteSpace(printPrintTenantAddress) || printPrintTenantAddress == "1")
+            if (string.IsNullOrWhiteSpace(printTenantAddress) || printTenantAddress == "1")
             {
                 // The address follows a break only if at least one phone line was written before
                 // it.
@@ -885,10 +885,10 @@ namespace RenlaDex.print.utils
         /// </summary>
         public static string MakeTenantInfoForTest(string template)
         {
-            string printPrintTenantAddress = PrintConfig.Get("print_tenant_address");
+            string printTenantAddress = PrintConfig.Get("print_tenant_address");
             string printTenantMobilePhone = PrintConfig.Get("print_tenant_mobile_phone");
             string printTenantTelephone = PrintConfig.Get("print_tenant_telephone");
-            if (!string.IsNullOrWhiteSpace(printPrintTenantAddress) && printPrintTenantAddress != "1"
+            if (!string.IsNullOrWhiteSpace(printTenantAddress) && printTenantAddress != "1"
                 && !string.IsNullOrWhiteSpace(printTenantMobilePhone) && printTenantMobilePhone != "1"
                 && !string.IsNullOrWhiteSpace(printTenantTelephone) && printTenantTelephone != "1")
             {
@@ -911,7 +911,7 @@ namespace RenlaDex.print.utils
                 hadTelephone = true;
                 sb.Append("电话:").Append("010-*****999");
             }
-            if (string.IsNullOrWhiteSpace(printPrintTenantAddress) || printPrintTenantAddress == "1")
+            if (string.IsNullOrWhiteSpace(printTenantAddress) || printTenantAddress == "1")
             {
                 if (hadMobilePhone || hadTelephone)
                 {

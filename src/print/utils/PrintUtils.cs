@@ -219,7 +219,7 @@ namespace RenlaDex.print.utils
                 // The starting height is a fixed base value. Each block of rows that is added
                 // raises it by its own fixed step, and the total goes to DoPrintWide as the
                 // content height.
-                double fixedDocHeight = 172.21;
+                double fixedDocHeight = PrintTemplate.ShBaseHeight;
                 string templateAsString = PrintTemplate.ShTemplateWide;
 
                 templateAsString = templateAsString.Replace("#{TenantName}", "示例代收商行(开单)");
@@ -278,11 +278,11 @@ namespace RenlaDex.print.utils
                 templateAsString = templateAsString.Replace("#{CjInfoRow}", CjInfoRow);
                 templateAsString = templateAsString.Replace("#{FkInfoRow}", FkInfoRow);
 
-                string sh_cj_cjdesc = XamlText(sh.CjDesc);
+                string Description = XamlText(sh.CjDesc);
 
                 string DescriptionRow = "<TableRow>" +
                                 "<TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>" +
-                                    "<Paragraph>" + "备注:" + sh_cj_cjdesc + "</Paragraph>" +
+                                    "<Paragraph>" + "备注:" + Description + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
                 templateAsString = templateAsString.Replace("#{DescriptionRow}", DescriptionRow);
@@ -414,12 +414,11 @@ namespace RenlaDex.print.utils
                         {
                             // On weighing and payment slips the impurity line shows the deducted
                             // weight in kg, not the ratio.
-                            string wmi = (sh.WeightMinusRatio.GetValueOrDefault() > 0 || sh.MinusWeight.GetValueOrDefault() > 0) ? 
+                            string MinusWeightInfo = (sh.WeightMinusRatio.GetValueOrDefault() > 0 || sh.MinusWeight.GetValueOrDefault() > 0) ? 
                                         "<LineBreak />去杂:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.MinusWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" : "";
 
-                            // Despite the variable name, this holds the net weight and is printed
-                            // on the net weight line.
-                            string MaoZhong = sh.NetWeight.ToString();
+                            // The net weight, printed on the net weight line.
+                            string NetWeight = sh.NetWeight.ToString();
                             string NetWeightAsSj = "";
                             if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
                             {
@@ -432,13 +431,13 @@ namespace RenlaDex.print.utils
                             if (sh.IsTareMode)
                             {
                                 CzInfo += "毛重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.GrossWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" +
-                                "<LineBreak />" + "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + wmi;
+                                "<LineBreak />" + "皮重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.TareWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + MinusWeightInfo;
                             }
                             else
                             {
-                                CzInfo += "数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + wmi;
+                                CzInfo += "数量:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + sh.Weight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + MinusWeightInfo;
                             }
-                            CzInfo += "<LineBreak />" + "净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MaoZhong + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + NetWeightAsSj +
+                            CzInfo += "<LineBreak />" + "净重:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + NetWeight + (fontSizeFactor == 2 ? "</Run>" : "") + "kg" + NetWeightAsSj +
                                 "<LineBreak />" + "金额:" + (fontSizeFactor == 2 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.Money.GetValueOrDefault(), 2) + (fontSizeFactor == 2 ? "</Run>" : "") +
                                 (string.IsNullOrWhiteSpace(sh.CzDesc) ? "" : "<LineBreak />备注:" + XamlText(sh.CzDesc));
                             if (sh.PrintState == (int)SHPrintState.EnumState.sz_zf)
@@ -452,7 +451,7 @@ namespace RenlaDex.print.utils
                         if (sh.PrintState == (int)SHPrintState.EnumState.fk || sh.PrintState == (int)SHPrintState.EnumState.fk_zf)
                         {
                             string Discount = sh.PayDiscountMoney.GetValueOrDefault() > 0 ? "<LineBreak/>抹零:" +
-                                          (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly((double)sh.PayDiscountMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" : "";
+                                          (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayDiscountMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" : "";
                             FkInfo += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                             FkInfo += "付款:" +
                                     (fontSizeFactor == 3 ? "<Run FontSize='#{FontSizeLarge}'>" : "") + MathCalculateUtil.RoundAsStringWithDecimalExactly(sh.PayMoney.GetValueOrDefault(), 2) + (fontSizeFactor == 3 ? "</Run>" : "") + "" +
@@ -496,7 +495,7 @@ namespace RenlaDex.print.utils
             {
                 SaveLastPrint(sh);
 
-                double fixedDocHeight = 172.21;
+                double fixedDocHeight = PrintTemplate.ShBaseHeight;
                 string templateAsString = PrintTemplate.ShTemplateWide;
 
                 templateAsString = templateAsString.Replace("#{TenantName}", MakeTenantName(sh.PrintState.GetValueOrDefault()));
@@ -517,9 +516,9 @@ namespace RenlaDex.print.utils
                     ;
 
                 int columnNum = 6;
-                string TableHeadWithGrossRow = string.Empty;
-                string TableColumnWithGrossRow = string.Empty;
-                string CjInfoRow = "", FkInfoRow = "", sh_cj_cjdesc = "";
+                string TableHeadRow = string.Empty;
+                string TableColumnsWidthRow = string.Empty;
+                string CjInfoRow = "", FkInfoRow = "", Description = "";
                 // Order, pending-tare, weighing and order-void slips share the product table.
                 // Payment slips take only the payment rows below.
                 if (sh.PrintState == (int)SHPrintState.EnumState.cz
@@ -541,7 +540,7 @@ namespace RenlaDex.print.utils
                     {
                         NetWeight = sh.NetWeight + "kg";
                         // Weight unit "1" adds a second net weight in that unit next to kg.
-                        if(TenantConfig.GetProductWeightUnit() == "1")
+                        if(TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                         {
                             NetWeight += "/" + sh.NetWeightByWeightUnit;
                         }
@@ -557,8 +556,8 @@ namespace RenlaDex.print.utils
                     // 5 columns with a single quantity column.
                     if (sh.IsGross)
                     {
-                        TableHeadWithGrossRow = PrintTemplate.TableHeadWithGrossRow;
-                        TableColumnWithGrossRow = PrintTemplate.TableColumnWithGrossRow;
+                        TableHeadRow = PrintTemplate.TableHeadWithGrossRow;
+                        TableColumnsWidthRow = PrintTemplate.TableColumnWithGrossRow;
                         CjInfoRow += "<TableRow>" +
                                 "<TableCell Style='{StaticResource BorderedCell}'>" +
                                     "<Paragraph TextAlignment='Center'>" + XamlText(sh.ProductName) + "</Paragraph>" +
@@ -583,8 +582,8 @@ namespace RenlaDex.print.utils
                     else
                     {
                         columnNum = 5;
-                        TableHeadWithGrossRow = PrintTemplate.TableHeadWithWeightRow;
-                        TableColumnWithGrossRow = PrintTemplate.TableColumnWithWeightRow;
+                        TableHeadRow = PrintTemplate.TableHeadWithWeightRow;
+                        TableColumnsWidthRow = PrintTemplate.TableColumnWithWeightRow;
                         CjInfoRow += "<TableRow>" +
                                 "<TableCell Style='{StaticResource BorderedCell}'>" +
                                     "<Paragraph TextAlignment='Center'>" + XamlText(sh.ProductName) + "</Paragraph>"+ 
@@ -614,12 +613,12 @@ namespace RenlaDex.print.utils
                                     "<Paragraph TextAlignment='Center'>" + MoneyPx + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
-                    sh_cj_cjdesc = XamlText(sh.CjDesc);
+                    Description = XamlText(sh.CjDesc);
                     // On weighing slips the remark comes from the weighing remark, not the order
                     // remark.
                     if (sh.PrintState == (int)SHPrintState.EnumState.sz || sh.PrintState == (int)SHPrintState.EnumState.sz_zf)
                     {
-                        sh_cj_cjdesc = XamlText(sh.CzDesc);
+                        Description = XamlText(sh.CzDesc);
                     }
                     fixedDocHeight += 48.22;
                 }
@@ -661,25 +660,25 @@ namespace RenlaDex.print.utils
                             "</TableRow>\n";
                     // The payment remark replaces any earlier remark, so a payment slip shows only
                     // the payment remark.
-                    sh_cj_cjdesc = XamlText(sh.FkDesc);
+                    Description = XamlText(sh.FkDesc);
                     fixedDocHeight += 48.22;
                 }
 
-                templateAsString = templateAsString.Replace("#{TableHeadRow}", TableHeadWithGrossRow);
-                templateAsString = templateAsString.Replace("#{tableColumnsWidthRow}", TableColumnWithGrossRow);
+                templateAsString = templateAsString.Replace("#{TableHeadRow}", TableHeadRow);
+                templateAsString = templateAsString.Replace("#{tableColumnsWidthRow}", TableColumnsWidthRow);
                 templateAsString = templateAsString.Replace("#{CjInfoRow}", CjInfoRow);
                 templateAsString = templateAsString.Replace("#{FkInfoRow}", FkInfoRow);
 
-                string sh_cj_zfbz = "";
+                string ZfBz = "";
                 if (isZf)
                 {
-                    sh_cj_zfbz += "&#xa0;&#xa0;作废:(" + XamlText(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + sh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + XamlText(sh.RejectedDesc);
+                    ZfBz += "&#xa0;&#xa0;作废:(" + XamlText(TenantInfoCache.Employee.EmployeeCode) + "&#xa0;&#xa0;" + sh.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + XamlText(sh.RejectedDesc);
                 }
                 // The remark row spans columnNum, which must equal the column count of the table
                 // head chosen above.
                 string DescriptionRow = "                            <TableRow>" +
                                 "<TableCell ColumnSpan='" + columnNum + "' Style='{StaticResource BorderedCell}'>" +
-                                    "<Paragraph TextAlignment='Left'>" + "备注:" + sh_cj_cjdesc + sh_cj_zfbz + "</Paragraph>" +
+                                    "<Paragraph TextAlignment='Left'>" + "备注:" + Description + ZfBz + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
 
@@ -722,7 +721,7 @@ namespace RenlaDex.print.utils
                     if (sh.Selected.GetValueOrDefault(true))
                     {
                         singleCount += 1;
-                        string WightMinusMoneySum = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
+                        string MinusWeightText = (sh.WeightMinusRatio > 0 || sh.MinusWeight > 0) ? "(" + sh.MinusWeight.GetValueOrDefault() + "kg)" : "";
                         string WeightRow = sh.NetWeight + "kg";
                         string NetWeightAsSj = "";
                         if (!string.IsNullOrWhiteSpace(sh.NetWeightAsSj))
@@ -735,8 +734,8 @@ namespace RenlaDex.print.utils
                             "<LineBreak/>时间:" + sh.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss") +
                             "<LineBreak/>卖方:" + XamlText(sh.CarNoOrSeller) +
                             "<LineBreak/>商品:" + XamlText(sh.ProductName) +
-                            (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + WightMinusMoneySum :
-                            "<LineBreak/>数量:" + sh.Weight + "kg" + WightMinusMoneySum
+                            (sh.IsTareMode ? "<LineBreak/>毛重:" + sh.GrossWeight + "kg<LineBreak />皮重:" + sh.TareWeight + "kg" + MinusWeightText :
+                            "<LineBreak/>数量:" + sh.Weight + "kg" + MinusWeightText
                             ) +
                             "<LineBreak/>净重:" + WeightRow + NetWeightAsSj +
                             "<LineBreak/>单价:" + MathCalculateUtil.ConvertToPriceString(sh.Price.GetValueOrDefault()) +
@@ -755,7 +754,7 @@ namespace RenlaDex.print.utils
                 // Totals are shown in kg, then in the second unit when it is enabled,
                 // then in tonnes. For example, 150 kg prints "150kg/300斤/0.15t".
                 string weightRow = MathCalculateUtil.Round(weightSum, 2) + "kg";
-                if (TenantConfig.GetProductWeightUnit() == "1")
+                if (TenantConfig.GetProductWeightUnit() == TenantConfig.WeightUnitSj)
                 {
                     weightRow += "/" + MathCalculateUtil.Round(weightSum * 2, 2) + "斤";
                     // With the second unit enabled, the average is the paid total
@@ -992,10 +991,10 @@ namespace RenlaDex.print.utils
                 
                 // The flag records whether the transport block was inserted, because its
                 // placeholders are only filled further down.
-                bool MarginTop = false;
+                bool hasTransport = false;
                 if(!string.IsNullOrWhiteSpace(shHs.CarNo))
                 {
-                    MarginTop = true;
+                    hasTransport = true;
                     templateAsString = templateAsString.Replace("#{TransportInfo}", PrintTemplate.ShHsTransportTemplateWide);
                     templateAsString = templateAsString.Replace("#{MarginTop}", "0 70 0 0");
                 }
@@ -1028,7 +1027,7 @@ namespace RenlaDex.print.utils
                                     "<Paragraph>" + "手机:" + XamlText(shHs.CarPhone) + "</Paragraph>" +
                                 "</TableCell>" +
                             "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
                 templateAsString = templateAsString.Replace("#{CarNoInfoRow}", carNo);
 
@@ -1050,7 +1049,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + AveragePriceString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 ShInfoRow += "<TableRow>" +
@@ -1061,7 +1060,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.ShPayMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 string DsMoneyAsString = MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.DsMoney.GetValueOrDefault(), 2);
 
@@ -1083,7 +1082,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + DsMoneyAsString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
                 else
                 {
@@ -1103,7 +1102,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(product.DsMoney, 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                        fixedDocHeight += 24.11;
+                        fixedDocHeight += PrintTemplate.TableRowHeight;
                     }
                 }
 
@@ -1115,7 +1114,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "代收费:" + DsMoneyAsString + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 // Without expense lines neither the rows nor their subtotal are added, and the
                 // height does not grow.
@@ -1137,7 +1136,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + MathCalculateUtil.RoundAsStringWithDecimalExactly(sz.Money, 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                        fixedDocHeight += 24.11;
+                        fixedDocHeight += PrintTemplate.TableRowHeight;
                     }
                     ShInfoRow += "<TableRow>" +
                             "<TableCell Style='{StaticResource BorderedCell}'>" +
@@ -1147,7 +1146,7 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "费用支出:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.SzMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 ShInfoRow += "<TableRow>" +
@@ -1158,11 +1157,11 @@ namespace RenlaDex.print.utils
                                 "<Paragraph TextAlignment='Right'>" + "核算货款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(shHs.HsMoney.GetValueOrDefault(), 2) + "</Paragraph>" +
                             "</TableCell>" +
                         "</TableRow>\n";
-                fixedDocHeight += 24.11;
+                fixedDocHeight += PrintTemplate.TableRowHeight;
 
                 // With transport, the remark and void mark go into the transport block's own
                 // fields. Without it, they become the last table row.
-                if (MarginTop)
+                if (hasTransport)
                 {
                     templateAsString = templateAsString.Replace("#{CarNo}", XamlText(shHs.CarNo))
                         .Replace("#{CarPhone}", XamlText(shHs.CarPhone))
@@ -1186,7 +1185,7 @@ namespace RenlaDex.print.utils
                             "<Paragraph TextAlignment='Left'>" + DescText + "</Paragraph>" +
                         "</TableCell>" +
                     "</TableRow>\n";
-                    fixedDocHeight += 24.11;
+                    fixedDocHeight += PrintTemplate.TableRowHeight;
                 }
 
                 templateAsString = templateAsString.Replace("#{ProductListRow}", ShInfoRow);
@@ -1194,7 +1193,7 @@ namespace RenlaDex.print.utils
                 templateAsString = PrintTemplate.MakeTenantInfo(templateAsString, 743);
 
                 // The final height is the rows' total plus fixed header and padding amounts.
-                DoPrintWide(printDialog, templateAsString, fixedDocHeight + 148.1 + 2, 30);
+                DoPrintWide(printDialog, templateAsString, fixedDocHeight + PrintTemplate.HsBaseHeight + 2, 30);
             }
             catch (Exception e)
             {
@@ -1286,10 +1285,10 @@ namespace RenlaDex.print.utils
             });
         }
         /// <summary>
-        /// ab is the client's account balance. A positive value prints as a prepaid balance. Zero
+        /// accountBalance is the client's account balance. A positive value prints as a prepaid balance. Zero
         /// or negative prints as debt owed, shown as its absolute value.
         /// </summary>
-        public static void PrintVipJs(VipPay vipPay, double ab, bool isDirectly)
+        public static void PrintVipJs(VipPay vipPay, double accountBalance, bool isDirectly)
         {
             if (vipPay == null || (IsZf(vipPay.PrintState.GetValueOrDefault())))
             {
@@ -1349,7 +1348,7 @@ namespace RenlaDex.print.utils
                         // The variable is reused. The balance paragraph and the optional remark
                         // paragraph below go into the client placeholder.
                         JsInfo = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0'>" +
-                            "客户:" + XamlText(vipPay.VipName) + "&#xa0;&#xa0;" + (ab > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(ab), 2);
+                            "客户:" + XamlText(vipPay.VipName) + "&#xa0;&#xa0;" + (accountBalance > 0 ? "预付余额:" : "应收欠款:") + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(accountBalance), 2);
                         JsInfo += "</Paragraph>";
 
                         bool isZf = vipPay.PrintState == (int)SHPrintState.EnumState.js_zf
@@ -1358,18 +1357,18 @@ namespace RenlaDex.print.utils
                         // A recorded time that differs from the created time marks a settlement
                         // entered for another date. That date (month-day) is printed as the
                         // settlement date.
-                        bool isFhre = vipPay.RecordedTime != vipPay.CreatedTime;
+                        bool isBackdated = vipPay.RecordedTime != vipPay.CreatedTime;
 
-                        if (!string.IsNullOrWhiteSpace(vipPay.Description) || isZf || isFhre)
+                        if (!string.IsNullOrWhiteSpace(vipPay.Description) || isZf || isBackdated)
                         {
                             JsInfo += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
-                            if (isFhre)
+                            if (isBackdated)
                             {
                                 JsInfo += "结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd");
                             }
                             if (!string.IsNullOrWhiteSpace(vipPay.Description))
                             {
-                                if (isFhre)
+                                if (isBackdated)
                                 {
                                     JsInfo += "<LineBreak />";
                                 }
@@ -1379,7 +1378,7 @@ namespace RenlaDex.print.utils
                             {
                                 // A line break is added only when something was printed before the
                                 // void mark.
-                                if (!string.IsNullOrWhiteSpace(vipPay.Description) || isFhre)
+                                if (!string.IsNullOrWhiteSpace(vipPay.Description) || isBackdated)
                                 {
                                     JsInfo += "<LineBreak />";
                                 }
@@ -1498,8 +1497,8 @@ namespace RenlaDex.print.utils
 
                 string Description = XamlText(vipPay.Description);
                 //普通结算 或 预先预收核对 时需要增加结算时间
-                bool isFhre = vipPay.RecordedTime != vipPay.CreatedTime;
-                if (isFhre)
+                bool isBackdated = vipPay.RecordedTime != vipPay.CreatedTime;
+                if (isBackdated)
                 {
                     Description = "(结:" + vipPay.CreatedTime.GetValueOrDefault().ToString("MM-dd") + ")" + XamlText(vipPay.Description);
                 }
@@ -1679,10 +1678,10 @@ namespace RenlaDex.print.utils
             {
                 bizType = "(退款单)";
             }
-            string tn = TenantInfoCache.TenantInfo.TenantName;
+            string tenantName = TenantInfoCache.TenantInfo.TenantName;
             // A blank tenant name is replaced by fixed placeholder text. A real name is escaped
             // because it goes into XAML.
-            return (string.IsNullOrWhiteSpace(tn) ? "未设置店铺名称" : XamlText(tn)) + bizType;
+            return (string.IsNullOrWhiteSpace(tenantName) ? "未设置店铺名称" : XamlText(tenantName)) + bizType;
         }
         public static string MakePrintTime(bool isDirectly, DateTime recordedTime, bool isZf, DateTime rejectedTime)
         {
@@ -1719,12 +1718,12 @@ namespace RenlaDex.print.utils
               new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
             using (ManagementObjectCollection printers = searcher1.Get())
             {
-                string myflag = "";
+                string name = "";
                 foreach (ManagementBaseObject printer in printers)
                 {
                     ManagementObject printer1 = (ManagementObject)printer;
-                    myflag = printer1["Name"].ToString();
-                    if (myflag.Contains(printerName))
+                    name = printer1["Name"].ToString();
+                    if (name.Contains(printerName))
                     {
                         // WorkOffline is compared as text, case-insensitively, so only a value reading
                         // "true" marks the printer offline.
