@@ -19,7 +19,7 @@ namespace RenlaDex.common
     class SqliteHelper
     {
         // 对象加锁
-        private static object o = new object();
+        private static object InstanceLock = new object();
 
         // 实例
         private static SqliteHelper _instance;
@@ -77,7 +77,7 @@ namespace RenlaDex.common
                 // creating an instance.
                 if (_instance == null)
                 {
-                    lock (o)
+                    lock (InstanceLock)
                     {
                         if (_instance == null)
                         {
@@ -95,17 +95,17 @@ namespace RenlaDex.common
         /// </summary>
         public void Init() {
             // 售货端数据库文件是否不存在
-            bool existsShDb = false;
+            bool isNewShDb = false;
             if (!File.Exists(ShDbPath)) {
-                existsShDb = true;
+                isNewShDb = true;
                 SQLiteConnection.CreateFile(ShDbPath);
             }
             
 
             // 柜台端数据库文件是否不存在
-            bool existsGhDb = false;
+            bool isNewGhDb = false;
             if (!File.Exists(GhDbPath)) {
-                existsGhDb = true;
+                isNewGhDb = true;
                 SQLiteConnection.CreateFile(GhDbPath);
             }
 
@@ -128,11 +128,11 @@ namespace RenlaDex.common
             // The table scripts below run only for a selling or counter database file created just
             // now. An existing file is never altered, so a table added to these scripts does not
             // reach databases that already exist.
-            if (!existsShDb && !existsGhDb) return;
+            if (!isNewShDb && !isNewGhDb) return;
 
             // Both desk databases get the same schema from this one list. Each desk keeps its own
             // rows in its own file.
-            List<TransModel> sameList = new List<TransModel>() { 
+            List<TransModel> deskTables = new List<TransModel>() { 
                 new TransModel() { Sql = "CREATE TABLE t_employee(`id` VARCHAR(64) NOT NULL,`employee_code` VARCHAR(64),`employee_name` VARCHAR(64),`password` VARCHAR(64),`mobile_phone` VARCHAR(20),`permission` VARCHAR(256),`enable_flag` TINYINT(1) default 1,PRIMARY KEY(id));" },
                 new TransModel() { Sql = "CREATE TABLE t_product(`id` VARCHAR(64) NOT NULL,`px` INTEGER(3),`product_code` VARCHAR(64),`product_name` VARCHAR(64),`pinyin` VARCHAR(64),`produce_address` VARCHAR(128),`product_spec` VARCHAR(64),`image_name` VARCHAR(128),`enable_flag` TINYINT(1) default 1,PRIMARY KEY (`id`));" },
                 new TransModel() { Sql = "CREATE TABLE t_vip(`id` VARCHAR(64) NOT NULL,`px` INTEGER(3),`vip_code` VARCHAR(64),`vip_name` VARCHAR(64),`pinyin` VARCHAR(64),`mobile_phone` VARCHAR(16),`account_balance` DECIMAL(14,2) NOT NULL DEFAULT 0,`predict_account_balance` DECIMAL(14,2) NOT NULL DEFAULT 0,`tag` VARCHAR(64),`wechat` VARCHAR(32),`qq` VARCHAR(20),`address` VARCHAR(128),`email` VARCHAR(128),`telephone` VARCHAR(32),`last_balance_time` DATETIME,`last_balance_clear_time` DATETIME,`total_not_pay_money` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_sh_weight` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_sh_money` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_pay_money` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_pay_discount_money` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_gh_weight` DECIMAL(14,2) NOT NULL DEFAULT 0,`today_gh_money` DECIMAL(14,2) NOT NULL DEFAULT 0,`today` DATE,`enable_flag` TINYINT(1) default 1,`created_time` DATETIME,`description` VARCHAR(256),PRIMARY KEY(id));" },
@@ -144,16 +144,16 @@ namespace RenlaDex.common
  
             // Each new file gets the tables independently. If only the counter database is
             // missing, only it gets the tables.
-            if (existsShDb)
+            if (isNewShDb)
             {
                 // 创建售货端数据表
-                ExecWithoutTransaction(1,sameList);
+                ExecWithoutTransaction(1,deskTables);
                 
             }
-            if (existsGhDb)
+            if (isNewGhDb)
             {
                 // 创建柜台端数据表
-                ExecWithoutTransaction(2, sameList);
+                ExecWithoutTransaction(2, deskTables);
             }
         }
 
@@ -163,15 +163,15 @@ namespace RenlaDex.common
         /// <returns></returns>
         public int DropAllData()
         {
-            List<TransModel> data_1 = new List<TransModel>(){
+            List<TransModel> commonStatements = new List<TransModel>(){
                 new TransModel() { Sql = "DELETE FROM t_system_param"},
                 new TransModel() { Sql = "DELETE FROM t_tenant_config"},
                 new TransModel() { Sql = "DELETE FROM t_tenant_info"}
             };
-            ExecWithoutTransaction(-1, data_1);
+            ExecWithoutTransaction(-1, commonStatements);
             // These statements run against both desk databases through separate calls, so one
             // database can be cleared while the other fails. Each statement is counted on its own.
-            List<TransModel> data_2 = new List<TransModel>(){
+            List<TransModel> deskStatements = new List<TransModel>(){
                 new TransModel() { Sql = "DELETE FROM t_employee" },
                 new TransModel() { Sql = "DELETE FROM t_product"},
                 new TransModel() { Sql = "DELETE FROM t_vip"},
@@ -183,8 +183,8 @@ namespace RenlaDex.common
 
 
             };
-            ExecWithoutTransaction(1, data_2);
-            ExecWithoutTransaction(2, data_2);
+            ExecWithoutTransaction(1, deskStatements);
+            ExecWithoutTransaction(2, deskStatements);
             // The return value is always 1 and does not show whether any DELETE succeeded.
             // Failures appear only in the log.
             return 1;
@@ -527,13 +527,13 @@ namespace RenlaDex.common
                             // Every column is read as a string keyed by column name. Query aliases
                             // must therefore match the Column names in the attributes, and a
                             // column missing from the result leaves the property at its default.
-                            NameValueCollection dic = reader.GetValues();
+                            NameValueCollection row = reader.GetValues();
                             for (int i = 0, length = byTables.Count; i < length; i++)
                             {
                                 try
                                 {
                                     //通过列表对象属性里的别名，查找对应的值
-                                    string columnValue = dic[byTables[i].Column];
+                                    string columnValue = row[byTables[i].Column];
                                     // A SQL NULL and a missing column both come back as null here,
                                     // so the property keeps its default value.
                                     if (columnValue == null) continue;
@@ -635,9 +635,9 @@ namespace RenlaDex.common
         /// </summary>
         /// <param name="mode">1 售货端数据库 2 柜台端数据库</param>
         /// <param name="cmdText">sql语句</param>
-        /// <param name="paramters">参数</param>
+        /// <param name="parameters">参数</param>
         /// <returns></returns>
-        public int ExecuteNonQuery(int? mode, string cmdText, params SQLiteParameter[] paramters)
+        public int ExecuteNonQuery(int? mode, string cmdText, params SQLiteParameter[] parameters)
         {
             using (SQLiteConnection connection = new SQLiteConnection(GetConn(mode)))
             {
@@ -649,8 +649,8 @@ namespace RenlaDex.common
                         cmd.CommandText = cmdText;
                         // A null params array is skipped here. ExecuteScalar and Query pass their
                         // arrays to AddRange without this check.
-                        if (paramters != null)
-                            cmd.Parameters.AddRange(paramters);
+                        if (parameters != null)
+                            cmd.Parameters.AddRange(parameters);
                         return cmd.ExecuteNonQuery();
                     }
                 }
