@@ -254,9 +254,7 @@ namespace RenlaDex.common {
             // The isCheckToken flag bounds the retry. The replayed request passes false, so a
             // second login.000000 is returned to the caller instead of starting another login.
             if (obj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, null, headers, "GET");
-                obj = val;
-                return val;
+                return DoLoginWhenSessionTimeout<T>(url, null, headers, "GET");
             }
 
             return obj;
@@ -337,9 +335,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "POST");
-                httpObj = val;
-                return val;
+                return DoLoginWhenSessionTimeout<T>(url, obj, headers, "POST");
             }
 
             return httpObj;
@@ -390,9 +386,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "PUT");
-                httpObj = val;
-                return val;
+                return DoLoginWhenSessionTimeout<T>(url, obj, headers, "PUT");
             }
 
             return httpObj;
@@ -444,9 +438,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "PATCH");
-                httpObj = val;
-                return val;
+                return DoLoginWhenSessionTimeout<T>(url, obj, headers, "PATCH");
             }
 
             return httpObj;
@@ -496,9 +488,7 @@ namespace RenlaDex.common {
             }
 
             if (httpObj.Code == "login.000000" && isCheckToken) {
-                var val = DoLoginWhenSessionTimeout<T>(url, obj, headers, "DELETE");
-                httpObj = val;
-                return val;
+                return DoLoginWhenSessionTimeout<T>(url, obj, headers, "DELETE");
             }
 
             return httpObj;

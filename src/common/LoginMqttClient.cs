@@ -237,8 +237,7 @@ namespace RenlaDex.common
                                 empType = 1;
                             }
 
-                            int empintType = empType;
-                            if (empintType == (int)EmployeeManagerTerminalType.Sh || empintType == (int)EmployeeManagerTerminalType.Gh)
+                            if (empType == (int)EmployeeManagerTerminalType.Sh || empType == (int)EmployeeManagerTerminalType.Gh)
                             {
                                 var emps = JsonConvert.DeserializeObject<List<Employee>>(JsonConvert.SerializeObject(kv.Value));
                                 if (emps != null && emps.Count != 0)
@@ -247,17 +246,17 @@ namespace RenlaDex.common
                                     {
                                         if (string.IsNullOrWhiteSpace(emp.Id)) continue;
                                         emp.MqttOpt = opt;
-                                        emp.IsShMode = empintType == 1;
+                                        emp.IsShMode = empType == 1;
                                         switch (opt)
                                         {
                                             case 1:
-                                                SqliteHelper.Instance.Insert(empintType, emp);
+                                                SqliteHelper.Instance.Insert(empType, emp);
                                                 break;
                                             case 2:
-                                                SqliteHelper.Instance.Update(empintType, emp);
+                                                SqliteHelper.Instance.Update(empType, emp);
                                                 break;
                                             case 3:
-                                                SqliteHelper.Instance.Delete(empintType, emp);
+                                                SqliteHelper.Instance.Delete(empType, emp);
                                                 break;
                                         }
                                     }

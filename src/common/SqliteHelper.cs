@@ -110,10 +110,8 @@ namespace RenlaDex.common
             }
 
             // 公共数据库文件是否不存在
-            bool existsCommonDb = false;
             if (!File.Exists(CommonDbPath))
             {
-                existsCommonDb = true;
                 SQLiteConnection.CreateFile(CommonDbPath);
                 // The shared tables are created only when the shared file is new, in the same way
                 // as the desk databases.

@@ -12,14 +12,12 @@ namespace RenlaDex.common.utils
     /// </summary>
     public static bool SetMeStart(bool onOff)
     {
-      var result = false;
       var exeName = System.Diagnostics.Process.GetCurrentProcess().MainModule.ModuleName;
       if (exeName.EndsWith(".exe"))
         exeName = exeName.Substring(0, exeName.Length - 4);
       var exePath = "\"" + System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName + "\"";
 
-      result = AutoStartUtils.SetAutoStart(onOff, exeName, exePath);
-      return result;
+      return AutoStartUtils.SetAutoStart(onOff, exeName, exePath);
     }
 
     /// <summary>
