@@ -540,7 +540,7 @@ namespace RenlaDex.common
                                     //字符串类型直接赋值
                                     if (propertyInfos[i].PropertyType.ToString() == "System.String")
                                     {
-                                        value = Convert.ToString(columnValue);
+                                        value = columnValue;
                                     }
                                     else
                                     {
@@ -582,7 +582,7 @@ namespace RenlaDex.common
                                                 value = Convert.ToSingle(columnValue);
                                                 break;
                                             case "System.String":
-                                                value = Convert.ToString(columnValue);
+                                                value = columnValue;
                                                 break;
                                             case "System.DateTime":
                                             case "System.Nullable`1[System.DateTime]":
@@ -921,7 +921,7 @@ namespace RenlaDex.common
             }
             // With no primary key property, no DELETE is produced, so a whole table is never
             // cleared by mistake.
-            if (condition.Length > 0 && condition.Length > 0)
+            if (condition.Length > 0)
             {
                 condition = condition.Substring(0, condition.Length - 5);
                 return new object[] { string.Format("delete from {0} where {1}", tableName, condition), values.ToArray() };
