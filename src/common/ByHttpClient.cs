@@ -598,10 +598,10 @@ namespace RenlaDex.common {
 
             // Mode 1 and mode 2 read the staff code from different stored parameters. Any other
             // mode means nobody is logged in.
-            if(LoginWindow.CurrentMode == 1) {
+            if(LoginWindow.CurrentMode == Constants.ShMode) {
                 employeeCode = ParamCacheUtils.Get("sh_employee_code", "t_system_param");
             }
-            else if(LoginWindow.CurrentMode == 2) {
+            else if(LoginWindow.CurrentMode == Constants.GhMode) {
                 employeeCode = ParamCacheUtils.Get("gh_employee_code", "t_system_param");
             }
             else {

@@ -231,10 +231,10 @@ namespace RenlaDex.common
                             }
                             break;
                         case "Employee":
-                            int empType = 2;
+                            int empType = (int)EmployeeManagerTerminalType.Gh;
                             if (e.Topic == ParamCacheUtils.Get("tenant_open_id", "t_system_param") + "-shb")
                             {
-                                empType = 1;
+                                empType = (int)EmployeeManagerTerminalType.Sh;
                             }
 
                             if (empType == (int)EmployeeManagerTerminalType.Sh || empType == (int)EmployeeManagerTerminalType.Gh)
@@ -246,7 +246,7 @@ namespace RenlaDex.common
                                     {
                                         if (string.IsNullOrWhiteSpace(emp.Id)) continue;
                                         emp.MqttOpt = opt;
-                                        emp.IsShMode = empType == 1;
+                                        emp.IsShMode = empType == (int)EmployeeManagerTerminalType.Sh;
                                         switch (opt)
                                         {
                                             case 1:

@@ -37,12 +37,12 @@ namespace RenlaDex.common
                 mode = LoginWindow.CurrentMode;
             }
             // 售货端
-            if (mode == 1)
+            if (mode == Constants.ShMode)
             {
                 return ShConStr;
             }
             // 柜台端
-            else if (mode == 2)
+            else if (mode == Constants.GhMode)
             {
                 return GhConStr;
             }
@@ -145,13 +145,13 @@ namespace RenlaDex.common
             if (isNewShDb)
             {
                 // 创建售货端数据表
-                ExecWithoutTransaction(1,deskTables);
+                ExecWithoutTransaction(Constants.ShMode,deskTables);
                 
             }
             if (isNewGhDb)
             {
                 // 创建柜台端数据表
-                ExecWithoutTransaction(2, deskTables);
+                ExecWithoutTransaction(Constants.GhMode, deskTables);
             }
         }
 
@@ -181,8 +181,8 @@ namespace RenlaDex.common
 
 
             };
-            ExecWithoutTransaction(1, deskStatements);
-            ExecWithoutTransaction(2, deskStatements);
+            ExecWithoutTransaction(Constants.ShMode, deskStatements);
+            ExecWithoutTransaction(Constants.GhMode, deskStatements);
             // The return value is always 1 and does not show whether any DELETE succeeded.
             // Failures appear only in the log.
             return 1;

@@ -220,7 +220,7 @@ namespace RenlaDex.common
                   UpgradeInfo1 = updateResult.Data;
                   // An upgrade is offered only when the server version code is greater than 132; a
                   // non-numeric code throws and is logged below.
-                  if (Convert.ToInt32(UpgradeInfo1.VersionCode) > Convert.ToInt32("132"))
+                  if (UpgradeInfo1.VersionCode > ClientVersion.GetInstance().Version)
                   {
                     ShowUpgrade = true;
                     if (ClearUtils.IsShWindowOn)
