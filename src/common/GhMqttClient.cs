@@ -231,15 +231,15 @@ namespace RenlaDex.common
                             if (tenantConfigs != null && tenantConfigs.Count != 0)
                             {
                                 List<TenantConfig> list = new List<TenantConfig>(tenantConfigs.Count);
-                                foreach (var obj in tenantConfigs)
+                                foreach (var configMap in tenantConfigs)
                                 {
-                                    foreach (var dickv in obj)
+                                    foreach (var entry in configMap)
                                     {
-                                        var tenantConfig = new TenantConfig() { Key = dickv.Key, Value = dickv.Value };
+                                        var tenantConfig = new TenantConfig() { Key = entry.Key, Value = entry.Value };
                                         list.Add(tenantConfig);
 
 
-                                        TenantConfig.Set(dickv.Key, dickv.Value);
+                                        TenantConfig.Set(entry.Key, entry.Value);
                                         SqliteHelper.Instance.InsertOrUpdate(-1, tenantConfig);
                                     }
                                 }
@@ -251,12 +251,12 @@ namespace RenlaDex.common
                             }
                             break;
                         case "Hs":
-                            var hhsList = JsonConvert.DeserializeObject<List<GhHs>>(JsonConvert.SerializeObject(kv.Value));
-                            if (hhsList == null || hhsList.Count <= 0) break;
+                            var hsList = JsonConvert.DeserializeObject<List<GhHs>>(JsonConvert.SerializeObject(kv.Value));
+                            if (hsList == null || hsList.Count <= 0) break;
                             //通知
                             if (MessageDealer != null)
                             {
-                                MessageDealer("Hs", hhsList);
+                                MessageDealer("Hs", hsList);
                             }
                             break;
                         case "Kd":
@@ -386,20 +386,20 @@ namespace RenlaDex.common
                             var szTypes = JsonConvert.DeserializeObject<List<SzType>>(JsonConvert.SerializeObject(kv.Value));
                             if (szTypes != null && szTypes.Count != 0)
                             {
-                                foreach (SzType product in szTypes)
+                                foreach (SzType szType in szTypes)
                                 {
-                                    if (string.IsNullOrWhiteSpace(product.Id)) continue;
-                                    product.MqttOpt = opt;
+                                    if (string.IsNullOrWhiteSpace(szType.Id)) continue;
+                                    szType.MqttOpt = opt;
                                     switch (opt)
                                     {
                                         case 1:
-                                            SqliteHelper.Instance.Insert((int)EmployeeManagerTerminalType.Gh, product);
+                                            SqliteHelper.Instance.Insert((int)EmployeeManagerTerminalType.Gh, szType);
                                             break;
                                         case 2:
-                                            SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Gh, product);
+                                            SqliteHelper.Instance.Update((int)EmployeeManagerTerminalType.Gh, szType);
                                             break;
                                         case 3:
-                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, product);
+                                            SqliteHelper.Instance.Delete((int)EmployeeManagerTerminalType.Gh, szType);
                                             break;
                                     }
                                 }

@@ -210,14 +210,14 @@ namespace RenlaDex.common
                             if (tenantConfigs != null && tenantConfigs.Count != 0)
                             {
                                 List<TenantConfig> list = new List<TenantConfig>(tenantConfigs.Count);
-                                foreach (var obj in tenantConfigs)
+                                foreach (var configMap in tenantConfigs)
                                 {
-                                    foreach (var dickv in obj)
+                                    foreach (var entry in configMap)
                                     {
-                                        var tenantConfig = new TenantConfig() { Key = dickv.Key, Value = dickv.Value };
+                                        var tenantConfig = new TenantConfig() { Key = entry.Key, Value = entry.Value };
                                         list.Add(tenantConfig);
 
-                                        TenantConfig.Set(dickv.Key, dickv.Value);
+                                        TenantConfig.Set(entry.Key, entry.Value);
                                         SqliteHelper.Instance.InsertOrUpdate(-1, tenantConfig);
                                     }
                                 }
