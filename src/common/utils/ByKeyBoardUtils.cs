@@ -35,8 +35,8 @@ namespace RenlaDex.common.utils
             {
               // Going over max replaces the text with max rounded to two decimals and puts the
               // caret at the end.
-              double maxValue = Convert.ToDouble(key);
-              if (maxValue > max)
+              double newValue = Convert.ToDouble(key);
+              if (newValue > max)
               {
                 textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
                 textBox.Focus();
@@ -91,8 +91,8 @@ namespace RenlaDex.common.utils
               oldValue = "0" + oldValue;
               if (max != -1)
               {
-                double maxValue = Convert.ToDouble(oldValue);
-                if (maxValue > max)
+                double newValue = Convert.ToDouble(oldValue);
+                if (newValue > max)
                 {
                   textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
                   textBox.Focus();
@@ -116,8 +116,8 @@ namespace RenlaDex.common.utils
               }
               if (max != -1)
               {
-                double maxValue = Convert.ToDouble(oldValue);
-                if (maxValue > max)
+                double newValue = Convert.ToDouble(oldValue);
+                if (newValue > max)
                 {
                   textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
                   textBox.Focus();
@@ -139,8 +139,8 @@ namespace RenlaDex.common.utils
             {
               if (max != -1)
               {
-                double maxValue = Convert.ToDouble(oldValue);
-                if (maxValue > max)
+                double newValue = Convert.ToDouble(oldValue);
+                if (newValue > max)
                 {
                   textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
                   textBox.Focus();
@@ -176,8 +176,8 @@ namespace RenlaDex.common.utils
       {
         if (max != -1)
         {
-          var maxValue = Convert.ToInt64(key);
-          if (maxValue > max)
+          var newValue = Convert.ToInt64(key);
+          if (newValue > max)
           {
             textBox.Text = Convert.ToString(max);
             textBox.Focus();
@@ -195,8 +195,8 @@ namespace RenlaDex.common.utils
       {
         if (max != -1)
         {
-          var maxValue = Convert.ToInt64(key);
-          if (maxValue > max)
+          var newValue = Convert.ToInt64(key);
+          if (newValue > max)
           {
             textBox.Text = Convert.ToString(max);
             textBox.Focus();
@@ -226,8 +226,8 @@ namespace RenlaDex.common.utils
           }
           if (max != -1)
           {
-            var maxValue = Convert.ToInt64(oldValue);
-            if (maxValue > max)
+            var newValue = Convert.ToInt64(oldValue);
+            if (newValue > max)
             {
               textBox.Text = Convert.ToString(max);
               textBox.Focus();
@@ -245,8 +245,8 @@ namespace RenlaDex.common.utils
         {
           if (max != -1)
           {
-            var maxValue = Convert.ToInt64(oldValue);
-            if (maxValue > max)
+            var newValue = Convert.ToInt64(oldValue);
+            if (newValue > max)
             {
               textBox.Text = Convert.ToString(max);
               textBox.Focus();
@@ -313,8 +313,8 @@ namespace RenlaDex.common.utils
           oldValue = "0" + oldValue;
           if (max != -1)
           {
-            double maxValue = Convert.ToDouble(oldValue);
-            if (maxValue > max)
+            double newValue = Convert.ToDouble(oldValue);
+            if (newValue > max)
             {
               textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
               textBox.Focus();
@@ -339,8 +339,8 @@ namespace RenlaDex.common.utils
           }
           if (max != -1)
           {
-            double maxValue = Convert.ToDouble(oldValue);
-            if (maxValue > max)
+            double newValue = Convert.ToDouble(oldValue);
+            if (newValue > max)
             {
               textBox.Text = MathCalculateUtil.RoundAsStringWithDecimalExactly(max, 2);
               textBox.Focus();
@@ -416,8 +416,8 @@ namespace RenlaDex.common.utils
           }
           if (max != -1)
           {
-            var maxValue = Convert.ToInt64(oldValue);
-            if (maxValue > max)
+            var newValue = Convert.ToInt64(oldValue);
+            if (newValue > max)
             {
               textBox.Text = Convert.ToString(max);
               textBox.Focus();
