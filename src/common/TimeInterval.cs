@@ -23,7 +23,7 @@ namespace RenlaDex.common
     private Timer _networkTimer;
 
     private bool _netWorkStatus = true;
-    public UpgradeInfo UpgradeInfo1 { get; private set; }
+    public UpgradeInfo UpgradeInfo { get; private set; }
     public bool ShowUpgrade { get; private set; }
 
     public bool NetWorkStatus
@@ -154,15 +154,15 @@ namespace RenlaDex.common
 
           // Pending upgrade notice found while no main window was open is shown once a main window
           // appears, then cleared.
-          if (ShowUpgrade && ClearUtils.IsShWindowOn && UpgradeInfo1 != null)
+          if (ShowUpgrade && ClearUtils.IsShWindowOn && UpgradeInfo != null)
           {
-            ShMainWindow.Current.ShowUpgradeInfo(UpgradeInfo1);
+            ShMainWindow.Current.ShowUpgradeInfo(UpgradeInfo);
             ShowUpgrade = false;
           }
 
-          if (ShowUpgrade && ClearUtils.IsGhWindowOn && UpgradeInfo1 != null)
+          if (ShowUpgrade && ClearUtils.IsGhWindowOn && UpgradeInfo != null)
           {
-            GhMainWindow.Current.ShowUpgradeInfo(UpgradeInfo1);
+            GhMainWindow.Current.ShowUpgradeInfo(UpgradeInfo);
             ShowUpgrade = false;
           }
         };
@@ -203,7 +203,7 @@ namespace RenlaDex.common
             NetWorkStatus = true;
             // Upgrade info is requested only until the first successful fetch; after that it is
             // never refreshed while the instance lives.
-            if (UpgradeInfo1 == null)
+            if (UpgradeInfo == null)
             {
               Task.Run(() =>
               {
@@ -217,28 +217,28 @@ namespace RenlaDex.common
                 var updateResult = ByHttpClient.GetWithoutToken<UpgradeInfo>(api);
                 if (updateResult.Data != null)
                 {
-                  UpgradeInfo1 = updateResult.Data;
+                  UpgradeInfo = updateResult.Data;
                   // An upgrade is offered only when the server version code is greater than 132; a
                   // non-numeric code throws and is logged below.
-                  if (UpgradeInfo1.VersionCode > ClientVersion.GetInstance().Version)
+                  if (UpgradeInfo.VersionCode > ClientVersion.GetInstance().Version)
                   {
                     ShowUpgrade = true;
                     if (ClearUtils.IsShWindowOn)
                     {
-                      ShMainWindow.Current.ShowUpgradeInfo(UpgradeInfo1);
+                      ShMainWindow.Current.ShowUpgradeInfo(UpgradeInfo);
                       ShowUpgrade = false;
                     }
 
                     if (ClearUtils.IsGhWindowOn)
                     {
-                      GhMainWindow.Current.ShowUpgradeInfo(UpgradeInfo1);
+                      GhMainWindow.Current.ShowUpgradeInfo(UpgradeInfo);
                       ShowUpgrade = false;
                     }
                     // The login window is shown the upgrade but ShowUpgrade stays set, so a main
                     // window opened later shows it again.
                     if (ClearUtils.IsLoginWindowOn)
                     {
-                      LoginWindow.Current.ShowUpgradeInfo(UpgradeInfo1);
+                      LoginWindow.Current.ShowUpgradeInfo(UpgradeInfo);
                     }
                   }
                 }
