@@ -34,8 +34,8 @@ namespace RenlaDex.common
         {
           // Adds a colon after every two characters, e.g. "001A2B3C4D5E" becomes
           // "00:1A:2B:3C:4D:5E:", and the next line drops the trailing colon.
-          string phyaddr = Regex.Replace(mac, ".{2}", "$0:");
-          mac = phyaddr.Remove(phyaddr.Length - 1);
+          string withColons = Regex.Replace(mac, ".{2}", "$0:");
+          mac = withColons.Remove(withColons.Length - 1);
         }
 
         result.Add(mac);

@@ -14,11 +14,11 @@ namespace RenlaDex.common.utils
     {
       if (source == null || target == null) return;
 
-      Type sSourceType = source.GetType();
+      Type sourceType = source.GetType();
       Type targetType = target.GetType();
 
-      PropertyInfo[] propertyInfo = sSourceType.GetProperties();
-      foreach (PropertyInfo property in propertyInfo)
+      PropertyInfo[] properties = sourceType.GetProperties();
+      foreach (PropertyInfo property in properties)
       {
         // Failures on a single property, such as a type mismatch or a read-only target, are
         // swallowed so the remaining properties still copy.
