@@ -176,7 +176,7 @@ namespace RenlaDex.common
                             opt = Convert.ToInt32(keys[0]);
                         }
                     }
-                    catch (Exception x)
+                    catch (Exception)
                     {
 
                     }
