@@ -176,7 +176,7 @@ namespace RenlaDex.common
                             opt = Convert.ToInt32(keys[0]);
                         }
                     }
-                    catch (Exception x)
+                    catch (Exception)
                     {
 
                     }
@@ -211,15 +211,15 @@ namespace RenlaDex.common
                             if (tenantConfigs != null && tenantConfigs.Count != 0)
                             {
                                 List<TenantConfig> list = new List<TenantConfig>(tenantConfigs.Count);
-                                foreach (var obj in tenantConfigs)
+                                foreach (var configMap in tenantConfigs)
                                 {
-                                    foreach (var dickv in obj)
+                                    foreach (var entry in configMap)
                                     {
-                                        var tenantConfig = new TenantConfig() { Key = dickv.Key, Value = dickv.Value };
+                                        var tenantConfig = new TenantConfig() { Key = entry.Key, Value = entry.Value };
                                         list.Add(tenantConfig);
 
 
-                                        TenantConfig.Set(dickv.Key, dickv.Value);
+                                        TenantConfig.Set(entry.Key, entry.Value);
                                         SqliteHelper.Instance.InsertOrUpdate(-1, tenantConfig);
                                     }
                                 }
@@ -231,14 +231,13 @@ namespace RenlaDex.common
                             }
                             break;
                         case "Employee":
-                            int empType = 2;
+                            int empType = (int)EmployeeManagerTerminalType.Gh;
                             if (e.Topic == ParamCacheUtils.Get("tenant_open_id", "t_system_param") + "-shb")
                             {
-                                empType = 1;
+                                empType = (int)EmployeeManagerTerminalType.Sh;
                             }
 
-                            int empintType = empType;
-                            if (empintType == (int)EmployeeManagerTerminalType.Sh || empintType == (int)EmployeeManagerTerminalType.Gh)
+                            if (empType == (int)EmployeeManagerTerminalType.Sh || empType == (int)EmployeeManagerTerminalType.Gh)
                             {
                                 var emps = JsonConvert.DeserializeObject<List<Employee>>(JsonConvert.SerializeObject(kv.Value));
                                 if (emps != null && emps.Count != 0)
@@ -247,17 +246,17 @@ namespace RenlaDex.common
                                     {
                                         if (string.IsNullOrWhiteSpace(emp.Id)) continue;
                                         emp.MqttOpt = opt;
-                                        emp.IsShMode = empintType == 1;
+                                        emp.IsShMode = empType == (int)EmployeeManagerTerminalType.Sh;
                                         switch (opt)
                                         {
                                             case 1:
-                                                SqliteHelper.Instance.Insert(empintType, emp);
+                                                SqliteHelper.Instance.Insert(empType, emp);
                                                 break;
                                             case 2:
-                                                SqliteHelper.Instance.Update(empintType, emp);
+                                                SqliteHelper.Instance.Update(empType, emp);
                                                 break;
                                             case 3:
-                                                SqliteHelper.Instance.Delete(empintType, emp);
+                                                SqliteHelper.Instance.Delete(empType, emp);
                                                 break;
                                         }
                                     }
