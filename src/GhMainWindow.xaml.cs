@@ -392,7 +392,7 @@ namespace RenlaDex
                 if (result.Data != null)
                 {
                     // 打印开单；开单即称重（按数量）的打称重单
-                    result.Data.PrintState = result.Data.State == 3 ? PrintStateConstants.PrintStateCz : PrintStateConstants.PrintStateKd;
+                    result.Data.PrintState = result.Data.State == GhStateEnum.WeighedState ? PrintStateConstants.PrintStateCz : PrintStateConstants.PrintStateKd;
                     print.utils.GhPrintUtils.PrintGh(result.Data, true);
                 }
                 _pageKdInfo.Reset();

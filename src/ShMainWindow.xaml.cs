@@ -183,7 +183,7 @@ namespace RenlaDex
         /// </summary>
         private void Arrange(Sh sh, bool atFront)
         {
-            var target = sh.State == 1 || sh.State == 2 ? _waitCzShs : sh.State == 3 ? _waitFkShs : null;
+            var target = sh.State == ShStateEnum.WaitWeighState || sh.State == 2 ? _waitCzShs : sh.State == ShStateEnum.WeighedState ? _waitFkShs : null;
             if (target != null && target.Contains(sh)) return;
 
             _waitCzShs.Remove(sh);
@@ -331,7 +331,7 @@ namespace RenlaDex
         private void WaitCzFkWidget_Click(object sender, RoutedEventArgs e)
         {
             var sh = ((WaitCzFkWidget) sender).Sh;
-            if (sh.State == 3)
+            if (sh.State == ShStateEnum.WeighedState)
             {
                 new FkWindow(sh, this).ShowDialog();
             }
@@ -347,7 +347,7 @@ namespace RenlaDex
         private void WaitCzFkWidget_ModifyClick(object sender, RoutedEventArgs e)
         {
             var sh = ((WaitCzFkWidget) sender).Sh;
-            if (sh.State == 3)
+            if (sh.State == ShStateEnum.WeighedState)
             {
                 new ModifyCzOrderWindow2(sh, this).ShowDialog();
             }
