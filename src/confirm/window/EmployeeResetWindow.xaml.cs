@@ -184,7 +184,7 @@ namespace RenlaDex.confirm.window
                 }
                 TenantInfoCache.Employee = EmployeeService.SelectEmployeeByCode(employee.EmployeeCode);
                 var currentMode = LoginWindow.CurrentMode;
-                if (1 == currentMode)
+                if (Constants.ShMode == currentMode)
                 {
                     SystemParam.Set("sh_employee_id", employee.Id);
                     SystemParam.Set("sh_employee_code", employeeCode);
@@ -196,11 +196,11 @@ namespace RenlaDex.confirm.window
                 }
                 currentMode = LoginWindow.CurrentMode;
                 //把主窗口的用户信息更改掉
-                if (1 == currentMode)
+                if (Constants.ShMode == currentMode)
                 {
                     ShMainWindow.Current.ResetEmployeeInfo();
                 }
-                else if (2 == currentMode)
+                else if (Constants.GhMode == currentMode)
                 {
                     GhMainWindow.Current.ResetEmployeeInfo();
                 }

@@ -103,7 +103,7 @@ namespace RenlaDex.login.window
             MainPanel.DataContext = _loginModel;
             LoginMqttClient.LoginMessageDealer += MqttMsgReceived;
             EmployeeComboBox.ItemsSource = _observedEmployee;
-            LoginModeComboBox.ItemsSource = new ObservableCollection<LoginMode> { new LoginMode { Text = "代收模式", Mode = 1 }, new LoginMode { Text = "代购模式", Mode = 2 } };
+            LoginModeComboBox.ItemsSource = new ObservableCollection<LoginMode> { new LoginMode { Text = "代收模式", Mode = Constants.ShMode }, new LoginMode { Text = "代购模式", Mode = Constants.GhMode } };
             var loginMode = SystemParam.GetLoginMode();
             if (TenantInfoCache.TenantInfo != null)
             {
@@ -289,7 +289,7 @@ namespace RenlaDex.login.window
                     var mode = clientLoginInfo.TenantType ?? 0;
                     if (mode == 7)
                     {
-                        _currentMode = 1;
+                        _currentMode = Constants.ShMode;
                         var shSyncResult = SyncService.DoSync(false);
                         if (shSyncResult == 2)
                         {
@@ -304,7 +304,7 @@ namespace RenlaDex.login.window
                     }
                     else if (mode == 8)
                     {
-                        _currentMode = 2;
+                        _currentMode = Constants.GhMode;
                         var ghSyncResult = GhSyncService.DoSync(false);
                         if (ghSyncResult == 2)
                         {
@@ -564,7 +564,7 @@ namespace RenlaDex.login.window
             SystemParam.Set("device_code", data.DeviceCode);
 
             //获取公司参数 执行一次交易数据的拉取
-            _currentMode = 2;
+            _currentMode = Constants.GhMode;
             var ghSyncResult = GhSyncService.SyncAfterTenantLogin();
             if (ghSyncResult == 0)
             {
@@ -575,7 +575,7 @@ namespace RenlaDex.login.window
                 };
             }
 
-            _currentMode = 1;
+            _currentMode = Constants.ShMode;
             var shSyncResult = SyncService.SyncAfterTenantLogin();
             if (shSyncResult == 0)
             {
@@ -801,7 +801,7 @@ namespace RenlaDex.login.window
 
                         if (update)
                         {
-                            if (_loginModel.LoginMode == 1)
+                            if (_loginModel.LoginMode == Constants.ShMode)
                             {
                                 var result1 = SyncService.DoSync(false);
                                 if (result1 == 2)
@@ -893,7 +893,7 @@ namespace RenlaDex.login.window
 
                 TenantInfoCache.Employee = SqliteHelper.Instance.Query<Employee>(_loginModel.LoginMode, "select * from t_employee where employee_code = @employeeCode", new[] { new SQLiteParameter("@employeeCode", employee.EmployeeCode) })[0];
                 //保存系统参数
-                if (_loginModel.LoginMode == 1)
+                if (_loginModel.LoginMode == Constants.ShMode)
                 {
                     SystemParam.Set("sh_employee_id", employee.Id);
                     SystemParam.Set("sh_employee_code", selectedEmployeeCode);
@@ -916,7 +916,7 @@ namespace RenlaDex.login.window
 
         private void GotoHomePage(string loginTime)
         {
-            if (CurrentMode == 1)
+            if (CurrentMode == Constants.ShMode)
             {
                 ShMqttClient.Connect(null);
                 new ShMainWindow().Show();
@@ -994,7 +994,7 @@ namespace RenlaDex.login.window
             //保存的员工ID
             if (employeeCode == null)
             {
-                if (mode == 1)
+                if (mode == Constants.ShMode)
                 {
                     employeeCode = SystemParam.Get("sh_employee_code");
                 }

@@ -290,10 +290,10 @@ namespace RenlaDex.sync.service
                                 // upserted.
                                 if (employee.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(2, employee);
+                                    SqliteHelper.Instance.Delete(Constants.GhMode, employee);
                                 }
                                 else
-                                    SqliteHelper.Instance.InsertOrUpdate(2, employee);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.GhMode, employee);
                             }
                             if (TenantInfoCache.Employee != null)
                             {
@@ -327,11 +327,11 @@ namespace RenlaDex.sync.service
                             {
                                 if (product.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(2, product);
+                                    SqliteHelper.Instance.Delete(Constants.GhMode, product);
                                 }
                                 else
                                 {
-                                    SqliteHelper.Instance.InsertOrUpdate(2, product);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.GhMode, product);
                                     // Images are only fetched for records that are kept. Deleted
                                     // products leave their image files on disk.
                                     DownloadImage(product.ImageUrl);
@@ -347,10 +347,10 @@ namespace RenlaDex.sync.service
                             {
                                 if (vip.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(2, vip);
+                                    SqliteHelper.Instance.Delete(Constants.GhMode, vip);
                                 }
                                 else
-                                    SqliteHelper.Instance.InsertOrUpdate(2, vip);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.GhMode, vip);
                             }
                         }
                         break;
@@ -362,11 +362,11 @@ namespace RenlaDex.sync.service
                             {
                                 if (szType.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(2, szType);
+                                    SqliteHelper.Instance.Delete(Constants.GhMode, szType);
                                 }
                                 else
                                 {
-                                    SqliteHelper.Instance.InsertOrUpdate(2, szType);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.GhMode, szType);
                                 }
                             }
                         }

@@ -266,7 +266,7 @@ namespace RenlaDex.sync.service
                     case "LoginMode":
                         // Blank values are already skipped above, so the default of 2 is only used
                         // when the value's text is not blank.
-                        byte loginMode = 2;
+                        byte loginMode = Constants.GhMode;
                         string sysParam = loginMode.ToString();
                         if (!string.IsNullOrWhiteSpace(val.ToString()))
                         {
@@ -297,10 +297,10 @@ namespace RenlaDex.sync.service
                                 // upserted.
                                 if (employee.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(1, employee);
+                                    SqliteHelper.Instance.Delete(Constants.ShMode, employee);
                                 }
                                 else
-                                    SqliteHelper.Instance.InsertOrUpdate(1, employee);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.ShMode, employee);
                             }
                             if (TenantInfoCache.Employee != null)
                             {
@@ -334,11 +334,11 @@ namespace RenlaDex.sync.service
                             {
                                 if (product.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(1, product);
+                                    SqliteHelper.Instance.Delete(Constants.ShMode, product);
                                 }
                                 else
                                 {
-                                    SqliteHelper.Instance.InsertOrUpdate(1, product);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.ShMode, product);
                                     // Images are only fetched for records that are kept. Deleted
                                     // products leave their image files on disk.
                                     DownloadImage(product.ImageUrl);
@@ -354,10 +354,10 @@ namespace RenlaDex.sync.service
                             {
                                 if (vip.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(1, vip);
+                                    SqliteHelper.Instance.Delete(Constants.ShMode, vip);
                                 }
                                 else
-                                    SqliteHelper.Instance.InsertOrUpdate(1, vip);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.ShMode, vip);
                             }
                         }
                         break;
@@ -369,11 +369,11 @@ namespace RenlaDex.sync.service
                             {
                                 if (szType.DelFlag == 1)
                                 {
-                                    SqliteHelper.Instance.Delete(1, szType);
+                                    SqliteHelper.Instance.Delete(Constants.ShMode, szType);
                                 }
                                 else
                                 {
-                                    SqliteHelper.Instance.InsertOrUpdate(1, szType);
+                                    SqliteHelper.Instance.InsertOrUpdate(Constants.ShMode, szType);
                                 }
                             }
                         }
