@@ -759,23 +759,23 @@ namespace RenlaDex.login.window
             };
 
             Result<TenantLoginRes> result;
-            Func<Result<TenantLoginRes>> func = null;
+            Func<Result<TenantLoginRes>> employeeLogin = null;
             try
             {
                 ShowLoading();
-                if (func == null)
+                if (employeeLogin == null)
                 {
-                    func = () =>
+                    employeeLogin = () =>
                     {
                         _currentMode = _loginModel.LoginMode;
-                        var res1 =
+                        var res =
                             ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
 
                         var update = false;
-                        if (res1.Code == "1")
+                        if (res.Code == "1")
                         {
-                            var loginData = res1.Data;
-                            SystemParam.Set("login_time", loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime) ? res1.SysTime : loginData.LoginTime);
+                            var loginData = res.Data;
+                            SystemParam.Set("login_time", loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime) ? res.SysTime : loginData.LoginTime);
                             SystemParam.Set("password", tenantPassword);
                             //保存收货/代购 用户密码
                             var emp = new Employee
@@ -791,7 +791,7 @@ namespace RenlaDex.login.window
                             SqliteHelper.Instance.Update(_loginModel.LoginMode, emp);
                             update = true;
                         }
-                        else if (res1.Code == "RequestTimeout")
+                        else if (res.Code == "RequestTimeout")
                         {
                             if (employee.Password == tenantAuth.EmployeePassword)
                             {
@@ -803,29 +803,29 @@ namespace RenlaDex.login.window
                         {
                             if (_loginModel.LoginMode == Constants.ShMode)
                             {
-                                var result1 = SyncService.DoSync(false);
-                                if (result1 == 2)
+                                var syncResult = SyncService.DoSync(false);
+                                if (syncResult == 2)
                                 {
                                     ClearUtils.StopAndClearAll();
-                                    res1.Code = "5";
+                                    res.Code = "5";
                                 }
                             }
                             else
                             {
-                                var result1 = GhSyncService.DoSync(false);
-                                if (result1 == 2)
+                                var syncResult = GhSyncService.DoSync(false);
+                                if (syncResult == 2)
                                 {
                                     ClearUtils.StopAndClearAll();
-                                    res1.Code = "5";
+                                    res.Code = "5";
                                 }
                             }
                         }
 
-                        return res1;
+                        return res;
                     };
                 }
 
-                result = await System.Threading.Tasks.Task.Run(func);
+                result = await System.Threading.Tasks.Task.Run(employeeLogin);
                 LoadingWindow.Current.Hide();
                 if (DealUpgrade(new Result<object>
                 {
@@ -1164,10 +1164,10 @@ namespace RenlaDex.login.window
             }
 
             var primaryScreenWidth = SystemParameters.PrimaryScreenWidth;
-            var bfs = Math.Floor(primaryScreenWidth / 12 / 3 * 2 / 5);
-            var headerHeight = bfs * 3;
-            var loginHeaderHeight = bfs * 5;
-            var w = SystemParameters.PrimaryScreenHeight - headerHeight;
+            var basicFontSize = Math.Floor(primaryScreenWidth / 12 / 3 * 2 / 5);
+            var headerHeight = basicFontSize * 3;
+            var loginHeaderHeight = basicFontSize * 5;
+            var contentHeight = SystemParameters.PrimaryScreenHeight - headerHeight;
 
             Application.Current.Resources.Remove("HeaderHeight");
             Application.Current.Resources.Add("HeaderHeight", headerHeight);
@@ -1175,240 +1175,240 @@ namespace RenlaDex.login.window
             Application.Current.Resources.Add("LoginHeaderHeight", loginHeaderHeight);
 
             Application.Current.Resources.Remove("PageHeaderHeight");
-            Application.Current.Resources.Add("PageHeaderHeight", bfs * 3.5);
+            Application.Current.Resources.Add("PageHeaderHeight", basicFontSize * 3.5);
 
             Application.Current.Resources.Remove("BasicFontSize");
-            Application.Current.Resources.Add("BasicFontSize", bfs);
+            Application.Current.Resources.Add("BasicFontSize", basicFontSize);
 
             Application.Current.Resources.Remove("LFontSize15");
-            Application.Current.Resources.Add("LFontSize15", (bfs + 15));
+            Application.Current.Resources.Add("LFontSize15", (basicFontSize + 15));
             Application.Current.Resources.Remove("LFontSize10");
-            Application.Current.Resources.Add("LFontSize10", (bfs + 10));
+            Application.Current.Resources.Add("LFontSize10", (basicFontSize + 10));
             Application.Current.Resources.Remove("LFontSize6");
-            Application.Current.Resources.Add("LFontSize6", (bfs + 6));
+            Application.Current.Resources.Add("LFontSize6", (basicFontSize + 6));
             Application.Current.Resources.Remove("LFontSize5");
-            Application.Current.Resources.Add("LFontSize5", (bfs + 5));
+            Application.Current.Resources.Add("LFontSize5", (basicFontSize + 5));
             Application.Current.Resources.Remove("LFontSize4");
-            Application.Current.Resources.Add("LFontSize4", (bfs + 4));
+            Application.Current.Resources.Add("LFontSize4", (basicFontSize + 4));
             Application.Current.Resources.Remove("LFontSize3");
-            Application.Current.Resources.Add("LFontSize3", (bfs + 3));
+            Application.Current.Resources.Add("LFontSize3", (basicFontSize + 3));
             Application.Current.Resources.Remove("LFontSize2");
-            Application.Current.Resources.Add("LFontSize2", (bfs + 2));
+            Application.Current.Resources.Add("LFontSize2", (basicFontSize + 2));
             Application.Current.Resources.Remove("LFontSize1P5");
-            Application.Current.Resources.Add("LFontSize1P5", (bfs + 1.5));
+            Application.Current.Resources.Add("LFontSize1P5", (basicFontSize + 1.5));
             Application.Current.Resources.Remove("LFontSize1");
-            Application.Current.Resources.Add("LFontSize1", (bfs + 1));
+            Application.Current.Resources.Add("LFontSize1", (basicFontSize + 1));
 
             Application.Current.Resources.Remove("SFontSize9");
-            Application.Current.Resources.Add("SFontSize9", (bfs - 1));
+            Application.Current.Resources.Add("SFontSize9", (basicFontSize - 1));
             Application.Current.Resources.Remove("SFontSize8");
-            Application.Current.Resources.Add("SFontSize8", (bfs - 2));
+            Application.Current.Resources.Add("SFontSize8", (basicFontSize - 2));
             Application.Current.Resources.Remove("SFontSize7");
-            Application.Current.Resources.Add("SFontSize7", (bfs - 3));
+            Application.Current.Resources.Add("SFontSize7", (basicFontSize - 3));
             Application.Current.Resources.Remove("SFontSize6");
-            Application.Current.Resources.Add("SFontSize6", (bfs - 4));
+            Application.Current.Resources.Add("SFontSize6", (basicFontSize - 4));
             Application.Current.Resources.Remove("SFontSize5");
-            Application.Current.Resources.Add("SFontSize5", (bfs - 5));
+            Application.Current.Resources.Add("SFontSize5", (basicFontSize - 5));
             Application.Current.Resources.Remove("SFontSize4");
-            Application.Current.Resources.Add("SFontSize4", (bfs - 6));
+            Application.Current.Resources.Add("SFontSize4", (basicFontSize - 6));
             Application.Current.Resources.Remove("SFontSize3");
-            Application.Current.Resources.Add("SFontSize3", (bfs - 7));
+            Application.Current.Resources.Add("SFontSize3", (basicFontSize - 7));
 
             Application.Current.Resources.Remove("WindowContentHeight");
-            Application.Current.Resources.Add("WindowContentHeight", w);
+            Application.Current.Resources.Add("WindowContentHeight", contentHeight);
             Application.Current.Resources.Remove("WindowContentWidth");
             Application.Current.Resources.Add("WindowContentWidth", primaryScreenWidth);
 
             Application.Current.Resources.Remove("MainMenuControlHeight");
-            Application.Current.Resources.Add("MainMenuControlHeight", (w / 14));
+            Application.Current.Resources.Add("MainMenuControlHeight", (contentHeight / 14));
 
             //子主菜单标题栏高度
             Application.Current.Resources.Remove("SubMainMenuControlHeight");
-            Application.Current.Resources.Add("SubMainMenuControlHeight", (bfs * 2));
+            Application.Current.Resources.Add("SubMainMenuControlHeight", (basicFontSize * 2));
 
             //商品分类按钮高度
             Application.Current.Resources.Remove("ProductTypeButtonHeight");
-            Application.Current.Resources.Add("ProductTypeButtonHeight", ((bfs + 1) * 3 - 10));
+            Application.Current.Resources.Add("ProductTypeButtonHeight", ((basicFontSize + 1) * 3 - 10));
 
             //菜单图标、名称
             Application.Current.Resources.Remove("MarginLr0P3TbHalf");
-            Application.Current.Resources.Add("MarginLr0P3TbHalf", new Thickness((bfs / 3), (bfs / 2), (bfs / 3), (bfs / 2)));
+            Application.Current.Resources.Add("MarginLr0P3TbHalf", new Thickness((basicFontSize / 3), (basicFontSize / 2), (basicFontSize / 3), (basicFontSize / 2)));
 
             Application.Current.Resources.Remove("ProductImageMargin");
-            Application.Current.Resources.Add("ProductImageMargin", new Thickness((bfs / 3), (bfs / 2), 0, (bfs / 2)));
+            Application.Current.Resources.Add("ProductImageMargin", new Thickness((basicFontSize / 3), (basicFontSize / 2), 0, (basicFontSize / 2)));
 
             Application.Current.Resources.Remove("Margin0P4");
-            Application.Current.Resources.Add("Margin0P4", new Thickness((bfs / 4)));
+            Application.Current.Resources.Add("Margin0P4", new Thickness((basicFontSize / 4)));
 
             Application.Current.Resources.Remove("Margin0P3");
-            Application.Current.Resources.Add("Margin0P3", new Thickness((bfs / 3)));
+            Application.Current.Resources.Add("Margin0P3", new Thickness((basicFontSize / 3)));
 
             Application.Current.Resources.Remove("MarginLr0P3");
-            Application.Current.Resources.Add("MarginLr0P3", new Thickness((bfs / 3), 0, (bfs / 3), 0));
+            Application.Current.Resources.Add("MarginLr0P3", new Thickness((basicFontSize / 3), 0, (basicFontSize / 3), 0));
 
             Application.Current.Resources.Remove("MarginLr1");
-            Application.Current.Resources.Add("MarginLr1", new Thickness((bfs), 0, (bfs), 0));
+            Application.Current.Resources.Add("MarginLr1", new Thickness((basicFontSize), 0, (basicFontSize), 0));
 
             Application.Current.Resources.Remove("MarginLr2");
-            Application.Current.Resources.Add("MarginLr2", new Thickness(bfs * 2, 0, (bfs * 2), 0));
+            Application.Current.Resources.Add("MarginLr2", new Thickness(basicFontSize * 2, 0, (basicFontSize * 2), 0));
 
             Application.Current.Resources.Remove("MarginHalf");
-            Application.Current.Resources.Add("MarginHalf", new Thickness(bfs / 2));
+            Application.Current.Resources.Add("MarginHalf", new Thickness(basicFontSize / 2));
 
             Application.Current.Resources.Remove("Margin1");
-            Application.Current.Resources.Add("Margin1", new Thickness(bfs, (bfs), (bfs), (bfs)));
+            Application.Current.Resources.Add("Margin1", new Thickness(basicFontSize, (basicFontSize), (basicFontSize), (basicFontSize)));
 
             Application.Current.Resources.Remove("Margin2");
-            Application.Current.Resources.Add("Margin2", new Thickness(bfs * 2));
+            Application.Current.Resources.Add("Margin2", new Thickness(basicFontSize * 2));
 
             Application.Current.Resources.Remove("MarginTop0P3");
-            Application.Current.Resources.Add("MarginTop0P3", new Thickness(0, (bfs / 3), 0, 0));
+            Application.Current.Resources.Add("MarginTop0P3", new Thickness(0, (basicFontSize / 3), 0, 0));
 
             Application.Current.Resources.Remove("MarginTop1");
-            Application.Current.Resources.Add("MarginTop1", new Thickness(0, (bfs), 0, 0));
+            Application.Current.Resources.Add("MarginTop1", new Thickness(0, (basicFontSize), 0, 0));
 
             Application.Current.Resources.Remove("MarginTop2");
-            Application.Current.Resources.Add("MarginTop2", new Thickness(0, bfs * 2, 0, 0));
+            Application.Current.Resources.Add("MarginTop2", new Thickness(0, basicFontSize * 2, 0, 0));
 
             Application.Current.Resources.Remove("MarginTop3");
-            Application.Current.Resources.Add("MarginTop3", new Thickness(0, bfs * 3, 0, 0));
+            Application.Current.Resources.Add("MarginTop3", new Thickness(0, basicFontSize * 3, 0, 0));
 
             Application.Current.Resources.Remove("MarginTop5");
-            Application.Current.Resources.Add("MarginTop5", new Thickness(0, (bfs * 5), 0, 0));
+            Application.Current.Resources.Add("MarginTop5", new Thickness(0, (basicFontSize * 5), 0, 0));
 
             Application.Current.Resources.Remove("MarginTb1");
-            Application.Current.Resources.Add("MarginTb1", new Thickness(0, (bfs), 0, (bfs)));
+            Application.Current.Resources.Add("MarginTb1", new Thickness(0, (basicFontSize), 0, (basicFontSize)));
 
             Application.Current.Resources.Remove("MarginTb2");
-            Application.Current.Resources.Add("MarginTb2", new Thickness(0, (bfs * 2), 0, (bfs * 2)));
+            Application.Current.Resources.Add("MarginTb2", new Thickness(0, (basicFontSize * 2), 0, (basicFontSize * 2)));
 
             Application.Current.Resources.Remove("MarginTbHalf");
-            Application.Current.Resources.Add("MarginTbHalf", new Thickness(0, (bfs * 0.5), 0, (bfs * 0.5)));
+            Application.Current.Resources.Add("MarginTbHalf", new Thickness(0, (basicFontSize * 0.5), 0, (basicFontSize * 0.5)));
 
             Application.Current.Resources.Remove("MarginTb0P3");
-            Application.Current.Resources.Add("MarginTb0P3", new Thickness(0, bfs / 3, 0, (bfs / 3)));
+            Application.Current.Resources.Add("MarginTb0P3", new Thickness(0, basicFontSize / 3, 0, (basicFontSize / 3)));
 
             Application.Current.Resources.Remove("MarginBottomHalf");
-            Application.Current.Resources.Add("MarginBottomHalf", new Thickness(0, 0, 0, (bfs / 2)));
+            Application.Current.Resources.Add("MarginBottomHalf", new Thickness(0, 0, 0, (basicFontSize / 2)));
 
             Application.Current.Resources.Remove("MarginBottom1");
-            Application.Current.Resources.Add("MarginBottom1", new Thickness(0, 0, 0, bfs));
+            Application.Current.Resources.Add("MarginBottom1", new Thickness(0, 0, 0, basicFontSize));
 
             Application.Current.Resources.Remove("MarginTopHalf");
-            Application.Current.Resources.Add("MarginTopHalf", new Thickness(0, (bfs * 0.5), 0, 0));
+            Application.Current.Resources.Add("MarginTopHalf", new Thickness(0, (basicFontSize * 0.5), 0, 0));
 
             Application.Current.Resources.Remove("MarginRight1");
-            Application.Current.Resources.Add("MarginRight1", new Thickness(0, 0, bfs, 0));
+            Application.Current.Resources.Add("MarginRight1", new Thickness(0, 0, basicFontSize, 0));
 
             Application.Current.Resources.Remove("MarginRight2");
-            Application.Current.Resources.Add("MarginRight2", new Thickness(0, 0, bfs * 2, 0));
+            Application.Current.Resources.Add("MarginRight2", new Thickness(0, 0, basicFontSize * 2, 0));
 
             Application.Current.Resources.Remove("MarginRight10");
-            Application.Current.Resources.Add("MarginRight10", new Thickness(0, 0, bfs * 10, 0));
+            Application.Current.Resources.Add("MarginRight10", new Thickness(0, 0, basicFontSize * 10, 0));
 
             Application.Current.Resources.Remove("MarginLeft0P3");
-            Application.Current.Resources.Add("MarginLeft0P3", new Thickness(bfs / 3, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft0P3", new Thickness(basicFontSize / 3, 0, 0, 0));
 
             Application.Current.Resources.Remove("MarginLeft1");
-            Application.Current.Resources.Add("MarginLeft1", new Thickness(bfs, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft1", new Thickness(basicFontSize, 0, 0, 0));
 
             Application.Current.Resources.Remove("MarginLeft1P5");
-            Application.Current.Resources.Add("MarginLeft1P5", new Thickness(bfs * 1.5, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft1P5", new Thickness(basicFontSize * 1.5, 0, 0, 0));
 
             Application.Current.Resources.Remove("MarginLeft2");
-            Application.Current.Resources.Add("MarginLeft2", new Thickness(bfs * 2, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft2", new Thickness(basicFontSize * 2, 0, 0, 0));
 
             Application.Current.Resources.Remove("MarginLeft3");
-            Application.Current.Resources.Add("MarginLeft3", new Thickness(bfs * 3, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft3", new Thickness(basicFontSize * 3, 0, 0, 0));
 
             Application.Current.Resources.Remove("MarginLeft5");
-            Application.Current.Resources.Add("MarginLeft5", new Thickness(bfs * 5, 0, 0, 0));
+            Application.Current.Resources.Add("MarginLeft5", new Thickness(basicFontSize * 5, 0, 0, 0));
 
             Application.Current.Resources.Remove("BasicWidthX0P3");
-            Application.Current.Resources.Add("BasicWidthX0P3", bfs / 3);
+            Application.Current.Resources.Add("BasicWidthX0P3", basicFontSize / 3);
 
             Application.Current.Resources.Remove("BasicWidthX0P4");
-            Application.Current.Resources.Add("BasicWidthX0P4", bfs / 4);
+            Application.Current.Resources.Add("BasicWidthX0P4", basicFontSize / 4);
 
             Application.Current.Resources.Remove("BasicWidthHalf");
-            Application.Current.Resources.Add("BasicWidthHalf", bfs / 2);
+            Application.Current.Resources.Add("BasicWidthHalf", basicFontSize / 2);
 
             Application.Current.Resources.Remove("BasicWidth");
-            Application.Current.Resources.Add("BasicWidth", (bfs));
+            Application.Current.Resources.Add("BasicWidth", (basicFontSize));
 
             Application.Current.Resources.Remove("BasicWidthX1P3");
-            Application.Current.Resources.Add("BasicWidthX1P3", bfs * 1.3);
+            Application.Current.Resources.Add("BasicWidthX1P3", basicFontSize * 1.3);
 
             Application.Current.Resources.Remove("BasicWidthX1P5");
-            Application.Current.Resources.Add("BasicWidthX1P5", bfs * 1.5);
+            Application.Current.Resources.Add("BasicWidthX1P5", basicFontSize * 1.5);
 
             Application.Current.Resources.Remove("BasicWidthX1P7");
-            Application.Current.Resources.Add("BasicWidthX1P7", bfs * 1.7);
+            Application.Current.Resources.Add("BasicWidthX1P7", basicFontSize * 1.7);
 
             Application.Current.Resources.Remove("BasicWidthX2");
-            Application.Current.Resources.Add("BasicWidthX2", bfs * 2);
+            Application.Current.Resources.Add("BasicWidthX2", basicFontSize * 2);
 
             Application.Current.Resources.Remove("BasicWidthX2P5");
-            Application.Current.Resources.Add("BasicWidthX2P5", bfs * 2.5);
+            Application.Current.Resources.Add("BasicWidthX2P5", basicFontSize * 2.5);
 
             Application.Current.Resources.Remove("ListRowHeight");
-            Application.Current.Resources.Add("ListRowHeight", bfs * 2.381);
+            Application.Current.Resources.Add("ListRowHeight", basicFontSize * 2.381);
 
             Application.Current.Resources.Remove("BasicWidthX3");
-            Application.Current.Resources.Add("BasicWidthX3", bfs * 3);
+            Application.Current.Resources.Add("BasicWidthX3", basicFontSize * 3);
 
             Application.Current.Resources.Remove("BasicWidthX3P5");
-            Application.Current.Resources.Add("BasicWidthX3P5", bfs * 3.5);
+            Application.Current.Resources.Add("BasicWidthX3P5", basicFontSize * 3.5);
 
             Application.Current.Resources.Remove("BasicWidthX4");
-            Application.Current.Resources.Add("BasicWidthX4", bfs * 4);
+            Application.Current.Resources.Add("BasicWidthX4", basicFontSize * 4);
 
             Application.Current.Resources.Remove("BasicWidthX5");
-            Application.Current.Resources.Add("BasicWidthX5", bfs * 5);
+            Application.Current.Resources.Add("BasicWidthX5", basicFontSize * 5);
 
             Application.Current.Resources.Remove("BasicWidthX6");
-            Application.Current.Resources.Add("BasicWidthX6", bfs * 6);
+            Application.Current.Resources.Add("BasicWidthX6", basicFontSize * 6);
 
             Application.Current.Resources.Remove("BasicWidthX6P5");
-            Application.Current.Resources.Add("BasicWidthX6P5", bfs * 6.5);
+            Application.Current.Resources.Add("BasicWidthX6P5", basicFontSize * 6.5);
 
             Application.Current.Resources.Remove("BasicWidthX7");
-            Application.Current.Resources.Add("BasicWidthX7", bfs * 7);
+            Application.Current.Resources.Add("BasicWidthX7", basicFontSize * 7);
 
             Application.Current.Resources.Remove("BasicWidthX8");
-            Application.Current.Resources.Add("BasicWidthX8", bfs * 8);
+            Application.Current.Resources.Add("BasicWidthX8", basicFontSize * 8);
 
             Application.Current.Resources.Remove("BasicWidthX9");
-            Application.Current.Resources.Add("BasicWidthX9", bfs * 9);
+            Application.Current.Resources.Add("BasicWidthX9", basicFontSize * 9);
 
             Application.Current.Resources.Remove("BasicWidthX10");
-            Application.Current.Resources.Add("BasicWidthX10", bfs * 10);
+            Application.Current.Resources.Add("BasicWidthX10", basicFontSize * 10);
 
             Application.Current.Resources.Remove("BasicWidthX12");
-            Application.Current.Resources.Add("BasicWidthX12", bfs * 12);
+            Application.Current.Resources.Add("BasicWidthX12", basicFontSize * 12);
 
             Application.Current.Resources.Remove("BasicWidthX14");
-            Application.Current.Resources.Add("BasicWidthX14", bfs * 14);
+            Application.Current.Resources.Add("BasicWidthX14", basicFontSize * 14);
 
             Application.Current.Resources.Remove("BasicWidthX15");
-            Application.Current.Resources.Add("BasicWidthX15", bfs * 15);
+            Application.Current.Resources.Add("BasicWidthX15", basicFontSize * 15);
 
             Application.Current.Resources.Remove("BasicWidthX20");
-            Application.Current.Resources.Add("BasicWidthX20", bfs * 20);
+            Application.Current.Resources.Add("BasicWidthX20", basicFontSize * 20);
 
             //登录框
-            Resources["LoginTitleMargin"] = new Thickness(bfs * 2, bfs * 1.5, bfs * 2, bfs);
+            Resources["LoginTitleMargin"] = new Thickness(basicFontSize * 2, basicFontSize * 1.5, basicFontSize * 2, basicFontSize);
 
-            Resources["ComboBoxPadding"] = new Thickness(27, bfs / 2, 27, bfs / 2);
-            Resources["LoginWidth"] = (bfs * 22);
-            Resources["LoginHeight"] = (bfs * 19);
+            Resources["ComboBoxPadding"] = new Thickness(27, basicFontSize / 2, 27, basicFontSize / 2);
+            Resources["LoginWidth"] = (basicFontSize * 22);
+            Resources["LoginHeight"] = (basicFontSize * 19);
 
             //向导步骤三角箭头需要的坐标点配置
             Application.Current.Resources.Remove("TriangleToPoint");
-            Application.Current.Resources.Add("TriangleToPoint", new Point(bfs * 3.5, (0)));
+            Application.Current.Resources.Add("TriangleToPoint", new Point(basicFontSize * 3.5, (0)));
 
             Application.Current.Resources.Remove("TriangleEndPoint");
-            Application.Current.Resources.Add("TriangleEndPoint", new Point((0), (bfs * 3.5)));
+            Application.Current.Resources.Add("TriangleEndPoint", new Point((0), (basicFontSize * 3.5)));
         }
 
         /// <summary>
@@ -1556,9 +1556,9 @@ namespace RenlaDex.login.window
             }
 
             _retrievingCaptcha = true;
-            var mp = MobilePhoneTextBox.Text;
+            var mobilePhone = MobilePhoneTextBox.Text;
 
-            if (string.IsNullOrWhiteSpace(mp))
+            if (string.IsNullOrWhiteSpace(mobilePhone))
             {
                 new MessageWindow("请先输入手机号！", false, false, this).ShowDialog(false);
                 MobilePhoneTextBox.Focus();
@@ -1566,7 +1566,7 @@ namespace RenlaDex.login.window
                 return;
             }
 
-            if (!InputCheck.MobilePhoneCheck(mp))
+            if (!InputCheck.MobilePhoneCheck(mobilePhone))
             {
                 new MessageWindow("请输入正确的手机号！", false, false, this).ShowDialog(false);
                 MobilePhoneTextBox.Focus();
@@ -1581,7 +1581,7 @@ namespace RenlaDex.login.window
                 result = await System.Threading.Tasks.Task.Run(() =>
                 {
                     var res = ByHttpClient.Get<string>(
-                        $"/captcha/phone?operateType=login&mobilePhone={mp}");
+                        $"/captcha/phone?operateType=login&mobilePhone={mobilePhone}");
                     return res;
                 });
                 if (result.Code == "1" && result.Data != null)
