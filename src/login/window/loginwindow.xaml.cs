@@ -148,8 +148,7 @@ namespace RenlaDex.login.window
 
                 result = await System.Threading.Tasks.Task.Run(() =>
                 {
-                    var res1 = ByHttpClient.GetWithoutToken<ClientLoginInfo>(ByHttpClient.MakeClientLoginUrl($"/tenant/login/qrcode?size=400{queryParam}"));
-                    return res1;
+                    return ByHttpClient.GetWithoutToken<ClientLoginInfo>(ByHttpClient.MakeClientLoginUrl($"/tenant/login/qrcode?size=400{queryParam}"));
                 });
             }
 
@@ -199,15 +198,10 @@ namespace RenlaDex.login.window
 
         private async void DoLoginCheck(string ticket)
         {
-            Func<Result<ClientLoginInfo>> func1 = null;
             Result<ClientLoginInfo> result = null;
             if (_loginModel.IsQrLogin)
             {
-                if (func1 == null)
-                {
-                    func1 = () => ByHttpClient.GetWithoutToken<ClientLoginInfo>(ByHttpClient.MakeClientLoginUrl($"/tenant/qrcode/login/check?ticket={ticket}"));
-                }
-                result = await System.Threading.Tasks.Task.Run(func1);
+                result = await System.Threading.Tasks.Task.Run(() => ByHttpClient.GetWithoutToken<ClientLoginInfo>(ByHttpClient.MakeClientLoginUrl($"/tenant/qrcode/login/check?ticket={ticket}")));
             }
 
             if (_loginModel.IsQrLogin && result != null)
@@ -1580,9 +1574,8 @@ namespace RenlaDex.login.window
                 ShowLoading();
                 result = await System.Threading.Tasks.Task.Run(() =>
                 {
-                    var res = ByHttpClient.Get<string>(
+                    return ByHttpClient.Get<string>(
                         $"/captcha/phone?operateType=login&mobilePhone={mobilePhone}");
-                    return res;
                 });
                 if (result.Code == "1" && result.Data != null)
                 {

@@ -68,15 +68,13 @@ namespace RenlaDex.shift.service
 
             // The id is derived from the off-duty time, so two shifts ending at the same instant
             // get the same id.
-            Shift shift = new Shift
+            return new Shift
             {
                 Id = Convert.ToString(DateTimeUtils.ConvertDateTimeToInt(offDutyTime)),
                 OnDutyTime = onDutyTime,
                 OffDutyTime = offDutyTime,
                 CreatedUser = createdUser,
             };
-
-            return shift;
         }
 
         /// <summary>

@@ -96,8 +96,7 @@ namespace RenlaDex.tenant.model
             {
                 // 历史版本可能就没缓存到本地，本地查数据库
                 // 查不到就查服务端数据库
-                object object1 = SqliteHelper.Instance.ExecuteScalar(-1, "select value from t_tenant_config where key = 'PRODUCT_WEIGHT_UNIT'");
-                var dbUnit = System.Convert.ToString(object1);
+                var dbUnit = System.Convert.ToString(SqliteHelper.Instance.ExecuteScalar(-1, "select value from t_tenant_config where key = 'PRODUCT_WEIGHT_UNIT'"));
                 if (string.IsNullOrWhiteSpace(dbUnit) || dbUnit == "0")
                 {
                     var result = ByHttpClient.Get<string>("/platform/tenant/config/" + ProductWeightUnit, null, false);
