@@ -86,10 +86,10 @@ namespace RenlaDex.sync.service
             try
             {
                 //登录后第一次同步数据
-                long lstmp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime("1900-01-01 00:00:00"));
+                long lastSyncTimestamp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime("1900-01-01 00:00:00"));
                 // The 1900 timestamp asks the server for a full data set rather than changes since
                 // the last sync.
-                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lstmp, new Dictionary<string, string>
+                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lastSyncTimestamp, new Dictionary<string, string>
                 {
                     {
                         "Bellanix-Request-Items",
@@ -142,8 +142,8 @@ namespace RenlaDex.sync.service
                 string sysParamLastSyncTime = SystemParam.Get("gh_last_sync_time");
                 // With no stored time, this falls back to a full pull from 1900.
                 if (string.IsNullOrWhiteSpace(sysParamLastSyncTime)) sysParamLastSyncTime = "1900-01-01 00:00:00";
-                long lstmp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime(sysParamLastSyncTime));
-                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lstmp, new Dictionary<string, string>
+                long lastSyncTimestamp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime(sysParamLastSyncTime));
+                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lastSyncTimestamp, new Dictionary<string, string>
                 {
                     {
                         "Bellanix-Request-Items",
@@ -187,15 +187,15 @@ namespace RenlaDex.sync.service
                     DealSync(dictionary);
                 }
 
-                var result1 = ByHttpClient.Get<List<Gh>>("/tenant/gh/dcz?sortType=desc", null, true);
-                // result1 is not null-checked, unlike the Data request; a null response throws and
+                var dczResult = ByHttpClient.Get<List<Gh>>("/tenant/gh/dcz?sortType=desc", null, true);
+                // dczResult is not null-checked, unlike the Data request; a null response throws and
                 // is logged as failure.
-                if (result1.Code == "1")
+                if (dczResult.Code == "1")
                 {
-                    List<Gh> todayHistroyGhs = result1.Data;
-                    if (todayHistroyGhs != null)
+                    List<Gh> dczs = dczResult.Data;
+                    if (dczs != null)
                     {
-                        GhCache.CacheDczs(todayHistroyGhs);
+                        GhCache.CacheDczs(dczs);
                     }
                 }
                 else
@@ -233,15 +233,15 @@ namespace RenlaDex.sync.service
         {
             // Items are applied in the order of SyncConstants.GhSyncObjects, not the order of the
             // payload. Keys missing from that list are ignored.
-            foreach (var SyncObject in SyncConstants.GhSyncObjects)
+            foreach (var syncObject in SyncConstants.GhSyncObjects)
             {
-                if (!dictionary.ContainsKey(SyncObject)) continue;
-                var val = dictionary[SyncObject];
+                if (!dictionary.ContainsKey(syncObject)) continue;
+                var val = dictionary[syncObject];
                 // Empty or blank values are skipped, so a type with no changes leaves local data
                 // untouched.
                 if (val == null || string.IsNullOrWhiteSpace(val.ToString())) continue;
 
-                switch (SyncObject)
+                switch (syncObject)
                 {
                     case "TenantInfo":
                         TenantInfo tenantInfo = JsonConvert.DeserializeObject<TenantInfo>(val.ToString());

@@ -87,10 +87,10 @@ namespace RenlaDex.sync.service
             try
             {
                 //登录后第一次同步数据
-                long lstmp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime("1900-01-01 00:00:00"));
+                long lastSyncTimestamp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime("1900-01-01 00:00:00"));
                 // The 1900 timestamp asks for a full data set, including tenant info, config and
                 // system parameters.
-                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lstmp, new Dictionary<string, string>
+                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lastSyncTimestamp, new Dictionary<string, string>
                 {
                     {
                         "Bellanix-Request-Items",
@@ -141,8 +141,8 @@ namespace RenlaDex.sync.service
                 string sysParamLastSyncTime = SystemParam.Get("sh_last_sync_time");
                 // With no stored time, this falls back to a full pull from 1900.
                 if (string.IsNullOrWhiteSpace(sysParamLastSyncTime)) sysParamLastSyncTime = "1900-01-01 00:00:00";
-                long lstmp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime(sysParamLastSyncTime));
-                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lstmp, new Dictionary<string, string>
+                long lastSyncTimestamp = DateTimeUtils.ConvertDateTimeToInt(Convert.ToDateTime(sysParamLastSyncTime));
+                var result = ByHttpClient.Get<Dictionary<string, object>>("/tenant/sync-data?lstmp=" + lastSyncTimestamp, new Dictionary<string, string>
                 {
                     {
                         "Bellanix-Request-Items",
@@ -184,15 +184,15 @@ namespace RenlaDex.sync.service
                     DealSync(dictionary);
                 }
 
-                var result1 = ByHttpClient.Get<List<Sh>>("/tenant/sh/d/1-2-3?sortType=desc", null, true);
+                var shListResult = ByHttpClient.Get<List<Sh>>("/tenant/sh/d/1-2-3?sortType=desc", null, true);
                 // Both a null response and a failure code return 0 before the time is saved, so
                 // the next run pulls again.
-                if (result1 != null && result1.Code == "1")
+                if (shListResult != null && shListResult.Code == "1")
                 {
-                    List<Sh> todayHistroyShs = result1.Data;
-                    if (todayHistroyShs != null)
+                    List<Sh> waitingShs = shListResult.Data;
+                    if (waitingShs != null)
                     {
-                        ShCache2.CacheShList(todayHistroyShs);
+                        ShCache2.CacheShList(waitingShs);
                     }
                 }
                 else
@@ -230,14 +230,14 @@ namespace RenlaDex.sync.service
         {
             // Items are applied in the order of SyncConstants.ShSyncObjects. Keys not in that list
             // are ignored.
-            foreach (var SyncObject in SyncConstants.ShSyncObjects)
+            foreach (var syncObject in SyncConstants.ShSyncObjects)
             {
-                if (!dictionary.ContainsKey(SyncObject)) continue;
-                var val = dictionary[SyncObject];
+                if (!dictionary.ContainsKey(syncObject)) continue;
+                var val = dictionary[syncObject];
                 // Blank values are skipped, so a type with no changes leaves local data untouched.
                 if (val == null || string.IsNullOrWhiteSpace(val.ToString())) continue;
 
-                switch (SyncObject)
+                switch (syncObject)
                 {
                     case "TenantInfo":
                         TenantInfo tenantInfo = JsonConvert.DeserializeObject<TenantInfo>(val.ToString());
