@@ -519,8 +519,8 @@ namespace RenlaDex.login.window
         {
             if (ReferrerComboBox.HasItems)
                 return;
-            var tempUrl = "";
-            var tempUrl2 = "";
+            var platformUrl = "";
+            var referrerUrl = "";
             try
             {
                 var document = XDocument.Load(AppDomain.CurrentDomain.BaseDirectory + "config.xml");
@@ -532,56 +532,56 @@ namespace RenlaDex.login.window
                         var urlValue = urlElement.Value;
                         if (!string.IsNullOrWhiteSpace(urlValue))
                         {
-                            tempUrl = urlValue;
+                            platformUrl = urlValue;
                         }
                     }
 
-                    var url2Element = document.Root.Element("referrer_url");
-                    if (url2Element != null)
+                    var referrerUrlElement = document.Root.Element("referrer_url");
+                    if (referrerUrlElement != null)
                     {
-                        var url2Value = url2Element.Value;
-                        if (!string.IsNullOrWhiteSpace(url2Value))
+                        var referrerUrlValue = referrerUrlElement.Value;
+                        if (!string.IsNullOrWhiteSpace(referrerUrlValue))
                         {
-                            tempUrl2 = url2Value;
+                            referrerUrl = referrerUrlValue;
                         }
                     }
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                App.log.Error(e2.Message);
-                App.log.Error(e2.StackTrace);
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
             }
 
-            if (string.IsNullOrWhiteSpace(tempUrl))
+            if (string.IsNullOrWhiteSpace(platformUrl))
             {
-                tempUrl = "https://app.example";
+                platformUrl = "https://app.example";
             }
 
             try
             {
                 var result =
-                    ByHttpClient.GetWithoutToken<Dictionary<string, string>>(tempUrl + "/api/platform/urls");
+                    ByHttpClient.GetWithoutToken<Dictionary<string, string>>(platformUrl + "/api/platform/urls");
                 if (result.Code == "1")
                 {
-                    tempUrl2 = result.Data["register_referrer_url"];
+                    referrerUrl = result.Data["register_referrer_url"];
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                App.log.Error(e2.Message);
-                App.log.Error(e2.StackTrace);
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
             }
 
-            if (string.IsNullOrWhiteSpace(tempUrl2))
+            if (string.IsNullOrWhiteSpace(referrerUrl))
             {
-                tempUrl2 = "https://admin.example/api/platform/users/referrers";
+                referrerUrl = "https://admin.example/api/platform/users/referrers";
             }
 
-            var result2 = ByHttpClient.GetWithoutToken<List<ReferrerModel>>(tempUrl2);
-            if (result2.Code == "1")
+            var referrersResult = ByHttpClient.GetWithoutToken<List<ReferrerModel>>(referrerUrl);
+            if (referrersResult.Code == "1")
             {
-                ReferrerComboBox.ItemsSource = result2.Data;
+                ReferrerComboBox.ItemsSource = referrersResult.Data;
             }
         }
 

@@ -68,20 +68,20 @@ namespace RenlaDex.tenant.model
         /// </summary>
         public static string GetHandingCostUnitFeeSh()
         {
-            var hcufs = TenantConfig.Get(TenantConfig.HandingCostUnitFeeSh);
-            if (string.IsNullOrWhiteSpace(hcufs) || System.Convert.ToDouble(hcufs) <= 0)
+            var unitFee = TenantConfig.Get(TenantConfig.HandingCostUnitFeeSh);
+            if (string.IsNullOrWhiteSpace(unitFee) || System.Convert.ToDouble(unitFee) <= 0)
             {
                 // 不需要加工费
                 return "";
             }
-            return hcufs;
+            return unitFee;
         }
 
         public static string GetProductWeightUnitDesc()
         {
-            var d = GetProductWeightUnit();
-            if (d == TenantConfig.WeightUnitSj) return "斤";
-            if (d == TenantConfig.WeightUnitGj) return "公斤";
+            var unit = GetProductWeightUnit();
+            if (unit == TenantConfig.WeightUnitSj) return "斤";
+            if (unit == TenantConfig.WeightUnitGj) return "公斤";
             // Any unit other than "1" or "2" gives an empty description. This includes the default
             // "0".
             return "";
