@@ -18,7 +18,7 @@ namespace RenlaDex.confirm.window
         public ConfirmWithDescriptionWindow(string confirmMessage, Window owner)
         {
             InitializeComponent();
-            ConformMsgTextBlock.Text = confirmMessage;
+            ConfirmMsgTextBlock.Text = confirmMessage;
             Owner = owner;
             var basicFontSize = (double)Application.Current.Resources["BasicFontSize"];
             Width = basicFontSize * 20;

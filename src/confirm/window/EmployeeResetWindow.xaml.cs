@@ -28,12 +28,12 @@ namespace RenlaDex.confirm.window
         private ShadeWindow _shadeWindow;
         private volatile bool _isOnLogin = false;
 
-        public EmployeeResetWindow(Window owner, string employeeCode, List<Employee> observedEmployee)
+        public EmployeeResetWindow(Window owner, string employeeCode, List<Employee> employees)
         {
             InitializeComponent();
             Owner = owner;
             _defaultEmployeeCode = employeeCode;
-            EmployeeComboBox.ItemsSource = observedEmployee;
+            EmployeeComboBox.ItemsSource = employees;
             var basicWidth = (double)Application.Current.Resources["BasicWidth"];
             Width = basicWidth * 21;
             Height = basicWidth * 14;
@@ -120,20 +120,20 @@ namespace RenlaDex.confirm.window
                     var result = ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
                     if (result.Code == "1")
                     {
-                        var employeeLoginRespond = result.Data;
+                        var loginData = result.Data;
 
                         SystemParam.Set("login_time",
-                                (employeeLoginRespond == null || string.IsNullOrWhiteSpace(employeeLoginRespond.LoginTime))
-                                ? result.SysTime : employeeLoginRespond.LoginTime);
+                                (loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime))
+                                ? result.SysTime : loginData.LoginTime);
                         SystemParam.Set("password", tenantPassword);
                         var employeeNew = new Employee
                         {
                             Id = employee.Id,
                             Password = tenantAuth.EmployeePassword,
                         };
-                        if (employeeLoginRespond != null)
+                        if (loginData != null)
                         {
-                            employeeNew.Permission = employeeLoginRespond.Permission;
+                            employeeNew.Permission = loginData.Permission;
                         }
                         SqliteHelper.Instance.Update(Constants.AutoMode, employeeNew);
                     }

@@ -100,12 +100,12 @@ namespace RenlaDex.confirm.window
                 }
                 else
                 {
-                    ValTenantBePassword(employee?.Id, passwordInput);
+                    ValidateServerPassword(employee?.Id, passwordInput);
                 }
             }
         }
         
-        private async void ValTenantBePassword(string employeeId, string password)
+        private async void ValidateServerPassword(string employeeId, string password)
         {
             if (_requesting) return;
             _requesting = true;
