@@ -137,9 +137,9 @@ namespace RenlaDex.shift.service
             {
                 if(res.Data!=null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode,"delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode,"delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -161,9 +161,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -197,9 +197,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.GhMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.GhMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -231,9 +231,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.ShMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.ShMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
