@@ -28,12 +28,12 @@ namespace RenlaDex.confirm.window
         private ShadeWindow _shadeWindow;
         private volatile bool _isOnLogin = false;
 
-        public EmployeeResetWindow(Window owner, string employeeCode, List<Employee> observedEmployee)
+        public EmployeeResetWindow(Window owner, string employeeCode, List<Employee> employees)
         {
             InitializeComponent();
             Owner = owner;
             _defaultEmployeeCode = employeeCode;
-            EmployeeComboBox.ItemsSource = observedEmployee;
+            EmployeeComboBox.ItemsSource = employees;
             var basicWidth = (double)Application.Current.Resources["BasicWidth"];
             Width = basicWidth * 21;
             Height = basicWidth * 14;
@@ -120,20 +120,20 @@ namespace RenlaDex.confirm.window
                     var result = ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
                     if (result.Code == "1")
                     {
-                        var employeeLoginRespond = result.Data;
+                        var loginData = result.Data;
 
                         SystemParam.Set("login_time",
-                                (employeeLoginRespond == null || string.IsNullOrWhiteSpace(employeeLoginRespond.LoginTime))
-                                ? result.SysTime : employeeLoginRespond.LoginTime);
+                                (loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime))
+                                ? result.SysTime : loginData.LoginTime);
                         SystemParam.Set("password", tenantPassword);
                         var employeeNew = new Employee
                         {
                             Id = employee.Id,
                             Password = tenantAuth.EmployeePassword,
                         };
-                        if (employeeLoginRespond != null)
+                        if (loginData != null)
                         {
-                            employeeNew.Permission = employeeLoginRespond.Permission;
+                            employeeNew.Permission = loginData.Permission;
                         }
                         SqliteHelper.Instance.Update(Constants.AutoMode, employeeNew);
                     }
@@ -184,7 +184,7 @@ namespace RenlaDex.confirm.window
                 }
                 TenantInfoCache.Employee = EmployeeService.SelectEmployeeByCode(employee.EmployeeCode);
                 var currentMode = LoginWindow.CurrentMode;
-                if (1 == currentMode)
+                if (Constants.ShMode == currentMode)
                 {
                     SystemParam.Set("sh_employee_id", employee.Id);
                     SystemParam.Set("sh_employee_code", employeeCode);
@@ -196,11 +196,11 @@ namespace RenlaDex.confirm.window
                 }
                 currentMode = LoginWindow.CurrentMode;
                 //把主窗口的用户信息更改掉
-                if (1 == currentMode)
+                if (Constants.ShMode == currentMode)
                 {
                     ShMainWindow.Current.ResetEmployeeInfo();
                 }
-                else if (2 == currentMode)
+                else if (Constants.GhMode == currentMode)
                 {
                     GhMainWindow.Current.ResetEmployeeInfo();
                 }

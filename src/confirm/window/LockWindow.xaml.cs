@@ -84,7 +84,7 @@ namespace RenlaDex.confirm.window
             {
                 var passwordInput = RenlaDex.common.utils.Md5Utils.Md5Encrypt(PasswordTextBox.Password);
                 string code;
-                if (LoginWindow.CurrentMode == 1)
+                if (LoginWindow.CurrentMode == Constants.ShMode)
                 {
                     code = ParamCacheUtils.Get("sh_employee_code", "t_system_param");
                 }
@@ -100,12 +100,12 @@ namespace RenlaDex.confirm.window
                 }
                 else
                 {
-                    ValTenantBePassword(employee?.Id, passwordInput);
+                    ValidateServerPassword(employee?.Id, passwordInput);
                 }
             }
         }
         
-        private async void ValTenantBePassword(string employeeId, string password)
+        private async void ValidateServerPassword(string employeeId, string password)
         {
             if (_requesting) return;
             _requesting = true;

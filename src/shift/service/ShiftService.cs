@@ -68,15 +68,13 @@ namespace RenlaDex.shift.service
 
             // The id is derived from the off-duty time, so two shifts ending at the same instant
             // get the same id.
-            Shift shift = new Shift
+            return new Shift
             {
                 Id = Convert.ToString(DateTimeUtils.ConvertDateTimeToInt(offDutyTime)),
                 OnDutyTime = onDutyTime,
                 OffDutyTime = offDutyTime,
                 CreatedUser = createdUser,
             };
-
-            return shift;
         }
 
         /// <summary>
@@ -139,9 +137,9 @@ namespace RenlaDex.shift.service
             {
                 if(res.Data!=null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode,"delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode,"delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -163,9 +161,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.AutoMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -199,9 +197,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.GhMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.GhMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }
@@ -233,9 +231,9 @@ namespace RenlaDex.shift.service
             {
                 if (res.Data != null)
                 {
-                    foreach (long? eId in res.Data)
+                    foreach (long? shiftId in res.Data)
                     {
-                        SqliteHelper.Instance.ExecuteNonQuery(Constants.ShMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", eId));
+                        SqliteHelper.Instance.ExecuteNonQuery(Constants.ShMode, "delete from t_shift where id = @id", new SQLiteParameter("@id", shiftId));
                     }
                 }
             }

@@ -68,20 +68,20 @@ namespace RenlaDex.tenant.model
         /// </summary>
         public static string GetHandingCostUnitFeeSh()
         {
-            var hcufs = TenantConfig.Get(TenantConfig.HandingCostUnitFeeSh);
-            if (string.IsNullOrWhiteSpace(hcufs) || System.Convert.ToDouble(hcufs) <= 0)
+            var unitFee = TenantConfig.Get(TenantConfig.HandingCostUnitFeeSh);
+            if (string.IsNullOrWhiteSpace(unitFee) || System.Convert.ToDouble(unitFee) <= 0)
             {
                 // 不需要加工费
                 return "";
             }
-            return hcufs;
+            return unitFee;
         }
 
         public static string GetProductWeightUnitDesc()
         {
-            var d = GetProductWeightUnit();
-            if (d == TenantConfig.WeightUnitSj) return "斤";
-            if (d == TenantConfig.WeightUnitGj) return "公斤";
+            var unit = GetProductWeightUnit();
+            if (unit == TenantConfig.WeightUnitSj) return "斤";
+            if (unit == TenantConfig.WeightUnitGj) return "公斤";
             // Any unit other than "1" or "2" gives an empty description. This includes the default
             // "0".
             return "";
@@ -96,8 +96,7 @@ namespace RenlaDex.tenant.model
             {
                 // 历史版本可能就没缓存到本地，本地查数据库
                 // 查不到就查服务端数据库
-                object object1 = SqliteHelper.Instance.ExecuteScalar(-1, "select value from t_tenant_config where key = 'PRODUCT_WEIGHT_UNIT'");
-                var dbUnit = System.Convert.ToString(object1);
+                var dbUnit = System.Convert.ToString(SqliteHelper.Instance.ExecuteScalar(-1, "select value from t_tenant_config where key = 'PRODUCT_WEIGHT_UNIT'"));
                 if (string.IsNullOrWhiteSpace(dbUnit) || dbUnit == "0")
                 {
                     var result = ByHttpClient.Get<string>("/platform/tenant/config/" + ProductWeightUnit, null, false);
