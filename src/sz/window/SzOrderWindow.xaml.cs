@@ -8,6 +8,7 @@ using RenlaDex.common;
 using RenlaDex.common.byenum;
 using RenlaDex.common.cache;
 using RenlaDex.confirm.window;
+using RenlaDex.gh.model;
 using RenlaDex.customize;
 using RenlaDex.main.window;
 using RenlaDex.result;
@@ -228,7 +229,7 @@ namespace RenlaDex.sz.window
                 return;
             }
             // The voucher is marked with print state 10 before it is handed to the printer.
-            _szOrder.PrintState = 10;
+            _szOrder.PrintState = PrintStateConstants.PrintStateSz;
             PrintUtils.PrintSz(_szOrder, false);
         }
 

@@ -8,6 +8,7 @@ using RenlaDex.common.byenum;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.gh.model;
 using RenlaDex.main.window;
 using RenlaDex.print.utils;
 using RenlaDex.vip.model;
@@ -63,7 +64,7 @@ namespace RenlaDex.vip.window
             // Nothing is printed unless this check passes.
             if (!PrintUtils.CanPrint(this)) return;
             // Sets the print state on the shared VipPay before printing.
-            _vipPay.PrintState = 16;
+            _vipPay.PrintState = PrintStateConstants.PrintStateTk;
             var balance = VipService.SelectAccountBalance(_vipPay.VipId);
             PrintUtils.PrintVipJs(_vipPay, balance, false);
         }

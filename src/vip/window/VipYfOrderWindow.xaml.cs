@@ -8,6 +8,7 @@ using RenlaDex.common.byenum;
 using RenlaDex.common.cache;
 using RenlaDex.common.utils;
 using RenlaDex.confirm.window;
+using RenlaDex.gh.model;
 using RenlaDex.main.window;
 using RenlaDex.print.utils;
 using RenlaDex.result;
@@ -67,7 +68,7 @@ namespace RenlaDex.vip.window
         {
             if (_vipPay == null) return;
             if (!PrintUtils.CanPrint(this)) return;
-            _vipPay.PrintState = 14;
+            _vipPay.PrintState = PrintStateConstants.PrintStateYf;
 
             var balance = VipService.SelectAccountBalance(_vipPay.VipId);
 
