@@ -98,7 +98,7 @@ namespace RenlaDex.vip.window
             // finishes.
             if (_isOnZf) return;
             _isOnZf =true;
-            var ifReturn = false;
+            var refresh = false;
             try
             {
                 var postVipPay = new PostVipPay
@@ -116,7 +116,7 @@ namespace RenlaDex.vip.window
                 // in finally.
                 if (result.Code == "1")
                 {
-                    ifReturn = true;
+                    refresh = true;
                     
                 }
                 else if(ByHttpClient.IsSyncError(result))
@@ -126,15 +126,15 @@ namespace RenlaDex.vip.window
                     var state = _vipPay.State ?? 0;
                     if (result.Others != null && result.Others.ContainsKey("state"))
                     {
-                        var obj = result.Others["state"];
+                        var stateObject = result.Others["state"];
                         try
                         {
-                            state = Convert.ToInt32(Convert.ToString(obj));
+                            state = Convert.ToInt32(Convert.ToString(stateObject));
                             // A rejected state is treated like a successful void, so the list is
                             // refreshed and the window closed.
                             if (OrderStateEnum.Rejected.Code == state)
                             {
-                                ifReturn = true;
+                                refresh = true;
                                 
                             }
                             else
@@ -166,7 +166,7 @@ namespace RenlaDex.vip.window
             {
                 // Hidden again here so the loading overlay never stays up when the request throws.
                 LoadingWindow.Current.Hide();
-                if (ifReturn)
+                if (refresh)
                 {
                     _vipRechargeOrderListWindow?.RemoveAndReload(_vipPay);
                     DoClose();
@@ -212,8 +212,8 @@ namespace RenlaDex.vip.window
             // Marked as a reprint before printing; the current balance is fetched fresh for the
             // receipt.
             _vipPay.PrintState = (int) PrintStateEnum.Xj;
-            var tot = VipService.SelectAccountBalance(_vipPay.VipId);
-            PrintUtils.PrintVipJs(_vipPay, tot,false);
+            var balance = VipService.SelectAccountBalance(_vipPay.VipId);
+            PrintUtils.PrintVipJs(_vipPay, balance,false);
         }
     }
 }
