@@ -218,8 +218,8 @@ namespace RenlaDex.common
                 if (updateResult.Data != null)
                 {
                   UpgradeInfo = updateResult.Data;
-                  // An upgrade is offered only when the server version code is greater than 132; a
-                  // non-numeric code throws and is logged below.
+                  // An upgrade is offered only when the server version code is greater than this
+                  // client's version.
                   if (UpgradeInfo.VersionCode > ClientVersion.GetInstance().Version)
                   {
                     ShowUpgrade = true;
