@@ -757,67 +757,64 @@ namespace RenlaDex.login.window
             try
             {
                 ShowLoading();
-                if (employeeLogin == null)
+                employeeLogin = () =>
                 {
-                    employeeLogin = () =>
+                    _currentMode = _loginModel.LoginMode;
+                    var res =
+                        ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
+
+                    var update = false;
+                    if (res.Code == "1")
                     {
-                        _currentMode = _loginModel.LoginMode;
-                        var res =
-                            ByHttpClient.Post<TenantLoginRes>("/tenant/client/employee/login", tenantAuth);
-
-                        var update = false;
-                        if (res.Code == "1")
+                        var loginData = res.Data;
+                        SystemParam.Set("login_time", loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime) ? res.SysTime : loginData.LoginTime);
+                        SystemParam.Set("password", tenantPassword);
+                        //保存收货/代购 用户密码
+                        var emp = new Employee
                         {
-                            var loginData = res.Data;
-                            SystemParam.Set("login_time", loginData == null || string.IsNullOrWhiteSpace(loginData.LoginTime) ? res.SysTime : loginData.LoginTime);
-                            SystemParam.Set("password", tenantPassword);
-                            //保存收货/代购 用户密码
-                            var emp = new Employee
-                            {
-                                Id = employee.Id,
-                                Password = tenantAuth.EmployeePassword
-                            };
-                            if (loginData != null)
-                            {
-                                emp.Permission = loginData.Permission;
-                            }
+                            Id = employee.Id,
+                            Password = tenantAuth.EmployeePassword
+                        };
+                        if (loginData != null)
+                        {
+                            emp.Permission = loginData.Permission;
+                        }
 
-                            SqliteHelper.Instance.Update(_loginModel.LoginMode, emp);
+                        SqliteHelper.Instance.Update(_loginModel.LoginMode, emp);
+                        update = true;
+                    }
+                    else if (res.Code == "RequestTimeout")
+                    {
+                        if (employee.Password == tenantAuth.EmployeePassword)
+                        {
                             update = true;
                         }
-                        else if (res.Code == "RequestTimeout")
+                    }
+
+                    if (update)
+                    {
+                        if (_loginModel.LoginMode == Constants.ShMode)
                         {
-                            if (employee.Password == tenantAuth.EmployeePassword)
+                            var syncResult = SyncService.DoSync(false);
+                            if (syncResult == 2)
                             {
-                                update = true;
+                                ClearUtils.StopAndClearAll();
+                                res.Code = "5";
                             }
                         }
-
-                        if (update)
+                        else
                         {
-                            if (_loginModel.LoginMode == Constants.ShMode)
+                            var syncResult = GhSyncService.DoSync(false);
+                            if (syncResult == 2)
                             {
-                                var syncResult = SyncService.DoSync(false);
-                                if (syncResult == 2)
-                                {
-                                    ClearUtils.StopAndClearAll();
-                                    res.Code = "5";
-                                }
-                            }
-                            else
-                            {
-                                var syncResult = GhSyncService.DoSync(false);
-                                if (syncResult == 2)
-                                {
-                                    ClearUtils.StopAndClearAll();
-                                    res.Code = "5";
-                                }
+                                ClearUtils.StopAndClearAll();
+                                res.Code = "5";
                             }
                         }
+                    }
 
-                        return res;
-                    };
-                }
+                    return res;
+                };
 
                 result = await System.Threading.Tasks.Task.Run(employeeLogin);
                 LoadingWindow.Current.Hide();
