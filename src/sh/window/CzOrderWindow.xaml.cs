@@ -346,7 +346,7 @@ namespace RenlaDex.sh.window
 
         private async void CjVipHistoryButton_OnClick(object sender, RoutedEventArgs e)
         {
-            Func<Result<List<Sh>>> func = null;
+            Func<Result<List<Sh>>> func = GetCjVipHistory;
 
             if (_cz != null && !string.IsNullOrWhiteSpace(_cz.CjUid))
             {
@@ -359,11 +359,6 @@ namespace RenlaDex.sh.window
                 try
                 {
                     LoadingWindow.Current.Show(this);
-                    if (func == null)
-                    {
-                        func = GetCjVipHistory;
-                    }
-
                     var r = await Task.Run(func);
                     LoadingWindow.Current.Hide();
                     if (r.Code == "1")
